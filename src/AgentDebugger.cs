@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class AgentDebugger : MonoBehaviourBase
+{
+	public AgentDebugger()
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to the base state.
+/// </summary>
+public class NoGameState : GameState
+{
+}
