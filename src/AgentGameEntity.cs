@@ -1306,12 +1306,12 @@ public class AgentGameEntity : GameEntity
 		OnAgentStart();
 	}
 
-	Dictionary<Func<Activity<AgentGameEntity>,bool>,Action> onActivityEndActions = new Dictionary<Func<Activity<AgentGameEntity>, bool>, Action>(16);
+	Dictionary<Func<Activity<AgentGameEntity>,bool>,System.Action> onActivityEndActions = new Dictionary<Func<Activity<AgentGameEntity>, bool>, System.Action>(16);
 	/// <summary>
 	/// Sets an action that occurs when the given activity condition arises.
 	/// </summary>
 	/// <param name="condition"></param>
-	public void SetOnActivityEndAction(Func<Activity<AgentGameEntity>, bool> condition, Action action)
+	public void SetOnActivityEndAction(Func<Activity<AgentGameEntity>, bool> condition, System.Action action)
 	{
 		onActivityEndActions.Add(condition, action);
 	}

@@ -869,7 +869,7 @@ public static class ChaosManager {
                                     {
                                         return activity is OpenDoorActivity;
                                     };
-                                    Action c = delegate
+                                    System.Action c = delegate
                                     {
                                     };
                                     PooledList<Point> pooledList = new PooledList<Point>();

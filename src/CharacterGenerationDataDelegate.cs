@@ -432,7 +432,7 @@ public partial class CharacterGenerationDataDelegate : DataDelegate
 		public string AbsoluteFileAndPath;
 		public bool IsDirectory;
 		public bool IsDrive;
-		public Action SetPathDelegate;
+		public System.Action SetPathDelegate;
 
 		/// <summary>
 		/// Caches the label on the first call; the fields are public, so later changes to them are

@@ -126,7 +126,7 @@ public class DebugManager : Singleton<DebugManager>
     /// <summary>
     /// Measures the duration of a method call.
     /// </summary>
-    public static void MeasureMethod(Action method)
+    public static void MeasureMethod(System.Action method)
     {
         stopWatch.Reset();
         stopWatch.Start();

@@ -1013,7 +1013,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
     /// Used to determine whether the pulse cooldown update method is running.
     /// </summary>
     private bool doingPulseCooldowns = false;
-    private Dictionary<string, Action> lateUpdateRoutines = new Dictionary<string, Action>(16, StringComparer.Ordinal);
+    private Dictionary<string, System.Action> lateUpdateRoutines = new Dictionary<string, System.Action>(16, StringComparer.Ordinal);
 
     public void PlayAgentBriefPulse(AgentGameEntity spotter, AgentGameEntity agent, float strength, float cooldown, bool overwrite = false) {
         // The cooldown coroutine is started on the first pulse and runs from then on.
@@ -1347,7 +1347,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
     #endregion
 
     #region Registerable late updates
-    public void RegisterMethodForLateUpdate(string key, Action method) {
+    public void RegisterMethodForLateUpdate(string key, System.Action method) {
         // Remove before Add, so registering an existing key replaces its method.
         lateUpdateRoutines.Remove(key);
         lateUpdateRoutines.Add(key, method);
@@ -1373,7 +1373,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
                 }
 
                 // Skip if invisible
-                if(pair.Key.Visibility == NodeVisibilityState.Invisible) {
+                if(pair.Key.Visibility == GameEntity.GameEntityVisibilityStates.NotVisible) {
                     continue;
                 }
 
@@ -1422,7 +1422,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
         if(lateUpdateRoutines.Count > 0) {
             // Actions run in dictionary order, and one that registers or unregisters a key while
             // running throws, as the collection changes mid-loop.
-            foreach(Action action in lateUpdateRoutines.Values) {
+            foreach(System.Action action in lateUpdateRoutines.Values) {
                 action.Invoke();
             }
         }

@@ -25,7 +25,7 @@ public class MapNavigationInteractionHandler : WorldControlInteractionScript
     /// Every enum value needs an entry, or the lookup throws. None maps to null, so a None button
     /// throws when invoked.
     /// </summary>
-    private Dictionary<NavigationCommands, Action> navigationCommandDelegates = new Dictionary<NavigationCommands, Action>()
+    private Dictionary<NavigationCommands, System.Action> navigationCommandDelegates = new Dictionary<NavigationCommands, System.Action>()
     {
         { NavigationCommands.None, null },
         { NavigationCommands.OrbitLeft, CameraManager.Commands.OrbitLeft },
@@ -41,7 +41,7 @@ public class MapNavigationInteractionHandler : WorldControlInteractionScript
     /// <summary>
     /// Only the held directions need a release action; orbit and zoom act once on press.
     /// </summary>
-    private Dictionary<NavigationCommands, Action> navigationCommandMouseUpDelegates = new Dictionary<NavigationCommands, Action>()
+    private Dictionary<NavigationCommands, System.Action> navigationCommandMouseUpDelegates = new Dictionary<NavigationCommands, System.Action>()
     {
         { NavigationCommands.None, null },
         { NavigationCommands.OrbitLeft, null },
@@ -62,7 +62,7 @@ public class MapNavigationInteractionHandler : WorldControlInteractionScript
         {
             if (inputState.LeftMouseButton)
             {
-                Action callback = navigationCommandDelegates[navigationCommand];
+                System.Action callback = navigationCommandDelegates[navigationCommand];
                 callback();
             }
         }
@@ -79,7 +79,7 @@ public class MapNavigationInteractionHandler : WorldControlInteractionScript
         {
             if (inputState.LeftMouseButton)
             {
-                Action callback = navigationCommandMouseUpDelegates[navigationCommand];
+                System.Action callback = navigationCommandMouseUpDelegates[navigationCommand];
 
                 if (callback != null)
                 {

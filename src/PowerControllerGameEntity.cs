@@ -379,7 +379,7 @@ public class PowerControllerGameEntity : GameEntity, IGameEntityHackable, IGameE
 		} else {
 			// Outside hacking, the controller is shown only when agents can see it, and on the map
 			// only when it is in the active or previously active partition.
-			if(this.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == VisibilityType.NOT_VISIBLE) {
+			if(this.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible) {
 				return false;
 			}
 			bool isMapActive = GameStateManager.IsGameStateActive<MapGameState>();

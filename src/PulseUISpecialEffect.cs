@@ -107,7 +107,7 @@ public class PulseUISpecialEffect : Activity<UserInterfaceObject>
         // Non-enemy agents always pulse. Enemies show steadily only while visible to a Deadnaut.
         if (this.agentEntity is EnemyAgentGameEntity)
         {
-            canSeeAgent = this.agentEntity.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == PerceptionEntityStates.Visible;
+            canSeeAgent = this.agentEntity.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.Visible;
         }
         else
         {

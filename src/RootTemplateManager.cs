@@ -12,7 +12,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 
     SQLiteConnection con;
     BackgroundWorker databaseWorker;
-    public event Action OnTemplateInitialisationComplete;
+    public event System.Action OnTemplateInitialisationComplete;
     HashSet<int> activePackages = new HashSet<int>();
     HashSet<int> validPackages = new HashSet<int>();
     public ActionManager actions = new ActionManager();

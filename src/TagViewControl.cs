@@ -85,8 +85,8 @@ public class TagViewControl : AttachableViewControl
 	private bool isCachedBoundsInvalid = true;
 
 	private Func<TagViewControl, GameObject, string, string[]> onClick = null;
-	private Action onMouseOver = null;
-	private Action onMouseExit = null;
+	private System.Action onMouseOver = null;
+	private System.Action onMouseExit = null;
 
 	private Func<string> dynamicTagTextFunction = null;
 	private bool hideTag = false;
@@ -768,7 +768,7 @@ public class TagViewControl : AttachableViewControl
 		TagViewControl.PrepareTagForUse( tag, text, offset );
 	}
 
-	public static void TagGameObject( GameObject go, Func<string> text, Vector3 offset, Func<TagViewControl, GameObject, string, string[]> clickHandler, Action mouseOver, Action mouseExit, Type[] visibleGameStates, Func<bool> tagVisibilityHandler )
+	public static void TagGameObject( GameObject go, Func<string> text, Vector3 offset, Func<TagViewControl, GameObject, string, string[]> clickHandler, System.Action mouseOver, System.Action mouseExit, Type[] visibleGameStates, Func<bool> tagVisibilityHandler )
 	{
 		// The text function is called once now for the first text. DynamicTextUpdater keeps it up
 		// to date afterwards.

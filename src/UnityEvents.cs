@@ -12,7 +12,7 @@ public class UnityEvents : MonoBehaviourBase, ITimeProvider
 {
 	public class UpdateEventSubscriber : IEventSubscriber
 	{
-		void IEventSubscriber.Subscribe(Action handler)
+		void IEventSubscriber.Subscribe(System.Action handler)
 		{
 			// The handler is wrapped in a new delegate, so it cannot be removed later by passing
 			// the original handler.
