@@ -236,7 +236,7 @@ public class WH2AB: EventCardTemplate
             var dmgMethod = EventCardHelpers.GetDamageMethodDescription(attacks.First().Key);
         
             // Any motility other than TERRESTRIAL is described as flying.
-            sb.Append($"The thing cornered {person.SecondNameAndRank} in {sizeAndForm.ElementAt(6).FullName}. The security detail arrived too late. The creature {dmgMethod} {person.HimHerIt()} with {eAgent.HisHerIts()} {arm.name}. We killed it before it could {(((AnatomyPartTemplate.MotilityTypes) eAgent.motility.type) == AnatomyPartTemplate.MotilityTypes.TERRESTRIAL ? "run" : "fly")} away. ");
+            sb.Append($"The thing cornered {person.SecondNameAndRank} in {sizeAndForm.ElementAt(6).FullName}. The security detail arrived too late. The creature {dmgMethod} {person.HimHerIt()} with {eAgent.HisHerIts()} {arm.name}. We killed it before it could {(((CharacteristicsManager.AgentMotilities) eAgent.motility.type) == CharacteristicsManager.AgentMotilities.GROUND ? "run" : "fly")} away. ");
         
             // The victim is marked dead before the friend search runs. The search filters on
             // IsDead, but it only looks at the victim's own relationships.
