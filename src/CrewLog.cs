@@ -152,9 +152,10 @@ public class CrewLog : IClue
 		TimeStamps.Add(idx, time);
 	}
 
-	public void LoadLogEvent(System.DateTime time, string description)
+	public SituationLog LoadLogEvent(System.DateTime time, string description)
 	{
 		LoadLogEvent(time, description, SECRETS.NONE);
+		return new SituationLog(this, Descriptions.Count - 1);
 	}
 
 	/// <summary>
