@@ -32,12 +32,12 @@ namespace UnityEngine
             set { boundsExtents = value * 0.5f; }
         }
 
-        public Vector3 min
+        internal Vector3 min
         {
             get { return boundsCenter - boundsExtents; }
         }
 
-        public Vector3 max
+        internal Vector3 max
         {
             get { return boundsCenter + boundsExtents; }
         }
@@ -78,11 +78,6 @@ namespace UnityEngine
         public void Expand(Vector3 amount)
         {
             boundsExtents += amount * 0.5f;
-        }
-
-        public void Expand(float amount)
-        {
-            Expand(new Vector3(amount, amount, amount));
         }
 
         // Whether the ray meets the box, and how far along it the box begins (0 when the

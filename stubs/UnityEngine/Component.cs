@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine: not the engine. Component: a part attached to a game object.
-using System;
-
 namespace UnityEngine
 {
     public class Component : Object
@@ -39,11 +37,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return attachedGameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return attachedGameObject.GetComponent(type);
         }
 
         public T GetComponentInChildren<T>()

@@ -28,6 +28,18 @@ namespace UnityEngine
 
         public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
 
+        // Like the engine: equal when closer than 1e-5.
+        public static bool operator ==(Vector4 a, Vector4 b)
+        {
+            float dx = a.x - b.x;
+            float dy = a.y - b.y;
+            float dz = a.z - b.z;
+            float dw = a.w - b.w;
+            return dx * dx + dy * dy + dz * dz + dw * dw < 9.99999944E-11f;
+        }
+
+        public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
+
         public override bool Equals(object other)
         {
             return other is Vector4 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z) && w.Equals(v.w);
