@@ -39,6 +39,6 @@ namespace UnityEngine
             IsQuitRequested = true;
         }
 
-        public static bool IsQuitRequested { get; private set; }
+        public static bool IsQuitRequested { get; internal set; }
     }
 }

@@ -67,7 +67,7 @@ namespace UnityEngine
             invocations.RemoveAll(i => i.cancelled);
         }
 
-        // Destroys every game object now and clears the loop, time and input: a fresh scene.
+        // Destroys every game object now and clears the loop, time, input and the quit request: a fresh scene.
         public static void Reset()
         {
             foreach (GameObject gameObject in gameObjects.ToArray())
@@ -82,6 +82,7 @@ namespace UnityEngine
             pendingDestroys.Clear();
             Time.Reset();
             Input.Reset();
+            Application.IsQuitRequested = false;
         }
 
         internal static void Register(GameObject gameObject)
