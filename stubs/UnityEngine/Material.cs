@@ -106,6 +106,27 @@ namespace UnityEngine
             values.Textures[nameID] = value;
         }
 
+        /// <summary>
+        /// Whether the material has the property. No shader says which properties there are, so
+        /// a material has those a value was set for.
+        /// </summary>
+        public bool HasProperty(string name)
+        {
+            return HasProperty(Shader.PropertyToID(name));
+        }
+
+        public bool HasProperty(int nameID)
+        {
+            return values.Colors.ContainsKey(nameID) || values.Floats.ContainsKey(nameID) || values.Vectors.ContainsKey(nameID)
+                || values.Textures.ContainsKey(nameID);
+        }
+
+        /// <summary>Readies a pass of the shader for drawing by hand in the engine; here there is nothing to ready, so it always succeeds.</summary>
+        public bool SetPass(int pass)
+        {
+            return true;
+        }
+
         public void EnableKeyword(string keyword)
         {
             keywords.Add(keyword);

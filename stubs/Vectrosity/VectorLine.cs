@@ -1,4 +1,4 @@
-// Stand-in for the Vectrosity add-on: not the add-on. A line keeps its points, colours and widths per segment,
+// Stand-in for the Vectrosity add-on: not the add-on. A line keeps its points, colours and widths by index,
 // its draw range and settings, and an object with a MeshFilter and MeshRenderer standing for it in the scene;
 // the Draw calls build no mesh and draw nothing. Splines and points along the line are worked out as the add-on does.
 using System;
@@ -15,8 +15,10 @@ namespace Vectrosity
         private readonly LineType lineType;
         private Material lineMaterial;
         private bool isActive = true;
-        private Color32[] segmentColors;
-        private float[] segmentWidths;
+        // One colour and one width per point, which leaves room for the segment indices of a line of
+        // either type (a line has fewer segments than points).
+        private Color32[] colors;
+        private float[] widths;
 
         public VectorLine(string name, Vector3[] points, Material material, float width)
             : this(name, points, Color.white, material, width, LineType.Discrete, Joins.None)
@@ -51,10 +53,13 @@ namespace Vectrosity
             vectorObject.AddComponent<MeshRenderer>();
             this.material = material;
 
-            segmentColors = new Color32[SegmentCount(points3.Length)];
+            colors = new Color32[points3.Length];
             SetColor(color);
-            segmentWidths = new float[SegmentCount(points3.Length)];
-            SetWidthAll(width);
+            widths = new float[points3.Length];
+            for (int i = 0; i < widths.Length; i++)
+            {
+                widths[i] = width;
+            }
             ResetDrawRange();
         }
 
@@ -153,32 +158,32 @@ namespace Vectrosity
         {
         }
 
-        /// <summary>Sets the colour of every segment.</summary>
+        /// <summary>Sets the colour of the whole line.</summary>
         public void SetColor(Color color)
         {
             Color32 value = color;
-            for (int i = 0; i < segmentColors.Length; i++)
+            for (int i = 0; i < colors.Length; i++)
             {
-                segmentColors[i] = value;
+                colors[i] = value;
             }
         }
 
         /// <summary>Sets the colour of one segment.</summary>
         public void SetColor(Color color, int index)
         {
-            segmentColors[index] = color;
+            colors[index] = color;
         }
 
         /// <summary>Sets the width in pixels of one segment.</summary>
         public void SetWidth(float width, int index)
         {
-            segmentWidths[index] = width;
+            widths[index] = width;
         }
 
         /// <summary>
-        /// Gives the line a new number of points, keeping those that still fit; segments keep
-        /// their colours and widths, new ones take the first segment's colour and the line width.
-        /// The draw range then covers the whole line again.
+        /// Gives the line a new number of points, keeping those that still fit with their colours
+        /// and widths; new ones take the first colour and the line width. The draw range then
+        /// covers the whole line again.
         /// </summary>
         public void Resize(int newCount)
         {
@@ -186,15 +191,14 @@ namespace Vectrosity
             Array.Resize(ref points, newCount);
             points3 = points;
 
-            int segments = SegmentCount(newCount);
-            int oldSegments = segmentColors.Length;
-            Color32 firstColor = oldSegments > 0 ? segmentColors[0] : (Color32)Color.white;
-            Array.Resize(ref segmentColors, segments);
-            Array.Resize(ref segmentWidths, segments);
-            for (int i = oldSegments; i < segments; i++)
+            int oldCount = colors.Length;
+            Color32 firstColor = oldCount > 0 ? colors[0] : (Color32)Color.white;
+            Array.Resize(ref colors, newCount);
+            Array.Resize(ref widths, newCount);
+            for (int i = oldCount; i < newCount; i++)
             {
-                segmentColors[i] = firstColor;
-                segmentWidths[i] = lineWidth;
+                colors[i] = firstColor;
+                widths[i] = lineWidth;
             }
             ResetDrawRange();
         }
@@ -270,19 +274,6 @@ namespace Vectrosity
                 remaining -= length;
             }
             return points3[points3.Length - 1];
-        }
-
-        private int SegmentCount(int pointCount)
-        {
-            return lineType == LineType.Continuous ? Math.Max(0, pointCount - 1) : pointCount / 2;
-        }
-
-        private void SetWidthAll(float width)
-        {
-            for (int i = 0; i < segmentWidths.Length; i++)
-            {
-                segmentWidths[i] = width;
-            }
         }
 
         private void ResetDrawRange()
