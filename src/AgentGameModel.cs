@@ -5,11 +5,6 @@ using System.Text;
 using UnityEngine;
 using System.Data;
 using UnityEngine.Serialization;
-using HelpfulEnums;
-using AdvancedMethods;
-using Game.EnvironmentTemplates;
-using RootMotion.FinalIK;
-using UnityEngine.Playables;
 
 // DeadNaut Data Model
 // Used to persist all data about a particular player agent

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Renvanex.Utilities;
 using System;
 
 public class AlienAgentGameModel : AgentGameModel

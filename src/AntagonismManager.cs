@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.Linq;
-using Dialogs;
-using LitJson;
-using Renvanex.Shared.UnityExt;
-using Renvanex.Utilities;
 
 public static class AntagonismManager 
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System;
 using System.Xml.Schema;
 using System.Collections.Generic;
-using WellFired;
 using System.Xml.Serialization;
 
 public class Campaign {

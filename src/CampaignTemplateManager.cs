@@ -1,4 +1,3 @@
-using Assets.Core.Generators;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Assets.Scripts.Task;
 using UnityEngine;
 
 public static class ChaosManager {

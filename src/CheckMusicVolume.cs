@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using PasswordAppMods;
 
 public class CheckMusicVolume : MonoBehaviourBase
 {

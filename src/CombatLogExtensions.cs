@@ -1,4 +1,4 @@
-using Combat.Encounter.Log;
+using static Combat.Encounter.Log;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

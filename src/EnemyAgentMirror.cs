@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Linq;
-using delos;
 
 public class EnemyAgentMirror : Mirror, IKnowledgeMirror
 {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using WelroLio;
-using PasswordAppMods;
 
 [RequireComponent(typeof(Light))]
 public class FlickerLight : MonoBehaviourBase

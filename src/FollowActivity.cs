@@ -1,4 +1,3 @@
-using Overlord.Networking;
 using UnityEngine;
 
 public class FollowActivity : Activity<AgentGameEntity>

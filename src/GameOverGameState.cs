@@ -1,4 +1,3 @@
-using CrewMember;
 
 using UnityEngine;
 

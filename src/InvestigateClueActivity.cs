@@ -1,4 +1,3 @@
-using Overlord.Utilities;
 
 using System.Collections.Generic;
 using System.Linq;

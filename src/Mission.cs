@@ -1,5 +1,3 @@
-using Model.Snapshots;
-using Snapshots;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,16 +7,12 @@ using System.Data;
 using System.Data.SQLite;
 using System.Linq;
 using System.Security.Cryptography;
-using Assets.Scripts.UI.Word_Emitters;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Random = System.Random;
 
 #endregion
 
 public partial class RootTemplateManager : Singleton<RootTemplateManager> {
-    private SQLiteConnection con;
 
     #region Saving to DB
 

@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Linq;
 using System.Data.SQLite;
 
-using StatTracker;
+using static StatTracker;
 
 /**
  * Generates templates for the game.  Gets information from the databases
@@ -830,7 +830,7 @@ public partial class RootTemplateManager: Singleton<RootTemplateManager>
     {
         // The stat tracker is rebuilt from the raw session_stats_deadnauts rows, which
         // UpdateDomain writes keyed on name and stat name.
-        StatTracker.StatTracker stats = new StatTracker.StatTracker(PullDataFromView(@"session_stats_deadnauts"));
+        StatTracker stats = new StatTracker(PullDataFromView(@"session_stats_deadnauts"));
         km.AssignStatTracker(stats);
     }
 

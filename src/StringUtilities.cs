@@ -5,9 +5,6 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Text;
-using Puzzles;
-using PasswordAppMods;
-using WelroLio;
 
 /// <summary>
 /// Static text helpers; most are extension methods, so they can be called on strings, sequences,

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using PasswordAppMods;
 
 /// <summary>
 /// Random word generation and censoring. The banned list must be loaded before IsBanned or

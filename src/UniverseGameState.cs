@@ -1,11 +1,8 @@
-using Zalmeto.Locations.Layout;
-using Zalmeto.Missions.Event;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zalmeto.KnowledgeModel.Clues;
 using UnityEngine;
-using TextGenerator;
+using static TextGenerator;
 using System.Text;
 /// <summary>
 /// Handles logic relating to the resummoning of the Universe and Domain into existence at the start of the game and/or recreating

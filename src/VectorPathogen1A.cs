@@ -1,4 +1,3 @@
-using Assets.Scripts.GameModel.Helpers;
 using System.Linq;
 using System.Text;
 

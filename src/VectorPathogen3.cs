@@ -2,14 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using static PlacesTemplateManager;
-using static ComputersGameModel;
-using static SecurityCamerasGameModel;
 using static CrewLog;
 using static MissionBuilder;
-using static AudioManager;
 using static HackableStates;
-using static ColdAlert;
-using static AlertnessLevels;
 
 /// <summary>
 /// Pathogen stage where the contagion has spread: it may place sentinels, and it always tightens

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text;
-using static ComputersGameModel;
 using static AgentGameModel;
 using static CrewLog;
 using static MissionBuilder;

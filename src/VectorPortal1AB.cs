@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using static ComputersGameModel;
 using static AgentGameModel;
 using static CrewLog;
 using static MissionBuilder;

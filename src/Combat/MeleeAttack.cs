@@ -1,4 +1,3 @@
-using JallaZo.Gorgon.OtherUtil;
 using UnityEngine;
 
 namespace Combat
