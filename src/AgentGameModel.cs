@@ -73,7 +73,7 @@ public class AgentGameModel : GameModel
 			if (_sizeHealthMods == null) {
 				_sizeHealthMods = new Dictionary<BodySize, float>();
 				foreach (BodySize size in Singleton<RootTemplateManager>.Instance.characteristics.bodySizes) {
-					if (size.type == CharacteristicsManager.AgentSizes.NEGLIBLE) {
+					if (size.type == CharacteristicsManager.AgentSizes.TINY) {
 						_sizeHealthMods.Add(size, 0.5f);
 					} else if (size.type == CharacteristicsManager.AgentSizes.SMALL) {
 						_sizeHealthMods.Add(size, 0.75f);
@@ -95,7 +95,7 @@ public class AgentGameModel : GameModel
 			if (_sizeSpeedMods == null) {
 				_sizeSpeedMods = new Dictionary<BodySize, float>();
 				foreach (BodySize size in Singleton<RootTemplateManager>.Instance.characteristics.bodySizes) {
-					if (size.type == CharacteristicsManager.AgentSizes.NEGLIBLE) {
+					if (size.type == CharacteristicsManager.AgentSizes.TINY) {
 						_sizeSpeedMods.Add(size, 1.25f);
 					} else if (size.type == CharacteristicsManager.AgentSizes.SMALL) {
 						_sizeSpeedMods.Add(size, 1.1f);

@@ -30,7 +30,7 @@ using System.Collections;
 
         public void SetCriticalEffect(ArtifactTemplateManager.DamageCriticals critical, bool enabled)
         {
-            if(critical == ArtifactTemplateManager.DamageCriticals.FREEZE && coldParticleEffect != null)
+            if(critical == ArtifactTemplateManager.DamageCriticals.SLOW && coldParticleEffect != null)
             {
                 if(enabled)
                 {

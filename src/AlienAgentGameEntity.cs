@@ -130,7 +130,7 @@ public class AlienAgentGameEntity : AgentGameEntity, IGameEntityInteractable, IG
 
 	bool IGameEntityInteractable.CheckInteractionVisibility()
 	{
-		if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == Visibility.None)
+		if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible)
 		{
 			return false;
 		}

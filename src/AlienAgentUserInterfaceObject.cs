@@ -32,7 +32,7 @@ using System.Collections;
                 }
                 else
                 {
-                    if(Entity.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NoneWithExtraKnowledge)
+                    if(Entity.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible)
                     {
                         pulseEffect.Stop();
                     }

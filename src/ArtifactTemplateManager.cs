@@ -34,7 +34,7 @@ public class ArtifactTemplateManager {
     public Dictionary<DetectionTypes, DetectionType> detectionTypes = new Dictionary<DetectionTypes, DetectionType>();
 
     public enum AttachmentTypes {
-        WEAPONS, DEFENSE, SENSORS, TECH
+        WEAPONS, DEFENSE, SENSORS, TECH, NONE
     };
 
     public Dictionary<AttachmentTypes, AttachmentType> slotTypes = new Dictionary<AttachmentTypes, AttachmentType>();

@@ -126,7 +126,7 @@ using System.Collections;
 
             while(true)
             {
-                if(Entity.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NoneWithExtraKnowledge)
+                if(Entity.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible)
                 {
                     clueEffect.Stop();
                 }

@@ -889,8 +889,8 @@ public class CharacterDataDelegate : DataDelegate
         {
             //collate all of the damage and effect types like this        
             IEnumerable<KeyValuePair<ArtifactTemplateManager.DamageMethods, int>> damageMethods = item.GetOffensiveDamageMethodBonuses().Where(x => x.Value > 0);
-            // NONE is filtered out so that it is never listed as a damage type.
-            IEnumerable<KeyValuePair<ArtifactTemplateManager.DamageEffects, int>> damageEffects = item.GetOffensiveDamageEffectBonuses().Where(x => x.Key != ArtifactTemplateManager.DamageEffects.NONE && x.Value > 0);
+            // BASE is filtered out so that it is never listed as a damage type.
+            IEnumerable<KeyValuePair<ArtifactTemplateManager.DamageEffects, int>> damageEffects = item.GetOffensiveDamageEffectBonuses().Where(x => x.Key != ArtifactTemplateManager.DamageEffects.BASE && x.Value > 0);
             IEnumerable<KeyValuePair<ArtifactTemplateManager.DamageMethods, int>> scatter = item.GetScatter().Where(x=>x.Value > 0);         
 
             // Scatter alone never sets this flag, so a "Projectiles:" line with no penetration or

@@ -7,7 +7,7 @@ using System.Text;
 public class CharacteristicsManager {
 	public enum AgentCharacteristicDimensions {HOSTILITY, BRUTALITY, COORDINATION, CONTROL, VULNERABILITY, PATTERN, MYSTERY, HORROR, DRAGGING, REGENERATION, RESURRECTION}
 	public enum AgentCharacteristics {SLOW, FAST, GENTLE, VICIOUS, LOOSE, TIGHT, INDEPENDENT, CONTROLLED, PHYSICAL, ARTIFACT, PREDICTABLE, UNPREDICTABLE, COMPREHENSIBLE, INCOMPREHENSIBLE, MESMERISING, TERRIFYING, DRAG_AWAY, NO_DRAG, REGENERATE, NO_REGENERATE, RESURRECT, NO_RESURRECT}
-	public enum AgentMotilities {GROUND, AERIAL, JUMPING, INSTANT};
+	public enum AgentMotilities {GROUND, AERIAL, JUMPING, INSTANT, AQUATIC};
 	public enum AgentSizes {TINY, SMALL, MEDIUM, LARGE, HUGE};
 
 	public HashSet<CharacteristicDimension> dimensions = new HashSet<CharacteristicDimension>();

@@ -51,7 +51,7 @@ public class DomainGameEntity : GameEntity
         GenerateCampaignTemplate(domainModel, out selectedCampaign);
         DebugManager.LevelStart levelStart = DebugManager.Instance.MiscDebugOptions.LevelStart;
         
-        if (levelStart == DebugManager.LevelStart.START)
+        if (levelStart == DebugManager.LevelStart.FULL)
         {
             GenerateSectors(2, domainModel, template, selectedCampaign);
             FinaliseCampaignGeneration(domainModel, selectedCampaign);
@@ -129,7 +129,7 @@ public class DomainGameEntity : GameEntity
         campaignConfigs.Add(DebugManager.CampaignConfigs.PORTAL, CampaignManager.GetCampaignTemplate(CampaignTemplateManager.CampaignCategories.PORTAL, "wormhole"));
         campaignConfigs.Add(DebugManager.CampaignConfigs.SPECTRE, CampaignManager.GetCampaignTemplate(CampaignTemplateManager.CampaignCategories.KILLEDTHECAT, "graverobbers"));
 
-        if (DebugManager.Instance == null || DebugManager.Instance.MiscDebugOptions.CampaignConfig == DebugManager.CampaignConfigs.NONE)
+        if (DebugManager.Instance == null || DebugManager.Instance.MiscDebugOptions.CampaignConfig == DebugManager.CampaignConfigs.RANDOM)
 
         {
             campaignTemplate = NumericUtilities.Random(campaignConfigs.Values);
@@ -1131,7 +1131,7 @@ public class DomainGameEntity : GameEntity
         {
             if (motility.Key.type == CharacteristicsManager.AgentMotilities.AERIAL)
             {
-                changeTo = Coin.Toss() ? CharacteristicsManager.AgentMotilities.TERRESTRIAL : CharacteristicsManager.AgentMotilities.AQUATIC;
+                changeTo = Coin.Toss() ? CharacteristicsManager.AgentMotilities.GROUND : CharacteristicsManager.AgentMotilities.AQUATIC;
             }
         }
 
@@ -1196,7 +1196,7 @@ public class DomainGameEntity : GameEntity
                         hasMelee = true;
                     }
 
-                    if (b.Key == ArtifactTemplateManager.DamageMethods.KINETIC)
+                    if (b.Key == ArtifactTemplateManager.DamageMethods.BALLISTIC)
                     {
                         hasRange = true;
                     }
@@ -1224,7 +1224,7 @@ public class DomainGameEntity : GameEntity
                             hasMelee = true;
                         }
 
-                        if (method == ArtifactTemplateManager.DamageMethods.KINETIC)
+                        if (method == ArtifactTemplateManager.DamageMethods.BALLISTIC)
                         {
                             hasRange = true;
                         }

@@ -429,7 +429,7 @@ public class EnemyAgentUserInterfaceObject : AgentUserInterfaceObject<EnemyAgent
                 cachedEnemyRenderer.enabled = true;
             }
         }
-        else if (entity.Visibility == GameEntity.GameEntityVisibilityStates.None)
+        else if (entity.Visibility == GameEntity.GameEntityVisibilityStates.NotVisible)
         {
             if (isVisible == true)
             {

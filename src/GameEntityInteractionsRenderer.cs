@@ -179,7 +179,7 @@ public class GameEntityInteractionsRenderer : MonoBehaviourBase
 
             // Debug spawn, teleport and delete keys exist only in development, test and marketing
             // builds.
-            if (Game.Build == Game.Builds.Development || Game.Build == Game.Builds.Test || Game.Build == Game.Builds.Marketing)
+            if (Game.Build == Game.Builds.Debug || Game.Build == Game.Builds.Test || Game.Build == Game.Builds.Marketing)
             {
                 if (ActivePartition != null || GameStateManager.IsGameStateActive<MapGameState>())
                 {

@@ -293,7 +293,7 @@ public class KnowledgeManager
         {
             // The quality coin is tossed twice, so a military weapon comes out LOW three times in
             // four and MED once in four.
-            var mil = TryGetMarketItem( () => MarketManager.GenerateNewWeapon( Coin.Toss() ? ArtifactTemplateManager.DamageMethods.KINETIC : ArtifactTemplateManager.DamageMethods.SONIC, EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>(), Coin.Toss() ? MarketManager.Quality.LOW : ( Coin.Toss() ? MarketManager.Quality.LOW : MarketManager.Quality.MED ) , false));
+            var mil = TryGetMarketItem( () => MarketManager.GenerateNewWeapon( Coin.Toss() ? ArtifactTemplateManager.DamageMethods.BALLISTIC : ArtifactTemplateManager.DamageMethods.BLAST, EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>(), Coin.Toss() ? MarketManager.Quality.LOW : ( Coin.Toss() ? MarketManager.Quality.LOW : MarketManager.Quality.MED ) , false));
             if( mil != null ) { AddItemToMarket( mil ); }
         }
         if( !partial || Coin.Toss() )

@@ -42,7 +42,7 @@ public class LootClue : IClue {
         }
 
         ArtifactGameModel schemaItem = null;
-        if (toBeAwesome == ArtifactTemplateManager.AttachmentTypes.WEAPON) {
+        if (toBeAwesome == ArtifactTemplateManager.AttachmentTypes.WEAPONS) {
             ArtifactTemplateManager.DamageMethods? penetration = null;
             ArtifactTemplateManager.DamageEffects? effect = null;
             // A weapon is aimed at a random enemy in the location, using that enemy's weakest

@@ -19,7 +19,7 @@ public class MarketListBox : ViewControlInputHandler
 			UserInterfaceManager.PlayUserInterfaceClickSoundEffect();
 
 			//Toggle Order List item.
-			if (marketItem.MarketItemType == LibraryDataDelegate.MarketItem.MarketItemTypes.OrderList)
+			if (marketItem.MarketItemType == LibraryDataDelegate.MarketItem.MarketItemTypes.Ordered)
 			{
 				LibraryWorldControl.RemoveItemFromMarketOrder(marketItem.Item);
 			}

@@ -46,7 +46,8 @@ public class PartitionGameEntity : GameEntity
         Small,
         Medium,
         Large,
-        Corridor
+        Corridor,
+        None
     }
     
     // Only do it once per mission if destroyed...

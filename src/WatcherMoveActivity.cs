@@ -136,7 +136,7 @@ public class WatcherMoveActivity : Activity<WatcherGameEntity>
                         {
                             signalType = GlitchManager.SignalTypes.Data;
                         }
-                        else if (partition.PrimarySignal == PlacesTemplateManager.SignalFactors.NONE)
+                        else if (partition.PrimarySignal == PlacesTemplateManager.SignalFactors.VIDEO)
                         {
                             signalType = GlitchManager.SignalTypes.Video;
                         }
