@@ -1846,7 +1846,7 @@ public class AgentGameEntity : GameEntity
 			ScanForGameEntitiesActivity seeActivity = Activities.GetPerformingActivity<ScanForGameEntitiesActivity>();
 			AgentGameEntity attacker = projectile.Attacker as AgentGameEntity;
 			if (seeActivity != null && attacker != null)
-				seeActivity.MakeAwareOfEntity(attacker);
+				seeActivity.MakeAwareOfEntityImmediately(attacker);
 		}
 
 		if (projectile != null && projectile.Attacker is SentinelGameEntity) effects.Remove(ArtifactTemplateManager.DamageCriticals.PENETRATION);

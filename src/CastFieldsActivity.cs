@@ -155,7 +155,7 @@ public class CastFieldsActivity : Activity<AgentGameEntity>
         {
             // No drain is taken while already out of power, so the flag can only clear through the
             // item check below.
-            isAgentOutOfPower = !activityTarget.UsePower(powerDrain);
+            isAgentOutOfPower = !activityTarget.UsePower(powerDrain, false);
         }
 
         //if the agent doesnt have enough power left to drive the total shields, then we do not shield ourselves and turn them off

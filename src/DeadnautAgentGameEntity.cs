@@ -293,7 +293,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
                 if(hatches.Count == 1){
                     mostPerceptiveEntity.Say($"We\'ll find another hatch in {hatches.First().FullName}");
                 } else {
-                    mostPerceptiveEntity.Say($"There are more hatches in {hatches.Select(r=>r.FullName).JoinAsString(",", "and", addSerialComma: true, capitalize: true)}");
+                    mostPerceptiveEntity.Say($"There are more hatches in {hatches.Select(r=>r.FullName).JoinAsString(",", "and", oxfordComma: true)}");
                 }
 
                 model.FlagRoomForHatch(hatches);
@@ -913,7 +913,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
     protected override void OnAgentStart(){
         VisibilityHandling = GameEntity.GameEntityVisibilityHandling.AlwaysVisible;
 
-        var scanActivity = new ScanForGameEntitiesActivity(ignoreClosedDoors: true);
+        var scanActivity = new ScanForGameEntitiesActivity(useDetectionProfiles: true);
         scanActivity.AddScannableGameEntity<EnemyAgentGameEntity>(-1);
         scanActivity.AddScannableGameEntity<DoorGameEntity>(-1);
         scanActivity.AddScannableGameEntity<ArtifactGameEntity>(-1);
@@ -1105,12 +1105,12 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
             Activities.Clear();
         }
 
-        Recycle(autoReviveNonPersistent: false);
+        Recycle(forceDestroyEntity: false);
     }
 
     public void KillPostLoad(){
         currentHealth = 0f;
-        Recycle(autoReviveNonPersistent: false);
+        Recycle(forceDestroyEntity: false);
     }
     #endregion
 
@@ -1132,7 +1132,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
         // a simulated power draw shows the primary can't fire.
         if(sidearm != null && primary != null && primary != sidearm && sidearm != melee){
             //check it will actually fire
-            if(!UsePowerForItem(primary, simulate: true)){
+            if(!UsePowerForItem(primary, checkOnly: true)){
                 useSidearm = true;
             }
         }
@@ -1301,7 +1301,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
 
         // The power check is simulated here; the real draw happens in OnPostAttack, once the
         // attack is made.
-        return UsePowerForItem(weapon, simulate: true);
+        return UsePowerForItem(weapon, checkOnly: true);
     }
 
     void ICombatAttacker.OnPostAttack(Combat.Attack attack)
@@ -1312,7 +1312,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
             return;
         }
 
-        UsePowerForItem(weapon, simulate: false);
+        UsePowerForItem(weapon, checkOnly: false);
 
         PlaySoundEffectForAttack(this, attack);
     }

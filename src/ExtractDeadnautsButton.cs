@@ -14,7 +14,7 @@ public class ExtractDeadnautsButton : ViewControlInputHandler
 			
 			// Extraction also needs a loaded location and an open map state.
 			if (MapGameState.CanDeadnautsBeExtracted)
-				MapGameState.EndMission(goHome: true);
+				MapGameState.EndMission(doTransition: true);
 		}
 	}
 }

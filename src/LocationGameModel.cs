@@ -73,7 +73,7 @@ public class LocationGameModel : GameModel
         LocationBuilder.LayoutGenerator.ConfigurePartitionPoints(this);
 
         LocationBuilder.FurnitureGenerator.PlaceDoors(this);
-        LocationBuilder.FurnitureGenerator.PlaceFurniture(this, furnitureAttempts: 20, maxFurnitureAreaWidth: 4);
+        LocationBuilder.FurnitureGenerator.PlaceFurniture(this, maxWallFurniture: 20, maxFreeFurniture: 4);
 
         LocationBuilder.NameGenerator.GeneratePartitionNames(this);
 

@@ -30,7 +30,7 @@ public class ManualRangeAttackInteractionMode : InteractionMode
         }
 
         // can the deadnaut attack? Report back if needed
-        if (!deadnaut.UsePowerForItem(artifactGameModel))
+        if (!deadnaut.UsePowerForItem(artifactGameModel, true))
         {
             SoundEmitter soundEmitter = deadnaut.GetComponent<SoundEmitter>();
             if (soundEmitter.CanPlaySound("NoPower"))

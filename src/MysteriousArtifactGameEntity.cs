@@ -47,7 +47,7 @@ public class MysteriousArtifactGameEntity : GameEntity, ICombatTarget, IGameEnti
             // feed the fade-out played on the location UI.
             locationUIObject.PlayFadeOutAnimationForMeshAndMaterial(mysteriousArtifactUserInterfaceObject.GetComponent<MeshFilter>().sharedMesh, mysteriousArtifactUserInterfaceObject.GetComponent<MeshRenderer>().sharedMaterial, mysteriousArtifactUserInterfaceObject.GetComponent<MeshRenderer>().sharedMaterial.GetFloat("_Alpha"),
                 mysteriousArtifactUserInterfaceObject.GetComponent<MeshRenderer>().sharedMaterial.GetColor("_Color"), mysteriousArtifactUserInterfaceObject.transform.position, mysteriousArtifactUserInterfaceObject.transform.rotation);
-            Recycle(destroyUI: false);
+            Recycle(forceDestroyEntity: false);
         }
     }
 
@@ -108,7 +108,7 @@ public class MysteriousArtifactGameEntity : GameEntity, ICombatTarget, IGameEnti
         ArtifactGameModel model = GetGameModel<ArtifactGameModel>();
 
         // Respawn points are gathered once; corridors and non-open partitions are excluded.
-        IEnumerable<Point> respawnPoints = LocationGameEntity.CurrentLocation.GetAccessiblePointsAroundPoint(LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position), includeCorridors: false, includeNonOpenPartitions: false);
+        IEnumerable<Point> respawnPoints = LocationGameEntity.CurrentLocation.GetAccessiblePointsAroundPoint(LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position)).Where(p => LocationGameEntity.CurrentLocation.GetPartitionForModelPoint(p) is PartitionGameEntity partition && !partition.IsCorridor && partition.IsAccessible);
         HashSet<EnemyAgentGameModel> controlledEnemies;
         while (true) {
             // At most one dead enemy is revived per interval, so several deaths come back one by

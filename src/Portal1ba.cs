@@ -41,7 +41,7 @@ public class Portal1ba : EventCardTemplate
                 "signal we detected. ",
                 partition.FullName,
                 defaultScientist.SecondNameAndRank,
-                StringUtilities.JoinAsString(teamMembers.Select(c => c.SecondNameAndRank), ",", "and", useSerialComma: true, useQuotes: true),
+                StringUtilities.JoinAsString(teamMembers.Select(c => c.SecondNameAndRank), ",", "and", oxfordComma: true),
                 new[] { "nauseous", "anxious", "frightened", "euphoric" }.Random()));
 
             var excludedMembers = new List<AlienAgentGameModel>(teamMembers);

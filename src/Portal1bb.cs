@@ -42,7 +42,7 @@ public class Portal1bb : EventCardTemplate
                 "There's no way {6} could have left the ship, I'm certain we'll find {7}.",
                 partition.FullName,
                 defaultScientist.SecondNameAndRank,
-                StringUtilities.JoinAsString(teamMembers.Select(c => c.SecondNameAndRank), ",", "and", useSerialComma: true, useQuotes: true),
+                StringUtilities.JoinAsString(teamMembers.Select(c => c.SecondNameAndRank), ",", "and", oxfordComma: true),
                 victim.SecondNameAndRank,
                 victim.HeSheIt(),
                 victim.HeSheIt(),

@@ -50,11 +50,11 @@ public class VectorPathogen0 : EventCardTemplate
         if (dropAtmosphere)
         {
             // Boost branch: atmosphere power is raised by 20.
-            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, power: 20);
+            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, increment: 20);
         }
         else
         {
-            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, power: -20);
+            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, increment: -20);
         }
 
         return eventCard;

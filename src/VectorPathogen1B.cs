@@ -58,7 +58,7 @@ public class VectorPathogen1B : EventCardTemplate
         {
             CrewLog log = non1.OpenCrewLog(eventCard.Date.AddMinutes(1));
             log.LoadLogEvent(eventCard.Date.AddMinutes(12), $"{eventCard.Author.SecondNameAndRank} wants us to lock the sick in {partitions.First().FullName}. Doesn't seem right. ");
-            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, power: -20);
+            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, increment: -20);
         }
         else
         {

@@ -56,7 +56,7 @@ public class VectorPathogen2A : EventCardTemplate
             // non1.
             log.LoadLogEvent(eventCard.Date.AddMinutes(12), $"{eventCard.Author.SecondNameAndRank} says we've taken on some kind of contagion. I'm restricting power to life support so I can try and clear the air. ");
             // Cuts atmosphere power by 20, the same step size used by the opening card.
-            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, power: -20);
+            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, increment: -20);
         }
         else
         {
