@@ -1972,7 +1972,7 @@ public class AgentGameEntity : GameEntity
 						{
 							Vector3 penetrationTargetPosition = transform.position + projectile.Direction * 1f;
 							PooledList<Point> penetrationTraversedCells = new PooledList<Point>();
-							LocationGameEntity.CurrentLocation.Raycast(penetrationTraversedCells, LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position), LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position + projectile.Direction * 1024));
+							LocationGameEntity.CurrentLocation.Raycast(penetrationTraversedCells, LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position), LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position + projectile.Direction * 1024), false);
 							if (penetrationTraversedCells.Count > 0)
 							{
 								penetrationTargetPosition = LocationGameEntity.CurrentLocation.ModelToWorldPosition(penetrationTraversedCells.Last());

@@ -75,7 +75,7 @@ using System.Collections;
                 {
                     if(isHatch)
                     {
-                        this.CreateOwnMaterial(RenderQueues.Transparent);
+                        this.CreateOwnMaterial(RenderQueues.Transparent, 0);
                         Renderer.sharedMaterial.EnableKeyword("NO_XRAY");
 
                         NoiseUISpecialEffect fx = new NoiseUISpecialEffect(Renderer.sharedMaterial);

@@ -107,7 +107,7 @@ public static class DictionaryExtensions
 	/// <summary>
 	/// Overwrites every value so that they sum to exactly upToTotal, each within minVal..maxVal.
 	/// </summary>
-	public static void RandomlyDistributeValues<T>(this Dictionary<T, int> dict, int minVal, int maxVal, int upToTotal)
+	public static void RandomlyDistributeValues<T>(this Dictionary<T, int> dict, int minVal, int maxVal, int upToTotal = 100)
 	{
 		if (minVal < 0)
 			throw new Exception("Cannot only distribute values: 0 < minVal < maxVal < upToTotal");

@@ -24,7 +24,7 @@ public class EngageEnemyActivity : Activity<AgentGameEntity>
         if (activityTarget.CanSeeGameEntity(enemyToEngage))
         {
             AttackActivity attack = new AttackActivity(enemyToEngage);
-            list.Add(attack, priorityLevel: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+            list.Add(attack, lane: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
         }
         // Ends after a single update whether or not an attack was queued.
         return true;

@@ -34,7 +34,7 @@ public class FollowActivity : Activity<AgentGameEntity>
         follower = activityTarget;
 
         MoveActivity move = new MoveActivity(target.transform.position, false, 1f, false);
-        list.Add(move, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+        list.Add(move, lane: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
     }
 
     public override bool OnUpdate(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget, float time, float deltaTime)
@@ -58,7 +58,7 @@ public class FollowActivity : Activity<AgentGameEntity>
         if (distance > 0.25f)
         {
             MoveActivity move = new MoveActivity(targetPosition, false, 1f, false);
-            list.Add(move, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+            list.Add(move, lane: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
         }
         else
         {

@@ -56,7 +56,7 @@ public class HideInCornerActivity : Activity<AgentGameEntity>
 
         // Only the choice of corner is random; the queued move replaces any existing one.
         MoveActivity moveActivity = new MoveActivity(LocationGameEntity.CurrentLocation.ModelToWorldPosition(NumericUtilities.Random(unlockedCornerPoints)), false, 1f, false);
-        list.Add(moveActivity, priorityLevel: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+        list.Add(moveActivity, lane: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
         return true;
     }
 }

@@ -129,7 +129,7 @@ public class HuntForEnemiesActivity : Activity<AgentGameEntity>
             validHunt = true;
 
             MoveActivity move = new MoveActivity(moveToPosition, false, 1f, false);
-            list.Add(move, priorityLevel: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+            list.Add(move, lane: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
 
             maximumDoorsToSearch--;
         }

@@ -64,7 +64,7 @@ public class InvestigateDoorActivity : Activity<AgentGameEntity>
                 list.RemoveAllActivitiesOfType<MoveActivity>();
 
                 MoveActivity move = new MoveActivity(investigatingDoor.transform.position, false, 0.7f, false);
-                list.Add(move, priorityLevel: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
+                list.Add(move, lane: 0, addRule: ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite);
                 cooldown = time + 2.5f;
             }
         }

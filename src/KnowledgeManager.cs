@@ -98,7 +98,7 @@ public class KnowledgeManager
     
         // The ship log stays unknown here; every other kind of knowledge on the mission is
         // revealed.
-        mission.Knowledge.SetKnownAll( exceptTypes:new string[]{ "ShipLog" });
+        mission.Knowledge.SetKnownAll( exclusions:new string[]{ "ShipLog" });
         if( initialiseLocation ) { InitialiseLocation( mission.Location ); }
         // Rebuilding after revealing knowledge turns the newly known facts into earned points at
         // once.

@@ -804,7 +804,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 					{
 						var accessibleAroundDoor = GetAccessiblePointsAroundPoint(cell);
 						availablePoints.Remove(cell);
-						availablePoints.RemoveRange(accessibleAroundDoor);
+						availablePoints.RemoveAll(p => accessibleAroundDoor.Contains(p));
 					}
 				}
 			}
@@ -1146,7 +1146,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 
 	public void Raycast(IList<Point> points, Point from, Point to, bool ignoreCollision)
 	{
-		pathFinder.PointsBetween(points, from, to, raycastResult, straightPass: true, diagonalPass: true, ignoreCollision: ignoreCollision);
+		pathFinder.PointsBetween(points, from, to, raycastResult, abortOnDiagonal: false, ignoreCollision: ignoreCollision);
 	}
 
 	protected override void OnAwake()
@@ -1862,8 +1862,8 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
         WallGameEntity.AddWallsToLocation(this);
 
 		//Initialise the network and then power nodes
-    	NodeGameEntity.GenerateNodeGraphNew<NetworkNodeGameEntity>(this, locationModel.NetworkGraph, createConnector: false, updateModel: true);
-		NodeGameEntity.GenerateNodeGraphNew<PowerNodeGameEntity>(this, locationModel.PowerGraph, createConnector: true);
+    	NodeGameEntity.GenerateNodeGraphNew<NetworkNodeGameEntity>(this, locationModel.NetworkGraph);
+		NodeGameEntity.GenerateNodeGraphNew<PowerNodeGameEntity>(this, locationModel.PowerGraph);
 		inGenerationMode = false;
 	}
 

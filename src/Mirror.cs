@@ -82,7 +82,7 @@ public class Mirror : IKnowledgeMirror
     /// <param name="discoveredBy"> Entity that discovered the knowledge. </param>
     /// <param name="exclusions">   The exclusions. </param>
     /// <returns>   True if new information was learned. </returns>
-    public bool SetKnownAll(AgentGameEntity discoveredBy, params string[] exclusions)
+    public bool SetKnownAll(AgentGameEntity discoveredBy = null, params string[] exclusions)
     {
         // Returns true if at least one property was newly learned; exclusions match property names
         // exactly.

@@ -544,7 +544,7 @@ public class PathFinder
         return points;
     }
 
-    public bool IsBlocked(Point point, HashSet<Point> blockedPoints)
+    public bool IsBlocked(Point point, HashSet<Point> blockedPoints = null)
     {
         if (point.X < 0 || point.X > cachedXBound || point.Y < 0 || point.Y > cachedYBound)
             return true;

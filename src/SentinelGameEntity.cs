@@ -623,7 +623,7 @@ public class SentinelGameEntity : GameEntity, Combat.ICombatAttacker, Combat.ICo
     {
         if (activities == null)
         {
-            activities = new ActivityList<SentinelGameEntity>(this, Singleton<TimeManager>.Instance);
+            activities = new ActivityList<SentinelGameEntity>(this, Singleton<TimeManager>.Instance, 1);
         }
         // The list is cleared before the two activities are added, so a recycled sentinel does not
         // collect duplicate scan or attack activities.

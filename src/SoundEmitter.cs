@@ -334,7 +334,7 @@ public class SoundEmitter : MonoBehaviourBase
     /// <param name="name">Name of the sound to play.</param>
     /// <param name="delay">Time delay before playing the sound.</param>
     /// <param name="volume">Volume of the sound.</param>
-    public void PlaySound<M1>(string name, float delay, float volume, bool loop = false) where M1: SoundEffectModifier, new()
+    public void PlaySound<M1>(string name, float delay = 0f, float volume = 1f, bool loop = false) where M1: SoundEffectModifier, new()
     {
         modifierParameters.Clear();
         AddSoundModifierOfType<M1>();

@@ -171,7 +171,7 @@ public class UniverseGameState : GameState
 
         // Mission initialisation needs a current location with a campaign mission. The domain
         // built above has to exist before this line runs.
-        DomainGameEntity.CurrentDomain.KnowledgeManager.InitialiseMission(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission);
+        DomainGameEntity.CurrentDomain.KnowledgeManager.InitialiseMission(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission, false);
 
 
         //Make a little output for archaeologists to have fun with 
@@ -447,7 +447,7 @@ public class UniverseGameState : GameState
 
         // Initialises the mission again for the current location before the mission profiles are
         // printed.
-        DomainGameEntity.CurrentDomain.KnowledgeManager.InitialiseMission(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission);
+        DomainGameEntity.CurrentDomain.KnowledgeManager.InitialiseMission(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission, false);
 
         //Print out the basic mission profile of all missions in the campaign
         foreach (var mission in DomainGameEntity.CurrentDomain.CurrentCampaign.Missions)

@@ -408,7 +408,7 @@ public class WallGameEntity : GameEntity
         }
 
         // Apply static collision changes only once, after walls were placed
-        location.UpdateStaticCollision(newStaticCollData);
+        location.UpdateStaticCollision(newStaticCollData, true);
     }
 
     #endregion Generation

@@ -98,7 +98,7 @@ public class WatcherGameEntity : GameEntity
     {
         if (activities == null)
         {
-            activities = new ActivityList<WatcherGameEntity>(this, Singleton<TimeManager>.Instance);
+            activities = new ActivityList<WatcherGameEntity>(this, Singleton<TimeManager>.Instance, 2);
         }
         activities.Clear();
         activities.Add(new WatcherPatrolActivity(), 1, ActivityList<WatcherGameEntity>.AddActivityRules.UniqueAndOverwrite);
