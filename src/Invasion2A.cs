@@ -41,7 +41,7 @@ public class Invasion2A : EventCardTemplate
         // ignoreLockDown lets the sentinels be placed even during a lockdown.
         for (int i = 0; i < 3; ++i)
         {
-            MissionBuilder.PlaceSentinel(mission.Location, ignoreLockDown: true);
+            MissionBuilder.PlaceSentinel(mission.Location);
         }
 
         // Adds 20 to sentinel power after they are placed.

@@ -772,7 +772,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 		return cellsInPartition[partitionID];
 	}
 
-	public IEnumerable<Point> GetAvailableCellsInPartition(PartitionGameEntity partition, bool checkForDoors)
+	public IEnumerable<Point> GetAvailableCellsInPartition(PartitionGameEntity partition, bool checkForDoors = false)
 	{
 		return GetAvailableCellsInPartition(partition.PartitionIdentifier, checkForDoors);
 	}

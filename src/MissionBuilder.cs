@@ -36,7 +36,7 @@ public static class MissionBuilder
         bridgeComputer.AttachClue(bridgeClue);
     }
 
-    public static bool PlaceCorpse(LocationGameModel locModel, AlienAgentGameModel crewMember, bool includeLog,
+    public static bool PlaceCorpse(LocationGameModel locModel, AlienAgentGameModel crewMember, bool includeLog = true,
         bool checkExisting = false, bool replaceExisting = false)
     {
         bool success = false;
@@ -51,7 +51,7 @@ public static class MissionBuilder
         return success;
     }
 
-    public static bool PlaceCorpse(LocationGameModel locModel, PartitionGameModel partitionModel, AlienAgentGameModel crewMember, bool includeLog, 
+    public static bool PlaceCorpse(LocationGameModel locModel, PartitionGameModel partitionModel, AlienAgentGameModel crewMember, bool includeLog = true, 
         bool checkExisting = false, bool replaceExisting = false)
     {
         // Inaccessible rooms never receive a corpse, so a corpse is never out of the player's
@@ -397,7 +397,7 @@ public static class MissionBuilder
         return AddEnemy(enemyModel, locModel, partition);
     }
 
-    public static bool AddSpawner(LocationGameModel locModel, AgentTemplate agentToSpawn)
+    public static bool AddSpawner(LocationGameModel locModel, AgentTemplate agentToSpawn = null)
     {
         // Spawners go on GENERAL or SPECIAL zone points, not on VACANT ones. With a null agent,
         // the spawner keeps its template's spawn list.

@@ -46,9 +46,7 @@ public class Trans2B : EventCardTemplate
         // otherwise name the new commander.
         string deadGuyName = thisEvent.Author.FullNameAndRank;
 
-        // includeSelf lets the old author be returned if no one else qualifies, so newInCharge may
-        // be the same model just marked dead.
-        AlienAgentGameModel newInCharge = MissionBuilder.GetKnownSubordinatesOrAny(thisEvent.Author, mission.Location.CrewAvailable, includeSelf: true).First();
+        AlienAgentGameModel newInCharge = MissionBuilder.GetKnownSubordinatesOrAny(thisEvent.Author, mission.Location.CrewAvailable).First();
         thisEvent.Author = newInCharge;
 
         // The opening line is built after the reassignment, so it is written in the new

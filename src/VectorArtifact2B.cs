@@ -64,7 +64,7 @@ public class VectorArtifact2B : EventCardTemplate
         // block them.
         for (int i = 0; i < 5; ++i)
         {
-            MissionBuilder.PlaceSentinel(mission.Location, ignoreLockDown: true);
+            MissionBuilder.PlaceSentinel(mission.Location);
         }
 
 

@@ -65,7 +65,7 @@ public class VectorPathogen1BB : EventCardTemplate
             // with defending.
             for (int count = 0; count < 4; count++)
             {
-                MissionBuilder.PlaceSentinel(mission.Location, 0, 2, markAsTaskedDefending: true);
+                MissionBuilder.PlaceSentinel(mission.Location, 0, 2, true);
             }
 
         }

@@ -42,7 +42,7 @@ public class WH4 : EventCardTemplate{
 
 				
 			}
-			if (!MissionBuilder.PlaceCorpse (mission.Location, crew, cor, createEnemyGear: false, CreateHackables:false)) {
+			if (!MissionBuilder.PlaceCorpse (mission.Location, crew, cor)) {
 				Debug.Log ("Failed to place a corpse");
 			}
 			//we use the placeholders for the 'back burner' crew members who are put in the game model directly
