@@ -1392,7 +1392,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
             // Crew are registered as combat targets only once placed and active.
             EntityManager.RegisterCombatTarget(dn);
 
-            dn.RefreshPowerState(autoCastFields: true);
+            dn.RefreshPowerState(withMaxPower: true);
         }
     }
 }

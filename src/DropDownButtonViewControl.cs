@@ -327,9 +327,9 @@ public class DropDownButtonViewControl : ViewControl
         Initialise();
         
         if (IsMouseOver == true || isDropDownVisible == true)
-            buttonFrameViewControl.Fade(3.5f * Time.deltaTime, alpha: 0.9f);
+            buttonFrameViewControl.Fade(3.5f * Time.deltaTime, maxAlpha: 0.9f);
         else
-            buttonFrameViewControl.Fade(-3.5f * Time.deltaTime, alpha: 0.9f);
+            buttonFrameViewControl.Fade(-3.5f * Time.deltaTime, maxAlpha: 0.9f);
 
         if (isDropDownVisible == true && Input.GetKeyDown(KeyCode.Escape) == true)
             HideDropDown();
@@ -361,7 +361,7 @@ public class DropDownButtonViewControl : ViewControl
 
         initialised = true;
 
-        dropDownFrameViewControl.SetSizeModifier(width:0, height:0);
+        dropDownFrameViewControl.SetSizeModifier(x:0, y:0);
         dropDownFrameViewControl.CreateOwnMaterial(RenderQueues.Transparent, 1);
         var bgColor = dropDownFrameViewControl.Renderer.sharedMaterial.color;
         bgColor *= 0.8f;
@@ -458,7 +458,7 @@ public class DropDownButtonViewControl : ViewControl
     {
         // A very large negative step sets the button frame to fully faded out when the control is
         // enabled.
-        buttonFrameViewControl.Fade(float.MinValue * Time.deltaTime, alpha: 0.9f);
+        buttonFrameViewControl.Fade(float.MinValue * Time.deltaTime, maxAlpha: 0.9f);
     }
 
 

@@ -167,7 +167,7 @@ public class UniverseGameState : GameState
         loadingDomain = false;
 
         //This needs to happen before game mode selection as mission initialisation relies on the campaign, which needs the domain which gets built when the universe finishes generation as part of Domain Creation.
-        GameStateManager.SetGameState<MidMissionGameState>(allowQueuing: true);
+        GameStateManager.SetGameState<MidMissionGameState>();
 
         // Mission initialisation needs a current location with a campaign mission. The domain
         // built above has to exist before this line runs.

@@ -139,10 +139,10 @@ public class WatcherUserInterfaceObject : GameEntityUserInterfaceObject<WatcherG
                 // While visible, alpha settles between 0.25 and 1 according to WatcherPower.
                 float power = Mathf.Lerp(0.25f, 1f, this.Entity.WatcherPower);
                 if (alpha > power) {
-                    this.Fade(-5f * Time.deltaTime, targetAlpha: power);
+                    this.Fade(-5f * Time.deltaTime, minAlpha: power);
                 }
                 else if (alpha < power) {
-                    this.Fade(5f * Time.deltaTime, targetAlpha: power);
+                    this.Fade(5f * Time.deltaTime, maxAlpha: power);
                 }
                 
             }
