@@ -379,6 +379,30 @@ public partial class CharacterGenerationGameState : GameState
 	}
 
 	/// <summary>
+	/// Splits a stored portrait string, "file" or "file,x,y,z,w" as built above, into the file name
+	/// and the edit values. Without edit values, or with unreadable ones, the edit is the untouched
+	/// image (1,1,0,0); an empty string gives an empty file name.
+	/// </summary>
+	public static void ParsePortraitFilename(string portraitFilename, out string filename, out Vector4 imageData)
+	{
+		filename = string.Empty;
+		imageData = new Vector4(1f, 1f, 0f, 0f);
+		if (string.IsNullOrEmpty(portraitFilename))
+		{
+			return;
+		}
+
+		string[] split = portraitFilename.Split(',');
+		filename = split[0];
+		float x, y, z, w;
+		if (split.Length == 5 && float.TryParse(split[1], out x) && float.TryParse(split[2], out y) &&
+			float.TryParse(split[3], out z) && float.TryParse(split[4], out w))
+		{
+			imageData = new Vector4(x, y, z, w);
+		}
+	}
+
+	/// <summary>
 	/// Expects a current character. The portrait file is deleted even if another character uses it.
 	/// </summary>
 	public static void DeleteCurrentCharacter()

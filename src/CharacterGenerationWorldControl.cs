@@ -94,7 +94,7 @@ public class CharacterGenerationWorldControl : WorldControlDataDelegate<Characte
 
         var deadnautGameModel = deadnaut.GetGameModel<DeadnautAgentGameModel>();
 
-        gender = (deadnautGameModel.gender == DeadnautAgentGameModel.Genders.MALE) ? PortraitGender.Male : PortraitGender.Female;
+        gender = (deadnautGameModel.gender == AgentTemplate.Genders.MALE) ? PortraitGender.Male : PortraitGender.Female;
 
         if (deadnautGameModel.age < 30)
         {
