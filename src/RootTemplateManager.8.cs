@@ -348,4 +348,145 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         manager.SetSiphoned(Convert.ToInt32(r["siphoned"]));
         return manager;
     }
+
+    /// <summary>
+    /// Reads back what SaveAgentTemplate wrote, keyed by session id, which is also each template's
+    /// dbRef. id is the Core template the evolved one was made from; the actions, names and
+    /// alternative display names are not saved, so they come from that Core template, as
+    /// EvolveAgent shares them. Accessible artifacts and knowledge are attached later by
+    /// AssociateThreatsToArtifacts and LoadThreatKnowledge.
+    /// </summary>
+    Dictionary<int, AgentTemplate> LoadAgentTemplates() {
+        T ParseEnum<T>(object value) {
+            return (T)Enum.Parse(typeof(T), (string)value, true);
+        }
+        // An empty string means the template had no defining aspect.
+        CultureAspect ParseAspect(object value) {
+            var aspectName = value as string;
+            if (String.IsNullOrEmpty(aspectName)) {
+                return null;
+            }
+            var aspectType = ParseEnum<CultureManager.AgentCultureAspects>(aspectName);
+            return cultures.aspectIDLookup.Values.First(a => a.aspectType == aspectType);
+        }
+
+        var templates = new Dictionary<int, AgentTemplate>();
+        foreach (DataRow r in PullDataFromView("session_agent_templates").Rows) {
+            var source = agents.GetAgentTemplate(Convert.ToInt32(r["source_template_id"]));
+            if (source == null) {
+                throw new Exception("Could not find the Core template of saved agent template " + r["id"]);
+            }
+            var t = new AgentTemplate();
+            t.dbRef = Convert.ToInt32(r["id"]);
+            t.id = source.id;
+            t.ParentTemplate = agents.GetAgentTemplate(Convert.ToInt32(r["parent_template_id"]));
+            t.baseAgentType = ParseEnum<AgentTemplate.AgentClasses>(r["base_agent_type"]);
+            t.baseVariantType = ParseEnum<AgentTemplate.AgentVariants>(r["base_variant_type"]);
+            t.maxVAWGAllocation = Convert.ToInt32(r["max_vawg_allocation"]);
+            t.canWieldArtifacts = Convert.ToBoolean(r["can_wield_artifacts"]);
+            t.canWearSuit = Convert.ToBoolean(r["can_wear_suit"]);
+            t.Morphology = ParseEnum<AgentTemplate.Morphologies>(r["morphology"]);
+            // Deadnaut templates are saved without a name or description, so these may be NULL.
+            t.name = r["name"] as string;
+            t.desc = r["desc"] as string;
+            t.DefiningCultureAspectPrimary = ParseAspect(r["defining_culture_primary"]);
+            t.DefiningCultureAspectSecondary = ParseAspect(r["defining_culture_secondary"]);
+            t.activeActions = source.activeActions;
+            t.passiveActions = source.passiveActions;
+            t.firstNamesByGender = source.firstNamesByGender;
+            t.secondNames = source.secondNames;
+            t.AltDisplayNames = source.AltDisplayNames.ToList();
+            var displayName = r["display_name"] as string;
+            if (displayName != null) {
+                t.SetDisplayName(displayName);
+            }
+            // Add throws on a repeated session id.
+            templates.Add((int)t.dbRef, t);
+        }
+
+        // Every child row must name a loaded template, or the lookup throws KeyNotFoundException.
+        foreach (DataRow r in PullDataFromView("session_agent_templates_att_biases").Rows) {
+            templates[Convert.ToInt32(r["agent"])].AttributeBiases[ParseEnum<AgentTemplate.Attributes>(r["data"])] = ParseEnum<AgentTemplate.Biases>(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_body_part_augments").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyAugments[artifacts.ArtifactTemplateIDLookup[Convert.ToInt32(r["data"])]] = Convert.ToInt32(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_body_part_skin_components").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyPartSkinComponentMods.Add(artifacts.ComponentTemplateIDLookup[Convert.ToInt32(r["component_id"])]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_body_part_wep_components").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyPartWeaponComponentMods.Add(artifacts.ComponentTemplateIDLookup[Convert.ToInt32(r["component_id"])]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_body_part_skin_effect_vulns").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyPartSkinEffectVulnerabilities.Add(ParseEnum<ArtifactTemplateManager.DamageEffects>(r["vuln"]));
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_body_part_skin_method_vulns").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyPartSkinMethodVulnerabilities.Add(ParseEnum<ArtifactTemplateManager.DamageMethods>(r["vuln"]));
+        }
+        // Symmetries are keyed by body part label, the min-max counts below by body part id.
+        foreach (DataRow r in PullDataFromView("session_agent_templates_body_part_symmetries").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyPartSymmetry[artifacts.bodyPartTypes[ParseEnum<ArtifactTemplateManager.BodyParts>(r["data"])]] = Convert.ToBoolean(r["value"]);
+        }
+        // The artifact template id is stored as text.
+        foreach (DataRow r in PullDataFromView("session_agent_templates_body_part_templates").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyPartTemplatePreferences[artifacts.ArtifactTemplateIDLookup[Convert.ToInt32(r["data"])]] = Convert.ToInt32(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_characteristic_biases").Rows) {
+            var dimensionType = ParseEnum<CharacteristicsManager.AgentCharacteristicDimensions>(r["data"]);
+            templates[Convert.ToInt32(r["agent"])].characteristicBiases[characteristics.dimensions.First(d => d.dimensionType == dimensionType)] = ParseEnum<AgentTemplate.Biases>(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_compositions").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyCompositionWeights[artifacts.bodyCompositionTypes[ParseEnum<ArtifactTemplateManager.CompositionTypes>(r["data"])]] = Convert.ToInt32(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_culture_biases").Rows) {
+            var dimensionType = ParseEnum<CultureManager.AgentCultureDimensions>(r["data"]);
+            templates[Convert.ToInt32(r["agent"])].cultureBiases[cultures.dimensions.First(d => d.dimensionType == dimensionType)] = ParseEnum<AgentTemplate.Biases>(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_damage_effect_def").Rows) {
+            templates[Convert.ToInt32(r["agent"])].damageEffectDefenseWeights[artifacts.damageEffects[ParseEnum<ArtifactTemplateManager.DamageEffects>(r["data"])]] = Convert.ToInt32(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_damage_effect_off").Rows) {
+            templates[Convert.ToInt32(r["agent"])].damageEffectOffenseWeights[artifacts.damageEffects[ParseEnum<ArtifactTemplateManager.DamageEffects>(r["data"])]] = Convert.ToInt32(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_damage_method_def").Rows) {
+            templates[Convert.ToInt32(r["agent"])].damageMethodDefenseWeights[artifacts.damageMethods[ParseEnum<ArtifactTemplateManager.DamageMethods>(r["data"])]] = Convert.ToInt32(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_damage_method_off").Rows) {
+            templates[Convert.ToInt32(r["agent"])].damageMethodOffenseWeights[artifacts.damageMethods[ParseEnum<ArtifactTemplateManager.DamageMethods>(r["data"])]] = Convert.ToInt32(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_gender_weights").Rows) {
+            templates[Convert.ToInt32(r["agent"])].genderWeights[ParseEnum<AgentTemplate.Genders>(r["data"])] = (float)Convert.ToDouble(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_minmax_atts").Rows) {
+            templates[Convert.ToInt32(r["agent"])].MinMaxAttributes[ParseEnum<AgentTemplate.Attributes>(r["data"])] = new int[2] { Convert.ToInt32(r["min"]), Convert.ToInt32(r["max"]) };
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_minmax_body_parts").Rows) {
+            templates[Convert.ToInt32(r["agent"])].bodyPartsMinMax[artifacts.BodyPartIDLookup[Convert.ToInt32(r["data"])]] = new int[2] { Convert.ToInt32(r["min"]), Convert.ToInt32(r["max"]) };
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_motilities").Rows) {
+            var motilityType = ParseEnum<CharacteristicsManager.AgentMotilities>(r["data"]);
+            templates[Convert.ToInt32(r["agent"])].motilityWeights[characteristics.motilities.First(m => m.type == motilityType)] = Convert.ToInt32(r["value"]);
+        }
+        foreach (DataRow r in PullDataFromView("session_agent_templates_sizes").Rows) {
+            var sizeType = ParseEnum<CharacteristicsManager.AgentSizes>(r["data"]);
+            templates[Convert.ToInt32(r["agent"])].bodySizeWeights[characteristics.bodySizes.First(b => b.type == sizeType)] = Convert.ToInt32(r["value"]);
+        }
+        return templates;
+    }
+
+    /// <summary>
+    /// The game-state strings kept with the session (star map, crew cards, location snapshots),
+    /// by key, for DomainGameEntity.SetAllGameStateData. Opens and closes the session connection
+    /// itself, as it is read after Load has closed it.
+    /// </summary>
+    public Dictionary<string, string> LoadMiscSessionData() {
+        con = DatabaseManager.GetDatabaseConnection(DatabaseManager.Databases.Session);
+        con.Open();
+        var data = new Dictionary<string, string>();
+        foreach (DataRow r in PullDataFromView("session_misc_data").Rows) {
+            data[(string)r["key"]] = r["value"] as string;
+        }
+        con.Close();
+        return data;
+    }
 }
