@@ -35,6 +35,34 @@ public partial class CharacterGenerationDataDelegate : DataDelegate
 	#region Methods
 
 	/// <summary>
+	/// Registers every value of the character generation screen under its data name. None is
+	/// static, so each is read again on every update of the delegate.
+	/// </summary>
+	public override void InitialiseDataDelegates()
+	{
+		// The static file browser methods work on the delegate initialised last.
+		instance = this;
+
+		CreateDataDelegate<string>("charGenPoints", GetCharacterPoints);
+		CreateDataDelegate<string>("charGenSkillHelp", GetSkillHelpString);
+		CreateDataDelegate<string>("charGenMessage", GetGenerationMessage);
+		CreateDataDelegate<string>("charGenVigor", GetStatVigor);
+		CreateDataDelegate<string>("charGenAcuity", GetStatAcuity);
+		CreateDataDelegate<string>("charGenWits", GetStatWits);
+		CreateDataDelegate<string>("charGenGrit", GetStatGrit);
+		CreateDataDelegate<string>("charGenAge", GetStateAge);
+		CreateDataDelegate<string>("charGenStats", GetStatLabel);
+		CreateDataDelegate<string>("charGenValidState", GetIsValidCharacterState);
+		CreateDataDelegate<string>("charGenSkills", GetSkillsAndAbilities);
+		CreateDataDelegate<string>("charGenFlawsAndRelationships", GetFlawsAndRelationships);
+		CreateDataDelegate<string>("charGenGender", GetGender);
+		CreateDataDelegate<string>("charGenName", GetName);
+		CreateDataDelegate<string>("charGenRequirements", GetRequirements);
+		CreateDataDelegate<object[]>("charGenFiles", GetFiles);
+		CreateDataDelegate<string>("charGenFileName", GetFileName);
+	}
+
+	/// <summary>
 	/// Moves to the last checked directory (stored in the stack). If the stack is empty, move to the parent directory of 
 	/// the current one. If the current path is empty, the last browsed path is used, or the directory the game is being 
 	/// run from if that is invalid. If the directory has no parent, move to the root path, displaying the drives.

@@ -7,7 +7,7 @@ public class ContineGameMenuButton : ViewControlInputHandler
     #region UI Control Processing and Validation
     public override void ProcessMouseDownInput(UserInterfaceObject.MouseInputState inputState, string argument = null)
     {
-        if (inputState.LeftMouseButton && Singleton<RootTemplateManager>.Instance.GetSaveGameState() == RootTemplateManager.SaveGameStates.Available)
+        if (inputState.LeftMouseButton && Singleton<RootTemplateManager>.Instance.GetSaveGameState() == RootTemplateManager.SaveGameStates.GAME_IN_PROGRESS)
         {
             UserInterfaceManager.PlayUserInterfaceClickSoundEffect();
             UniverseGameState.EnableDomainLoadMode();
