@@ -52,6 +52,106 @@ public static partial class LocationBuilder
 			}
 		}
 		
+		/// <summary>
+		/// Lays the location out along a spine of corridor segments running east along x. Every
+		/// room hangs off one spine segment, north or south of it, through its own branch corridor
+		/// (TryAndAddBranch), so a segment holds at most one room on each side. Rooms whose rule
+		/// has a minimum are placed first; scale then sets the room total between the template's
+		/// minimum and maximum, filled by weighted picks that keep to each rule's maximum (zero or
+		/// less means no maximum). A room that fits nowhere gets new segments at the east end of
+		/// the spine, and after three of them it is left out.
+		/// </summary>
+		private static void PlacePartitions(LocationGameModel model, float scale)
+		{
+			var rules = model.template.PartitionFormsWeightsMinMax
+				.SelectMany(kvp => kvp.Value, (kvp, form) => (template: kvp.Key, form: form.Key, weight: form.Value[0], min: form.Value[1], max: form.Value[2]))
+				.ToList();
+			var corridorRules = rules.Where(r => r.form.IsJoiningPartition).ToList();
+			var roomRules = rules.Where(r => !r.form.IsJoiningPartition).ToList();
+			if (!corridorRules.Any() || !roomRules.Any())
+			{
+				throw new Exception("Cannot lay out " + model.template.name + " without both corridor and room partitions.");
+			}
+
+			var rooms = new List<(PartitionTemplate template, PartitionForm form)>();
+			int[] roomCounts = new int[roomRules.Count];
+			for (int i = 0; i < roomRules.Count; i++)
+			{
+				for (; roomCounts[i] < roomRules[i].min; roomCounts[i]++)
+				{
+					rooms.Add((roomRules[i].template, roomRules[i].form));
+				}
+			}
+			int roomTotal = UnityEngine.Mathf.RoundToInt(UnityEngine.Mathf.Lerp(model.template.minPartitions, model.template.maxPartitions, scale));
+			while (rooms.Count < roomTotal)
+			{
+				var openRules = Enumerable.Range(0, roomRules.Count)
+					.Where(i => roomRules[i].weight > 0 && (roomRules[i].max <= 0 || roomCounts[i] < roomRules[i].max))
+					.ToList();
+				if (!openRules.Any())
+				{
+					break;
+				}
+				int pick = openRules.RandomElementByWeight(i => (double)roomRules[i].weight);
+				roomCounts[pick]++;
+				rooms.Add((roomRules[pick].template, roomRules[pick].form));
+			}
+
+			// The spine uses the longest corridor form, laid along x, so that it is wider than the
+			// branch corridors and their padding; a narrower segment would make every branch
+			// overlap the neighbouring segments.
+			var spineRule = corridorRules.OrderByDescending(r => UnityEngine.Mathf.Max(r.form.width, r.form.height)).First();
+			var spine = new List<PartitionGameModel>();
+			void AddSpineSegment()
+			{
+				PartitionGameModel segment = new PartitionGameModel();
+				segment.FromTemplate(spineRule.template);
+				segment.AssignForm(spineRule.form);
+				if (segment.h > segment.w)
+				{
+					Flip(segment);
+				}
+				// Centred on y = 1 like the branches TryAndAddBranch aligns against it, and placed
+				// against the east end of the spine.
+				ShiftAlongY(segment, -segment.centrePoint.y);
+				if (spine.Count > 0)
+				{
+					PartitionGameModel last = spine[spine.Count - 1];
+					ShiftAlongX(segment, last.x2 - segment.x1);
+					RegisterConnection(last, segment);
+				}
+				model.Partitions.Add(segment);
+				spine.Add(segment);
+			}
+
+			AddSpineSegment();
+			foreach (var room in rooms)
+			{
+				bool placed = false;
+				for (int extensions = 0; !placed && extensions < 3; extensions++)
+				{
+					foreach (PartitionGameModel segment in spine.Shuffle().ToList())
+					{
+						var corridor = corridorRules.RandomElementByWeight(r => (double)UnityEngine.Mathf.Max(1, r.weight));
+						bool north = Coin.Toss();
+						if (TryAndAddBranch(model, segment, corridor.template, corridor.form, room.template, room.form, north) ||
+							TryAndAddBranch(model, segment, corridor.template, corridor.form, room.template, room.form, !north))
+						{
+							placed = true;
+							break;
+						}
+					}
+					if (!placed)
+					{
+						AddSpineSegment();
+					}
+				}
+			}
+
+			// Grid points are indices, so the layout is moved until no coordinate is negative.
+			ShiftCoordinatesToPositiveSpace(model.Partitions);
+		}
+
 		private static bool TryAndAddBranch(LocationGameModel model, PartitionGameModel spinePartition,
 			PartitionTemplate corridorTemplate, PartitionForm corridorForm, PartitionTemplate pTemplate, PartitionForm pForm, bool north)
 		{
