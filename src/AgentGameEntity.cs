@@ -1846,7 +1846,7 @@ public class AgentGameEntity : GameEntity
 			ScanForGameEntitiesActivity seeActivity = Activities.GetPerformingActivity<ScanForGameEntitiesActivity>();
 			AgentGameEntity attacker = projectile.Attacker as AgentGameEntity;
 			if (seeActivity != null && attacker != null)
-				seeActivity.MakeAwareOfEntity(attacker);
+				seeActivity.MakeAwareOfEntityImmediately(attacker);
 		}
 
 		if (projectile != null && projectile.Attacker is SentinelGameEntity) effects.Remove(ArtifactTemplateManager.DamageCriticals.PENETRATION);
@@ -1972,7 +1972,7 @@ public class AgentGameEntity : GameEntity
 						{
 							Vector3 penetrationTargetPosition = transform.position + projectile.Direction * 1f;
 							PooledList<Point> penetrationTraversedCells = new PooledList<Point>();
-							LocationGameEntity.CurrentLocation.Raycast(penetrationTraversedCells, LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position), LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position + projectile.Direction * 1024));
+							LocationGameEntity.CurrentLocation.Raycast(penetrationTraversedCells, LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position), LocationGameEntity.CurrentLocation.WorldToModelPosition(transform.position + projectile.Direction * 1024), false);
 							if (penetrationTraversedCells.Count > 0)
 							{
 								penetrationTargetPosition = LocationGameEntity.CurrentLocation.ModelToWorldPosition(penetrationTraversedCells.Last());

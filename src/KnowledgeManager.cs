@@ -98,7 +98,7 @@ public class KnowledgeManager
     
         // The ship log stays unknown here; every other kind of knowledge on the mission is
         // revealed.
-        mission.Knowledge.SetKnownAll( exceptTypes:new string[]{ "ShipLog" });
+        mission.Knowledge.SetKnownAll( exclusions:new string[]{ "ShipLog" });
         if( initialiseLocation ) { InitialiseLocation( mission.Location ); }
         // Rebuilding after revealing knowledge turns the newly known facts into earned points at
         // once.
@@ -293,7 +293,7 @@ public class KnowledgeManager
         {
             // The quality coin is tossed twice, so a military weapon comes out LOW three times in
             // four and MED once in four.
-            var mil = TryGetMarketItem( () => MarketManager.GenerateNewWeapon( Coin.Toss() ? ArtifactTemplateManager.DamageMethods.KINETIC : ArtifactTemplateManager.DamageMethods.SONIC, EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>(), Coin.Toss() ? MarketManager.Quality.LOW : ( Coin.Toss() ? MarketManager.Quality.LOW : MarketManager.Quality.MED ) , false));
+            var mil = TryGetMarketItem( () => MarketManager.GenerateNewWeapon( Coin.Toss() ? ArtifactTemplateManager.DamageMethods.BALLISTIC : ArtifactTemplateManager.DamageMethods.BLAST, EnumExtensions.RandomEnum<ArtifactTemplateManager.DamageEffects>(), Coin.Toss() ? MarketManager.Quality.LOW : ( Coin.Toss() ? MarketManager.Quality.LOW : MarketManager.Quality.MED ) , false));
             if( mil != null ) { AddItemToMarket( mil ); }
         }
         if( !partial || Coin.Toss() )

@@ -1,11 +1,8 @@
-using Zalmeto.Locations.Layout;
-using Zalmeto.Missions.Event;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zalmeto.KnowledgeModel.Clues;
 using UnityEngine;
-using TextGenerator;
+using static TextGenerator;
 using System.Text;
 /// <summary>
 /// Handles logic relating to the resummoning of the Universe and Domain into existence at the start of the game and/or recreating
@@ -170,11 +167,11 @@ public class UniverseGameState : GameState
         loadingDomain = false;
 
         //This needs to happen before game mode selection as mission initialisation relies on the campaign, which needs the domain which gets built when the universe finishes generation as part of Domain Creation.
-        GameStateManager.SetGameState<MidMissionGameState>(allowQueuing: true);
+        GameStateManager.SetGameState<MidMissionGameState>();
 
         // Mission initialisation needs a current location with a campaign mission. The domain
         // built above has to exist before this line runs.
-        DomainGameEntity.CurrentDomain.KnowledgeManager.InitialiseMission(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission);
+        DomainGameEntity.CurrentDomain.KnowledgeManager.InitialiseMission(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission, false);
 
 
         //Make a little output for archaeologists to have fun with 
@@ -450,7 +447,7 @@ public class UniverseGameState : GameState
 
         // Initialises the mission again for the current location before the mission profiles are
         // printed.
-        DomainGameEntity.CurrentDomain.KnowledgeManager.InitialiseMission(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission);
+        DomainGameEntity.CurrentDomain.KnowledgeManager.InitialiseMission(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission, false);
 
         //Print out the basic mission profile of all missions in the campaign
         foreach (var mission in DomainGameEntity.CurrentDomain.CurrentCampaign.Missions)

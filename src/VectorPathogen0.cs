@@ -1,4 +1,3 @@
-using Assets.Scripts.GameModel.Helpers;
 using System.Linq;
 using System.Text;
 
@@ -51,11 +50,11 @@ public class VectorPathogen0 : EventCardTemplate
         if (dropAtmosphere)
         {
             // Boost branch: atmosphere power is raised by 20.
-            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, power: 20);
+            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, increment: 20);
         }
         else
         {
-            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, power: -20);
+            MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.ATMOSPHERE, increment: -20);
         }
 
         return eventCard;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Architecture.StateActivities;
 using UnityEngine;
 
 /// <summary>
@@ -137,7 +136,7 @@ public class WatcherMoveActivity : Activity<WatcherGameEntity>
                         {
                             signalType = GlitchManager.SignalTypes.Data;
                         }
-                        else if (partition.PrimarySignal == PlacesTemplateManager.SignalFactors.NONE)
+                        else if (partition.PrimarySignal == PlacesTemplateManager.SignalFactors.VIDEO)
                         {
                             signalType = GlitchManager.SignalTypes.Video;
                         }
