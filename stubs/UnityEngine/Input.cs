@@ -15,6 +15,8 @@ namespace UnityEngine
         private static readonly bool[] buttonsBefore = new bool[3];
         private static readonly Dictionary<string, float> axesSet = new Dictionary<string, float>();
         private static Dictionary<string, float> axesNow = new Dictionary<string, float>();
+        private static string typedSet = "";
+        private static string typedNow = "";
         private static Vector3 currentMousePosition;
         private static Vector3 lastFrameMousePosition;
         private static Vector3 mouseMovement;
@@ -39,6 +41,18 @@ namespace UnityEngine
         public static void SetAxis(string axisName, float value)
         {
             axesSet[axisName] = value;
+        }
+
+        // Types the characters in the next frame ('\b' is backspace, '\n' return).
+        public static void AddInputString(string text)
+        {
+            typedSet += text;
+        }
+
+        // The characters typed in this frame.
+        public static string inputString
+        {
+            get { return typedNow; }
         }
 
         // The mouse position in pixels, from the bottom left of the screen.
@@ -127,6 +141,8 @@ namespace UnityEngine
                 buttonsBefore[button] = buttonsNow[button];
                 buttonsNow[button] = buttonsSet[button];
             }
+            typedNow = typedSet;
+            typedSet = "";
             axesNow = new Dictionary<string, float>(axesSet);
             axesSet.Clear();
             mouseMovement = currentMousePosition - lastFrameMousePosition;
@@ -146,6 +162,8 @@ namespace UnityEngine
             }
             axesSet.Clear();
             axesNow.Clear();
+            typedSet = "";
+            typedNow = "";
             currentMousePosition = Vector3.zero;
             lastFrameMousePosition = Vector3.zero;
             mouseMovement = Vector3.zero;

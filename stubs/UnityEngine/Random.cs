@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random generator = new System.Random();
+        private static readonly System.Random generator = new System.Random();
 
         // A float in [0, 1].
         public static float value
@@ -23,12 +23,6 @@ namespace UnityEngine
             if (max <= min)
                 return min;
             return generator.Next(min, max);
-        }
-
-        // Sets the seed, so a program or a test can repeat a run.
-        public static void InitState(int seed)
-        {
-            generator = new System.Random(seed);
         }
     }
 }

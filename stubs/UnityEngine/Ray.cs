@@ -12,7 +12,7 @@ namespace UnityEngine
             rayDirection = direction.normalized;
         }
 
-        public Vector3 origin
+        internal Vector3 origin
         {
             get { return rayOrigin; }
             set { rayOrigin = value; }

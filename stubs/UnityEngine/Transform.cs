@@ -59,12 +59,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 localEulerAngles
         {
             get { return ownLocalRotation.eulerAngles; }
