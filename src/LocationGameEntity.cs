@@ -717,6 +717,32 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 		get { return locationGrid; }
 	}
 
+	/// <summary>
+	/// The world x and z of the grid's top-left corner (the model origin) as boundsMin, and of its
+	/// bottom-right corner as boundsMax. Model rows run towards negative z, so boundsMin.y is the
+	/// larger z. Both are zero while the grid is empty.
+	/// </summary>
+	public void GetLocationWorldBounds(out Vector2 boundsMin, out Vector2 boundsMax)
+	{
+		boundsMin = Vector2.zero;
+		boundsMax = Vector2.zero;
+		bool first = true;
+		foreach (Vector3 worldPosition in locationGrid.Values)
+		{
+			if (first)
+			{
+				boundsMin = new Vector2(worldPosition.x, worldPosition.z);
+				boundsMax = boundsMin;
+				first = false;
+				continue;
+			}
+			boundsMin.x = Mathf.Min(boundsMin.x, worldPosition.x);
+			boundsMin.y = Mathf.Max(boundsMin.y, worldPosition.z);
+			boundsMax.x = Mathf.Max(boundsMax.x, worldPosition.x);
+			boundsMax.y = Mathf.Min(boundsMax.y, worldPosition.z);
+		}
+	}
+
 	public Dictionary<Point, int> PartitionOwners
 	{
 		get { return partitionOwner; }

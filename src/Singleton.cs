@@ -1,0 +1,37 @@
+using UnityEngine;
+
+/// <summary>
+/// Base of the game's managers: one behaviour of type T, reached through Instance. The first use
+/// takes the behaviour already in the scene, or makes a GameObject carrying it when there is none,
+/// so the game can start without a scene file.
+/// </summary>
+public abstract class Singleton<T> : MonoBehaviourBase where T : MonoBehaviourBase
+{
+	/// <summary>
+	/// Set by the first read of Instance. Reading it before then gives null.
+	/// </summary>
+	protected static T instance;
+
+	public static T Instance
+	{
+		get
+		{
+			// The engine's == also holds for a destroyed behaviour, so a destroyed manager is
+			// looked up or made again.
+			if (instance == null)
+			{
+				T[] found = Object.FindObjectsOfType<T>();
+				if (found.Length > 0)
+				{
+					instance = found[0];
+				}
+				else
+				{
+					GameObject holder = new GameObject(typeof(T).Name);
+					instance = holder.AddComponent<T>();
+				}
+			}
+			return instance;
+		}
+	}
+}
