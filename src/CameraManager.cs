@@ -767,7 +767,7 @@ public sealed class CameraManager : Singleton<CameraManager>
 		{
 			// Any pan by hand ends a glide towards a position.
 			centringOnPosition = false;
-			if (pan.sqrMagnitude > 1f)
+			if (Vector2.Distance(pan, Vector2.zero) > 1f)
 			{
 				pan = pan.normalized;
 			}
@@ -779,7 +779,7 @@ public sealed class CameraManager : Singleton<CameraManager>
 		{
 			Vector3 offset = centrePosition - GetGameCameraFocus();
 			offset.y = 0f;
-			if (offset.magnitude <= 0.01f)
+			if (Vector3.Distance(offset, Vector3.zero) <= 0.01f)
 			{
 				cameraTransform.position += offset;
 				centringOnPosition = false;
@@ -950,7 +950,7 @@ public sealed class CameraManager : Singleton<CameraManager>
 		Transform cameraTransform = Camera.transform;
 		Vector3 forward = cameraTransform.forward;
 		forward.y = 0f;
-		if (forward.sqrMagnitude < 0.0001f)
+		if (Vector3.Distance(forward, Vector3.zero) < 0.01f)
 		{
 			// Looking straight down, the top of the screen is the camera's up.
 			forward = cameraTransform.up;

@@ -47,7 +47,6 @@ public sealed class LocationSnapshotGenerator : Singleton<LocationSnapshotGenera
 		Vector3 extents = bounds.extents;
 		camera.orthographic = true;
 		camera.orthographicSize = Mathf.Max(Mathf.Max(extents.x, extents.z), 0.01f) * (1f + SnapshotMargin);
-		camera.cullingMask = 1 << layer;
 		camera.transform.position = centre + Vector3.up * (extents.y + 10f);
 		camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
 

@@ -11,6 +11,12 @@ public class MonoBehaviourBase : MonoBehaviour
 	private static System.Random numericsRandom = new System.Random();
 
 	/// <summary>
+	/// Runs the coroutines started with StartSelfEnablingCoroutine, whichever behaviour they
+	/// belong to.
+	/// </summary>
+	private static MonoBehaviourBase selfEnablingCoroutineHost;
+
+	/// <summary>
 	/// Coroutines started with StartSelfEnablingCoroutine that have not ended or been stopped.
 	/// </summary>
 	private readonly HashSet<IEnumerator> selfEnablingCoroutines = new HashSet<IEnumerator>();
@@ -58,16 +64,14 @@ public class MonoBehaviourBase : MonoBehaviour
 		{
 			return;
 		}
-		// Driven from UnityEvents, which stays on, so the switched-off object can be waited out.
-		// Before UnityEvents has awoken the driver runs on this behaviour itself.
-		if (UnityEvents.Instance != null)
+		// Driven from a behaviour of its own that stays on, so the switched-off object can be
+		// waited out.
+		if (selfEnablingCoroutineHost == null)
 		{
-			UnityEvents.Instance.StartCoroutine(RunSelfEnablingCoroutine(coroutine));
+			GameObject holder = new GameObject("Self Enabling Coroutines");
+			selfEnablingCoroutineHost = holder.AddComponent<MonoBehaviourBase>();
 		}
-		else
-		{
-			StartCoroutine(RunSelfEnablingCoroutine(coroutine));
-		}
+		selfEnablingCoroutineHost.StartCoroutine(RunSelfEnablingCoroutine(coroutine));
 	}
 
 	/// <summary>

@@ -166,7 +166,7 @@ public sealed class SpecialEffectsManager : Singleton<SpecialEffectsManager>
 			if (material == null)
 			{
 				Debug.LogWarning("Special effect material " + materialName + " could not be loaded; a plain one stands in.");
-				material = new Material(Shader.Find("Unlit/Transparent"));
+				material = new Material((Shader)null);
 				material.name = materialName;
 			}
 			manager.sharedMaterials[materialName] = material;
@@ -203,12 +203,12 @@ public sealed class SpecialEffectsManager : Singleton<SpecialEffectsManager>
 		List<Vector3> vertices = new List<Vector3>();
 		List<Vector2> uvs = new List<Vector2>();
 		List<int> triangles = new List<int>();
-		AddCubeFace(vertices, uvs, triangles, Vector3.forward, Vector3.up);
-		AddCubeFace(vertices, uvs, triangles, Vector3.back, Vector3.up);
-		AddCubeFace(vertices, uvs, triangles, Vector3.right, Vector3.up);
-		AddCubeFace(vertices, uvs, triangles, Vector3.left, Vector3.up);
-		AddCubeFace(vertices, uvs, triangles, Vector3.up, Vector3.forward);
-		AddCubeFace(vertices, uvs, triangles, Vector3.down, Vector3.forward);
+		AddCubeFace(vertices, uvs, triangles, Vector3.forward, Vector3.up, -Vector3.right);
+		AddCubeFace(vertices, uvs, triangles, -Vector3.forward, Vector3.up, Vector3.right);
+		AddCubeFace(vertices, uvs, triangles, Vector3.right, Vector3.up, Vector3.forward);
+		AddCubeFace(vertices, uvs, triangles, -Vector3.right, Vector3.up, -Vector3.forward);
+		AddCubeFace(vertices, uvs, triangles, Vector3.up, Vector3.forward, Vector3.right);
+		AddCubeFace(vertices, uvs, triangles, Vector3.down, Vector3.forward, -Vector3.right);
 
 		Mesh mesh = new Mesh();
 		mesh.name = "Special Effect Cube";
@@ -222,11 +222,10 @@ public sealed class SpecialEffectsManager : Singleton<SpecialEffectsManager>
 
 	/// <summary>
 	/// Adds the face of the unit cube on the side the normal points to, laid out as the quad is
-	/// when seen from outside with the given up, so it winds clockwise towards the viewer.
+	/// with up and right as seen from outside, so it winds clockwise towards the viewer.
 	/// </summary>
-	private static void AddCubeFace(List<Vector3> vertices, List<Vector2> uvs, List<int> triangles, Vector3 normal, Vector3 up)
+	private static void AddCubeFace(List<Vector3> vertices, List<Vector2> uvs, List<int> triangles, Vector3 normal, Vector3 up, Vector3 right)
 	{
-		Vector3 right = Vector3.Cross(up, -normal);
 		int first = vertices.Count;
 		for (int i = 0; i < QuadVertices.Length; i++)
 		{

@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Holds how dark and how noisy the virtual screens are, and hands both to the screen shaders as
-/// the global properties _BlackLevel and _PassiveNoiseLevel each frame.
+/// Holds how dark and how noisy the virtual screens are. The passive noise dies away by itself.
 /// </summary>
 public sealed class VirtualScreenManager : Singleton<VirtualScreenManager>
 {
@@ -51,7 +50,5 @@ public sealed class VirtualScreenManager : Singleton<VirtualScreenManager>
 		{
 			passiveNoiseLevel = Mathf.MoveTowards(passiveNoiseLevel, 0f, PassiveNoiseDecay * TimeManager.DeltaTime);
 		}
-		Shader.SetGlobalFloat("_BlackLevel", blackLevel);
-		Shader.SetGlobalFloat("_PassiveNoiseLevel", passiveNoiseLevel);
 	}
 }
