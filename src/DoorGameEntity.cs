@@ -252,7 +252,7 @@ public class DoorGameEntity : GameEntity, Combat.ICombatTarget, IGameEntityHacka
     IInteraction IGameEntityInteractable.DefaultInteraction
     {
         get {
-            if (Visibility == GameEntity.GameEntityTypeVisibilityOptions.INVISIBLE)
+            if (Visibility == GameEntity.GameEntityVisibilityStates.NotVisible)
             {
                 return null;
             }
@@ -615,7 +615,7 @@ public class DoorGameEntity : GameEntity, Combat.ICombatTarget, IGameEntityHacka
             return true;
         }
 
-        if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityTypeVisibilityOptions.INVISIBLE)
+        if (GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible)
         {
             return false;
         }
