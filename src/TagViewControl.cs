@@ -510,7 +510,7 @@ public class TagViewControl : AttachableViewControl
 	{
 		// Polls the text function every BaseViewSizeIncrement seconds. The loop stops once the
 		// function is set to null, for example by PrepareTagForUse when the label is reused.
-		WaitForSeconds wfs = new WaitForSeconds( base.BaseViewSizeIncrement );
+		WaitForSeconds wfs = new WaitForSeconds( BaseViewSizeIncrement );
 		while( true )
 		{
 			if( this.dynamicTagTextFunction == null ) break;
