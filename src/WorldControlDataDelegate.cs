@@ -38,6 +38,14 @@ public class WorldControlDataDelegate<TWorldControl, TDataDelegate> : WorldContr
 		}
 	}
 
+	protected bool IsDataDelegateInitialised
+	{
+		get
+		{
+			return initialised;
+		}
+	}
+
 	public static TDataDelegate DataDelegate
 	{
 		get
