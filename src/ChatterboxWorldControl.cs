@@ -5,7 +5,7 @@ using UnityEngine;
 /// Chat log panel: the crew's chatter that AgentConversation writes out is shown, newest line last,
 /// in a scrolling text view that keeps only the most recent lines.
 /// </summary>
-public class ChatterboxWorldControl : WorldControl
+public class ChatterboxWorldControl : WorldControl, IConversationTextOutputProvider
 {
 	private static ChatterboxWorldControl instance;
 

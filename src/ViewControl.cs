@@ -926,14 +926,6 @@ public class ViewControl : UserInterfaceObject
 		return lastPlayedAnimation;
 	}
 
-	/// <summary>
-	/// Same as UserInterfaceObject.Fade; alpha is the highest alpha the fade may reach.
-	/// </summary>
-	public new void Fade(float delta, float minAlpha = float.NaN, float alpha = float.NaN)
-	{
-		base.Fade(delta, minAlpha, alpha);
-	}
-
 	#endregion
 
 	#region View control hooks
