@@ -228,7 +228,9 @@ public class CardViewControl : ViewControl
 
 		if (critical && !alarmSilenced)
 		{
-			SetAlarmAlpha(Mathf.PingPong(Time.time * 2f, 1f));
+			// Rises over the first half second and falls over the second.
+			float phase = (Time.time % 1f) * 2f;
+			SetAlarmAlpha(phase <= 1f ? phase : 2f - phase);
 		}
 		else
 		{
@@ -258,7 +260,8 @@ public class CardViewControl : ViewControl
 		while (t < 1f)
 		{
 			t = Mathf.Min(1f, t + Time.deltaTime / flipTime);
-			transform.localRotation = Quaternion.Slerp(start, end, Mathf.SmoothStep(0f, 1f, t));
+			float eased = t * t * (3f - 2f * t);
+			transform.localRotation = Quaternion.Slerp(start, end, eased);
 
 			yield return null;
 		}

@@ -132,7 +132,7 @@ public class TextInputViewControl : LabelViewControl
 
 	private void ShowEditText()
 	{
-		bool showCaret = Mathf.Repeat(Time.time, caretBlinkPeriod) < caretBlinkPeriod * 0.5f;
+		bool showCaret = (Time.time % caretBlinkPeriod) < caretBlinkPeriod * 0.5f;
 		Text = showCaret ? editText + caret : editText;
 	}
 }
