@@ -22,13 +22,23 @@ public class CampaignReportDataDelegate : DataDelegate
 
 	public override void InitialiseDataDelegates()
 	{
-		// The report is built once per initialisation, from the state of the domain when it is
-		// first read.
 		endGameData = null;
 
-		CreateDataDelegate<string>("campaignStatus", () => GetEndGameData().GetStatusTextAsBlock());
-		CreateDataDelegate<string>("campaignMissions", () => GetEndGameData().SuccessfulMissions);
-		CreateDataDelegate<string>("campaignStats", () => GetEndGameData().GetStatListAsBlock());
+		CreateDataDelegate<string>("campaignStatus", () =>
+		{
+			StatTracker.EndGameData data = GetEndGameData();
+			return data != null ? data.GetStatusTextAsBlock() : string.Empty;
+		});
+		CreateDataDelegate<string>("campaignMissions", () =>
+		{
+			StatTracker.EndGameData data = GetEndGameData();
+			return data != null ? data.SuccessfulMissions : string.Empty;
+		});
+		CreateDataDelegate<string>("campaignStats", () =>
+		{
+			StatTracker.EndGameData data = GetEndGameData();
+			return data != null ? data.GetStatListAsBlock() : string.Empty;
+		});
 		CreateDataDelegate<string>("campaignMVPName", () =>
 		{
 			if (string.IsNullOrEmpty(mvpName))
@@ -41,13 +51,22 @@ public class CampaignReportDataDelegate : DataDelegate
 	}
 
 	/// <summary>
-	/// The report counts as won while the game win state is active.
+	/// The report exists only at the end of a game: it is built once, when first read in the game
+	/// win or game over state, and counts as won in the game win state. At any other time there is
+	/// no report.
 	/// </summary>
 	private StatTracker.EndGameData GetEndGameData()
 	{
+		bool gameWon = GameStateManager.IsGameStateActive<GameWinGameState>();
+
+		if (!gameWon && !GameStateManager.IsGameStateActive<GameOverGameState>())
+		{
+			return null;
+		}
+
 		if (endGameData == null)
 		{
-			endGameData = new StatTracker.EndGameData(DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker, GameStateManager.IsGameStateActive<GameWinGameState>());
+			endGameData = new StatTracker.EndGameData(DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker, gameWon);
 		}
 
 		return endGameData;
@@ -61,6 +80,8 @@ public class CampaignReportDataDelegate : DataDelegate
 	/// </summary>
 	public void SetMVP()
 	{
+		// A report read before this point is dropped, so the next read builds it for this ending.
+		endGameData = null;
 		mvpName = null;
 		mvpPortrait = null;
 		mvpImageData = new Vector4(1f, 1f, 0f, 0f);

@@ -143,12 +143,6 @@ public class ViewControl : UserInterfaceObject
 		}
 	}
 
-	public AnchorTypes AnchorType
-	{
-		get { return anchorType; }
-		set { anchorType = value; }
-	}
-
 	/// <summary>
 	/// Added in world space to the docked position, so callers can stack controls along
 	/// transform.up.
@@ -184,7 +178,6 @@ public class ViewControl : UserInterfaceObject
 	public FillModes FillMode
 	{
 		get { return fillMode; }
-		set { fillMode = value; }
 	}
 
 	/// <summary>
