@@ -104,6 +104,9 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 
 	#region Selections
 
+	// Each selection updates the delegate only when it changes, since hover handlers set it on
+	// every frame the mouse is over an entry.
+
 	public static int ActiveCrewListIndex
 	{
 		get
@@ -117,10 +120,9 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 			if (activeCrewListIndex != value)
 			{
 				activeCrewMember = null;
+				activeCrewListIndex = value;
+				UpdateDataDelegate();
 			}
-
-			activeCrewListIndex = value;
-			UpdateDataDelegate();
 		}
 	}
 
@@ -132,8 +134,11 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 		}
 		set
 		{
-			activeCrewMember = value;
-			UpdateDataDelegate();
+			if (activeCrewMember != value)
+			{
+				activeCrewMember = value;
+				UpdateDataDelegate();
+			}
 		}
 	}
 
@@ -145,8 +150,11 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 		}
 		set
 		{
-			activeDeadCharacter = value;
-			UpdateDataDelegate();
+			if (activeDeadCharacter != value)
+			{
+				activeDeadCharacter = value;
+				UpdateDataDelegate();
+			}
 		}
 	}
 
@@ -158,8 +166,11 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 		}
 		set
 		{
-			activeLocationIndex = value;
-			UpdateDataDelegate();
+			if (activeLocationIndex != value)
+			{
+				activeLocationIndex = value;
+				UpdateDataDelegate();
+			}
 		}
 	}
 
@@ -171,8 +182,11 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 		}
 		set
 		{
-			activeMissionIndex = value;
-			UpdateDataDelegate();
+			if (activeMissionIndex != value)
+			{
+				activeMissionIndex = value;
+				UpdateDataDelegate();
+			}
 		}
 	}
 
@@ -184,8 +198,11 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 		}
 		set
 		{
-			activeThreatIndex = value;
-			UpdateDataDelegate();
+			if (activeThreatIndex != value)
+			{
+				activeThreatIndex = value;
+				UpdateDataDelegate();
+			}
 		}
 	}
 
@@ -197,8 +214,11 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 		}
 		set
 		{
-			activeMarketCategory = value;
-			UpdateDataDelegate();
+			if (activeMarketCategory != value)
+			{
+				activeMarketCategory = value;
+				UpdateDataDelegate();
+			}
 		}
 	}
 
@@ -210,8 +230,11 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 		}
 		set
 		{
-			activeMarketItem = value;
-			UpdateDataDelegate();
+			if (activeMarketItem != value)
+			{
+				activeMarketItem = value;
+				UpdateDataDelegate();
+			}
 		}
 	}
 
