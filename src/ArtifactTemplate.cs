@@ -42,8 +42,8 @@ public class ArtifactTemplate
 			return this.components
 				.SelectMany<ComponentTemplate, KeyValuePair<AttachmentType, int[]>>((ComponentTemplate c) => c.attachmentPointsRequiredMinMax)
 				.GroupBy<KeyValuePair<AttachmentType, int[]>, AttachmentType, KeyValuePair<AttachmentType, int[]>>((KeyValuePair<AttachmentType, int[]> attachReqs) => attachReqs.Key, (KeyValuePair<AttachmentType, int[]> attachReqs) => attachReqs)
-				.Select<IGrouping<AttachmentType, KeyValuePair<AttachmentType, int[]>>, kg<ArtifactTemplateManager.AttachmentTypes, int>>((IGrouping<AttachmentType, KeyValuePair<AttachmentType, int[]>> g) => new kg<ArtifactTemplateManager.AttachmentTypes, int>(g.Key.label, g.Sum<KeyValuePair<AttachmentType, int[]>>((KeyValuePair<AttachmentType, int[]> v) => v.Value[0])))
-				.ToDictionary<kg<ArtifactTemplateManager.AttachmentTypes, int>, ArtifactTemplateManager.AttachmentTypes, int>((kg<ArtifactTemplateManager.AttachmentTypes, int> kvp) => kvp.slot, (kg<ArtifactTemplateManager.AttachmentTypes, int> kvp) => kvp.number);
+				.Select<IGrouping<AttachmentType, KeyValuePair<AttachmentType, int[]>>, (ArtifactTemplateManager.AttachmentTypes slot, int number)>((IGrouping<AttachmentType, KeyValuePair<AttachmentType, int[]>> g) => (g.Key.label, g.Sum<KeyValuePair<AttachmentType, int[]>>((KeyValuePair<AttachmentType, int[]> v) => v.Value[0])))
+				.ToDictionary<(ArtifactTemplateManager.AttachmentTypes slot, int number), ArtifactTemplateManager.AttachmentTypes, int>(((ArtifactTemplateManager.AttachmentTypes slot, int number) kvp) => kvp.slot, ((ArtifactTemplateManager.AttachmentTypes slot, int number) kvp) => kvp.number);
 		}
 	}
 

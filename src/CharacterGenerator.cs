@@ -364,7 +364,7 @@ public class CharacterGenerator {
 		// Trainers with no skills are dropped because Average throws on an empty sequence; the
 		// rest are ranked by the mean cosine similarity between the recruit's attributes and each
 		// skill's attribute bonuses.
-		return GetAvailableOptions().Where( o => o is BackstoryTrainer).Select( o => new iv<BackstoryOption, BackstoryTrainer>(o, (BackstoryTrainer)o)).Where( a => a.t.Skills.Count > 0).OrderByDescending(a => a.t.Skills.Average( s => NumericUtilities.CosineSimilarity<AgentTemplate.Attributes>(dnVAWG, s.VAWGBonuses))).Select( a => a.t).ToList();
+		return GetAvailableOptions().Where( o => o is BackstoryTrainer).Select( o => new { o, t = (BackstoryTrainer)o }).Where( a => a.t.Skills.Count > 0).OrderByDescending(a => a.t.Skills.Average( s => NumericUtilities.CosineSimilarity<AgentTemplate.Attributes>(dnVAWG, s.VAWGBonuses))).Select( a => a.t).ToList();
 	}
 
 	public BackstoryOption ChooseRandomNegativeTrait() {

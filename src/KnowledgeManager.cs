@@ -129,7 +129,7 @@ public class KnowledgeManager
     public Dictionary<LocationGameModel, List<AlienAgentMirror>> GetAliensCrewKnowledge()
     {
         return Locations
-            .Select( loc => new rx<LocationGameModel, List<AlienAgentMirror>>( loc.Key, loc.Key.Crew.Select(c => c.Knowledge).ToList()))
+            .Select( loc => new { location = loc.Key, crew = loc.Key.Crew.Select(c => c.Knowledge).ToList() })
             .ToDictionary( l => l.location , l => l.crew );
     }
     public List<LocationMirror> GetLocationKnowledge()

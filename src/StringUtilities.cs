@@ -175,7 +175,7 @@ public static class StringUtilities
 			return string.Empty;
 		}
 	}
-	public static string StringToTitleCase(string word)
+	public static string StringToTitleCase(this string word)
 	{
 		// An empty word throws. SentenceToTitleCase passes on the same rule, so a double separator
 		// or a trailing one in a sentence throws.
