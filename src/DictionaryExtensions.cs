@@ -106,9 +106,8 @@ public static class DictionaryExtensions
 
 	/// <summary>
 	/// Overwrites every value so that they sum to exactly upToTotal, each within minVal..maxVal.
-	/// The total defaults to 100, so the values are percentage shares.
 	/// </summary>
-	public static void RandomlyDistributeValues<T>(this Dictionary<T, int> dict, int minVal, int maxVal, int upToTotal = 100)
+	public static void RandomlyDistributeValues<T>(this Dictionary<T, int> dict, int minVal, int maxVal, int upToTotal)
 	{
 		if (minVal < 0)
 			throw new Exception("Cannot only distribute values: 0 < minVal < maxVal < upToTotal");
