@@ -3,9 +3,9 @@ using System.Linq;
 
 using UnityEngine;
 
-using PronounGroups = RootTemplateManager.AgentTemplateManager.ChatterBoxManager.PronounGroups;
-using PronounPerspectives = RootTemplateManager.AgentTemplateManager.ChatterBoxManager.PronounPerspectives;
-using PronounTypes = RootTemplateManager.AgentTemplateManager.ChatterBoxManager.PronounTypes;
+using PronounGroups = ChatterBox.PronounGroups;
+using PronounPerspectives = ChatterBox.PronounPerspectives;
+using PronounTypes = ChatterBox.PronounTypes;
 
 public static class AlienAgentGameModelExtensions
 {

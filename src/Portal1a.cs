@@ -2,6 +2,10 @@ using System;
 using System.Linq;
 using System.Text;
 
+using PronounGroups = ChatterBox.PronounGroups;
+using PronounPerspectives = ChatterBox.PronounPerspectives;
+using PronounTypes = ChatterBox.PronounTypes;
+
 public class Portal1a : EventCardTemplate 
 {
     public Portal1a() :

@@ -6,6 +6,9 @@ using System.Linq;
 using UnityEngine;
 
 using Random = System.Random;
+using PronounGroups = ChatterBox.PronounGroups;
+using PronounPerspectives = ChatterBox.PronounPerspectives;
+using PronounTypes = ChatterBox.PronounTypes;
 
 
 public partial class RootTemplateManager : Singleton<RootTemplateManager> {
