@@ -398,7 +398,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 		}
 
 		// add spawned agents to portals
-		DataTable portalTable = PullDataFromView("vw_session_artifacts_portral_agents");
+		DataTable portalTable = PullDataFromView("vw_session_artifacts_portal_agents");
 		foreach (DataRow r in portalTable.Rows)
 		{
 			int agentRef = Convert.ToInt32(r["agent_template_dbref"]);
