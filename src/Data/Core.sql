@@ -1915,3 +1915,18 @@ CREATE TABLE vwCultureAspectThemedWords (
 );
 INSERT INTO vwCultureAspectThemedWords
 	SELECT id + 3, id FROM vwCultureAspects;
+
+---------------------------------------------------------------------------------------------------
+-- The partitions of each location with their size and layouts, for
+-- RootTemplateManager.GetConnectionTemplates. A corridor has no layout: layout_id -1.
+---------------------------------------------------------------------------------------------------
+CREATE VIEW vwTemplateLocationPartitionsConnections AS
+	SELECT lp.partition_id AS partition_id, p.name AS partition_name, p."desc" AS partition_desc,
+		COALESCE(l.id, -1) AS layout_id, COALESCE(l.name, '') AS layout_name,
+		f.width AS partition_width, f.height AS partition_height,
+		lp.location_id AS location_id, p.package AS partition_package_id
+	FROM vwPlacesLocationsPartitions lp
+	JOIN vwPlacesPartitions p ON p.id = lp.partition_id
+	JOIN vwPlacesPartitionFormTypes f ON f.short_name = lp.partition_type_name
+	LEFT JOIN vwPlacesFormLayouts fl ON fl.form_short_name = f.short_name
+	LEFT JOIN vwPlacesLayouts l ON l.short_name = fl.layout_short_name;
