@@ -271,7 +271,7 @@ public static class AntagonismManager
 
 	static float CohesionAsPercent(AgentGameModel agent)
 	{
-		var skill = agent.SkillBonuses.First(s => s.Key.label == Skills.COHESION).Value;
+		float skill = agent.SkillBonuses.First(s => s.Key.label == Skills.COHESION).Value;
 		// Clamped so there is always at least a 10% and at most a 90% chance, e.g. 5 gives 0.1,
 		// 100 gives 0.9.
 		skill = Mathf.Clamp(skill / 100f, 0.1f, 0.9f);

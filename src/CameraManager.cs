@@ -1029,8 +1029,10 @@ public sealed class CameraManager : Singleton<CameraManager>
 		camera.fieldOfView = 30f;
 		holder.transform.position = Vector3.zero;
 		holder.transform.rotation = Quaternion.identity;
-		// The options menu switches this image effect on the world camera.
+		// The options menu switches these image effects on the world camera.
 		holder.AddComponent<SSAOPro>();
+		holder.AddComponent<FastBloom>();
+		holder.AddComponent<Vignetting>();
 		return camera;
 	}
 

@@ -233,7 +233,7 @@ public static class ChaosManager {
                 var sentinelDict = LocEntity.GetSentinelsAtPoints();
 
                 foreach (KeyValuePair<Point, ArtifactGameModel> kvp in sentinelDict) {
-                    HashSet<ComponentGameModel> offensiveComponents = kvp.Value.ComponentsWithProperty[typeof(OffensiveProperty)];
+                    List<ComponentGameModel> offensiveComponents = kvp.Value.ComponentsWithProperty[typeof(OffensiveProperty)];
 
                     foreach (ComponentGameModel cgm in offensiveComponents) {
 
@@ -857,13 +857,13 @@ public static class ChaosManager {
                                 MoveActivity act2 = new MoveActivity(location.ModelToWorldPosition(point), false, 1f, false);
                                 reporter.Activities.Add(act2, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 0);
                                 Activity<AgentGameEntity> activity3;
-                                if (doorGameEntity.DoorState == DoorStates.CLOSED) {
+                                if (doorGameEntity.DoorState == DoorGameEntity.DoorStates.Closed) {
                                     activity3 = new OpenDoorActivity(doorGameEntity);
                                 } else {
                                     activity3 = new CloseDoorActivity(doorGameEntity);
                                 }
                                 reporter.Activities.Add(activity3, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 1);
-                                if (doorGameEntity.DoorState == DoorStates.CLOSED) {
+                                if (doorGameEntity.DoorState == DoorGameEntity.DoorStates.Closed) {
                                     Func<Activity<AgentGameEntity>, bool> b = delegate (Activity<AgentGameEntity> activity)
                                     {
                                         return activity is OpenDoorActivity;

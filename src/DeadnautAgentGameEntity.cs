@@ -594,7 +594,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
         var itnPc = intScore/100f;
         float intPcPerCell = itnPc * 0.1f;
 
-        var unintPartitions = LocationGameEntity.CurrentLocation.Partitions.Where(p => p.Value.SeenState == PartitionGameEntity.ExplorationStates.Unexplored && !p.Value.IsCorridor && p.Value.IsAccessible);
+        var unintPartitions = LocationGameEntity.CurrentLocation.Partitions.Where(p => p.Value.ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored && !p.Value.IsCorridor && p.Value.IsAccessible);
         int intuitedCount = 0;
         for(int i = 0; i < unintPartitions.Count(); i++){
             if(UnityEngine.Random.Range(0f, 1f) < intPcPerCell){

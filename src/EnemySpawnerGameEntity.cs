@@ -44,7 +44,7 @@ public class EnemySpawnerGameEntity : GameEntity
 	public static void AddEnemySpawnerToLocation(LocationGameEntity location)
 	{
 		// A spawner entity is created only when the location has at least one spawner artifact.
-		List<ArtifactGameModel> spawners = location.GetEnemySpawnersAtPoints();
+		Dictionary<Point, ArtifactGameModel> spawners = location.GetEnemySpawnersAtPoints();
 		if (spawners.Count > 0)
 		{
 			EntityManager.GetNewGameEntityForWorld<EnemySpawnerGameEntity>(location.EntityAnchor.transform);

@@ -16,5 +16,5 @@ public interface IClue
 	/// </summary>
 	bool Discover(DeadnautAgentGameEntity discoveredBy, int bonus);
 
-	bool Discover(DeadnautAgentGameEntity discoveredBy, PropertyInfo prop);
+	bool Discover(DeadnautAgentGameEntity discoveredBy = null, PropertyInfo prop = null);
 }

@@ -6,5 +6,5 @@ using System;
 /// </summary>
 public interface IEventSubscriber
 {
-	void Subscribe(Action handler);
+	void Subscribe(System.Action handler);
 }

@@ -35,7 +35,7 @@ public class ManualRangeAttackInteractionMode : InteractionMode
             SoundEmitter soundEmitter = deadnaut.GetComponent<SoundEmitter>();
             if (soundEmitter.CanPlaySound("NoPower"))
             {
-                soundEmitter.PlaySound("NoPower", 0f, 0.5f, CameraManager.Camera.transform);
+                soundEmitter.PlaySound("NoPower", 0f, 0.5f, CameraManager.Camera.transform, false);
             }
             return false;
         }

@@ -204,7 +204,7 @@ public class NetworkNodeGameEntity : NodeGameEntity, IGameEntityHackable {
         if (networkNodesToNodes == null) {
             // Throws if two nodes share a LinkedNode; lookups below throw for a node with no
             // network node.
-            networkNodesToNodes = GameEntity.EntityManager.GetEntitiesOfType<NetworkNodeGameEntity>().ToDictionary(x => x.LinkedNode, x => x);
+            networkNodesToNodes = EntityManager.GetEntitiesOfType<NetworkNodeGameEntity>().ToDictionary(x => x.LinkedNode, x => x);
         }
 
         return networkNodesToNodes[node];

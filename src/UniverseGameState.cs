@@ -548,7 +548,7 @@ public class UniverseGameState : GameState
         var partition = location.PartitionsKnowableAccessibleRoomsOnly.Random();
         // The recharge amount is the RESERVE power factor of that partition.
         var reserveCharge = location.GetPowerDistributionInPartition(partition)[PlacesTemplateManager.PowerFactors.RESERVE];
-        deadnaut.RechargePowerIncrement(reserveCharge);
+        deadnaut.RechargePowerIncrement(reserveCharge, 1f);
     }
 
     private void TestHack()

@@ -39,6 +39,12 @@ namespace UnityEngine
             return attachedGameObject.GetComponent<T>();
         }
 
+        // By the component's type name, as the engine does; null when there is none.
+        public Component GetComponent(string type)
+        {
+            return attachedGameObject.GetComponent(type);
+        }
+
         public T GetComponentInChildren<T>()
         {
             return attachedGameObject.GetComponentInChildren<T>();

@@ -180,6 +180,16 @@ namespace UnityEngine
             return null;
         }
 
+        public Component GetComponent(string type)
+        {
+            foreach (Component component in components)
+            {
+                if (component.GetType().Name == type && !component.isDestroyed)
+                    return component;
+            }
+            return null;
+        }
+
         // The first component of the type on this object or its children, depth first, on
         // active objects only.
         public T GetComponentInChildren<T>()

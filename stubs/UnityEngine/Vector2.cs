@@ -48,6 +48,16 @@ namespace UnityEngine
         public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
         public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 
+        // Like the engine: equal when closer than 1e-5.
+        public static bool operator ==(Vector2 a, Vector2 b)
+        {
+            float dx = a.x - b.x;
+            float dy = a.y - b.y;
+            return dx * dx + dy * dy < 9.99999944E-11f;
+        }
+
+        public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
+
         public override bool Equals(object other)
         {
             return other is Vector2 v && x.Equals(v.x) && y.Equals(v.y);

@@ -48,5 +48,36 @@ namespace System.Collections.Generic
             }
             return transposed;
         }
+
+        /// <summary>
+        /// The length of the path through the first count points.
+        /// </summary>
+        public static float Distance(this UnityEngine.Vector3[] points, int count)
+        {
+            float length = 0f;
+            for (int i = 1; i < count && i < points.Length; i++)
+            {
+                length += UnityEngine.Vector3.Distance(points[i - 1], points[i]);
+            }
+            return length;
+        }
+
+        /// <summary>
+        /// The point a fraction t (0 to 1) of the way along the path through the first count points.
+        /// </summary>
+        public static UnityEngine.Vector3 Lerp(this UnityEngine.Vector3[] points, int count, float t)
+        {
+            float remaining = points.Distance(count) * UnityEngine.Mathf.Clamp01(t);
+            for (int i = 1; i < count && i < points.Length; i++)
+            {
+                float segment = UnityEngine.Vector3.Distance(points[i - 1], points[i]);
+                if (remaining <= segment && segment > 0f)
+                {
+                    return UnityEngine.Vector3.Lerp(points[i - 1], points[i], remaining / segment);
+                }
+                remaining -= segment;
+            }
+            return points[Math.Min(count, points.Length) - 1];
+        }
     }
 }
