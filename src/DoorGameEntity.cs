@@ -272,6 +272,13 @@ public class DoorGameEntity : GameEntity, Combat.ICombatTarget, IGameEntityHacka
         }
     }
 
+    IEnumerable<IInteraction> IGameEntityInteractable.GetPossibleInteractions()
+    {
+        // Only the interaction for the door's current state is possible.
+        IInteraction defaultInteraction = (this as IGameEntityInteractable).DefaultInteraction;
+        return defaultInteraction == null ? new IInteraction[0] : new IInteraction[] { defaultInteraction };
+    }
+
     Vector3 IGameEntityInteractable.InteractorWorldOrigin
     {
         get { return new Vector3(0, 0.115f, 0); }
