@@ -11,9 +11,6 @@ public interface IGameEntityInteractable
 {
 	bool IsInteractable { get; }
 
-	/// <summary>
-	/// True when the interaction is only offered through the cursor, never by the tag.
-	/// </summary>
 	bool IsCursorInteractorOnly { get; }
 
 	/// <summary>
