@@ -1,0 +1,52 @@
+// The start program: what the engine does when the game's first scene loads, and the frame loop.
+// Usage: Host [frames] [update address]   (no count: runs until the game calls Application.Quit)
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		int frames = args.Length > 0 ? int.Parse(args[0]) : int.MaxValue;
+		if (args.Length > 1)
+		{
+			// Game's serialized field, set as the scene would set it.
+			typeof(Game).GetField("updateAddress", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Singleton<Game>.Instance, args[1]);
+		}
+		LoadFirstScene();
+		for (int frame = 0; frame < frames && !Application.IsQuitRequested; frame++)
+		{
+			EngineLoop.RunFrame();
+			// About sixty frames a second, so the template loader's worker thread keeps pace with game time.
+			Thread.Sleep(16);
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// The first scene's objects: a bare root for each game state with the two nodes the states look up,
+	/// the game state manager handed those roots before it awakes, and the object carrying InitialiseGame.
+	/// </summary>
+	public static void LoadFirstScene()
+	{
+		Dictionary<string, GameObject> roots = new Dictionary<string, GameObject>();
+		foreach (Type type in typeof(GameState).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(GameState)) && !t.IsAbstract))
+		{
+			GameObject root = new GameObject(type.Name);
+			new GameObject("0. User Interface").transform.SetParent(root.transform);
+			new GameObject("1. World").transform.SetParent(root.transform);
+			roots.Add(type.Name, root);
+		}
+
+		GameObject manager = new GameObject("GameStateManager");
+		manager.SetActive(false);
+		manager.AddComponent<GameStateManager>().SetRootGameStateInformation(roots);
+		manager.SetActive(true);
+
+		new GameObject("InitialiseGame").AddComponent<InitialiseGame>();
+	}
+}
