@@ -29,7 +29,8 @@ public static class Program
 
 	/// <summary>
 	/// The first scene's objects: a bare root for each game state with the two nodes the states look up,
-	/// the game state manager handed those roots before it awakes, and the object carrying InitialiseGame.
+	/// the game state manager handed those roots before it awakes, the lighting rig whose lights the
+	/// settings switch, and the object carrying InitialiseGame.
 	/// </summary>
 	public static void LoadFirstScene()
 	{
@@ -46,6 +47,18 @@ public static class Program
 		manager.SetActive(false);
 		manager.AddComponent<GameStateManager>().SetRootGameStateInformation(roots);
 		manager.SetActive(true);
+
+		// A light for each of LightingManager's serialized light fields, as the scene assigns them.
+		GameObject lighting = new GameObject("LightingManager");
+		lighting.SetActive(false);
+		LightingManager lightingManager = lighting.AddComponent<LightingManager>();
+		foreach (FieldInfo field in typeof(LightingManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(Light)))
+		{
+			GameObject light = new GameObject(field.Name);
+			light.transform.SetParent(lighting.transform);
+			field.SetValue(lightingManager, light.AddComponent<Light>());
+		}
+		lighting.SetActive(true);
 
 		new GameObject("InitialiseGame").AddComponent<InitialiseGame>();
 	}
