@@ -240,8 +240,8 @@ public class ChatterBox
 
 	static string ListNames(IEnumerable<string> names)
 	{
-		// "a", "a and b", "a, b and c"; nothing gives an empty string.
-		return names.JoinAsString(",", "and", false) ?? string.Empty;
+		// "a", "a and b", "a, b, and c"; nothing gives an empty string.
+		return names.JoinAsString(",", "and") ?? string.Empty;
 	}
 
 	/// <summary>
@@ -353,7 +353,7 @@ public class ChatterBox
 		}
 		else
 		{
-			string weapons = new ArtifactGameModel[] { primary, sideArm }.Where(i => i != null).Select(i => i.name).JoinAsString(",", "and", false);
+			string weapons = new ArtifactGameModel[] { primary, sideArm }.Where(i => i != null).Select(i => i.name).JoinAsString(",", "and");
 			if (weapons != null)
 			{
 				sentences.Add("Armed with " + weapons);
@@ -402,15 +402,16 @@ public class ChatterBox
 	static string CountOfPart(BodyPart part, int min, int max)
 	{
 		string singular = part.name.ToLower();
+		string plural = part.pluralName.ToLower();
 		if (max <= 0)
 		{
-			return "no " + part.pluralName;
+			return "no " + plural;
 		}
 		if (min == max)
 		{
-			return NumberToWord(min) + " " + (min == 1 ? singular : part.pluralName);
+			return NumberToWord(min) + " " + (min == 1 ? singular : plural);
 		}
-		return NumberToWord(min) + " to " + NumberToWord(max) + " " + part.pluralName;
+		return NumberToWord(min) + " to " + NumberToWord(max) + " " + plural;
 	}
 
 	static string NumberToWord(int n)
