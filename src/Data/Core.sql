@@ -465,10 +465,15 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(75, 'Crew log', 'A crew member''s personal log', 1, NULL, NULL, NULL),
 	(76, 'Keepsake', 'Something a crew member kept close', 1, NULL, 1, NULL);
 
--- Body tissue.
+-- Body tissue and what grows on it.
 INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc) VALUES
 	(77, 'Tissue', 'Living matter'),
-	(78, 'Claw', 'A hooked talon');
+	(78, 'Claw', 'A hooked talon'),
+	(79, 'Minor melee edge', 'Sharpens whatever it is fitted to'),
+	(80, 'Armoured hide', 'Hide thick enough to stop a round'),
+	(81, 'Resistant hide', 'Hide that shrugs off heat and acid'),
+	(82, 'Camouflage pigment', 'Colours that blend into the background'),
+	(83, 'Sensory nerve cluster', 'Nerves tuned to smell, sound and heat');
 
 CREATE TABLE vwTemplateConsumables (
 	id INTEGER PRIMARY KEY,
@@ -547,7 +552,8 @@ CREATE TABLE vwTemplateComponentsDefensiveDamageEffects (
 INSERT INTO vwTemplateComponentsDefensiveDamageEffects VALUES
 	(23, 'BASE', 1, 2),
 	(28, 'BASE', 2, 3), (29, 'COLD', 2, 3), (30, 'HEAT', 2, 3), (31, 'CYBER', 2, 3), (32, 'NEURAL', 2, 3),
-	(33, 'SHOCK', 2, 3), (34, 'CHEMICAL', 2, 3), (35, 'SONIC', 2, 3), (36, 'SPECTRAL', 2, 3);
+	(33, 'SHOCK', 2, 3), (34, 'CHEMICAL', 2, 3), (35, 'SONIC', 2, 3), (36, 'SPECTRAL', 2, 3),
+	(81, 'HEAT', 2, 3), (81, 'CHEMICAL', 2, 3);
 
 CREATE TABLE vwTemplateComponentsOffensiveDamageMethods (
 	component_id INTEGER NOT NULL REFERENCES vwTemplateComponentsCommonProperties(component_id),
@@ -570,7 +576,8 @@ INSERT INTO vwTemplateComponentsOffensiveDamageMethods VALUES
 	(12, 'BLAST', 1, 3, 1, 1, 1, 2),
 	(13, 'BEAM', 1, 3, 1, 1, 0, 1),
 	(66, 'BALLISTIC', 1, 3, 1, 2, 1, 2),
-	(78, 'MELEE', 2, 4, 1, 2, 0, 0);
+	(78, 'MELEE', 2, 4, 1, 2, 0, 0),
+	(79, 'MELEE', 1, 2, 1, 1, 0, 0);
 
 CREATE TABLE vwTemplateComponentsDefensiveDamageMethods (
 	component_id INTEGER NOT NULL REFERENCES vwTemplateComponentsCommonProperties(component_id),
@@ -582,7 +589,8 @@ CREATE TABLE vwTemplateComponentsDefensiveDamageMethods (
 INSERT INTO vwTemplateComponentsDefensiveDamageMethods VALUES
 	(1, 'BALLISTIC', 1, 1), (1, 'MELEE', 1, 1),
 	(22, 'BALLISTIC', 1, 2), (22, 'BLAST', 1, 2), (22, 'BEAM', 1, 2), (22, 'MELEE', 1, 2),
-	(24, 'BALLISTIC', 2, 3), (25, 'BLAST', 2, 3), (26, 'BEAM', 2, 3), (27, 'MELEE', 2, 3);
+	(24, 'BALLISTIC', 2, 3), (25, 'BLAST', 2, 3), (26, 'BEAM', 2, 3), (27, 'MELEE', 2, 3),
+	(80, 'BALLISTIC', 2, 3), (80, 'MELEE', 2, 3);
 
 -- detection_name and stealth_name are detection type names.
 CREATE TABLE vwTemplateComponentsDetectionBonuses (
@@ -595,7 +603,8 @@ CREATE TABLE vwTemplateComponentsDetectionBonuses (
 INSERT INTO vwTemplateComponentsDetectionBonuses VALUES
 	(37, 'OPTICAL', 1, 2), (37, 'THERMAL', 1, 2), (37, 'SOUND', 1, 2),
 	(38, 'OPTICAL', 5, 5), (39, 'THERMAL', 5, 5), (40, 'SOUND', 5, 5),
-	(41, 'SCENT', 5, 5), (42, 'RADIO', 5, 5), (43, 'SPECTRAL', 5, 5);
+	(41, 'SCENT', 5, 5), (42, 'RADIO', 5, 5), (43, 'SPECTRAL', 5, 5),
+	(83, 'SCENT', 1, 2), (83, 'SOUND', 1, 2), (83, 'THERMAL', 1, 2);
 
 CREATE TABLE vwTemplateComponentsStealthBonuses (
 	component_id INTEGER NOT NULL REFERENCES vwTemplateComponentsCommonProperties(component_id),
@@ -607,7 +616,8 @@ CREATE TABLE vwTemplateComponentsStealthBonuses (
 INSERT INTO vwTemplateComponentsStealthBonuses VALUES
 	(44, 'OPTICAL', -1, -1), (44, 'THERMAL', -1, -1), (44, 'SOUND', -1, -1),
 	(45, 'OPTICAL', -3, -2), (46, 'THERMAL', -3, -2), (47, 'SOUND', -3, -2),
-	(48, 'SCENT', -3, -2), (49, 'RADIO', -3, -2), (50, 'SPECTRAL', -3, -2);
+	(48, 'SCENT', -3, -2), (49, 'RADIO', -3, -2), (50, 'SPECTRAL', -3, -2),
+	(82, 'OPTICAL', -2, -1), (82, 'THERMAL', -2, -1);
 
 -- One row per component and slot type: the slots it needs and the slots it gives.
 CREATE TABLE vwTemplateComponentsSlotsRequired (
@@ -641,7 +651,8 @@ INSERT INTO vwTemplateComponentsSlotsRequired VALUES
 	(45, 'SENSORS', 1, 1, 0, 0), (46, 'SENSORS', 1, 1, 0, 0), (47, 'SENSORS', 1, 1, 0, 0), (48, 'SENSORS', 1, 1, 0, 0),
 	(49, 'SENSORS', 1, 1, 0, 0), (50, 'SENSORS', 1, 1, 0, 0),
 	(52, 'TECH', 1, 1, 0, 0),
-	(53, 'TECH', 1, 1, 0, 0), (54, 'TECH', 1, 1, 0, 0), (55, 'TECH', 1, 1, 0, 0), (56, 'TECH', 1, 1, 0, 0);
+	(53, 'TECH', 1, 1, 0, 0), (54, 'TECH', 1, 1, 0, 0), (55, 'TECH', 1, 1, 0, 0), (56, 'TECH', 1, 1, 0, 0),
+	(79, 'WEAPONS', 1, 1, 0, 0);
 
 -- What it takes to use a piece of furniture: action_short_name is an action, challenge its
 -- difficulty. DOWNLOAD marks furniture that can hold clues.
@@ -761,7 +772,12 @@ INSERT INTO artifacts VALUES
 	(63, 'Hand', 'Hands', 'A hand'),
 	(64, 'Foot', 'Feet', 'A foot'),
 	(65, 'Head', 'Heads', 'A head'),
-	(66, 'Claw', 'Claws', 'A clawed hand');
+	(66, 'Claw', 'Claws', 'A clawed hand'),
+	(67, 'Skin', 'Skins', 'A skin'),
+	(68, 'Armoured skin', 'Armoured skins', 'A skin like plate'),
+	(69, 'Resistant skin', 'Resistant skins', 'A skin that resists harm'),
+	(70, 'Camoflaged skin', 'Camoflaged skins', 'A skin that is hard to see'),
+	(71, 'Sensory organ', 'Sensory organs', 'An organ grown to sense prey');
 
 -- One row per component of an artifact; a component listed twice is fitted twice.
 CREATE TABLE artifact_components (
@@ -783,7 +799,8 @@ INSERT INTO artifact_components VALUES
 	(40, 61), (41, 62), (42, 63), (43, 64), (44, 65), (45, 66), (46, 67), (47, 68),
 	(48, 69), (49, 70), (50, 71), (51, 72),
 	(52, 73), (53, 74), (54, 75), (55, 76),
-	(60, 77), (61, 77), (62, 77), (63, 77), (64, 77), (65, 77), (66, 78);
+	(60, 77), (61, 77), (62, 77), (63, 77), (64, 77), (65, 77), (66, 78),
+	(67, 77), (68, 80), (69, 81), (70, 82), (71, 83);
 
 CREATE VIEW vwTemplateArtifactsAndComponents AS
 	SELECT ac.component_id AS component_id, a.id AS artifact_id, a.name AS artifact_name,
@@ -794,7 +811,8 @@ CREATE VIEW vwTemplateArtifactsAndComponents AS
 	ORDER BY ac.rowid;
 
 -- The body part an artifact is (a vwBodyPartCategories id) and each composition it comes in (a
--- vwBodyCompositionCategories id). The body parts come in every composition.
+-- vwBodyCompositionCategories id). The body parts come in every composition; skins and the
+-- sensory organ are what an enemy's variants grow.
 CREATE TABLE vwTemplateArtifactsBodyParts (
 	id INTEGER NOT NULL REFERENCES artifacts(id),
 	body_part INTEGER NOT NULL REFERENCES vwBodyPartCategories(id),
@@ -803,7 +821,9 @@ CREATE TABLE vwTemplateArtifactsBodyParts (
 INSERT INTO vwTemplateArtifactsBodyParts
 	SELECT p.artifact, p.body_part, c.id
 	FROM (SELECT 60 AS artifact, 1 AS body_part UNION ALL SELECT 61, 2 UNION ALL SELECT 62, 3
-		UNION ALL SELECT 63, 4 UNION ALL SELECT 64, 5 UNION ALL SELECT 65, 6 UNION ALL SELECT 66, 4) p
+		UNION ALL SELECT 63, 4 UNION ALL SELECT 64, 5 UNION ALL SELECT 65, 6 UNION ALL SELECT 66, 4
+		UNION ALL SELECT 67, 10 UNION ALL SELECT 68, 10 UNION ALL SELECT 69, 10 UNION ALL SELECT 70, 10
+		UNION ALL SELECT 71, 12) p
 	CROSS JOIN vwBodyCompositionCategories c
 	ORDER BY p.artifact, c.id;
 
