@@ -17,10 +17,18 @@ public static class Program
 			// Game's serialized field, set as the scene would set it.
 			typeof(Game).GetField("updateAddress", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Singleton<Game>.Instance, args[1]);
 		}
+		// StartupGameState's initialisation ends with the settings load.
+		GameStateManager.OnPostGameStateInitialisation += state => Debug.Log("Host: " + state.GetType().Name + " initialised");
 		LoadFirstScene();
+		GameState shown = null;
 		for (int frame = 0; frame < frames && !Application.IsQuitRequested; frame++)
 		{
 			EngineLoop.RunFrame();
+			if (GameStateManager.GetActiveGameState() != shown)
+			{
+				shown = GameStateManager.GetActiveGameState();
+				Debug.Log("Host: switched to " + shown?.GetType().Name);
+			}
 			// About sixty frames a second, so the template loader's worker thread keeps pace with game time.
 			Thread.Sleep(16);
 		}

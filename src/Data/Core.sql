@@ -1365,16 +1365,16 @@ INSERT INTO vwTemplateAgentsAccessibleArtifacts VALUES
 CREATE TABLE vwChatVariables (
 	symbol TEXT PRIMARY KEY
 );
-INSERT INTO vwChatVariables VALUES ('NAME'), ('ROOM_NAME');
+INSERT INTO vwChatVariables VALUES ('NAME'), ('OTHER_PRIMARY_SINGLE'), ('PARTITIONS_PRIMARY');
 
 CREATE TABLE chat_templates (
 	id INTEGER PRIMARY KEY,
 	template_text TEXT NOT NULL
 );
 INSERT INTO chat_templates VALUES
-	(1, 'Contact! Something is moving in the %ROOM_NAME%.'),
+	(1, 'Contact! Something is moving out there.'),
 	(2, 'I have a target.'),
-	(3, 'Entering the %ROOM_NAME%.'),
+	(3, 'Entering the %PARTITIONS_PRIMARY%.'),
 	(4, 'I''m hurt.'),
 	(5, 'I''m not going to make it...'),
 	(6, 'Hack complete.'),
@@ -1383,7 +1383,7 @@ INSERT INTO chat_templates VALUES
 	(9, 'Power rerouted.'),
 	(10, 'Copy that.'),
 	(11, 'There is something strange here.'),
-	(12, '%NAME% is badly hurt.');
+	(12, '%OTHER_PRIMARY_SINGLE% is badly hurt.');
 
 -- One row per template and the chat type and tone it is used for.
 CREATE TABLE chat_template_types (
@@ -1417,7 +1417,7 @@ CREATE TABLE vwTemplateChatsWithVariables (
 	template_id INTEGER NOT NULL REFERENCES chat_templates(id),
 	variable_symbol TEXT NOT NULL REFERENCES vwChatVariables(symbol)
 );
-INSERT INTO vwTemplateChatsWithVariables VALUES (1, 'ROOM_NAME'), (3, 'ROOM_NAME'), (12, 'NAME');
+INSERT INTO vwTemplateChatsWithVariables VALUES (3, 'PARTITIONS_PRIMARY'), (12, 'OTHER_PRIMARY_SINGLE');
 
 CREATE TABLE vwPronounTable (
 	gender TEXT NOT NULL,
