@@ -1937,16 +1937,49 @@ INSERT INTO vwCultureAspectThemedWords
 	SELECT id + 3, id FROM vwCultureAspects;
 
 ---------------------------------------------------------------------------------------------------
--- The partitions of each location with their size and layouts, for
--- RootTemplateManager.GetConnectionTemplates. A corridor has no layout: layout_id -1.
+-- The same places under the names the template builders (DomainTemplateBuilder,
+-- SectorTemplateBuilder, LocationTemplateBuilder, PartitionTemplateBuilder) and
+-- RootTemplateManager.GetConnectionTemplates read.
 ---------------------------------------------------------------------------------------------------
-CREATE VIEW vwTemplateLocationPartitionsConnections AS
+CREATE VIEW vwTemplatePackageDomains AS
+	SELECT id AS domain_id, name AS domain_name, "desc" AS domain_description, package AS domain_package_id
+	FROM vwPlacesDomains;
+
+CREATE VIEW vwTemplateDomainsSectors AS
+	SELECT ds.domain_id AS domain_id, s.id AS sector_id, s.name AS sector_name, s."desc" AS sector_desc,
+		ds.weight AS weight, s.package AS sector_package_id
+	FROM vwPlacesDomainsSectors ds
+	JOIN vwPlacesSectors s ON s.id = ds.sector_id;
+
+CREATE VIEW vwTemplateSectorLocations AS
+	SELECT sl.sector_id AS sector_id, l.id AS location_id, l.name AS location_name, l."desc" AS location_desc,
+		l.partitions_min AS partitions_min, l.partitions_max AS partitions_max, sl.weight AS weight,
+		l.package AS location_package_id
+	FROM vwPlacesSectorsLocations sl
+	JOIN locations l ON l.id = sl.location_id;
+
+CREATE VIEW vwTemplateLocationLayouts AS
+	SELECT lp.location_id AS location_id, f.id AS form_id, lp.weight AS weight, p.package AS form_package_id
+	FROM vwPlacesLocationsPartitions lp
+	JOIN vwPlacesPartitions p ON p.id = lp.partition_id
+	JOIN vwPlacesPartitionFormTypes f ON f.short_name = lp.partition_type_name;
+
+-- The partitions of each location with their size and layouts, one row per layout; a corridor
+-- has no layout: layout_id -1.
+CREATE VIEW vwTemplateLocationPartitions AS
 	SELECT lp.partition_id AS partition_id, p.name AS partition_name, p."desc" AS partition_desc,
 		COALESCE(l.id, -1) AS layout_id, COALESCE(l.name, '') AS layout_name,
 		f.width AS partition_width, f.height AS partition_height,
-		lp.location_id AS location_id, p.package AS partition_package_id
+		lp.location_id AS location_id, p.package AS partition_package_id,
+		lp.min_partitions AS min_partitions, lp.max_partitions AS max_partitions, lp.weight AS weight
 	FROM vwPlacesLocationsPartitions lp
 	JOIN vwPlacesPartitions p ON p.id = lp.partition_id
 	JOIN vwPlacesPartitionFormTypes f ON f.short_name = lp.partition_type_name
 	LEFT JOIN vwPlacesFormLayouts fl ON fl.form_short_name = f.short_name
 	LEFT JOIN vwPlacesLayouts l ON l.short_name = fl.layout_short_name;
+
+-- Also read by RootTemplateManager.GetConnectionTemplates.
+CREATE VIEW vwTemplateLocationPartitionsConnections AS
+	SELECT partition_id, partition_name, partition_desc, layout_id, layout_name, partition_width, partition_height,
+		location_id, partition_package_id
+	FROM vwTemplateLocationPartitions;
