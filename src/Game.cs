@@ -30,6 +30,12 @@ public class Game : Singleton<Game>
 	private Game.Builds build = Game.Builds.Test;
 
 	/// <summary>
+	/// Where CheckWithServer loads the latest version and the news message from.
+	/// </summary>
+	[SerializeField]
+	private string updateAddress = "http://update.example/deadnaut/updates.xml";
+
+	/// <summary>
 	/// Set in Start, so it reads false before then whatever the build is.
 	/// </summary>
 	private static bool isRetail;
@@ -137,7 +143,7 @@ public class Game : Singleton<Game>
 			WebRequest.DefaultWebProxy = null;
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.XmlResolver = null;
-			xmlDocument.Load("http://update.example/deadnaut/updates.xml");
+			xmlDocument.Load(this.updateAddress);
 			XmlNode xmlNode = xmlDocument.SelectSingleNode("/application/version");
 			if (xmlNode != null)
 			{
