@@ -1,33 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Combat;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// A fresh scene with the templates loaded (the critical chances of a hit come from the item
-/// data), and the engine events that fly the projectiles.
-/// </summary>
-public class CombatFixture
-{
-	public CombatFixture()
-	{
-		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "combat-" + Guid.NewGuid().ToString("N")));
-		DatabaseManager.Initialise();
-		TemplateLoader.Load(Singleton<RootTemplateManager>.Instance);
-		new GameObject("Unity events").AddComponent<UnityEvents>();
-		TimeManager.StartTime();
-	}
-}
-
-/// <summary>
 /// One attacker's encounter with one target, through the game's projectiles, hit rolls and damage
 /// against the target's Defence.
 /// </summary>
-public class CombatTests : IClassFixture<CombatFixture>
+public class CombatTests : IClassFixture<FreshTemplatesFixture>
 {
 	[Fact]
 	public void HitsDoDamageByTypeAndPenetrationUntilTheTargetFallsAndAMissDoesNone()
