@@ -278,11 +278,7 @@ public sealed class CameraManager : Singleton<CameraManager>
 			CameraManager manager = Instance;
 			if (manager.gameCamera == null)
 			{
-				manager.gameCamera = FindCamera(GameCameraName);
-				if (manager.gameCamera == null)
-				{
-					manager.gameCamera = MakeGameCamera();
-				}
+				manager.gameCamera = FindCamera(GameCameraName) ?? MakeGameCamera();
 			}
 			return manager.gameCamera;
 		}
@@ -298,11 +294,7 @@ public sealed class CameraManager : Singleton<CameraManager>
 			CameraManager manager = Instance;
 			if (manager.worldCamera == null)
 			{
-				manager.worldCamera = FindCamera(WorldCameraName);
-				if (manager.worldCamera == null)
-				{
-					manager.worldCamera = MakeWorldCamera();
-				}
+				manager.worldCamera = FindCamera(WorldCameraName) ?? MakeWorldCamera();
 				manager.worldCameraSetUp = false;
 			}
 			if (!manager.worldCameraSetUp)
@@ -325,11 +317,7 @@ public sealed class CameraManager : Singleton<CameraManager>
 			CameraManager manager = Instance;
 			if (manager.userInterfaceCamera == null)
 			{
-				manager.userInterfaceCamera = FindCamera(UserInterfaceCameraName);
-				if (manager.userInterfaceCamera == null)
-				{
-					manager.userInterfaceCamera = MakeUserInterfaceCamera();
-				}
+				manager.userInterfaceCamera = FindCamera(UserInterfaceCameraName) ?? MakeUserInterfaceCamera();
 			}
 			return manager.userInterfaceCamera;
 		}
@@ -345,11 +333,7 @@ public sealed class CameraManager : Singleton<CameraManager>
 			CameraManager manager = Instance;
 			if (manager.worldUserInterfaceOverlayCamera == null)
 			{
-				manager.worldUserInterfaceOverlayCamera = FindCamera(WorldUserInterfaceOverlayCameraName);
-				if (manager.worldUserInterfaceOverlayCamera == null)
-				{
-					manager.worldUserInterfaceOverlayCamera = MakeWorldUserInterfaceOverlayCamera();
-				}
+				manager.worldUserInterfaceOverlayCamera = FindCamera(WorldUserInterfaceOverlayCameraName) ?? MakeWorldUserInterfaceOverlayCamera();
 			}
 			return manager.worldUserInterfaceOverlayCamera;
 		}

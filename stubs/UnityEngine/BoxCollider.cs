@@ -12,24 +12,7 @@ namespace UnityEngine
         {
             get
             {
-                Vector3 half = size * 0.5f;
-                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-                Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-                for (int corner = 0; corner < 8; corner++)
-                {
-                    Vector3 point = new Vector3(
-                        center.x + ((corner & 1) == 0 ? -half.x : half.x),
-                        center.y + ((corner & 2) == 0 ? -half.y : half.y),
-                        center.z + ((corner & 4) == 0 ? -half.z : half.z));
-                    Vector3 world = transform.TransformPoint(point);
-                    if (world.x < min.x) min.x = world.x;
-                    if (world.y < min.y) min.y = world.y;
-                    if (world.z < min.z) min.z = world.z;
-                    if (world.x > max.x) max.x = world.x;
-                    if (world.y > max.y) max.y = world.y;
-                    if (world.z > max.z) max.z = world.z;
-                }
-                return new Bounds((min + max) * 0.5f, max - min);
+                return transform.WorldBounds(center, size * 0.5f);
             }
         }
 

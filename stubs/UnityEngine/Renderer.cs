@@ -76,26 +76,7 @@ namespace UnityEngine
             {
                 return new Bounds(transform.position, Vector3.zero);
             }
-            Bounds local = mesh.bounds;
-            Vector3 centre = local.center;
-            Vector3 extents = local.extents;
-            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-            Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            for (int corner = 0; corner < 8; corner++)
-            {
-                Vector3 point = new Vector3(
-                    centre.x + ((corner & 1) == 0 ? -extents.x : extents.x),
-                    centre.y + ((corner & 2) == 0 ? -extents.y : extents.y),
-                    centre.z + ((corner & 4) == 0 ? -extents.z : extents.z));
-                Vector3 world = transform.TransformPoint(point);
-                if (world.x < min.x) min.x = world.x;
-                if (world.y < min.y) min.y = world.y;
-                if (world.z < min.z) min.z = world.z;
-                if (world.x > max.x) max.x = world.x;
-                if (world.y > max.y) max.y = world.y;
-                if (world.z > max.z) max.z = world.z;
-            }
-            return new Bounds((min + max) * 0.5f, max - min);
+            return transform.WorldBounds(mesh.bounds.center, mesh.bounds.extents);
         }
     }
 }

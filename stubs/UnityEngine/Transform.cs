@@ -215,6 +215,20 @@ namespace UnityEngine
             get { return children.Count; }
         }
 
+        // The world box around a local box (centre and half size) as this transform places its corners.
+        internal Bounds WorldBounds(Vector3 centre, Vector3 extents)
+        {
+            Bounds world = new Bounds(TransformPoint(centre - extents), Vector3.zero);
+            for (int corner = 1; corner < 8; corner++)
+            {
+                world.Encapsulate(TransformPoint(new Vector3(
+                    centre.x + ((corner & 1) == 0 ? -extents.x : extents.x),
+                    centre.y + ((corner & 2) == 0 ? -extents.y : extents.y),
+                    centre.z + ((corner & 4) == 0 ? -extents.z : extents.z))));
+            }
+            return world;
+        }
+
         public Transform GetChild(int index)
         {
             return children[index];
