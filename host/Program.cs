@@ -1,5 +1,6 @@
 // The start program: what the engine does when the game's first scene loads, and the frame loop.
-// Usage: Host [frames] [update address]   (no count: runs until the game calls Application.Quit)
+// Usage: Host [frames] [update address]   (no count: runs until the game quits; its exit button's
+// UnityEvents.Quit ends the process)
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +39,8 @@ public static class Program
 	/// <summary>
 	/// The first scene's objects: a bare root for each game state with the two nodes the states look up,
 	/// the game state manager handed those roots before it awakes, the lighting rig whose lights the
-	/// settings switch, and the object carrying InitialiseGame.
+	/// settings switch, the engine events hub, the debug switches as a release scene sets them, and
+	/// the object carrying InitialiseGame.
 	/// </summary>
 	public static void LoadFirstScene()
 	{
@@ -67,6 +69,10 @@ public static class Program
 			field.SetValue(lightingManager, light.AddComponent<Light>());
 		}
 		lighting.SetActive(true);
+
+		new GameObject("UnityEvents").AddComponent<UnityEvents>();
+		// The map debug switches off: the location outline is built.
+		new GameObject("DebugManager").AddComponent<DebugManager>().MapDebugOptions.DisableLocationOutline = false;
 
 		new GameObject("InitialiseGame").AddComponent<InitialiseGame>();
 	}

@@ -7,10 +7,16 @@ using UnityEngine;
 /// </summary>
 public abstract class Singleton<T> : MonoBehaviourBase where T : MonoBehaviourBase
 {
+	private static T current;
+
 	/// <summary>
-	/// Set by the first read of Instance. Reading it before then gives null.
+	/// The managers' own reads of their instance: the same behaviour as Instance, found or made on
+	/// first use.
 	/// </summary>
-	protected static T instance;
+	protected static T instance
+	{
+		get { return Instance; }
+	}
 
 	public static T Instance
 	{
@@ -18,20 +24,20 @@ public abstract class Singleton<T> : MonoBehaviourBase where T : MonoBehaviourBa
 		{
 			// The engine's == also holds for a destroyed behaviour, so a destroyed manager is
 			// looked up or made again.
-			if (instance == null)
+			if (current == null)
 			{
 				T[] found = Object.FindObjectsOfType<T>();
 				if (found.Length > 0)
 				{
-					instance = found[0];
+					current = found[0];
 				}
 				else
 				{
 					GameObject holder = new GameObject(typeof(T).Name);
-					instance = holder.AddComponent<T>();
+					current = holder.AddComponent<T>();
 				}
 			}
-			return instance;
+			return current;
 		}
 	}
 }
