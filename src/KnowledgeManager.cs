@@ -190,10 +190,8 @@ public class KnowledgeManager
         _scoreCache.Add( typeof(PartitionMirror), GetTotalKnowledge( Partitions.Values ) );
         _scoreCache.Add( typeof(MissionMirror), GetTotalKnowledge( Missions.Values ) );
 
-        // Incidental knowledge is counted here in earned and again by KnowledgeAvailable. With
-        // mirror scores of 2000 and incidental 100, earned is 2100 and the available balance
-        // before spending is 2200.
-        earned = _scoreCache.Values.Sum() + _incidentalKnowledge;
+        // Incidental knowledge is kept apart and added by KnowledgeAvailable.
+        earned = _scoreCache.Values.Sum();
         // Spent always equals the sum of purchase prices in the arsenal. PurchaseItem and
         // UndoPurchaseItem recompute it the same way, so the arsenal is the only record of
         // spending.
