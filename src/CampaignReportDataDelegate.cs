@@ -10,6 +10,7 @@ using UnityEngine;
 public class CampaignReportDataDelegate : DataDelegate
 {
 	private StatTracker.EndGameData endGameData;
+	private StatTracker statTracker;
 
 	private string mvpName;
 	private Texture2D mvpPortrait;
@@ -52,8 +53,8 @@ public class CampaignReportDataDelegate : DataDelegate
 
 	/// <summary>
 	/// The report exists only at the end of a game: it is built once, when first read in the game
-	/// win or game over state, and counts as won in the game win state. At any other time there is
-	/// no report.
+	/// win or game over state, from the stats SetMVP kept, and counts as won in the game win state.
+	/// At any other time there is no report.
 	/// </summary>
 	private StatTracker.EndGameData GetEndGameData()
 	{
@@ -64,17 +65,18 @@ public class CampaignReportDataDelegate : DataDelegate
 			return null;
 		}
 
-		if (endGameData == null)
+		if (endGameData == null && statTracker != null)
 		{
-			endGameData = new StatTracker.EndGameData(DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker, gameWon);
+			endGameData = new StatTracker.EndGameData(statTracker, gameWon);
 		}
 
 		return endGameData;
 	}
 
 	/// <summary>
-	/// Picks the most valuable crew member and keeps their portrait. It has to run while the crew's
-	/// entities still exist, because the portrait is taken from the crew member's interface object.
+	/// Keeps the domain's stats for the report, picks the most valuable crew member and keeps their
+	/// portrait. It has to run while the domain and the crew's entities still exist, because the
+	/// portrait is taken from the crew member's interface object.
 	/// The crew member who dealt the most damage is picked; with no damage dealt, the first living
 	/// crew member, or failing that the first of the squad.
 	/// </summary>
@@ -85,11 +87,13 @@ public class CampaignReportDataDelegate : DataDelegate
 		mvpName = null;
 		mvpPortrait = null;
 		mvpImageData = new Vector4(1f, 1f, 0f, 0f);
+		statTracker = null;
 
 		if (DomainGameEntity.CurrentDomain == null)
 		{
 			return;
 		}
+		statTracker = DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker;
 
 		List<AgentGameModel> squad = DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().sectors
 			.SelectMany(s => s.AllDeadnauts)
@@ -103,7 +107,6 @@ public class CampaignReportDataDelegate : DataDelegate
 
 		AgentGameModel mvp = null;
 
-		StatTracker statTracker = DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker;
 		if (statTracker != null)
 		{
 			string bestName = statTracker.GetAgentWithMaxOfStat(StatTracker.Stats.DAMAGE_ON_ENEMY, true);

@@ -14,6 +14,9 @@ public class GameOverGameState : GameState
 
 		MissionClock.PauseMissionClock();
 
+		// the campaign report keeps the crew and stats before the domain is unloaded below
+		CampaignReportWorldControl.SetMVP();
+
 		// Each agent is removed from the model before being recycled.
 		foreach (DeadnautAgentGameEntity agent in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>())
 		{

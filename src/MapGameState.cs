@@ -655,7 +655,7 @@ public class MapGameState : GameState
             // The escape menu is not opened while the world camera is rotating or a transition is
             // running.
             if (!CameraManager.IsWorldCameraRotating && !TransitionManager.AreTransitionsRunning)
-                GameStateManager.SetGameState<EscapeMenuGameState>();
+                GameStateManager.SetGameState<EscapeMenuGameState>(true, true);
         }
 
         if (!Game.IsRetail)
