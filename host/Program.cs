@@ -40,9 +40,9 @@ public static class Program
 	/// The first scene's objects: a bare root for each game state with the two nodes the states look up,
 	/// the game state manager handed those roots before it awakes, the lighting rig whose lights the
 	/// settings switch, the engine events hub, the debug switches as a release scene sets them, and
-	/// the object carrying InitialiseGame.
+	/// the object carrying InitialiseGame. Returns the state roots by state name.
 	/// </summary>
-	public static void LoadFirstScene()
+	public static Dictionary<string, GameObject> LoadFirstScene()
 	{
 		Dictionary<string, GameObject> roots = new Dictionary<string, GameObject>();
 		foreach (Type type in typeof(GameState).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(GameState)) && !t.IsAbstract))
@@ -75,5 +75,6 @@ public static class Program
 		new GameObject("DebugManager").AddComponent<DebugManager>().MapDebugOptions.DisableLocationOutline = false;
 
 		new GameObject("InitialiseGame").AddComponent<InitialiseGame>();
+		return roots;
 	}
 }

@@ -1,7 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -11,23 +7,17 @@ using Xunit;
 public class StartTests
 {
 	[Fact]
-	public void TheStartReachesTheMainMenuWithTheTemplatesLoaded()
+	public void TheStartReachesTheMainMenuWithTheTemplatesAndRosterLoaded()
 	{
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N")));
-		EngineLoop.Reset();
-		Program.LoadFirstScene();
+		string log = FirstScene.StartToMainMenu();
 
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!(GameStateManager.GetActiveGameState() is MainMenuGameState) && watch.Elapsed < TimeSpan.FromSeconds(60))
-		{
-			EngineLoop.RunFrame();
-			Thread.Sleep(5);
-		}
-
-		Assert.IsType<MainMenuGameState>(GameStateManager.GetActiveGameState());
+		// A template step or the roster load that throws is logged as an error by the worker.
+		Assert.DoesNotContain("Error: ", log);
+		Assert.Contains("RTM: roster loaded", log);
 		RootTemplateManager templates = Singleton<RootTemplateManager>.Instance;
 		Assert.NotEmpty(templates.actions.registeredActions);
 		Assert.NotEmpty(templates.campaigns.CampaignTemplateLookup);
+		Assert.NotEmpty(templates.themedWordGenerators);
 		EngineLoop.Reset();
 	}
 }
