@@ -663,7 +663,10 @@ CREATE TABLE vwTemplateComponentsManipulations (
 	PRIMARY KEY (component_id, action_short_name)
 );
 INSERT INTO vwTemplateComponentsManipulations VALUES
+	(61, 'HACK', 1),
 	(62, 'DOWNLOAD', 3), (62, 'HACK', 3),
+	(63, 'HACK', 2),
+	(66, 'HACK', 2),
 	(67, 'DOWNLOAD', 2), (67, 'HACK', 2),
 	(68, 'INVESTIGATE', 1), (69, 'INVESTIGATE', 1),
 	(74, 'INVESTIGATE', 1), (75, 'DOWNLOAD', 1);
