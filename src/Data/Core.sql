@@ -512,6 +512,8 @@ CREATE TABLE vwTemplateComponentsActionBonuses (
 );
 INSERT INTO vwTemplateComponentsActionBonuses VALUES
 	(6, 'ATTACK', 1, 2),
+	(7, 'ATTACK', 1, 1), (8, 'ATTACK', 1, 1), (9, 'ATTACK', 1, 2), (10, 'ATTACK', 1, 2), (11, 'ATTACK', 1, 2),
+	(12, 'ATTACK', 1, 1), (13, 'ATTACK', 1, 1), (78, 'ATTACK', 1, 2),
 	(22, 'PROTECT', 1, 2),
 	(37, 'DETECT', 1, 2),
 	(37, 'PING', 1, 1),
