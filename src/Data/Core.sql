@@ -473,7 +473,8 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(80, 'Armoured hide', 'Hide thick enough to stop a round'),
 	(81, 'Resistant hide', 'Hide that shrugs off heat and acid'),
 	(82, 'Camouflage pigment', 'Colours that blend into the background'),
-	(83, 'Sensory nerve cluster', 'Nerves tuned to smell, sound and heat');
+	(83, 'Sensory nerve cluster', 'Nerves tuned to smell, sound and heat'),
+	(84, 'Hide', 'A tough outer layer that takes the edge off harm');
 
 CREATE TABLE vwTemplateConsumables (
 	id INTEGER PRIMARY KEY,
@@ -555,7 +556,8 @@ INSERT INTO vwTemplateComponentsDefensiveDamageEffects VALUES
 	(23, 'BASE', 1, 2),
 	(28, 'BASE', 2, 3), (29, 'COLD', 2, 3), (30, 'HEAT', 2, 3), (31, 'CYBER', 2, 3), (32, 'NEURAL', 2, 3),
 	(33, 'SHOCK', 2, 3), (34, 'CHEMICAL', 2, 3), (35, 'SONIC', 2, 3), (36, 'SPECTRAL', 2, 3),
-	(81, 'HEAT', 2, 3), (81, 'CHEMICAL', 2, 3);
+	(81, 'HEAT', 2, 3), (81, 'CHEMICAL', 2, 3),
+	(84, 'BASE', 1, 1);
 
 CREATE TABLE vwTemplateComponentsOffensiveDamageMethods (
 	component_id INTEGER NOT NULL REFERENCES vwTemplateComponentsCommonProperties(component_id),
@@ -805,7 +807,8 @@ INSERT INTO artifact_components VALUES
 	(48, 69), (49, 70), (50, 71), (51, 72),
 	(52, 73), (53, 74), (54, 75), (55, 76),
 	(60, 77), (61, 77), (62, 77), (63, 77), (64, 77), (65, 77), (66, 78),
-	(67, 77), (68, 80), (69, 81), (70, 82), (71, 83);
+	(67, 77), (68, 80), (69, 81), (70, 82), (71, 83),
+	(67, 84), (70, 84);
 
 CREATE VIEW vwTemplateArtifactsAndComponents AS
 	SELECT ac.component_id AS component_id, a.id AS artifact_id, a.name AS artifact_name,
@@ -816,8 +819,8 @@ CREATE VIEW vwTemplateArtifactsAndComponents AS
 	ORDER BY ac.rowid;
 
 -- The body part an artifact is (a vwBodyPartCategories id) and each composition it comes in (a
--- vwBodyCompositionCategories id). The body parts come in every composition; skins and the
--- sensory organ are what an enemy's variants grow.
+-- vwBodyCompositionCategories id). The body parts come in every composition; every agent has the
+-- plain skin, the other skins and the sensory organ are what an enemy's variants grow.
 CREATE TABLE vwTemplateArtifactsBodyParts (
 	id INTEGER NOT NULL REFERENCES artifacts(id),
 	body_part INTEGER NOT NULL REFERENCES vwBodyPartCategories(id),
@@ -1227,6 +1230,9 @@ INSERT INTO vwTemplateAgentsBodyPartNumbers
 		UNION ALL SELECT 'LEG', 2, 2, 1
 		UNION ALL SELECT 'HAND', 2, 2, 1
 		UNION ALL SELECT 'FOOT', 2, 2, 1) p;
+-- Every agent has one skin.
+INSERT INTO vwTemplateAgentsBodyPartNumbers
+	SELECT id, 'SKIN', 1, 1, 0 FROM agents;
 
 -- The body part artifacts an agent is built from.
 CREATE TABLE vwTemplateAgentsBodyPartPreferences (
@@ -1241,6 +1247,9 @@ INSERT INTO vwTemplateAgentsBodyPartPreferences
 -- Crew and hosts have hands, the enemies claws.
 INSERT INTO vwTemplateAgentsBodyPartPreferences
 	SELECT id, CASE WHEN id <= 2 THEN 63 ELSE 66 END, 100 FROM agents;
+-- Every agent starts with a plain skin; the enemy variants grow the others.
+INSERT INTO vwTemplateAgentsBodyPartPreferences
+	SELECT id, 67, 100 FROM agents;
 
 CREATE TABLE vwTemplateAgentsMotilities (
 	agent_id INTEGER NOT NULL REFERENCES agents(id),
