@@ -843,7 +843,7 @@ CREATE TABLE vwTemplateArtifactEquipTypes (
 INSERT INTO vwTemplateArtifactEquipTypes VALUES
 	(1, 'SUIT'), (2, 'SUIT'), (3, 'SUIT'), (4, 'SUIT'), (5, 'SUIT'), (6, 'SUIT'),
 	(10, 'PRIMARY'), (11, 'PRIMARY'), (15, 'PRIMARY'), (16, 'PRIMARY'), (17, 'PRIMARY'), (18, 'PRIMARY'),
-	(19, 'PRIMARY'), (20, 'PRIMARY'),
+	(19, 'PRIMARY'), (20, 'PRIMARY'), (14, 'PRIMARY'),
 	(12, 'SIDE_ARM'), (13, 'SIDE_ARM'), (14, 'SIDE_ARM'), (21, 'SIDE_ARM'), (22, 'SIDE_ARM'),
 	(23, 'PASSIVE'), (24, 'PASSIVE'), (25, 'PASSIVE'), (26, 'PASSIVE'), (27, 'PASSIVE'), (28, 'PASSIVE'),
 	(29, 'PASSIVE'),
