@@ -474,7 +474,8 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(81, 'Resistant hide', 'Hide that shrugs off heat and acid'),
 	(82, 'Camouflage pigment', 'Colours that blend into the background'),
 	(83, 'Sensory nerve cluster', 'Nerves tuned to smell, sound and heat'),
-	(84, 'Hide', 'A tough outer layer that takes the edge off harm');
+	(84, 'Hide', 'A tough outer layer that takes the edge off harm'),
+	(85, 'Sense organs', 'Eyes, ears and a nose');
 
 CREATE TABLE vwTemplateConsumables (
 	id INTEGER PRIMARY KEY,
@@ -608,7 +609,8 @@ INSERT INTO vwTemplateComponentsDetectionBonuses VALUES
 	(37, 'OPTICAL', 1, 2), (37, 'THERMAL', 1, 2), (37, 'SOUND', 1, 2),
 	(38, 'OPTICAL', 5, 5), (39, 'THERMAL', 5, 5), (40, 'SOUND', 5, 5),
 	(41, 'SCENT', 5, 5), (42, 'RADIO', 5, 5), (43, 'SPECTRAL', 5, 5),
-	(83, 'SCENT', 1, 2), (83, 'SOUND', 1, 2), (83, 'THERMAL', 1, 2);
+	(83, 'SCENT', 1, 2), (83, 'SOUND', 1, 2), (83, 'THERMAL', 1, 2),
+	(85, 'OPTICAL', 3, 4), (85, 'SOUND', 2, 3), (85, 'SCENT', 1, 2);
 
 CREATE TABLE vwTemplateComponentsStealthBonuses (
 	component_id INTEGER NOT NULL REFERENCES vwTemplateComponentsCommonProperties(component_id),
@@ -618,9 +620,11 @@ CREATE TABLE vwTemplateComponentsStealthBonuses (
 	PRIMARY KEY (component_id, stealth_name)
 );
 INSERT INTO vwTemplateComponentsStealthBonuses VALUES
+	(1, 'OPTICAL', 3, 4), (1, 'THERMAL', 2, 3), (1, 'SOUND', 2, 3), (1, 'RADIO', 2, 3),
 	(44, 'OPTICAL', -1, -1), (44, 'THERMAL', -1, -1), (44, 'SOUND', -1, -1),
 	(45, 'OPTICAL', -3, -2), (46, 'THERMAL', -3, -2), (47, 'SOUND', -3, -2),
 	(48, 'SCENT', -3, -2), (49, 'RADIO', -3, -2), (50, 'SPECTRAL', -3, -2),
+	(77, 'OPTICAL', 1, 1), (77, 'THERMAL', 1, 1), (77, 'SOUND', 1, 1), (77, 'SCENT', 1, 1),
 	(82, 'OPTICAL', -2, -1), (82, 'THERMAL', -2, -1);
 
 -- One row per component and slot type: the slots it needs and the slots it gives.
@@ -808,7 +812,7 @@ INSERT INTO artifact_components VALUES
 	(52, 73), (53, 74), (54, 75), (55, 76),
 	(60, 77), (61, 77), (62, 77), (63, 77), (64, 77), (65, 77), (66, 78),
 	(67, 77), (68, 80), (69, 81), (70, 82), (71, 83),
-	(67, 84), (70, 84);
+	(67, 84), (70, 84), (65, 85);
 
 CREATE VIEW vwTemplateArtifactsAndComponents AS
 	SELECT ac.component_id AS component_id, a.id AS artifact_id, a.name AS artifact_name,
