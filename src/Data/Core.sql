@@ -368,15 +368,15 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(5, 'Tech mount', 'A hard point for a tool', 0);
 
 -- Weapon parts.
-INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, storage_needed, mag_storage_provided, active_range_min, active_range_max) VALUES
-	(6, 'Rifle action', 'A long-barrelled firing mechanism', 1, 20, 2, 10),
-	(7, 'Pistol action', 'A short-barrelled firing mechanism', 1, 10, 1, 6),
-	(8, 'Blade', 'A sharpened edge', 1, NULL, 1, 1),
-	(9, 'Blaster core', 'A charge chamber for explosive bolts', 1, 8, 2, 8),
-	(10, 'Beam emitter', 'A focusing lens for directed energy', 1, 12, 2, 12),
-	(11, 'Scatter action', 'A wide-bore firing mechanism', 1, 8, 1, 5),
-	(12, 'Hand blaster core', 'A small charge chamber for explosive bolts', 1, 6, 1, 5),
-	(13, 'Beam pistol emitter', 'A small focusing lens for directed energy', 1, 8, 1, 6);
+INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, storage_needed, mag_storage_provided, active_range_min, active_range_max, active_power_use_min, active_power_use_max) VALUES
+	(6, 'Rifle action', 'A long-barrelled firing mechanism', 1, 20, 2, 10, NULL, NULL),
+	(7, 'Pistol action', 'A short-barrelled firing mechanism', 1, 10, 1, 6, NULL, NULL),
+	(8, 'Blade', 'A sharpened edge', 1, NULL, 1, 1, NULL, NULL),
+	(9, 'Blaster core', 'A charge chamber for explosive bolts', 1, 8, 2, 8, 2, 3),
+	(10, 'Beam emitter', 'A focusing lens for directed energy', 1, 12, 2, 12, NULL, NULL),
+	(11, 'Scatter action', 'A wide-bore firing mechanism', 1, 8, 1, 5, NULL, NULL),
+	(12, 'Hand blaster core', 'A small charge chamber for explosive bolts', 1, 6, 1, 5, 1, 2),
+	(13, 'Beam pistol emitter', 'A small focusing lens for directed energy', 1, 8, 1, 6, NULL, NULL);
 
 -- Weapon add-ons that give a weapon one more effect.
 INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, storage_needed) VALUES
@@ -424,8 +424,8 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(48, 'Scent dampener', 'Hides traces in the air', NULL, NULL, NULL, NULL),
 	(49, 'Radio dampener', 'Hides radio emissions', NULL, NULL, NULL, NULL),
 	(50, 'Spectral dampener', 'Hides from presences beyond', NULL, NULL, NULL, NULL);
-INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, active_range_min, active_range_max) VALUES
-	(51, 'Short range booster', 'Extends an active sensor sweep', 1, 2);
+INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, active_range_min, active_range_max, active_power_use_min, active_power_use_max) VALUES
+	(51, 'Short range booster', 'Extends an active sensor sweep', 1, 2, 2, 3);
 
 -- Power and tools.
 INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, power_generation_min, power_generation_max, power_generation_recharge) VALUES
@@ -851,6 +851,7 @@ INSERT INTO vwTemplateArtifactEquipTypes VALUES
 	(12, 'SIDE_ARM'), (13, 'SIDE_ARM'), (14, 'SIDE_ARM'), (21, 'SIDE_ARM'), (22, 'SIDE_ARM'),
 	(23, 'PASSIVE'), (24, 'PASSIVE'), (25, 'PASSIVE'), (26, 'PASSIVE'), (27, 'PASSIVE'), (28, 'PASSIVE'),
 	(29, 'PASSIVE'),
+	(25, 'PRIMARY'), (29, 'PRIMARY'),
 	(30, 'STIM'), (31, 'STIM'), (32, 'STIM'), (33, 'STIM');
 
 -- The zones a partition layout is drawn in; symbol is the character used in vwPlacesLayouts
