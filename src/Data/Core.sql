@@ -1384,7 +1384,7 @@ INSERT INTO vwTemplateAgentsAccessibleArtifacts VALUES
 CREATE TABLE vwChatVariables (
 	symbol TEXT PRIMARY KEY
 );
-INSERT INTO vwChatVariables VALUES ('NAME'), ('OTHER_PRIMARY_SINGLE'), ('PARTITIONS_PRIMARY');
+INSERT INTO vwChatVariables VALUES ('NAME'), ('OTHER_PRIMARY_SINGLE'), ('OTHER_SECONDARY_SINGLE'), ('PARTITIONS_PRIMARY');
 
 CREATE TABLE chat_templates (
 	id INTEGER PRIMARY KEY,
@@ -1402,7 +1402,37 @@ INSERT INTO chat_templates VALUES
 	(9, 'Power rerouted.'),
 	(10, 'Copy that.'),
 	(11, 'There is something strange here.'),
-	(12, '%OTHER_PRIMARY_SINGLE% is badly hurt.');
+	(12, '%OTHER_PRIMARY_SINGLE% is badly hurt.'),
+	(13, 'Do you actually know what you''re doing, %OTHER_PRIMARY_SINGLE%, or are you guessing again?'),
+	(14, 'Bet you wish you''d never left home, %OTHER_PRIMARY_SINGLE%.'),
+	(15, 'Scared of being on your own, %OTHER_PRIMARY_SINGLE%?'),
+	(16, 'Go and wander off alone again, %OTHER_PRIMARY_SINGLE%. Nobody will miss you.'),
+	(17, 'Walls closing in on you, %OTHER_PRIMARY_SINGLE%?'),
+	(18, 'Only %OTHER_PRIMARY_SINGLE% would feel at home crammed into a duct.'),
+	(19, 'Don''t faint at the sight of a body, %OTHER_PRIMARY_SINGLE%.'),
+	(20, '%OTHER_PRIMARY_SINGLE% likes the dead a bit too much for my taste.'),
+	(21, 'Keep your head down, %OTHER_PRIMARY_SINGLE%. We all know you hate a fight.'),
+	(22, 'Easy, %OTHER_PRIMARY_SINGLE%. Not everything needs shooting.'),
+	(23, 'Happy now, %OTHER_PRIMARY_SINGLE%? The whole ship is coming apart.'),
+	(24, 'Hear that creaking, %OTHER_PRIMARY_SINGLE%? This deck could go any minute.'),
+	(25, 'Every time %OTHER_PRIMARY_SINGLE% walks in, the mood dies.'),
+	(26, 'Stop looking at me like that, %OTHER_PRIMARY_SINGLE%. Nobody is plotting against you.'),
+	(27, 'Who drained my cells? Was that you again, %OTHER_PRIMARY_SINGLE%?'),
+	(28, 'Don''t touch anything with a plug, %OTHER_PRIMARY_SINGLE%.'),
+	(29, 'All I ever get from %OTHER_PRIMARY_SINGLE% on the comms is static.'),
+	(30, 'How many stims is that today, %OTHER_PRIMARY_SINGLE%?'),
+	(31, 'Careful, everyone. %OTHER_PRIMARY_SINGLE% might break.'),
+	(32, 'Yes, %OTHER_PRIMARY_SINGLE%, we can all see you. Give it a rest.'),
+	(33, 'Hello? %OTHER_PRIMARY_SINGLE%? Or do you only hear what suits you?'),
+	(34, 'Remember the plan, %OTHER_PRIMARY_SINGLE%? No, of course you don''t.'),
+	(35, 'Hit again, %OTHER_PRIMARY_SINGLE%? Try ducking.'),
+	(36, 'Nice shooting, %OTHER_PRIMARY_SINGLE%. You hit everything but the target.'),
+	(37, 'Watch where you''re firing, %OTHER_PRIMARY_SINGLE%!'),
+	(38, 'Your signal is all over the place, %OTHER_PRIMARY_SINGLE%. Sort it out.'),
+	(39, 'You''ve not been quite right since the cloning vat, %OTHER_PRIMARY_SINGLE%.'),
+	(40, '%OTHER_SECONDARY_SINGLE% would still be alive if it weren''t for you, %OTHER_PRIMARY_SINGLE%.'),
+	(41, 'Enough, both of you. Save it for after the mission.'),
+	(42, 'Back off, %OTHER_PRIMARY_SINGLE%. I know what I''m doing.');
 
 -- One row per template and the chat type and tone it is used for.
 CREATE TABLE chat_template_types (
@@ -1422,7 +1452,37 @@ INSERT INTO chat_template_types VALUES
 	(9, 'POWER_BOOST', 'NEUTRAL'),
 	(10, 'ORDER_RECEIVE', 'CALM'),
 	(11, 'SEEN_ARTIFACT', 'NEUTRAL'),
-	(12, 'OTHER_HEALTH_REPORT_LOW', 'DISTRESSED');
+	(12, 'OTHER_HEALTH_REPORT_LOW', 'DISTRESSED'),
+	(13, 'ANTAG_KNOWLEDGE', 'NEUTRAL'),
+	(14, 'ANTAG_HOME', 'NEUTRAL'),
+	(15, 'ANTAG_ENVIRO_ISOLATED_DISLIKE', 'NEUTRAL'),
+	(16, 'ANTAG_ENVIRO_ISOLATED_LIKE', 'NEUTRAL'),
+	(17, 'ANTAG_ENVIRO_CONFINED_DISLIKE', 'NEUTRAL'),
+	(18, 'ANTAG_ENVIRO_CONFINED_LIKE', 'NEUTRAL'),
+	(19, 'ANTAG_ENVIRO_DEATH_DISLIKE', 'NEUTRAL'),
+	(20, 'ANTAG_ENVIRO_DEATH_LIKE', 'NEUTRAL'),
+	(21, 'ANTAG_ENVIRO_COMBAT_DISLIKE', 'NEUTRAL'),
+	(22, 'ANTAG_ENVIRO_COMBAT_LIKE', 'NEUTRAL'),
+	(23, 'ANTAG_ENVIRO_DESTRUCTION_LIKE', 'NEUTRAL'),
+	(24, 'ANTAG_ENVIRO_DESTRUCTION_DISLIKE', 'NEUTRAL'),
+	(25, 'ANTAG_FLAW_BAD_VIBES', 'NEUTRAL'),
+	(26, 'ANTAG_FLAW_SUSPICION', 'NEUTRAL'),
+	(27, 'ANTAG_FLAW_SIPHON', 'NEUTRAL'),
+	(28, 'ANTAG_FLAW_SHORT_CIRCUIT', 'NEUTRAL'),
+	(29, 'ANTAG_FLAW_SIGNAL_TO_NOISE', 'NEUTRAL'),
+	(30, 'ANTAG_FLAW_STIMULATED', 'NEUTRAL'),
+	(31, 'ANTAG_FLAW_PORCELAIN', 'NEUTRAL'),
+	(32, 'ANTAG_FLAW_ATTENTION_SEEKER', 'NEUTRAL'),
+	(33, 'ANTAG_FLAW_SELECTIVE_DEAFNESS', 'NEUTRAL'),
+	(34, 'ANTAG_FLAW_MEMORY_LAPSE', 'NEUTRAL'),
+	(35, 'ANTAG_GETTING_HURT', 'NEUTRAL'),
+	(36, 'ANTAG_MISSED_SHOT', 'NEUTRAL'),
+	(37, 'ANTAG_STRAY_BULLETS', 'NEUTRAL'),
+	(38, 'ANTAG_SIGNALS', 'NEUTRAL'),
+	(39, 'ANTAG_CLONE', 'NEUTRAL'),
+	(40, 'ANTAG_BLAME_DEATH', 'NEUTRAL'),
+	(41, 'ANTAG_INTERJECT', 'NEUTRAL'),
+	(42, 'ANTAG_DEFENSE', 'NEUTRAL');
 
 CREATE VIEW vwTemplateChatsTypesTones AS
 	SELECT t.id AS template_id, t.template_text AS template_text,
@@ -1436,7 +1496,17 @@ CREATE TABLE vwTemplateChatsWithVariables (
 	template_id INTEGER NOT NULL REFERENCES chat_templates(id),
 	variable_symbol TEXT NOT NULL REFERENCES vwChatVariables(symbol)
 );
-INSERT INTO vwTemplateChatsWithVariables VALUES (3, 'PARTITIONS_PRIMARY'), (12, 'OTHER_PRIMARY_SINGLE');
+INSERT INTO vwTemplateChatsWithVariables VALUES (3, 'PARTITIONS_PRIMARY'), (12, 'OTHER_PRIMARY_SINGLE'),
+	(13, 'OTHER_PRIMARY_SINGLE'), (14, 'OTHER_PRIMARY_SINGLE'), (15, 'OTHER_PRIMARY_SINGLE'),
+	(16, 'OTHER_PRIMARY_SINGLE'), (17, 'OTHER_PRIMARY_SINGLE'), (18, 'OTHER_PRIMARY_SINGLE'),
+	(19, 'OTHER_PRIMARY_SINGLE'), (20, 'OTHER_PRIMARY_SINGLE'), (21, 'OTHER_PRIMARY_SINGLE'),
+	(22, 'OTHER_PRIMARY_SINGLE'), (23, 'OTHER_PRIMARY_SINGLE'), (24, 'OTHER_PRIMARY_SINGLE'),
+	(25, 'OTHER_PRIMARY_SINGLE'), (26, 'OTHER_PRIMARY_SINGLE'), (27, 'OTHER_PRIMARY_SINGLE'),
+	(28, 'OTHER_PRIMARY_SINGLE'), (29, 'OTHER_PRIMARY_SINGLE'), (30, 'OTHER_PRIMARY_SINGLE'),
+	(31, 'OTHER_PRIMARY_SINGLE'), (32, 'OTHER_PRIMARY_SINGLE'), (33, 'OTHER_PRIMARY_SINGLE'),
+	(34, 'OTHER_PRIMARY_SINGLE'), (35, 'OTHER_PRIMARY_SINGLE'), (36, 'OTHER_PRIMARY_SINGLE'),
+	(37, 'OTHER_PRIMARY_SINGLE'), (38, 'OTHER_PRIMARY_SINGLE'), (39, 'OTHER_PRIMARY_SINGLE'),
+	(40, 'OTHER_PRIMARY_SINGLE'), (40, 'OTHER_SECONDARY_SINGLE'), (42, 'OTHER_PRIMARY_SINGLE');
 
 CREATE TABLE vwPronounTable (
 	gender TEXT NOT NULL,
