@@ -368,15 +368,15 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(5, 'Tech mount', 'A hard point for a tool', 0);
 
 -- Weapon parts.
-INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, storage_needed, mag_storage_provided, active_range_min, active_range_max) VALUES
-	(6, 'Rifle action', 'A long-barrelled firing mechanism', 1, 20, 2, 10),
-	(7, 'Pistol action', 'A short-barrelled firing mechanism', 1, 10, 1, 6),
-	(8, 'Blade', 'A sharpened edge', 1, NULL, 1, 1),
-	(9, 'Blaster core', 'A charge chamber for explosive bolts', 1, 8, 2, 8),
-	(10, 'Beam emitter', 'A focusing lens for directed energy', 1, 12, 2, 12),
-	(11, 'Scatter action', 'A wide-bore firing mechanism', 1, 8, 1, 5),
-	(12, 'Hand blaster core', 'A small charge chamber for explosive bolts', 1, 6, 1, 5),
-	(13, 'Beam pistol emitter', 'A small focusing lens for directed energy', 1, 8, 1, 6);
+INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, storage_needed, mag_storage_provided, active_range_min, active_range_max, active_power_use_min, active_power_use_max) VALUES
+	(6, 'Rifle action', 'A long-barrelled firing mechanism', 1, 20, 2, 10, NULL, NULL),
+	(7, 'Pistol action', 'A short-barrelled firing mechanism', 1, 10, 1, 6, NULL, NULL),
+	(8, 'Blade', 'A sharpened edge', 1, NULL, 1, 1, NULL, NULL),
+	(9, 'Blaster core', 'A charge chamber for explosive bolts', 1, 8, 2, 8, 2, 3),
+	(10, 'Beam emitter', 'A focusing lens for directed energy', 1, 12, 2, 12, NULL, NULL),
+	(11, 'Scatter action', 'A wide-bore firing mechanism', 1, 8, 1, 5, NULL, NULL),
+	(12, 'Hand blaster core', 'A small charge chamber for explosive bolts', 1, 6, 1, 5, 1, 2),
+	(13, 'Beam pistol emitter', 'A small focusing lens for directed energy', 1, 8, 1, 6, NULL, NULL);
 
 -- Weapon add-ons that give a weapon one more effect.
 INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, storage_needed) VALUES
@@ -424,8 +424,8 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(48, 'Scent dampener', 'Hides traces in the air', NULL, NULL, NULL, NULL),
 	(49, 'Radio dampener', 'Hides radio emissions', NULL, NULL, NULL, NULL),
 	(50, 'Spectral dampener', 'Hides from presences beyond', NULL, NULL, NULL, NULL);
-INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, active_range_min, active_range_max) VALUES
-	(51, 'Short range booster', 'Extends an active sensor sweep', 1, 2);
+INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, active_range_min, active_range_max, active_power_use_min, active_power_use_max) VALUES
+	(51, 'Short range booster', 'Extends an active sensor sweep', 1, 2, 2, 3);
 
 -- Power and tools.
 INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, power_generation_min, power_generation_max, power_generation_recharge) VALUES
@@ -473,7 +473,9 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(80, 'Armoured hide', 'Hide thick enough to stop a round'),
 	(81, 'Resistant hide', 'Hide that shrugs off heat and acid'),
 	(82, 'Camouflage pigment', 'Colours that blend into the background'),
-	(83, 'Sensory nerve cluster', 'Nerves tuned to smell, sound and heat');
+	(83, 'Sensory nerve cluster', 'Nerves tuned to smell, sound and heat'),
+	(84, 'Hide', 'A tough outer layer that takes the edge off harm'),
+	(85, 'Sense organs', 'Eyes, ears and a nose');
 
 CREATE TABLE vwTemplateConsumables (
 	id INTEGER PRIMARY KEY,
@@ -512,6 +514,8 @@ CREATE TABLE vwTemplateComponentsActionBonuses (
 );
 INSERT INTO vwTemplateComponentsActionBonuses VALUES
 	(6, 'ATTACK', 1, 2),
+	(7, 'ATTACK', 1, 1), (8, 'ATTACK', 1, 1), (9, 'ATTACK', 1, 2), (10, 'ATTACK', 1, 2), (11, 'ATTACK', 1, 2),
+	(12, 'ATTACK', 1, 1), (13, 'ATTACK', 1, 1), (78, 'ATTACK', 1, 2),
 	(22, 'PROTECT', 1, 2),
 	(37, 'DETECT', 1, 2),
 	(37, 'PING', 1, 1),
@@ -553,7 +557,8 @@ INSERT INTO vwTemplateComponentsDefensiveDamageEffects VALUES
 	(23, 'BASE', 1, 2),
 	(28, 'BASE', 2, 3), (29, 'COLD', 2, 3), (30, 'HEAT', 2, 3), (31, 'CYBER', 2, 3), (32, 'NEURAL', 2, 3),
 	(33, 'SHOCK', 2, 3), (34, 'CHEMICAL', 2, 3), (35, 'SONIC', 2, 3), (36, 'SPECTRAL', 2, 3),
-	(81, 'HEAT', 2, 3), (81, 'CHEMICAL', 2, 3);
+	(81, 'HEAT', 2, 3), (81, 'CHEMICAL', 2, 3),
+	(84, 'BASE', 1, 1);
 
 CREATE TABLE vwTemplateComponentsOffensiveDamageMethods (
 	component_id INTEGER NOT NULL REFERENCES vwTemplateComponentsCommonProperties(component_id),
@@ -604,7 +609,8 @@ INSERT INTO vwTemplateComponentsDetectionBonuses VALUES
 	(37, 'OPTICAL', 1, 2), (37, 'THERMAL', 1, 2), (37, 'SOUND', 1, 2),
 	(38, 'OPTICAL', 5, 5), (39, 'THERMAL', 5, 5), (40, 'SOUND', 5, 5),
 	(41, 'SCENT', 5, 5), (42, 'RADIO', 5, 5), (43, 'SPECTRAL', 5, 5),
-	(83, 'SCENT', 1, 2), (83, 'SOUND', 1, 2), (83, 'THERMAL', 1, 2);
+	(83, 'SCENT', 1, 2), (83, 'SOUND', 1, 2), (83, 'THERMAL', 1, 2),
+	(85, 'OPTICAL', 3, 4), (85, 'SOUND', 2, 3), (85, 'SCENT', 1, 2);
 
 CREATE TABLE vwTemplateComponentsStealthBonuses (
 	component_id INTEGER NOT NULL REFERENCES vwTemplateComponentsCommonProperties(component_id),
@@ -614,9 +620,11 @@ CREATE TABLE vwTemplateComponentsStealthBonuses (
 	PRIMARY KEY (component_id, stealth_name)
 );
 INSERT INTO vwTemplateComponentsStealthBonuses VALUES
+	(1, 'OPTICAL', 3, 4), (1, 'THERMAL', 2, 3), (1, 'SOUND', 2, 3), (1, 'RADIO', 2, 3),
 	(44, 'OPTICAL', -1, -1), (44, 'THERMAL', -1, -1), (44, 'SOUND', -1, -1),
 	(45, 'OPTICAL', -3, -2), (46, 'THERMAL', -3, -2), (47, 'SOUND', -3, -2),
 	(48, 'SCENT', -3, -2), (49, 'RADIO', -3, -2), (50, 'SPECTRAL', -3, -2),
+	(77, 'OPTICAL', 1, 1), (77, 'THERMAL', 1, 1), (77, 'SOUND', 1, 1), (77, 'SCENT', 1, 1),
 	(82, 'OPTICAL', -2, -1), (82, 'THERMAL', -2, -1);
 
 -- One row per component and slot type: the slots it needs and the slots it gives.
@@ -663,7 +671,10 @@ CREATE TABLE vwTemplateComponentsManipulations (
 	PRIMARY KEY (component_id, action_short_name)
 );
 INSERT INTO vwTemplateComponentsManipulations VALUES
+	(61, 'HACK', 1),
 	(62, 'DOWNLOAD', 3), (62, 'HACK', 3),
+	(63, 'HACK', 2),
+	(66, 'HACK', 2),
 	(67, 'DOWNLOAD', 2), (67, 'HACK', 2),
 	(68, 'INVESTIGATE', 1), (69, 'INVESTIGATE', 1),
 	(74, 'INVESTIGATE', 1), (75, 'DOWNLOAD', 1);
@@ -800,7 +811,8 @@ INSERT INTO artifact_components VALUES
 	(48, 69), (49, 70), (50, 71), (51, 72),
 	(52, 73), (53, 74), (54, 75), (55, 76),
 	(60, 77), (61, 77), (62, 77), (63, 77), (64, 77), (65, 77), (66, 78),
-	(67, 77), (68, 80), (69, 81), (70, 82), (71, 83);
+	(67, 77), (68, 80), (69, 81), (70, 82), (71, 83),
+	(67, 84), (70, 84), (65, 85);
 
 CREATE VIEW vwTemplateArtifactsAndComponents AS
 	SELECT ac.component_id AS component_id, a.id AS artifact_id, a.name AS artifact_name,
@@ -811,8 +823,8 @@ CREATE VIEW vwTemplateArtifactsAndComponents AS
 	ORDER BY ac.rowid;
 
 -- The body part an artifact is (a vwBodyPartCategories id) and each composition it comes in (a
--- vwBodyCompositionCategories id). The body parts come in every composition; skins and the
--- sensory organ are what an enemy's variants grow.
+-- vwBodyCompositionCategories id). The body parts come in every composition; every agent has the
+-- plain skin, the other skins and the sensory organ are what an enemy's variants grow.
 CREATE TABLE vwTemplateArtifactsBodyParts (
 	id INTEGER NOT NULL REFERENCES artifacts(id),
 	body_part INTEGER NOT NULL REFERENCES vwBodyPartCategories(id),
@@ -835,10 +847,11 @@ CREATE TABLE vwTemplateArtifactEquipTypes (
 INSERT INTO vwTemplateArtifactEquipTypes VALUES
 	(1, 'SUIT'), (2, 'SUIT'), (3, 'SUIT'), (4, 'SUIT'), (5, 'SUIT'), (6, 'SUIT'),
 	(10, 'PRIMARY'), (11, 'PRIMARY'), (15, 'PRIMARY'), (16, 'PRIMARY'), (17, 'PRIMARY'), (18, 'PRIMARY'),
-	(19, 'PRIMARY'), (20, 'PRIMARY'),
+	(19, 'PRIMARY'), (20, 'PRIMARY'), (14, 'PRIMARY'),
 	(12, 'SIDE_ARM'), (13, 'SIDE_ARM'), (14, 'SIDE_ARM'), (21, 'SIDE_ARM'), (22, 'SIDE_ARM'),
 	(23, 'PASSIVE'), (24, 'PASSIVE'), (25, 'PASSIVE'), (26, 'PASSIVE'), (27, 'PASSIVE'), (28, 'PASSIVE'),
 	(29, 'PASSIVE'),
+	(25, 'PRIMARY'), (29, 'PRIMARY'),
 	(30, 'STIM'), (31, 'STIM'), (32, 'STIM'), (33, 'STIM');
 
 -- The zones a partition layout is drawn in; symbol is the character used in vwPlacesLayouts
@@ -1222,6 +1235,9 @@ INSERT INTO vwTemplateAgentsBodyPartNumbers
 		UNION ALL SELECT 'LEG', 2, 2, 1
 		UNION ALL SELECT 'HAND', 2, 2, 1
 		UNION ALL SELECT 'FOOT', 2, 2, 1) p;
+-- Every agent has one skin.
+INSERT INTO vwTemplateAgentsBodyPartNumbers
+	SELECT id, 'SKIN', 1, 1, 0 FROM agents;
 
 -- The body part artifacts an agent is built from.
 CREATE TABLE vwTemplateAgentsBodyPartPreferences (
@@ -1236,6 +1252,9 @@ INSERT INTO vwTemplateAgentsBodyPartPreferences
 -- Crew and hosts have hands, the enemies claws.
 INSERT INTO vwTemplateAgentsBodyPartPreferences
 	SELECT id, CASE WHEN id <= 2 THEN 63 ELSE 66 END, 100 FROM agents;
+-- Every agent starts with a plain skin; the enemy variants grow the others.
+INSERT INTO vwTemplateAgentsBodyPartPreferences
+	SELECT id, 67, 100 FROM agents;
 
 CREATE TABLE vwTemplateAgentsMotilities (
 	agent_id INTEGER NOT NULL REFERENCES agents(id),
@@ -1365,7 +1384,7 @@ INSERT INTO vwTemplateAgentsAccessibleArtifacts VALUES
 CREATE TABLE vwChatVariables (
 	symbol TEXT PRIMARY KEY
 );
-INSERT INTO vwChatVariables VALUES ('NAME'), ('OTHER_PRIMARY_SINGLE'), ('PARTITIONS_PRIMARY');
+INSERT INTO vwChatVariables VALUES ('NAME'), ('OTHER_PRIMARY_SINGLE'), ('OTHER_SECONDARY_SINGLE'), ('PARTITIONS_PRIMARY');
 
 CREATE TABLE chat_templates (
 	id INTEGER PRIMARY KEY,
@@ -1383,7 +1402,37 @@ INSERT INTO chat_templates VALUES
 	(9, 'Power rerouted.'),
 	(10, 'Copy that.'),
 	(11, 'There is something strange here.'),
-	(12, '%OTHER_PRIMARY_SINGLE% is badly hurt.');
+	(12, '%OTHER_PRIMARY_SINGLE% is badly hurt.'),
+	(13, 'Do you actually know what you''re doing, %OTHER_PRIMARY_SINGLE%, or are you guessing again?'),
+	(14, 'Bet you wish you''d never left home, %OTHER_PRIMARY_SINGLE%.'),
+	(15, 'Scared of being on your own, %OTHER_PRIMARY_SINGLE%?'),
+	(16, 'Go and wander off alone again, %OTHER_PRIMARY_SINGLE%. Nobody will miss you.'),
+	(17, 'Walls closing in on you, %OTHER_PRIMARY_SINGLE%?'),
+	(18, 'Only %OTHER_PRIMARY_SINGLE% would feel at home crammed into a duct.'),
+	(19, 'Don''t faint at the sight of a body, %OTHER_PRIMARY_SINGLE%.'),
+	(20, '%OTHER_PRIMARY_SINGLE% likes the dead a bit too much for my taste.'),
+	(21, 'Keep your head down, %OTHER_PRIMARY_SINGLE%. We all know you hate a fight.'),
+	(22, 'Easy, %OTHER_PRIMARY_SINGLE%. Not everything needs shooting.'),
+	(23, 'Happy now, %OTHER_PRIMARY_SINGLE%? The whole ship is coming apart.'),
+	(24, 'Hear that creaking, %OTHER_PRIMARY_SINGLE%? This deck could go any minute.'),
+	(25, 'Every time %OTHER_PRIMARY_SINGLE% walks in, the mood dies.'),
+	(26, 'Stop looking at me like that, %OTHER_PRIMARY_SINGLE%. Nobody is plotting against you.'),
+	(27, 'Who drained my cells? Was that you again, %OTHER_PRIMARY_SINGLE%?'),
+	(28, 'Don''t touch anything with a plug, %OTHER_PRIMARY_SINGLE%.'),
+	(29, 'All I ever get from %OTHER_PRIMARY_SINGLE% on the comms is static.'),
+	(30, 'How many stims is that today, %OTHER_PRIMARY_SINGLE%?'),
+	(31, 'Careful, everyone. %OTHER_PRIMARY_SINGLE% might break.'),
+	(32, 'Yes, %OTHER_PRIMARY_SINGLE%, we can all see you. Give it a rest.'),
+	(33, 'Hello? %OTHER_PRIMARY_SINGLE%? Or do you only hear what suits you?'),
+	(34, 'Remember the plan, %OTHER_PRIMARY_SINGLE%? No, of course you don''t.'),
+	(35, 'Hit again, %OTHER_PRIMARY_SINGLE%? Try ducking.'),
+	(36, 'Nice shooting, %OTHER_PRIMARY_SINGLE%. You hit everything but the target.'),
+	(37, 'Watch where you''re firing, %OTHER_PRIMARY_SINGLE%!'),
+	(38, 'Your signal is all over the place, %OTHER_PRIMARY_SINGLE%. Sort it out.'),
+	(39, 'You''ve not been quite right since the cloning vat, %OTHER_PRIMARY_SINGLE%.'),
+	(40, '%OTHER_SECONDARY_SINGLE% would still be alive if it weren''t for you, %OTHER_PRIMARY_SINGLE%.'),
+	(41, 'Enough, both of you. Save it for after the mission.'),
+	(42, 'Back off, %OTHER_PRIMARY_SINGLE%. I know what I''m doing.');
 
 -- One row per template and the chat type and tone it is used for.
 CREATE TABLE chat_template_types (
@@ -1403,7 +1452,37 @@ INSERT INTO chat_template_types VALUES
 	(9, 'POWER_BOOST', 'NEUTRAL'),
 	(10, 'ORDER_RECEIVE', 'CALM'),
 	(11, 'SEEN_ARTIFACT', 'NEUTRAL'),
-	(12, 'OTHER_HEALTH_REPORT_LOW', 'DISTRESSED');
+	(12, 'OTHER_HEALTH_REPORT_LOW', 'DISTRESSED'),
+	(13, 'ANTAG_KNOWLEDGE', 'NEUTRAL'),
+	(14, 'ANTAG_HOME', 'NEUTRAL'),
+	(15, 'ANTAG_ENVIRO_ISOLATED_DISLIKE', 'NEUTRAL'),
+	(16, 'ANTAG_ENVIRO_ISOLATED_LIKE', 'NEUTRAL'),
+	(17, 'ANTAG_ENVIRO_CONFINED_DISLIKE', 'NEUTRAL'),
+	(18, 'ANTAG_ENVIRO_CONFINED_LIKE', 'NEUTRAL'),
+	(19, 'ANTAG_ENVIRO_DEATH_DISLIKE', 'NEUTRAL'),
+	(20, 'ANTAG_ENVIRO_DEATH_LIKE', 'NEUTRAL'),
+	(21, 'ANTAG_ENVIRO_COMBAT_DISLIKE', 'NEUTRAL'),
+	(22, 'ANTAG_ENVIRO_COMBAT_LIKE', 'NEUTRAL'),
+	(23, 'ANTAG_ENVIRO_DESTRUCTION_LIKE', 'NEUTRAL'),
+	(24, 'ANTAG_ENVIRO_DESTRUCTION_DISLIKE', 'NEUTRAL'),
+	(25, 'ANTAG_FLAW_BAD_VIBES', 'NEUTRAL'),
+	(26, 'ANTAG_FLAW_SUSPICION', 'NEUTRAL'),
+	(27, 'ANTAG_FLAW_SIPHON', 'NEUTRAL'),
+	(28, 'ANTAG_FLAW_SHORT_CIRCUIT', 'NEUTRAL'),
+	(29, 'ANTAG_FLAW_SIGNAL_TO_NOISE', 'NEUTRAL'),
+	(30, 'ANTAG_FLAW_STIMULATED', 'NEUTRAL'),
+	(31, 'ANTAG_FLAW_PORCELAIN', 'NEUTRAL'),
+	(32, 'ANTAG_FLAW_ATTENTION_SEEKER', 'NEUTRAL'),
+	(33, 'ANTAG_FLAW_SELECTIVE_DEAFNESS', 'NEUTRAL'),
+	(34, 'ANTAG_FLAW_MEMORY_LAPSE', 'NEUTRAL'),
+	(35, 'ANTAG_GETTING_HURT', 'NEUTRAL'),
+	(36, 'ANTAG_MISSED_SHOT', 'NEUTRAL'),
+	(37, 'ANTAG_STRAY_BULLETS', 'NEUTRAL'),
+	(38, 'ANTAG_SIGNALS', 'NEUTRAL'),
+	(39, 'ANTAG_CLONE', 'NEUTRAL'),
+	(40, 'ANTAG_BLAME_DEATH', 'NEUTRAL'),
+	(41, 'ANTAG_INTERJECT', 'NEUTRAL'),
+	(42, 'ANTAG_DEFENSE', 'NEUTRAL');
 
 CREATE VIEW vwTemplateChatsTypesTones AS
 	SELECT t.id AS template_id, t.template_text AS template_text,
@@ -1417,7 +1496,17 @@ CREATE TABLE vwTemplateChatsWithVariables (
 	template_id INTEGER NOT NULL REFERENCES chat_templates(id),
 	variable_symbol TEXT NOT NULL REFERENCES vwChatVariables(symbol)
 );
-INSERT INTO vwTemplateChatsWithVariables VALUES (3, 'PARTITIONS_PRIMARY'), (12, 'OTHER_PRIMARY_SINGLE');
+INSERT INTO vwTemplateChatsWithVariables VALUES (3, 'PARTITIONS_PRIMARY'), (12, 'OTHER_PRIMARY_SINGLE'),
+	(13, 'OTHER_PRIMARY_SINGLE'), (14, 'OTHER_PRIMARY_SINGLE'), (15, 'OTHER_PRIMARY_SINGLE'),
+	(16, 'OTHER_PRIMARY_SINGLE'), (17, 'OTHER_PRIMARY_SINGLE'), (18, 'OTHER_PRIMARY_SINGLE'),
+	(19, 'OTHER_PRIMARY_SINGLE'), (20, 'OTHER_PRIMARY_SINGLE'), (21, 'OTHER_PRIMARY_SINGLE'),
+	(22, 'OTHER_PRIMARY_SINGLE'), (23, 'OTHER_PRIMARY_SINGLE'), (24, 'OTHER_PRIMARY_SINGLE'),
+	(25, 'OTHER_PRIMARY_SINGLE'), (26, 'OTHER_PRIMARY_SINGLE'), (27, 'OTHER_PRIMARY_SINGLE'),
+	(28, 'OTHER_PRIMARY_SINGLE'), (29, 'OTHER_PRIMARY_SINGLE'), (30, 'OTHER_PRIMARY_SINGLE'),
+	(31, 'OTHER_PRIMARY_SINGLE'), (32, 'OTHER_PRIMARY_SINGLE'), (33, 'OTHER_PRIMARY_SINGLE'),
+	(34, 'OTHER_PRIMARY_SINGLE'), (35, 'OTHER_PRIMARY_SINGLE'), (36, 'OTHER_PRIMARY_SINGLE'),
+	(37, 'OTHER_PRIMARY_SINGLE'), (38, 'OTHER_PRIMARY_SINGLE'), (39, 'OTHER_PRIMARY_SINGLE'),
+	(40, 'OTHER_PRIMARY_SINGLE'), (40, 'OTHER_SECONDARY_SINGLE'), (42, 'OTHER_PRIMARY_SINGLE');
 
 CREATE TABLE vwPronounTable (
 	gender TEXT NOT NULL,
