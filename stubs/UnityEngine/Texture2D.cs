@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: not the engine. A 2D texture keeps its pixels, so what is set, read from a
-// render texture, written as PNG or loaded from PNG bytes comes back the same; nothing is uploaded or drawn.
+// render texture, written as PNG or loaded from PNG bytes comes back the same (JPEG bytes load too); nothing is
+// uploaded or drawn.
 using System;
+using StbImageSharp;
 
 namespace UnityEngine
 {
@@ -85,18 +87,29 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Replaces size and pixels with those of a PNG image. Returns false, keeping the texture
-        /// as it was, when the bytes are no PNG image (JPEG images are not read here).
+        /// Replaces size and pixels with those of a PNG or JPEG image, read by StbImageSharp. Returns
+        /// false, keeping the texture as it was, when the bytes are no image it reads.
         /// </summary>
         public bool LoadImage(byte[] data)
         {
-            if (!PngCodec.TryDecode(data, out Color32[] pixels, out int imageWidth, out int imageHeight))
+            ImageResult image;
+            try
+            {
+                image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha);
+            }
+            catch (InvalidOperationException)
             {
                 return false;
             }
-            width = imageWidth;
-            height = imageHeight;
-            pixelData = pixels;
+            width = image.Width;
+            height = image.Height;
+            pixelData = new Color32[width * height];
+            for (int i = 0; i < pixelData.Length; i++)
+            {
+                // The image's rows run from the top down, the texture's from the bottom up.
+                int source = ((height - 1 - i / width) * width + i % width) * 4;
+                pixelData[i] = new Color32(image.Data[source], image.Data[source + 1], image.Data[source + 2], image.Data[source + 3]);
+            }
             return true;
         }
     }
