@@ -58,6 +58,7 @@ public partial class CharacterGenerationDataDelegate : DataDelegate
 		CreateDataDelegate<string>("charGenGender", GetGender);
 		CreateDataDelegate<string>("charGenName", GetName);
 		CreateDataDelegate<string>("charGenRequirements", GetRequirements);
+		CreateDataDelegate<object[]>("charGenOptions", CharacterGenerationGameState.GetCurrentPhaseOptions);
 		CreateDataDelegate<object[]>("charGenFiles", GetFiles);
 		CreateDataDelegate<string>("charGenFileName", GetFileName);
 	}

@@ -238,7 +238,7 @@ public partial class CharacterGenerationGameState : GameState
 		HashSet<CharacterGenerator> generators = CrewBoxContainerViewControl.LinkedGenerators;
 		// Counts each portrait use per character, so a file shared by several characters is
 		// deleted only when the last of them is removed.
-		List<string> allImagesInUse = generators.Select(x => x.DeadnautInProgress.PortraitFileName).ToList();
+		List<string> allImagesInUse = generators.Select(x => { ParsePortraitFilename(x.GetPortraitFilename(), out string file, out Vector4 edit); return file; }).ToList();
 
 		foreach (CharacterGenerator generator in generators)
 		{
@@ -886,7 +886,7 @@ public partial class CharacterGenerationGameState : GameState
 		{
 			currentCharacter.SetFirstName(nameBits[0].Trim());
 			nameBits.RemoveAt(0);
-			currentCharacter.SetSecondName(StringUtilities.JoinAsString(nameBits, " "));
+			currentCharacter.SetSecondName(StringUtilities.JoinAsString(nameBits, " ", false));
 		}
 
 		nameBits.Dispose();

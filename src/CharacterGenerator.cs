@@ -192,6 +192,11 @@ public class CharacterGenerator {
 	}
 
 	public void RemoveOption(BackstoryOption option) {
+		// A trainer can be taken in several phases; only the current phase gives it up.
+		if(option is BackstoryTrainer) {
+			GetSelectedOptions().Remove(option);
+			return;
+		}
 		option.RemoveBackstoryOption(DeadnautInProgress);
 	}
 
@@ -206,9 +211,6 @@ public class CharacterGenerator {
 			return;
 		}
 
-		//set age to prev's age
-		DeadnautInProgress.age = prevPhase.minAge;
-
 		//remove all options for this current phase
 		if( DeadnautInProgress.BackstoryOptions.ContainsKey(phase)) {
 			// ToList copies the list first because RemoveOption may change the phase's list during
@@ -218,6 +220,9 @@ public class CharacterGenerator {
 			}
 			DeadnautInProgress.BackstoryOptions.Remove(phase);
 		}
+
+		//set age to prev's age, after the removal above, which works on the current phase
+		DeadnautInProgress.age = prevPhase.minAge;
 	}
 
 	public void RewindHistory() {

@@ -174,8 +174,7 @@ public static class StringUtilities
 	}
 	public static string StringToTitleCase(this string word)
 	{
-		// An empty word throws. SentenceToTitleCase passes on the same rule, so a double separator
-		// or a trailing one in a sentence throws.
+		// An empty word throws; SentenceToTitleCase skips the empty words of a double separator.
 		if (string.IsNullOrEmpty(word))
 			throw new Exception("Cannot convert null or zero-length string to proper case.");
 
@@ -186,7 +185,7 @@ public static class StringUtilities
 	}
 	public static string SentenceToTitleCase(string sentence, char separator = ' ')
 	{
-		var parts = sentence.Split(new char[] { separator }).Select(substring =>
+		var parts = sentence.Split(new char[] { separator }, StringSplitOptions.RemoveEmptyEntries).Select(substring =>
 		{
 			return StringToTitleCase(substring);
 		}).ToList();
