@@ -43,7 +43,6 @@ public class RosterScene
 		EngineLoop.Reset();
 		SetStatic(typeof(CrewBoxContainerViewControl), "instance", null);
 		SetStatic(typeof(CrewBoxContainerViewControl), "initialised", false);
-		SetStatic(typeof(WorldControlDataDelegate<CharacterGenerationWorldControl, CharacterGenerationDataDelegate>), "dataDelegate", null);
 		((Dictionary<CharacterGenerationGameState.Phases, BackstoryOption[]>)GetStatic(typeof(CharacterGenerationGameState), "allPhaseOptions")).Clear();
 
 		Program.LoadFirstScene();
@@ -89,6 +88,26 @@ public class RosterScene
 		RunUntil(() => !CameraManager.IsWorldCameraRotating);
 		Click(ToMainMenu);
 		RunUntil(() => !CameraManager.IsWorldCameraRotating);
+	}
+
+	/// <summary>Clicks the character's crew box, which makes it the current character.</summary>
+	public void Select(CharacterGenerator character)
+	{
+		CrewBoxViewControl crewBox = Panel.GetComponentsInChildren<CrewBoxViewControl>().Single(box => box.LinkedCharacterGenerator == character);
+		CharacterGenerationWorldControl.CrewBoxContainer.OnViewControlMouseButtonDown(new UserInterfaceObject.MouseInputState { LeftMouseButton = true }, crewBox);
+		RunFrames(2);
+	}
+
+	/// <summary>Opens the file browser, picks the file from its list and imports it.</summary>
+	public void ImportPortrait(string path)
+	{
+		Click(ImportPicture);
+		Func<CharacterGenerationDataDelegate.FileObjectWrapper> entry = () => FileList.ControlsToObjects.Values
+			.Cast<CharacterGenerationDataDelegate.FileObjectWrapper>().FirstOrDefault(file => file.AbsoluteFileAndPath == path);
+		RunUntil(() => entry() != null);
+		Hover(FileList, entry());
+		Click(FileList.GetComponent<FileBrowserListBox>());
+		Click(ImportFile);
 	}
 
 	/// <summary>Clears the name box opened by a click on the name and types the text.</summary>
