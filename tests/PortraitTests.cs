@@ -10,7 +10,7 @@ using Xunit;
 /// Portraits imported on the crew roster screen through the file browser, kept by
 /// UserResourcesManager.
 /// </summary>
-public class PortraitTests
+public class PortraitTests : IDisposable
 {
 	[Fact]
 	public void ImportedPngAndJpegPortraitsAreSavedAndACroppedSharedOneOutlivesADeletedCharacter()
@@ -64,6 +64,10 @@ public class PortraitTests
 		scene.LeaveRoster();
 		Assert.Equal(new[] { "Kit Hale" }, Singleton<RootTemplateManager>.Instance.rosterManager.GetRoster().Select(d => d.FullName));
 		AssertSaved(dataPath, pngFile, 6, 4, 255, 0, 0);
+	}
+
+	public void Dispose()
+	{
 		EngineLoop.Reset();
 	}
 

@@ -43,6 +43,7 @@ public class RosterScene
 		EngineLoop.Reset();
 		SetStatic(typeof(CrewBoxContainerViewControl), "instance", null);
 		SetStatic(typeof(CrewBoxContainerViewControl), "initialised", false);
+		SetStatic(typeof(WorldControlDataDelegate<CharacterGenerationWorldControl, CharacterGenerationDataDelegate>), "dataDelegate", null);
 		((Dictionary<CharacterGenerationGameState.Phases, BackstoryOption[]>)GetStatic(typeof(CharacterGenerationGameState), "allPhaseOptions")).Clear();
 
 		Program.LoadFirstScene();

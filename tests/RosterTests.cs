@@ -9,7 +9,7 @@ using Phases = CharacterGenerationGameState.Phases;
 /// <summary>
 /// The crew roster screen, driven through its buttons' handlers in a scene run to the main menu.
 /// </summary>
-public class RosterTests
+public class RosterTests : IDisposable
 {
 	[Fact]
 	public void AValidCharacterIsKeptAndComesBackWhileAnInvalidOneIsDeleted()
@@ -24,6 +24,7 @@ public class RosterTests
 		// A typed double space is taken, and the name box closes.
 		scene.TypeName("mary  ann");
 		Assert.False(scene.NameBox.gameObject.activeSelf);
+		Assert.Equal("Mary Ann", CharacterGenerationGameState.GetName());
 		scene.TypeName("mary ann smith");
 		Assert.Equal("Mary", mary.DeadnautInProgress.FirstName);
 		Assert.Equal("Ann Smith", mary.DeadnautInProgress.SecondName);
@@ -61,6 +62,10 @@ public class RosterTests
 		Assert.Equal("Mary Ann Smith", loaded.FullName);
 		int trainerId = ((BackstoryTrainer)trainer).trainerId;
 		Assert.Equal(2, loaded.BackstoryOptions.Values.Count(options => options.OfType<BackstoryTrainer>().Any(t => t.trainerId == trainerId)));
+	}
+
+	public void Dispose()
+	{
 		EngineLoop.Reset();
 	}
 
