@@ -95,6 +95,20 @@ namespace UnityEngine
             behaviours.Add(behaviour);
         }
 
+        // The game object and its children leave the scene unwoken, active in themselves, as a prefab asset is.
+        internal static void TakeOutOfScene(GameObject root)
+        {
+            List<GameObject> all = new List<GameObject>();
+            CollectHierarchy(root, all);
+            foreach (GameObject gameObject in all)
+            {
+                gameObjects.Remove(gameObject);
+                foreach (Component component in gameObject.components)
+                    behaviours.Remove(component as MonoBehaviour);
+            }
+            root.SetActiveQuietly(true);
+        }
+
         internal static IEnumerable<GameObject> AllGameObjects()
         {
             foreach (GameObject gameObject in gameObjects.ToArray())

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: not the engine. Loads assets from a folder named Resources beside the program:
 // a .png file as a Texture2D, any other file as a TextAsset. Anything else (prefabs, materials, sounds) is not
-// there, so loading it gives null, as the engine gives null for an asset that does not exist.
+// there, so loading it gives null, as the engine gives null for an asset that does not exist, unless the
+// program's part of the engine has added it (Add).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +12,7 @@ namespace UnityEngine
     public static class Resources
     {
         private static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>(StringComparer.Ordinal);
+        private static readonly Dictionary<string, Object> added = new Dictionary<string, Object>(StringComparer.Ordinal);
 
         private static string Root
         {
@@ -27,6 +29,10 @@ namespace UnityEngine
         {
             lock (loaded)
             {
+                if (added.TryGetValue(path, out Object addedAsset) && addedAsset is T)
+                {
+                    return (T)addedAsset;
+                }
                 foreach (string file in FilesAt(path))
                 {
                     T asset = LoadFile(file) as T;
@@ -54,6 +60,24 @@ namespace UnityEngine
                     .Select(file => LoadFile(file) as T)
                     .Where(asset => asset != null)
                     .ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Makes the object the asset Load finds at a path under Resources, given without extension, as
+        /// the engine's imported assets are. A game object (a prefab) leaves the scene: it and its scripts
+        /// get no messages and are not found in the scene; Instantiate makes live copies of it.
+        /// </summary>
+        public static void Add(string path, Object asset)
+        {
+            GameObject prefab = asset as GameObject;
+            if (prefab != null)
+            {
+                EngineLoop.TakeOutOfScene(prefab);
+            }
+            lock (loaded)
+            {
+                added[path] = asset;
             }
         }
 
