@@ -127,16 +127,16 @@ public static class IEnumerableExtensions
 	}
 
 	/// <summary>
-	/// Cuts the list into consecutive groups of the given size, in order; the last group holds what
-	/// is left, e.g. 7 elements by 3 give groups of 3, 3 and 1.
+	/// Deals the list into as many groups as the step, each taking every step-th element from its
+	/// own start, in order; e.g. 7 elements by 3 give groups of 0,3,6 and 1,4 and 2,5.
 	/// </summary>
-	public static List<List<T>> Partition<T>(this IList<T> list, int size)
+	public static List<List<T>> Partition<T>(this IList<T> list, int step)
 	{
 		var groups = new List<List<T>>();
-		for (int i = 0; i < list.Count; i += size)
+		for (int i = 0; i < step && i < list.Count; i++)
 		{
-			var group = new List<T>(size);
-			for (int j = i; j < i + size && j < list.Count; j++)
+			var group = new List<T>();
+			for (int j = i; j < list.Count; j += step)
 			{
 				group.Add(list[j]);
 			}

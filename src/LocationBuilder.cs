@@ -1177,8 +1177,8 @@ public static partial class LocationBuilder
 		
 		private static void SetRelationships(IEnumerable<AlienAgentGameModel> crew)
 		{
-			// The step is ceil(count/5), so 12 crew gives steps of 3; Partition decides how many
-			// groups that makes.
+			// The step is ceil(count/5), so 12 crew gives steps of 3: Partition deals them into 3
+			// groups of about five (here four).
 			int step = UnityEngine.Mathf.CeilToInt(crew.Count() / 5f);
 
 			var cohorts = crew.ToList().Partition(step);
