@@ -60,9 +60,10 @@ public static class NumericUtilities
 
 	/// <summary>
 	/// Picks one element with odds in proportion to its weight, e.g. weights 1 and 3 give the
-	/// second element three times in four. Elements of zero or negative weight are never picked,
-	/// and an empty sequence, or one with no positive weight, gives default(T). The sequence is
-	/// enumerated twice, so a lazy query must give the same elements both times.
+	/// second element three times in four. Elements of zero or negative weight are never picked
+	/// while any weight is positive; with none, every element has equal odds. An empty sequence
+	/// gives default(T). The sequence is enumerated twice, so a lazy query must give the same
+	/// elements both times.
 	/// </summary>
 	public static T RandomElementByWeight<T>(this IEnumerable<T> sequence, Func<T, double> weightSelector)
 	{
@@ -73,6 +74,8 @@ public static class NumericUtilities
 			if (weight > 0)
 				totalWeight += weight;
 		}
+		if (totalWeight <= 0)
+			return sequence.Random();
 
 		double itemWeightIndex = UnityEngine.Random.value * totalWeight;
 		double currentWeightIndex = 0;
