@@ -53,13 +53,14 @@ public static partial class LocationBuilder
 		}
 		
 		/// <summary>
-		/// Lays the location out along a spine of corridor segments running east along x. Every
-		/// room hangs off one spine segment, north or south of it, through its own branch corridor
-		/// (TryAndAddBranch), so a segment holds at most one room on each side. Rooms whose rule
-		/// has a minimum are placed first; scale then sets the room total between the template's
-		/// minimum and maximum, filled by weighted picks that keep to each rule's maximum (zero or
-		/// less means no maximum). A room that fits nowhere gets new segments at the east end of
-		/// the spine, and after three of them it is left out.
+		/// Lays the location out as a line of rooms running east along x, each joined to the next by
+		/// a corridor, so the rooms between the first (the hatch room the mission starts from) and
+		/// the last lie on the route through the ship, and the power grid finds rooms joined to
+		/// rooms. Once the line holds three rooms, a room may instead hang north or south of a room
+		/// on the line through its own corridor (TryAndAddBranch); one that fits nowhere joins the
+		/// line. Rooms whose rule has a minimum are always chosen; scale then sets the room total
+		/// between the template's minimum and maximum, filled by weighted picks that keep to each
+		/// rule's maximum (zero or less means no maximum). The rooms are laid in random order.
 		/// </summary>
 		private static void PlacePartitions(LocationGameModel model, float scale)
 		{
@@ -97,59 +98,49 @@ public static partial class LocationBuilder
 				rooms.Add((roomRules[pick].template, roomRules[pick].form));
 			}
 
-			// The spine uses the longest corridor form, laid along x, so that it is wider than the
-			// branch corridors and their padding; a narrower segment would make every branch
-			// overlap the neighbouring segments.
-			var spineRule = corridorRules.OrderByDescending(r => UnityEngine.Mathf.Max(r.form.width, r.form.height)).First();
-			var spine = new List<PartitionGameModel>();
-			void AddSpineSegment()
+			var line = new List<PartitionGameModel>();
+			foreach (var room in rooms.Shuffle())
 			{
-				PartitionGameModel segment = new PartitionGameModel();
-				segment.FromTemplate(spineRule.template);
-				segment.AssignForm(spineRule.form);
-				if (segment.h > segment.w)
+				var corridor = corridorRules.RandomElementByWeight(r => (double)UnityEngine.Mathf.Max(1, r.weight));
+				bool north = Coin.Toss();
+				if (line.Count >= 3 && Coin.Toss() && line.Shuffle().Any(lineRoom =>
+					TryAndAddBranch(model, lineRoom, corridor.template, corridor.form, room.template, room.form, north) ||
+					TryAndAddBranch(model, lineRoom, corridor.template, corridor.form, room.template, room.form, !north)))
 				{
-					Flip(segment);
+					continue;
 				}
-				// Centred on y = 1 like the branches TryAndAddBranch aligns against it, and placed
-				// against the east end of the spine.
-				ShiftAlongY(segment, -segment.centrePoint.y);
-				if (spine.Count > 0)
-				{
-					PartitionGameModel last = spine[spine.Count - 1];
-					ShiftAlongX(segment, last.x2 - segment.x1);
-					RegisterConnection(last, segment);
-				}
-				model.Partitions.Add(segment);
-				spine.Add(segment);
-			}
 
-			AddSpineSegment();
-			foreach (var room in rooms)
-			{
-				bool placed = false;
-				for (int extensions = 0; !placed && extensions < 3; extensions++)
+				// Centred on y = 1, the line TryAndAddBranch aligns against, east of the last room
+				// through a corridor laid along x; branches lie further than a room's height from
+				// the line, so nothing is in the way.
+				PartitionGameModel newRoom = new PartitionGameModel();
+				newRoom.FromTemplate(room.template);
+				newRoom.AssignForm(room.form);
+				ShiftAlongY(newRoom, -newRoom.centrePoint.y);
+				if (line.Count > 0)
 				{
-					foreach (PartitionGameModel segment in spine.Shuffle().ToList())
+					PartitionGameModel last = line[line.Count - 1];
+					PartitionGameModel mCorridor = new PartitionGameModel();
+					mCorridor.FromTemplate(corridor.template);
+					mCorridor.AssignForm(corridor.form);
+					if (mCorridor.h > mCorridor.w)
 					{
-						var corridor = corridorRules.RandomElementByWeight(r => (double)UnityEngine.Mathf.Max(1, r.weight));
-						bool north = Coin.Toss();
-						if (TryAndAddBranch(model, segment, corridor.template, corridor.form, room.template, room.form, north) ||
-							TryAndAddBranch(model, segment, corridor.template, corridor.form, room.template, room.form, !north))
-						{
-							placed = true;
-							break;
-						}
+						Flip(mCorridor);
 					}
-					if (!placed)
-					{
-						AddSpineSegment();
-					}
+					ShiftAlongY(mCorridor, -mCorridor.centrePoint.y);
+					ShiftAlongX(mCorridor, last.x2);
+					ShiftAlongX(newRoom, mCorridor.x2);
+					model.Partitions.Add(mCorridor);
+					RegisterConnection(last, mCorridor);
+					RegisterConnection(mCorridor, newRoom);
 				}
+				model.Partitions.Add(newRoom);
+				line.Add(newRoom);
 			}
 
 			// Grid points are indices, so the layout is moved until no coordinate is negative.
 			ShiftCoordinatesToPositiveSpace(model.Partitions);
+			model.FlagRoomForHatch(line[0]);
 		}
 
 		private static bool TryAndAddBranch(LocationGameModel model, PartitionGameModel spinePartition,
