@@ -691,12 +691,12 @@ public static partial class LocationBuilder
 			}
 			foreach (PartitionGameModel room in powerGraph.Keys)
 			{
-				// Points are shuffled by a random Guid; because every Guid differs, the ThenBy on
-				// occupancy has no effect.
+				// Free points come first, shuffled by a random Guid, so the control only replaces
+				// furniture (such as the bridge console) in a room with no free point.
 				var powerPoints = locModel.PointsToPartitions
 					.Where(pointAtRoom => pointAtRoom.Value == room)
-					.OrderBy(pointAtRoom => Guid.NewGuid())
-					.ThenBy(pointAtRoom => locModel.ArtifactPositions.ContainsKey(pointAtRoom.Key))
+					.OrderBy(pointAtRoom => locModel.ArtifactPositions.ContainsKey(pointAtRoom.Key))
+					.ThenBy(pointAtRoom => Guid.NewGuid())
 					.Select(pointAtRoom => pointAtRoom.Key);
 				
 				if (!powerPoints.Any())
