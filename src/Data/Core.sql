@@ -165,7 +165,8 @@ INSERT INTO vwMotilities VALUES
 	(1, 'GROUND', 'Walks or crawls'),
 	(2, 'AERIAL', 'Flies or floats'),
 	(3, 'JUMPING', 'Leaps from place to place'),
-	(4, 'INSTANT', 'Appears where it wants to be');
+	(4, 'INSTANT', 'Appears where it wants to be'),
+	(5, 'AQUATIC', 'Swims through liquid');
 
 ---------------------------------------------------------------------------------------------------
 -- Artifact properties (InitialiseArtifactProperties)
@@ -1094,8 +1095,8 @@ INSERT INTO vwSituationFactors VALUES
 	(4, 'Death', 'Being near the dead', 'DEATH'),
 	(5, 'Confinement', 'Being in tight spaces', 'CONFINEMENT');
 
--- The agent templates: the crew template (DEADNAUT), the host species (HOST) and one enemy for
--- each campaign story.
+-- The agent templates: the crew template (DEADNAUT), the host species (HOST), one enemy for
+-- each campaign story, and the horror the possessed call up (HORROR).
 CREATE TABLE agents (
 	id INTEGER PRIMARY KEY,
 	name TEXT NOT NULL,
@@ -1115,7 +1116,8 @@ INSERT INTO agents VALUES
 	(4, 'Enhanced', 'Crew rebuilt by their own gene engineers', 10, 'MUTANT', 'ENHANCED', 1, 0, 0, 1),
 	(5, 'Possessed', 'Crew ridden by something else', 10, 'MUTANT', 'POSSESSED', 1, 0, 0, 1),
 	(6, 'Critter', 'Creatures that came through a wormhole', 10, 'BESTIAL', 'CRITTER', 1, 0, 0, 1),
-	(7, 'Ghost', 'The restless dead of a plundered ship', 10, 'SPECTRAL', 'GHOST', 1, 0, 0, 1);
+	(7, 'Ghost', 'The restless dead of a plundered ship', 10, 'SPECTRAL', 'GHOST', 1, 0, 0, 1),
+	(8, 'Horror', 'Something vast that was caught and bound', 10, 'SPECTRAL', 'HORROR', 1, 0, 0, 1);
 
 -- Attribute ranges and biases, one row per agent and attribute.
 CREATE TABLE agent_attributes (
@@ -1152,7 +1154,8 @@ INSERT INTO vwTemplateAgentsAltNames VALUES
 	('Augment', 'ENHANCED'), ('Improved', 'ENHANCED'),
 	('Possessed', 'POSSESSED'), ('Hollowed', 'POSSESSED'),
 	('Critter', 'CRITTER'), ('Skitterer', 'CRITTER'),
-	('Ghost', 'GHOST'), ('Revenant', 'GHOST');
+	('Ghost', 'GHOST'), ('Revenant', 'GHOST'),
+	('Horror', 'HORROR'), ('Abomination', 'HORROR');
 
 -- Actions an agent can take; item_required means it needs something equipped.
 CREATE TABLE vwTemplateAgentsActions (
@@ -1170,7 +1173,7 @@ INSERT INTO vwTemplateAgentsActions
 	FROM agents a
 	CROSS JOIN (SELECT 'MOVE' AS action_name, 0 AS item_required, 0 AS passive
 		UNION ALL SELECT 'ATTACK', 0, 0 UNION ALL SELECT 'DODGE', 0, 1 UNION ALL SELECT 'DETECT', 0, 1) x
-	WHERE a.id BETWEEN 3 AND 7;
+	WHERE a.id BETWEEN 3 AND 8;
 
 -- dimension_name is a culture dimension; GENERATE picks HIGH or LOW when a domain is made.
 CREATE TABLE vwTemplateAgentsCultureBiases (
@@ -1189,7 +1192,7 @@ CREATE TABLE vwTemplateAgentsCharacteristicBiases (
 INSERT INTO vwTemplateAgentsCharacteristicBiases
 	SELECT a.id, d.name, 'GENERATE'
 	FROM agents a CROSS JOIN vwCharacteristicDimensions d
-	WHERE a.id BETWEEN 3 AND 7;
+	WHERE a.id BETWEEN 3 AND 8;
 
 CREATE TABLE vwTemplateAgentsBodySizes (
 	agent_id INTEGER NOT NULL REFERENCES agents(id),
@@ -1203,7 +1206,8 @@ INSERT INTO vwTemplateAgentsBodySizes VALUES
 	(4, 'MEDIUM', 50), (4, 'LARGE', 100),
 	(5, 'MEDIUM', 100),
 	(6, 'TINY', 50), (6, 'SMALL', 100),
-	(7, 'MEDIUM', 100), (7, 'LARGE', 25);
+	(7, 'MEDIUM', 100), (7, 'LARGE', 25),
+	(8, 'LARGE', 100), (8, 'HUGE', 25);
 
 -- How many of each body part an agent has; symmetry means they come in pairs.
 CREATE TABLE vwTemplateAgentsBodyPartNumbers (
@@ -1244,7 +1248,8 @@ CREATE TABLE vwTemplateAgentsMotilities (
 );
 INSERT INTO vwTemplateAgentsMotilities VALUES
 	(1, 'GROUND', 100), (2, 'GROUND', 100), (3, 'GROUND', 100), (4, 'GROUND', 100),
-	(5, 'GROUND', 100), (6, 'GROUND', 50), (6, 'JUMPING', 100), (7, 'AERIAL', 100), (7, 'INSTANT', 50);
+	(5, 'GROUND', 100), (6, 'GROUND', 50), (6, 'JUMPING', 100), (7, 'AERIAL', 100), (7, 'INSTANT', 50),
+	(8, 'GROUND', 100);
 
 CREATE TABLE vwTemplateAgentsBodyCompositions (
 	agent_id INTEGER NOT NULL REFERENCES agents(id),
@@ -1258,7 +1263,8 @@ INSERT INTO vwTemplateAgentsBodyCompositions VALUES
 	(4, 'ENDOSKELETAL', 100),
 	(5, 'ENDOSKELETAL', 100),
 	(6, 'EXOSKELETAL', 100), (6, 'HYDRASTATIC', 50),
-	(7, 'ETHEREAL', 100), (7, 'INVISIBLE', 25);
+	(7, 'ETHEREAL', 100), (7, 'INVISIBLE', 25),
+	(8, 'HYDRASTATIC', 100), (8, 'ETHEREAL', 25);
 
 CREATE TABLE vwTemplateAgentsDamageEffectDefense (
 	agent_id INTEGER NOT NULL REFERENCES agents(id),
@@ -1271,7 +1277,8 @@ INSERT INTO vwTemplateAgentsDamageEffectDefense VALUES
 	(4, 'HEAT', 100), (4, 'SHOCK', 50),
 	(5, 'NEURAL', 100), (5, 'SPECTRAL', 50),
 	(6, 'COLD', 100), (6, 'CHEMICAL', 50),
-	(7, 'SPECTRAL', 100), (7, 'COLD', 50);
+	(7, 'SPECTRAL', 100), (7, 'COLD', 50),
+	(8, 'NEURAL', 100), (8, 'SPECTRAL', 50);
 
 -- The effects an agent's attacks carry; each enemy has three, as its variants pick from them.
 CREATE TABLE vwTemplateAgentsDamageEffectOffense (
@@ -1285,7 +1292,8 @@ INSERT INTO vwTemplateAgentsDamageEffectOffense VALUES
 	(4, 'HEAT', 100), (4, 'SHOCK', 50), (4, 'BASE', 25),
 	(5, 'NEURAL', 100), (5, 'SPECTRAL', 50), (5, 'SONIC', 25),
 	(6, 'CHEMICAL', 100), (6, 'COLD', 50), (6, 'BASE', 25),
-	(7, 'SPECTRAL', 100), (7, 'COLD', 50), (7, 'NEURAL', 25);
+	(7, 'SPECTRAL', 100), (7, 'COLD', 50), (7, 'NEURAL', 25),
+	(8, 'NEURAL', 100), (8, 'SPECTRAL', 50), (8, 'SONIC', 25);
 
 CREATE TABLE vwTemplateAgentsDamageMethodOffense (
 	agent_id INTEGER NOT NULL REFERENCES agents(id),
@@ -1295,7 +1303,8 @@ CREATE TABLE vwTemplateAgentsDamageMethodOffense (
 INSERT INTO vwTemplateAgentsDamageMethodOffense VALUES
 	(1, 'BALLISTIC', 100), (2, 'BALLISTIC', 100),
 	(3, 'MELEE', 100), (4, 'MELEE', 100), (4, 'BLAST', 50), (5, 'MELEE', 100),
-	(6, 'MELEE', 100), (7, 'MELEE', 100), (7, 'BEAM', 50);
+	(6, 'MELEE', 100), (7, 'MELEE', 100), (7, 'BEAM', 50),
+	(8, 'MELEE', 100);
 
 CREATE TABLE vwTemplateAgentsDamageMethodDefense (
 	agent_id INTEGER NOT NULL REFERENCES agents(id),
@@ -1305,7 +1314,8 @@ CREATE TABLE vwTemplateAgentsDamageMethodDefense (
 INSERT INTO vwTemplateAgentsDamageMethodDefense VALUES
 	(1, 'BALLISTIC', 100), (2, 'BALLISTIC', 100),
 	(3, 'MELEE', 100), (4, 'BALLISTIC', 100), (5, 'BLAST', 100),
-	(6, 'MELEE', 100), (6, 'BALLISTIC', 50), (7, 'BALLISTIC', 100), (7, 'MELEE', 100);
+	(6, 'MELEE', 100), (6, 'BALLISTIC', 50), (7, 'BALLISTIC', 100), (7, 'MELEE', 100),
+	(8, 'BALLISTIC', 100);
 
 CREATE TABLE vwTemplateAgentsGenders (
 	agent_id INTEGER NOT NULL REFERENCES agents(id),
@@ -1316,7 +1326,8 @@ CREATE TABLE vwTemplateAgentsGenders (
 INSERT INTO vwTemplateAgentsGenders VALUES
 	(1, 'MALE', 50), (1, 'FEMALE', 50),
 	(2, 'MALE', 45), (2, 'FEMALE', 45), (2, 'NONE', 10),
-	(3, 'NONE', 100), (4, 'NONE', 100), (5, 'NONE', 100), (6, 'NONE', 100), (7, 'NONE', 100);
+	(3, 'NONE', 100), (4, 'NONE', 100), (5, 'NONE', 100), (6, 'NONE', 100), (7, 'NONE', 100),
+	(8, 'NONE', 100);
 
 -- First names by gender, for the crew template; the host species' names are generated from its
 -- culture.
@@ -1740,14 +1751,16 @@ CREATE TABLE vwPlacesCrewRanks (
 );
 INSERT INTO vwPlacesCrewRanks VALUES
 	(1, 'Captain', 'In command of the ship', 0, 40),
-	(2, 'Crew', 'A member of the crew', 0, 0);
+	(2, 'Crew', 'A member of the crew', 0, 0),
+	(3, 'Officer', 'In charge of a watch of the crew', 0, 5);
 
--- Who each rank reports to; the captain reports to itself.
+-- Who each rank reports to; the captain reports to itself, the officers to the captain and the
+-- crew to the officers.
 CREATE TABLE vwPlacesCrewRanksHierarchy (
 	rank_id INTEGER PRIMARY KEY REFERENCES vwPlacesCrewRanks(rank_id),
 	reports_to INTEGER NOT NULL REFERENCES vwPlacesCrewRanks(rank_id)
 );
-INSERT INTO vwPlacesCrewRanksHierarchy VALUES (1, 1), (2, 1);
+INSERT INTO vwPlacesCrewRanksHierarchy VALUES (1, 1), (2, 3), (3, 1);
 
 CREATE TABLE vwPlacesCrewBranches (
 	id INTEGER PRIMARY KEY,
@@ -1770,7 +1783,8 @@ CREATE TABLE vwPlacesCrewBranchRanks (
 );
 INSERT INTO vwPlacesCrewBranchRanks VALUES
 	(1, 1),
-	(2, 1), (2, 2), (2, 3), (2, 4), (2, 5);
+	(2, 1), (2, 2), (2, 3), (2, 4), (2, 5),
+	(3, 1), (3, 2), (3, 3), (3, 4), (3, 5);
 
 -- The branches that work in each partition.
 CREATE TABLE vwPlacesPartitionBranches (
