@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class NewCampaignTests
+{
+	public static IEnumerable<object[]> Stories()
+	{
+		return new[] { DebugManager.CampaignConfigs.ENHANCED, DebugManager.CampaignConfigs.DISEASED, DebugManager.CampaignConfigs.PORTAL,
+			DebugManager.CampaignConfigs.HORROR, DebugManager.CampaignConfigs.SPECTRE }.Select(story => new object[] { story });
+	}
+
+	[Theory]
+	[MemberData(nameof(Stories))]
+	public void TheNewCampaignButtonBuildsTheCampaignAndGoesOnToMidMission(DebugManager.CampaignConfigs story)
+	{
+		for (int start = 0; start < 5; start++)
+		{
+			EnginePart.StartAtMainMenu();
+			EnginePart.StartNewCampaign(story);
+
+			Assert.Contains(Singleton<GameStateManager>.Instance.GetGameStateStack(), state => state is MidMissionGameState);
+			SectorGameModel sector = SectorGameEntity.CurrentSector.GetGameModel<SectorGameModel>();
+			List<GameObject> docked = GameObject.FindGameObjectsWithTag("Cards").Select(card => card.GetComponent<CardViewControl>())
+				.Where(card => card.DockedGameObject != null).Select(card => card.DockedGameObject).ToList();
+			Assert.Equal(3, docked.Count);
+			Assert.All(docked, crew => Assert.Contains(crew.GetComponent<DeadnautAgentGameEntity>().GetGameModel<AgentGameModel>(), sector.AllDeadnauts));
+			Assert.NotNull(DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker);
+
+			List<Mission> missions = DomainGameEntity.CurrentDomain.CurrentCampaign.Missions;
+			Assert.Equal(new[] { 1, 2 }, missions.Select(mission => mission.Level).OrderBy(level => level));
+			Assert.All(missions, mission =>
+			{
+				Assert.Single(mission.Location.HatchRooms);
+				Assert.NotEmpty(mission.ShipLog);
+				Assert.Contains(mission.Location.ArtifactPositions.Values, artifact => artifact.GetClues().Any(clue => clue is BridgeClue));
+			});
+		}
+		EngineLoop.Reset();
+	}
+
+	/// <summary>
+	/// Each chain of a story's deck the campaign's threat allows, from a card that follows none to
+	/// one that nothing follows, told on a ship of every kind.
+	/// </summary>
+	[Theory]
+	[MemberData(nameof(Stories))]
+	public void EveryChainOfTheStoryDeckTellsItsCards(DebugManager.CampaignConfigs story)
+	{
+		EnginePart.StartAtMainMenu();
+		EnginePart.StartNewCampaign(story);
+		Campaign campaign = DomainGameEntity.CurrentDomain.CurrentCampaign;
+		SectorGameModel sector = SectorGameEntity.CurrentSector.GetGameModel<SectorGameModel>();
+		HashSet<EventCardTemplate> deck = campaign.template.eventCardTemplateDeck;
+
+		List<List<EventCardTemplate>> chains = deck.Where(card => card.FollowsFromEvents.Count == 0).Select(card => new List<EventCardTemplate> { card }).ToList();
+		for (int i = 0; i < chains.Count; i++)
+		{
+			List<EventCardTemplate> next = deck.Where(card => card.FollowsFromEvents.Contains(chains[i].Last()) && card.AllowableThreatVectors.Contains(campaign.PrimaryThreatVector)).ToList();
+			if (next.Any())
+			{
+				chains.AddRange(next.Skip(1).Select(card => chains[i].Append(card).ToList()));
+				chains[i].Add(next[0]);
+				i--;
+			}
+		}
+		Assert.NotEmpty(chains);
+
+		foreach (List<EventCardTemplate> chain in chains)
+		{
+			foreach (LocationTemplate ship in Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values)
+			{
+				Mission mission = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(ship, sector, 0.5f) };
+				EventCard card = null;
+				foreach (EventCardTemplate template in chain)
+				{
+					card = template.GenerateEvent(mission, card);
+					Assert.Same(template, card.EventCardTemplate);
+					Assert.False(string.IsNullOrEmpty(card.EventCardText), template.GetType().Name);
+				}
+			}
+		}
+		EngineLoop.Reset();
+	}
+}
