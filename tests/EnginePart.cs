@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -7,22 +8,53 @@ using UnityEngine;
 
 /// <summary>
 /// The engine's part for the tests that play the game: the entity prefabs as bare objects carrying
-/// the entity's components, handed to the engine's Resources; the first scene (the host's); the five
+/// the entity's components, handed to the engine's Resources; the first scene (the host's); the main
+/// menu's holder and buttons, each button carrying its handler as the scene assigns it; the five
 /// "Cards" objects; and the scene objects the states look up. Art stays blank.
 /// Entry points: StartAtMainMenu (a fresh game at the main menu), then StartNewCampaign (the menu's
-/// New Campaign click for a story), and RunUntil to let frames run.
+/// New Campaign click for a story), Click for a button's handler, and RunUntil to let frames run.
 /// </summary>
 public static class EnginePart
 {
 	static bool prefabsAdded;
 
-	/// <summary>A fresh scene and data folder, the first scene loaded and run until the main menu shows.</summary>
-	public static void StartAtMainMenu()
+	public static readonly UserInterfaceObject.MouseInputState LeftClick = new UserInterfaceObject.MouseInputState { LeftMouseButton = true };
+
+	/// <summary>The state roots of the loaded scene, by state name.</summary>
+	public static Dictionary<string, GameObject> Roots;
+
+	/// <summary>
+	/// A fresh scene in a fresh data folder (or the given one), the first scene loaded and run until
+	/// the main menu shows. Returns what the start logged.
+	/// </summary>
+	public static string StartAtMainMenu(string dataPath = null)
 	{
 		EngineLoop.Reset();
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N")));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath ?? Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N")));
 		AddPrefabs();
-		Program.LoadFirstScene();
+		TextWriter consoleOut = Console.Out;
+		TextWriter consoleError = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetOut(TextWriter.Synchronized(log));
+		Console.SetError(TextWriter.Synchronized(log));
+		try
+		{
+			Roots = Program.LoadFirstScene();
+			MainMenu(UserInterface<MainMenuGameState>());
+			Scene();
+			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState, 60);
+		}
+		finally
+		{
+			Console.SetOut(consoleOut);
+			Console.SetError(consoleError);
+		}
+		Xunit.Assert.IsType<MainMenuGameState>(GameStateManager.GetActiveGameState());
+		return log.ToString();
+	}
+
+	static void Scene()
+	{
 		// The five crew cards, found by their tag and ordered by OrderID.
 		for (int order = 0; order < 5; order++)
 		{
@@ -45,7 +77,49 @@ public static class EnginePart
 			containers.SetValue(help, 0);
 			field.SetValue(holder, containers);
 		});
-		RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState, 60);
+	}
+
+	// The main menu's holder with its news and update controls, and its buttons.
+	static void MainMenu(Transform ui)
+	{
+		MainMenuUIHolder holder = ui.gameObject.AddComponent<MainMenuUIHolder>();
+		SetField(holder, "newsFrame", Child<FrameViewControl>(ui, "NewsFrame"));
+		SetField(holder, "newsTextLabel", Child<LabelViewControl>(ui, "NewsTextLabel"));
+		SetField(holder, "updateAvailableButton", Button(ui, "UpdateAvailableButton"));
+		Button(ui, "ContinueButtonEnabled").gameObject.AddComponent<ContineGameMenuButton>();
+		Button(ui, "ContinueButtonDisabled");
+		Button(ui, "RosterButtonEnabled").gameObject.AddComponent<CrewRosterMenuButton>();
+		Button(ui, "RosterButtonDisabled");
+		Button(ui, "NewGameButton").gameObject.AddComponent<NewCampaignMenuButton>();
+		Button(ui, "OptionsButton").gameObject.AddComponent<OptionsMenuButton>();
+	}
+
+	/// <summary>The "0. User Interface" node of a game state's root.</summary>
+	public static Transform UserInterface<T>() where T : GameState
+	{
+		return Roots[typeof(T).Name].transform.Find("0. User Interface");
+	}
+
+	/// <summary>A left click on the first active button carrying the handler.</summary>
+	public static void Click<T>() where T : ViewControlInputHandler
+	{
+		UnityEngine.Object.FindObjectsOfType<T>()[0].ProcessMouseDownInput(LeftClick);
+	}
+
+	/// <summary>A button with the label and frame it looks up.</summary>
+	public static ButtonViewControl Button(Transform parent, string name)
+	{
+		ButtonViewControl button = Child<ButtonViewControl>(parent, name);
+		Child<LabelViewControl>(button.transform, "LabelViewControl");
+		Child<FrameViewControl>(button.transform, "FrameViewControl");
+		return button;
+	}
+
+	public static T Child<T>(Transform parent, string name) where T : Component
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent);
+		return child.AddComponent<T>();
 	}
 
 	/// <summary>
@@ -55,8 +129,7 @@ public static class EnginePart
 	public static void StartNewCampaign(DebugManager.CampaignConfigs story)
 	{
 		Singleton<DebugManager>.Instance.MiscDebugOptions.CampaignConfig = story;
-		GameObject button = new GameObject("New Campaign");
-		button.AddComponent<NewCampaignMenuButton>().ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { LeftMouseButton = true });
+		Click<NewCampaignMenuButton>();
 		EngineLoop.RunFrame();
 	}
 
@@ -132,7 +205,7 @@ public static class EnginePart
 	}
 
 	/// <summary>A serialized field, set as the scene or prefab sets it.</summary>
-	static void SetField(object target, string name, object value)
+	public static void SetField(object target, string name, object value)
 	{
 		for (Type type = target.GetType(); type != null; type = type.BaseType)
 		{

@@ -13,10 +13,10 @@ public class SettingsTests
 	public void DropDownsChangeTheSettingsLeavingSavesThemAndTheNextStartLoadsThem()
 	{
 		string dataPath = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-		FirstScene.StartToMainMenu(dataPath);
+		EnginePart.StartAtMainMenu(dataPath);
 		Transform optionsUI = OptionsScreen();
 
-		FirstScene.Click<OptionsMenuButton>();
+		EnginePart.Click<OptionsMenuButton>();
 		Assert.IsType<OptionsMenuGameState>(GameStateManager.GetActiveGameState());
 		DropDown<AntiAliasingDropDown>(optionsUI, "MSAA 4x");
 		DropDown<BloomDropDown>(optionsUI, "Disabled");
@@ -25,8 +25,8 @@ public class SettingsTests
 		Assert.False(((MonoBehaviour)CameraManager.WorldCamera.GetComponent("FastBloom")).enabled);
 		Assert.Equal(0.5f, OptionsMenuGameState.AudioSettings.MasterVolume);
 
-		FirstScene.WhileTheCameraTurns();
-		FirstScene.Click<OptionsMenuToMainMenuButton>();
+		EnginePart.RunUntil(() => !CameraManager.IsWorldCameraRotating, 10);
+		EnginePart.Click<OptionsMenuToMainMenuButton>();
 		Assert.IsType<MainMenuGameState>(GameStateManager.GetActiveGameState());
 
 		// The next start, in a folder holding only the saved settings file.
@@ -34,7 +34,7 @@ public class SettingsTests
 		Directory.CreateDirectory(nextPath);
 		File.Copy(Path.Combine(dataPath, "PlayerPrefs.json"), Path.Combine(nextPath, "PlayerPrefs.json"));
 		QualitySettings.antiAliasing = 0;
-		FirstScene.StartToMainMenu(nextPath);
+		EnginePart.StartAtMainMenu(nextPath);
 		Assert.Equal(4, QualitySettings.antiAliasing);
 		Assert.False(((MonoBehaviour)CameraManager.WorldCamera.GetComponent("FastBloom")).enabled);
 		Assert.Equal(0.5f, OptionsMenuGameState.AudioSettings.MasterVolume);
@@ -45,7 +45,7 @@ public class SettingsTests
 		OptionsMenuWorldControl.Instance.RegisterViewControlForData<string>("optionsMenuAntiAliasingOnLoad", x => antiAliasing = x);
 		OptionsMenuWorldControl.Instance.RegisterViewControlForData<string>("optionsMenuBloomOnLoad", x => bloom = x);
 		OptionsMenuWorldControl.Instance.RegisterViewControlForData<string>("optionsMenuMasterVolumeOnLoad", x => volume = x);
-		FirstScene.Click<OptionsMenuButton>();
+		EnginePart.Click<OptionsMenuButton>();
 		for (int frame = 0; frame < 5; frame++)
 		{
 			EngineLoop.RunFrame();
@@ -57,19 +57,19 @@ public class SettingsTests
 	// The options screen's scene objects: its world control and the back button.
 	static Transform OptionsScreen()
 	{
-		Transform ui = FirstScene.UserInterface<OptionsMenuGameState>();
+		Transform ui = EnginePart.UserInterface<OptionsMenuGameState>();
 		ui.gameObject.AddComponent<OptionsMenuWorldControl>();
-		FirstScene.Button(ui, "BackButton").gameObject.AddComponent<OptionsMenuToMainMenuButton>();
+		EnginePart.Button(ui, "BackButton").gameObject.AddComponent<OptionsMenuToMainMenuButton>();
 		return ui;
 	}
 
 	// A drop-down whose option label shows the player's choice, then its handler's click.
 	static void DropDown<T>(Transform parent, string option) where T : ViewControlInputHandler
 	{
-		DropDownButtonViewControl dropDown = FirstScene.Child<DropDownButtonViewControl>(parent, typeof(T).Name);
-		LabelViewControl label = FirstScene.Child<LabelViewControl>(dropDown.transform, "Option");
+		DropDownButtonViewControl dropDown = EnginePart.Child<DropDownButtonViewControl>(parent, typeof(T).Name);
+		LabelViewControl label = EnginePart.Child<LabelViewControl>(dropDown.transform, "Option");
 		label.Text = option;
-		FirstScene.Set(dropDown, "optionViewControl", label);
-		dropDown.gameObject.AddComponent<T>().ProcessMouseDownInput(FirstScene.LeftClick);
+		EnginePart.SetField(dropDown, "optionViewControl", label);
+		dropDown.gameObject.AddComponent<T>().ProcessMouseDownInput(EnginePart.LeftClick);
 	}
 }

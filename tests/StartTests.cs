@@ -9,7 +9,7 @@ public class StartTests
 	[Fact]
 	public void TheStartReachesTheMainMenuWithTheTemplatesAndRosterLoaded()
 	{
-		string log = FirstScene.StartToMainMenu();
+		string log = EnginePart.StartAtMainMenu();
 
 		// A template step or the roster load that throws is logged as an error by the worker.
 		Assert.DoesNotContain("Error: ", log);
