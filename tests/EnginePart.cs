@@ -218,4 +218,141 @@ public static class EnginePart
 		}
 		throw new MissingFieldException(target.GetType().Name, name);
 	}
+
+	#region The ship's screens: the library's market and cloning, the crew's equipment and the signals
+
+	/// <summary>The library's comms lists: the market's items, the order, the dead crew.</summary>
+	public static ContainerViewControl MarketList, OrderList, DeadCrewList;
+
+	/// <summary>The equipment screen's list of the items for the selected slot, and its primary slot's button.</summary>
+	public static ContainerViewControl EquipmentList;
+	public static ChangeEquipmentSlotButton EquipmentSlotButton;
+
+	/// <summary>The signals panel's dial.</summary>
+	public static DialWorldControl SignalsDial;
+
+	/// <summary>
+	/// From the main menu, before the campaign: the library panel with the comms lists and buttons,
+	/// the equipment screen's list, slot button and slot icons on the crew panel, and the signals
+	/// panel's dial with its boost lights and direct signal buttons. Run a frame so they start, as the
+	/// scene's objects have started by the time a campaign begins.
+	/// </summary>
+	public static void ShipScreens()
+	{
+		// A play session starts with the screens' data delegates new.
+		SetStatic(typeof(WorldControlDataDelegate<LibraryWorldControl, LibraryDataDelegate>), "dataDelegate", null);
+		SetStatic(typeof(WorldControlDataDelegate<CharacterBezelWorldControl, CharacterDataDelegate>), "dataDelegate", null);
+
+		LibraryWorldControl library = SceneObject<LibraryWorldControl>(new GameObject("Library"), control =>
+			SetField(control, "starMap", Child<ViewControl>(control.transform, "Star map")));
+		MarketList = List(library, "commsItemsList");
+		MarketList.gameObject.AddComponent<MarketListBox>();
+		OrderList = List(library, "commsOrderedItemsList");
+		OrderList.gameObject.AddComponent<MarketListBox>();
+		Child<ViewControl>(library.transform, "Transmit order button").gameObject.AddComponent<TransmitOrderButton>();
+		DeadCrewList = List(library, "commsDeadCharacterList");
+		DeadCrewList.gameObject.AddComponent<DeadCharacterListBox>();
+		Child<ViewControl>(library.transform, "Clone button").gameObject.AddComponent<InitiateCloneButton>();
+
+		CharacterBezelWorldControl bezel = UnityEngine.Object.FindObjectsOfType<CharacterBezelWorldControl>()[0];
+		EquipmentList = List(bezel, "equipViewAvailableEquipment");
+		EquipmentList.gameObject.AddComponent<EquipViewAvailableItemsContainer>();
+		SetField(bezel, "availableItemsContainer", EquipmentList);
+		foreach (string slots in new[] { "shieldSlotsTexture", "techSlotsTexture", "sensorSlotsTexture", "weaponSlotsTexture" })
+			SetField(bezel, slots, Child<TextureViewControl>(bezel.transform, slots));
+		EquipmentSlotButton = Child<ViewControl>(bezel.transform, "Primary slot button").gameObject.AddComponent<ChangeEquipmentSlotButton>();
+		SetField(EquipmentSlotButton, "slotType", ArtifactTemplateManager.EquipTypes.PRIMARY);
+
+		// The panel's buttons and dials sound one blank clip each.
+		foreach (string sounds in new[] { "worldButtonUpSounds", "worldButtonDownSounds", "worldDialSounds" })
+			SetField(Singleton<UserInterfaceManager>.Instance, sounds, new[] { new AudioClip() });
+		GameObject signals = new GameObject("Signals");
+		GlitchManager.SignalTypes[] dialSignals = { GlitchManager.SignalTypes.Audio, GlitchManager.SignalTypes.Video, GlitchManager.SignalTypes.Data };
+		LightWorldControl[] boostLights = new LightWorldControl[dialSignals.Length];
+		for (int i = 0; i < dialSignals.Length; i++)
+			boostLights[i] = Child<LightWorldControl>(signals.transform, dialSignals[i] + " boost light");
+		SignalsDial = SceneObject<DialWorldControl>(Empty(signals.transform, "Signals dial"), dial =>
+		{
+			FieldInfo field = typeof(DialWorldControl).GetField("dialPositions", BindingFlags.Instance | BindingFlags.NonPublic);
+			Array positions = Array.CreateInstance(field.FieldType.GetElementType(), 3);
+			for (int i = 0; i < 3; i++)
+				positions.SetValue(Activator.CreateInstance(field.FieldType.GetElementType(), true), i);
+			field.SetValue(dial, positions);
+			SetField(dial.gameObject.AddComponent<SignalsDialInteractionHandler>(), "boostLights", boostLights);
+		});
+		foreach (GlitchManager.SignalTypes signal in dialSignals)
+		{
+			DirectSignalsInteractionHandler direct = Empty(signals.transform, signal + " signal button").AddComponent<DirectSignalsInteractionHandler>();
+			SetField(direct, "signalType", signal);
+			SetField(direct, "signalsDial", SignalsDial);
+			direct.gameObject.AddComponent<ButtonWorldControl>();
+		}
+
+		EngineLoop.RunFrame();
+	}
+
+	/// <summary>A left click of the mouse once the popup shown takes input (half a second on), which closes it.</summary>
+	public static void ClosePopup()
+	{
+		float shown = Time.time;
+		RunUntil(() => Time.time > shown + 0.6f, 10);
+		Input.SetMouseButton(0, true);
+		EngineLoop.RunFrame();
+		Input.SetMouseButton(0, false);
+		EngineLoop.RunFrame();
+		Xunit.Assert.False(GameStateManager.IsGameStateActive<PopupGameState>());
+	}
+
+	/// <summary>A direct signal button of the signals panel.</summary>
+	public static ButtonWorldControl DirectSignalButton(GlitchManager.SignalTypes signal)
+	{
+		return GameObject.Find("Signals/" + signal + " signal button").GetComponent<ButtonWorldControl>();
+	}
+
+	/// <summary>
+	/// Moves the mouse over the list entry the test picks, as the player points at it, and with a
+	/// click left clicks it: the list's handler takes the click.
+	/// </summary>
+	public static void Hover(ContainerViewControl list, Func<object, bool> entry, bool click = false)
+	{
+		foreach (KeyValuePair<ViewControl, object> label in list.ControlsToObjects)
+		{
+			if (entry(label.Value))
+			{
+				label.Key.ProcessOnMouseOver(Input.mousePosition);
+				if (click)
+					list.GetComponent<ViewControlInputHandler>().ProcessMouseDownInput(LeftClick);
+				return;
+			}
+		}
+		throw new InvalidOperationException("No entry of " + list.name + " is the one picked.");
+	}
+
+	static GameObject Empty(Transform parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent);
+		return child;
+	}
+
+	/// <summary>A list on the panel whose entries are copies of a label template, fed by the panel's data.</summary>
+	static ContainerViewControl List(WorldControl panel, string dataName)
+	{
+		ContainerViewControl list = Child<ContainerViewControl>(panel.transform, dataName);
+		SetField(list, "highlight", Child<ViewControl>(list.transform, "Highlight"));
+		LabelViewControl template = Child<LabelViewControl>(list.transform, "Entry");
+		template.gameObject.AddComponent<TMPro.TextMeshPro>();
+		template.gameObject.AddComponent<BoxCollider>();
+		SetField(list, "templateLabelViewControl", template.gameObject);
+		SetField(list, "dataProviderName", dataName);
+		SetField(list, "worldControlDataProvider", panel);
+		return list;
+	}
+
+	static void SetStatic(Type type, string name, object value)
+	{
+		type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+	}
+
+	#endregion
 }

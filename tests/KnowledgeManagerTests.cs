@@ -1,0 +1,20 @@
+using Xunit;
+
+/// <summary>
+/// The knowledge balance the market and cloning spend: incidental knowledge (a ship's log read, a
+/// discoverer's bonus) is kept apart from the mirrors' scores.
+/// </summary>
+public class KnowledgeManagerTests
+{
+	[Fact]
+	public void ARebuildOfTheScoresCountsIncidentalKnowledgeOnce()
+	{
+		KnowledgeManager knowledge = new KnowledgeManager(false);
+		knowledge.ReceiveIncidentalKnowledge(1000);
+
+		knowledge.BuildScoreCache();
+		knowledge.BuildScoreCache();
+
+		Assert.Equal(1000, knowledge.KnowledgeAvailable);
+	}
+}

@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The ship's screens between missions, from a new campaign at MidMission: the library's market and
+/// cloning, the crew's equipment and the signals panel, each through its handlers.
+/// </summary>
+public class ShipScreensTests
+{
+	static KnowledgeManager StartCampaign()
+	{
+		EnginePart.StartAtMainMenu();
+		EnginePart.ShipScreens();
+		EnginePart.StartNewCampaign(DebugManager.CampaignConfigs.ENHANCED);
+		// A new user's first help popup, closed.
+		EnginePart.ClosePopup();
+		return DomainGameEntity.CurrentDomain.KnowledgeManager;
+	}
+
+	static void RunFrames(float seconds)
+	{
+		for (float time = 0f; time < seconds; time += 0.1f)
+			EngineLoop.RunFrame(0.1f);
+	}
+
+	[Fact]
+	public void AnOrderToggledInTheMarketListIsTransmittedIntoTheArsenalForItsPrice()
+	{
+		KnowledgeManager knowledge = StartCampaign();
+		// The restock after a mission.
+		knowledge.GenerateNewItems();
+		RunFrames(0.5f);
+		ArtifactGameModel suit = knowledge.GetMarketItems().Single(item => item.EquippableTypes.Contains(ArtifactTemplateManager.EquipTypes.SUIT));
+		Func<object, bool> suitEntry = entry => ((LibraryDataDelegate.MarketItem)entry).Item == suit;
+
+		// A new campaign's balance does not cover it: it is not ordered.
+		Assert.True(knowledge.KnowledgeAvailable < suit.Cost);
+		EnginePart.Hover(EnginePart.MarketList, suitEntry, click: true);
+		Assert.Empty(LibraryWorldControl.OrderedMarketItems);
+
+		// With the knowledge of a ship's log read, it is ordered, taken off the order and ordered
+		// again, and the order sent.
+		knowledge.ReceiveIncidentalKnowledge(suit.Cost + 500);
+		int balance = knowledge.KnowledgeAvailable;
+		EnginePart.Hover(EnginePart.MarketList, suitEntry, click: true);
+		Assert.Equal(new[] { suit }, LibraryWorldControl.OrderedMarketItems);
+		EnginePart.Hover(EnginePart.OrderList, suitEntry, click: true);
+		Assert.Empty(LibraryWorldControl.OrderedMarketItems);
+		EnginePart.Hover(EnginePart.MarketList, suitEntry, click: true);
+		EnginePart.Click<TransmitOrderButton>();
+		RunFrames(3f);
+
+		Assert.Contains(suit, knowledge.GetKnownItems());
+		Assert.DoesNotContain(suit, knowledge.GetMarketItems());
+		Assert.Equal(balance - suit.Cost, knowledge.KnowledgeAvailable);
+		Assert.Empty(LibraryWorldControl.OrderedMarketItems);
+		EngineLoop.Reset();
+	}
+
+	[Fact]
+	public void ADeadCrewMemberIsClonedForTheCloneCostAndDockedOnACardAgain()
+	{
+		KnowledgeManager knowledge = StartCampaign();
+		// A crew member dies aboard the mission's ship.
+		CardViewControl card = GameObject.FindGameObjectsWithTag("Cards").Select(x => x.GetComponent<CardViewControl>()).First(x => x.HasLivingDeadnaut);
+		GameObject dead = card.DockedGameObject;
+		DeadnautAgentGameModel crewMember = dead.GetComponent<DeadnautAgentGameEntity>().GetGameModel<DeadnautAgentGameModel>();
+		LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().UpdateAgentPosition(crewMember, Point.Empty);
+		crewMember.Kill();
+		knowledge.ReceiveIncidentalKnowledge(KnowledgeManager.CloneCost);
+		RunFrames(0.5f);
+		int balance = knowledge.KnowledgeAvailable;
+
+		EnginePart.Hover(EnginePart.DeadCrewList, entry => entry == crewMember, click: true);
+		EnginePart.Click<InitiateCloneButton>();
+		RunFrames(4f);
+
+		Assert.False(crewMember.IsDead);
+		Assert.True(crewMember.Mutation > 0f);
+		Assert.Equal(balance - KnowledgeManager.CloneCost, knowledge.KnowledgeAvailable);
+		Assert.NotSame(dead, card.DockedGameObject);
+		Assert.Same(crewMember, card.DockedGameObject.GetComponent<DeadnautAgentGameEntity>().GetGameModel<DeadnautAgentGameModel>());
+		Assert.True(card.HasLivingDeadnaut);
+		Assert.Empty(knowledge.GetDeadDeanauts());
+		EngineLoop.Reset();
+	}
+
+	[Fact]
+	public void AnItemOfTheListIsEquippedInTheSelectedSlotAndUnequipped()
+	{
+		StartCampaign();
+		CardViewControl card = GameObject.FindGameObjectsWithTag("Cards").Select(x => x.GetComponent<CardViewControl>()).First(x => x.HasLivingDeadnaut);
+		card.OnViewControlMouseButtonDown(EnginePart.LeftClick);
+		DeadnautAgentGameModel crewMember = card.DockedGameObject.GetComponent<DeadnautAgentGameEntity>().GetGameModel<DeadnautAgentGameModel>();
+		ChangeEquipmentSlotButton slot = EnginePart.EquipmentSlotButton;
+		UserInterfaceObject.MouseInputState rightClick = new UserInterfaceObject.MouseInputState { RightMouseButton = true };
+
+		// The primary slot selected and emptied, and the blaster picked from the list of primaries.
+		slot.ProcessMouseDownInput(EnginePart.LeftClick);
+		slot.ProcessMouseDownInput(rightClick);
+		Assert.True(crewMember.IsSlotFree(ArtifactTemplateManager.EquipTypes.PRIMARY));
+		RunFrames(0.5f);
+		EnginePart.Hover(EnginePart.EquipmentList, entry => ((ArtifactGameModel)entry).name == "Blaster", click: true);
+		Assert.Equal("Blaster", crewMember.EquippedItems[ArtifactTemplateManager.EquipTypes.PRIMARY].name);
+
+		slot.ProcessMouseDownInput(rightClick);
+		Assert.True(crewMember.IsSlotFree(ArtifactTemplateManager.EquipTypes.PRIMARY));
+		EngineLoop.Reset();
+	}
+
+	[Fact]
+	public void TheDirectSignalButtonBoostsItsSignal()
+	{
+		StartCampaign();
+		// The dial starts on audio, which is boosted.
+		Assert.True(GlitchManager.GetBoostModifierForSignalType(GlitchManager.SignalTypes.Audio) > 0f);
+
+		EnginePart.DirectSignalButton(GlitchManager.SignalTypes.Video).SendButtonDown();
+		RunFrames(1f);
+
+		Assert.Equal(1, EnginePart.SignalsDial.CurrentDialPosition);
+		Assert.True(GlitchManager.GetBoostModifierForSignalType(GlitchManager.SignalTypes.Video) > 0f);
+		Assert.Equal(0f, GlitchManager.GetBoostModifierForSignalType(GlitchManager.SignalTypes.Audio));
+		EngineLoop.Reset();
+	}
+}
