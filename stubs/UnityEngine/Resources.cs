@@ -45,19 +45,25 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Every asset of the type in a folder under Resources and its subfolders.</summary>
+        /// <summary>
+        /// Every asset of the type in a folder under Resources and its subfolders, the added ones
+        /// (Add) with them.
+        /// </summary>
         public static T[] LoadAll<T>(string path) where T : Object
         {
             string folder = Path.Combine(Root, path);
-            if (!Directory.Exists(folder))
-            {
-                return new T[0];
-            }
             lock (loaded)
             {
-                return Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
+                IEnumerable<Object> files = !Directory.Exists(folder) ? Enumerable.Empty<Object>() :
+                    Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
                     .OrderBy(file => file, StringComparer.Ordinal)
-                    .Select(file => LoadFile(file) as T)
+                    .Select(file => LoadFile(file));
+                IEnumerable<Object> addedAssets = added
+                    .Where(pair => pair.Key.StartsWith(path.TrimEnd('/') + "/", StringComparison.Ordinal))
+                    .OrderBy(pair => pair.Key, StringComparer.Ordinal)
+                    .Select(pair => pair.Value);
+                return files.Concat(addedAssets)
+                    .Select(asset => asset as T)
                     .Where(asset => asset != null)
                     .ToArray();
             }
