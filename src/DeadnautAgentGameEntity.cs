@@ -1384,6 +1384,7 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
             var pt = location.ModelToWorldPosition(validCellPoints[rndi]);            
             pt.y = location.EntityAnchor.transform.position.y;
             dn.transform.position = pt;
+            dn.UpdateModelPosition(validCellPoints[rndi], location);
             // The used cell is removed so no two crew members share a spawn cell.
             validCellPoints.RemoveAt(rndi);
             dn.gameObject.hideFlags = HideFlags.None;
