@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -29,6 +30,7 @@ public static class EnginePart
 	/// </summary>
 	public static string StartAtMainMenu(string dataPath = null)
 	{
+		RestoreInitialStatics();
 		EngineLoop.Reset();
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath ?? Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N")));
 		AddPrefabs();
@@ -42,6 +44,7 @@ public static class EnginePart
 			Roots = Program.LoadFirstScene();
 			MainMenu(UserInterface<MainMenuGameState>());
 			Scene();
+			MapScene();
 			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState, 60);
 		}
 		finally
@@ -63,18 +66,23 @@ public static class EnginePart
 			SceneObject<CardViewControl>(card, control => SetField(control, "orderID", order));
 		}
 		// The world controls and holders the universe and mid-mission states reach: the crew get the
-		// default portrait (blank), and a new user's first help popup is an empty one.
+		// default portrait (blank), and a new user's first help popups (mid-mission's, the map's) are
+		// empty ones.
 		SceneObject<CharacterGenerationWorldControl>(new GameObject("Character Generation"), control => SetField(control, "defaultPortrait", new Texture2D(2, 2)));
 		SceneObject<CharacterBezelWorldControl>(new GameObject("Character Bezel"));
 		SceneObject<EquipmentCamera>(new GameObject("Equipment Camera"));
 		SceneObject<PopupUIHolder>(GameObject.Find("PopupGameState/0. User Interface"), holder =>
 		{
 			FieldInfo field = typeof(PopupUIHolder).GetField("popupContainers", BindingFlags.Instance | BindingFlags.NonPublic);
-			Array containers = Array.CreateInstance(field.FieldType.GetElementType(), 1);
-			object help = Activator.CreateInstance(field.FieldType.GetElementType(), true);
-			SetField(help, "Name", "QEHelp");
-			SetField(help, "ViewControls", new ViewControl[0]);
-			containers.SetValue(help, 0);
+			string[] popups = { "QEHelp", "MapHelp" };
+			Array containers = Array.CreateInstance(field.FieldType.GetElementType(), popups.Length);
+			for (int i = 0; i < popups.Length; i++)
+			{
+				object help = Activator.CreateInstance(field.FieldType.GetElementType(), true);
+				SetField(help, "Name", popups[i]);
+				SetField(help, "ViewControls", new ViewControl[0]);
+				containers.SetValue(help, i);
+			}
 			field.SetValue(holder, containers);
 		});
 	}
@@ -154,9 +162,10 @@ public static class EnginePart
 		AddPrefab("Prefabs/SectorPrefab", typeof(SectorGameEntity));
 		AddPrefab("Prefabs/LocationPrefab", typeof(LocationGameEntity), typeof(LocationUserInterfaceObject));
 		AddPrefab("Prefabs/DeadnautAgentPrefab", typeof(DeadnautAgentGameEntity), typeof(DeadnautAgentUserInterfaceObject));
+		AddMapPrefabs();
 	}
 
-	static void AddPrefab(string path, Type entity, Type userInterface = null)
+	static void AddPrefab(string path, Type entity, Type userInterface = null, Action<GameObject> setup = null)
 	{
 		GameObject prefab = new GameObject(Path.GetFileName(path));
 		prefab.SetActive(false);
@@ -166,10 +175,13 @@ public static class EnginePart
 			// A blank mesh and material for the user interface object's renderer.
 			prefab.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 			prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-			prefab.AddComponent(userInterface);
+			Wire(prefab.AddComponent(userInterface));
+			AddSoundEmitter(prefab);
 		}
 		else
 			SetField(entityComponent, "noUserInterfaceObject", true);
+		Wire(entityComponent);
+		setup?.Invoke(prefab);
 		Resources.Add(path, prefab);
 	}
 
@@ -218,4 +230,303 @@ public static class EnginePart
 		}
 		throw new MissingFieldException(target.GetType().Name, name);
 	}
+
+	#region A new process: the game's statics as they were before any test ran
+
+	static readonly List<(FieldInfo field, object value, object[] items)> initialStatics = new List<(FieldInfo, object, object[])>();
+
+	/// <summary>
+	/// Each game in the engine starts in a new process (or a domain reload): the game's static fields
+	/// hold their first values and its static collections and caches (keyed by the templates of the
+	/// load before) their first contents, and no location is loaded. Recorded when the test assembly
+	/// loads, before any test runs.
+	/// </summary>
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void RecordInitialStatics()
+	{
+		foreach (Type type in typeof(GameState).Assembly.GetTypes())
+		{
+			if (type.ContainsGenericParameters || type.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute)))
+				continue;
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (field.IsLiteral)
+					continue;
+				object value = field.GetValue(null);
+				bool collection = value is System.Collections.IEnumerable && !(value is string) && (value is Array || value.GetType().GetMethod("Clear", Type.EmptyTypes) != null);
+				initialStatics.Add((field, value, collection ? ((System.Collections.IEnumerable)value).Cast<object>().ToArray() : null));
+			}
+		}
+	}
+
+	/// <summary>The game's static fields set back to their first values, their collections to their first contents.</summary>
+	static void RestoreInitialStatics()
+	{
+		foreach ((FieldInfo field, object value, object[] items) in initialStatics)
+		{
+			if (!field.IsInitOnly)
+				field.SetValue(null, value);
+			if (items == null)
+				continue;
+			if (value is Array array)
+			{
+				Array.Copy(items, array, items.Length);
+				continue;
+			}
+			value.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(value, null);
+			if (value is System.Collections.IDictionary dictionary)
+			{
+				foreach (object entry in items)
+					dictionary.Add(entry.GetType().GetProperty("Key").GetValue(entry), entry.GetType().GetProperty("Value").GetValue(entry));
+				continue;
+			}
+			// A stack enumerates from its top: pushed back from its bottom.
+			MethodInfo add = value.GetType().GetMethod("Add") ?? value.GetType().GetMethod("Enqueue") ?? value.GetType().GetMethod("Push");
+			foreach (object item in add.Name == "Push" ? items.Reverse() : items)
+				add.Invoke(value, new[] { item });
+		}
+	}
+
+	#endregion
+
+	#region The map: the transitions' scene objects, the map's prefabs and the mission entry point
+
+	/// <summary>
+	/// A fresh game on to the first mission of a new campaign for the story: the New Campaign click,
+	/// the help popup closed, the introduction's jump and the scan, the deploy button's click and the
+	/// deployment, which loads the mission (MapGameState.PrepareNextMission), and the map's help popup
+	/// closed. Returns in MapGameState with the crew deployed in the hatch room, and gives what the
+	/// game logged from the New Campaign click on.
+	/// </summary>
+	public static string StartMission(DebugManager.CampaignConfigs story)
+	{
+		StartAtMainMenu();
+		return Logged(() =>
+		{
+			StartNewCampaign(story);
+			ClosePopup();
+			Deploy();
+		});
+	}
+
+	/// <summary>What the game logs while the steps run.</summary>
+	public static string Logged(System.Action steps)
+	{
+		TextWriter consoleOut = Console.Out;
+		TextWriter consoleError = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetOut(TextWriter.Synchronized(log));
+		Console.SetError(TextWriter.Synchronized(log));
+		try
+		{
+			steps();
+		}
+		finally
+		{
+			Console.SetOut(consoleOut);
+			Console.SetError(consoleError);
+		}
+		return log.ToString();
+	}
+
+	/// <summary>
+	/// At the ship's screens with the jump under way: the jump and the scan run, then the deploy
+	/// button's click and the deployment load the mission; the map's help popup, if it shows, is closed.
+	/// </summary>
+	public static void Deploy()
+	{
+		RunGameTime(() => TransitionManager.AtDestination && !TransitionManager.PerformingScan, 120);
+		Click<DeployDeadnautsButton>();
+		RunGameTime(() => !TransitionManager.DoingDeployment, 60);
+		ClosePopup();
+		Xunit.Assert.True(GameStateManager.IsGameStateActive<MapGameState>() && LocationGameEntity.IsLocationLoaded, "The mission is not loaded");
+	}
+
+	/// <summary>A popup showing is closed as a player does, with a key once its guard time is over.</summary>
+	public static void ClosePopup()
+	{
+		if (!GameStateManager.IsGameStateActive<PopupGameState>())
+			return;
+		RunGameTime(() => false, 1);
+		PressKey(KeyCode.Space);
+	}
+
+	/// <summary>A key pressed for one frame.</summary>
+	public static void PressKey(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		EngineLoop.RunFrame(0.1f);
+		Input.SetKey(key, false);
+		EngineLoop.RunFrame(0.1f);
+	}
+
+	/// <summary>Frames of a tenth of a second run until the condition holds, at most that many seconds of game time.</summary>
+	public static void RunGameTime(Func<bool> done, float seconds)
+	{
+		for (float time = 0; time < seconds && !done(); time += 0.1f)
+			EngineLoop.RunFrame(0.1f);
+	}
+
+	/// <summary>
+	/// The scene objects of the jump, scan, deployment and extraction: the porthole's label, the star
+	/// field and the two jump fields.
+	/// </summary>
+	static void MapScene()
+	{
+		SceneObject<TransitionManager>(new GameObject("TransitionManager"), manager =>
+		{
+			LabelViewControl porthole = Child<LabelViewControl>(manager.transform, "Porthole Label");
+			porthole.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+			SetField(manager, "portholeLabelViewControl", porthole);
+			SetField(manager, "starParticleSystem", Child<ParticleSystem>(manager.transform, "Stars"));
+			SetField(manager, "jumpParticleSystems", new[] { Child<ParticleSystem>(manager.transform, "Jump Tunnel"), Child<ParticleSystem>(manager.transform, "Jump Field") });
+		});
+		// The library's star map, with the waypoint template and the plot course button, unless the
+		// library is already in the scene.
+		if (UnityEngine.Object.FindObjectsOfType<LibraryWorldControl>().Length == 0)
+			SceneObject<LibraryWorldControl>(new GameObject("Library"), library =>
+			{
+				SetField(library, "starMap", Child<ViewControl>(library.transform, "Star Map"));
+				((GameObject)FieldValue(library, "waypointTemplate")).SetActive(false);
+				SetField(library, "plotCourseButton", Child<PlotCourseButton>(library.transform, "PlotCourseButton").gameObject);
+			});
+		// The map tags' template, which every tag is cloned from.
+		SceneObject<TagViewControl>(new GameObject("TagViewControl"), tag =>
+		{
+			tag.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			tag.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+			Wire(tag);
+		});
+		// The anchor the floating texts and markers are placed against, and the interface's sounds.
+		SceneObject<UserInterfaceManager>(new GameObject("UserInterfaceManager"), manager => Wire(manager));
+		// The deploy and extract buttons of the multi-function display.
+		GameObject display = new GameObject("MFD Buttons");
+		Button(display.transform, "DeployButton").gameObject.AddComponent<DeployDeadnautsButton>();
+		Button(display.transform, "ExtractButton").gameObject.AddComponent<ExtractDeadnautsButton>();
+	}
+
+	/// <summary>
+	/// The prefabs the mission's load takes: the partitions Resources.LoadAll finds by their "WxH"
+	/// names, and the map's entities GetNewGameEntityForWorld loads, each with its user interface
+	/// object and its serialized fields wired to blank art.
+	/// </summary>
+	static void AddMapPrefabs()
+	{
+		AddPrefab("Prefabs/Partitions/Corridor", typeof(PartitionGameEntity), typeof(PartitionUserInterfaceObject), prefab =>
+		{
+			SetField(prefab.GetComponent<PartitionGameEntity>(), "isCorridor", true);
+			prefab.AddComponent<BoxCollider>();
+		});
+		foreach (string size in new[] { "5x5", "7x5", "9x9" })
+			AddPrefab("Prefabs/Partitions/Room " + size, typeof(PartitionGameEntity), typeof(PartitionUserInterfaceObject));
+		AddPrefab("Prefabs/DoorPrefab", typeof(DoorGameEntity), typeof(DoorUserInterfaceObject), prefab =>
+		{
+			// Each hatch model carries its collider and its own user interface object.
+			DoorUserInterfaceObject door = prefab.GetComponent<DoorUserInterfaceObject>();
+			foreach (string hatch in new[] { "leftHatch", "rightHatch" })
+			{
+				GameObject model = Model(door, hatch);
+				model.AddComponent<BoxCollider>();
+				model.AddComponent<DoorHatchUserInterfaceObject>();
+			}
+		});
+		AddPrefab("Prefabs/ArtifactPrefab", typeof(ArtifactGameEntity), typeof(ArtifactUserInterfaceObject));
+		AddPrefab("Prefabs/HatchArtifactPrefab", typeof(ArtifactGameEntity), typeof(ArtifactUserInterfaceObject),
+			prefab => SetField(prefab.GetComponent<ArtifactUserInterfaceObject>(), "isHatch", true));
+		AddPrefab("Prefabs/PowerControllerPrefab", typeof(PowerControllerGameEntity), typeof(PowerControllerUserInterfaceObject));
+		AddPrefab("Prefabs/AlienAgentPrefab", typeof(AlienAgentGameEntity), typeof(AlienAgentUserInterfaceObject));
+		AddPrefab("Prefabs/EnemyAgentPrefab", typeof(EnemyAgentGameEntity), typeof(EnemyAgentUserInterfaceObject),
+			prefab => SetField(prefab.GetComponent<EnemyAgentUserInterfaceObject>(), "enemyTypeTextures", Enum.GetValues(typeof(AgentTemplate.Morphologies)).Cast<object>().Select(type => new Texture2D(2, 2)).ToArray()));
+		AddPrefab("Prefabs/EnemySpawnerPrefab", typeof(EnemySpawnerGameEntity));
+		AddPrefab("Prefabs/SentinelPrefab", typeof(SentinelGameEntity), typeof(SentinelUserInterfaceObject), prefab =>
+		{
+			Model(prefab.GetComponent<SentinelUserInterfaceObject>(), "sentinelTurret");
+			Model(prefab.GetComponent<SentinelUserInterfaceObject>(), "sentinelBase");
+		});
+		AddPrefab("Prefabs/WallPrefab", typeof(WallGameEntity), typeof(WallUserInterfaceObject));
+		AddPrefab("Prefabs/NetworkNodePrefab", typeof(NetworkNodeGameEntity), typeof(NetworkNodeUserInterfaceObject));
+		AddPrefab("Prefabs/PowerNodePrefab", typeof(PowerNodeGameEntity), typeof(PowerNodeUserInterfaceObject));
+		AddPrefab("Prefabs/NetworkNodeConnectorPrefab", typeof(NetworkNodeConnectorGameEntity), typeof(NodeConnectorUserInterfaceObject));
+		AddPrefab("Prefabs/PowerNodeConnectorPrefab", typeof(PowerNodeConnectorGameEntity), typeof(NodeConnectorUserInterfaceObject));
+		AddPrefab("Prefabs/WatcherPrefab", typeof(WatcherGameEntity), typeof(WatcherUserInterfaceObject), prefab =>
+		{
+			// The watcher's model is skinned.
+			UnityEngine.Object.DestroyImmediate(prefab.GetComponent<MeshRenderer>());
+			SkinnedMeshRenderer model = prefab.AddComponent<SkinnedMeshRenderer>();
+			model.sharedMesh = new Mesh { vertices = new Vector3[4], triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+			model.sharedMaterial = new Material((Shader)null);
+		});
+		AddPrefab("Prefabs/PortalPrefab", typeof(PortalGameEntity), typeof(PortalUserInterfaceObject));
+		AddPrefab("Prefabs/MysteriousArtifactPrefab", typeof(MysteriousArtifactGameEntity), typeof(MysteriousArtifactUserInterfaceObject));
+	}
+
+	/// <summary>A serialized field's value.</summary>
+	static object FieldValue(object target, string name)
+	{
+		return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+	}
+
+	/// <summary>The child object a serialized field holds, made a model: a blank mesh and material.</summary>
+	static GameObject Model(Component owner, string field)
+	{
+		GameObject model = (GameObject)FieldValue(owner, field);
+		model.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+		model.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		return model;
+	}
+
+	/// <summary>The sound emitter with a silent effect for each sound the game plays by name.</summary>
+	static void AddSoundEmitter(GameObject prefab)
+	{
+		string[] names = { "Alert", "CloseDoor", "Destroy", "FireBallisticsGun", "FireBallisticsScatterGun", "FireBeamGun", "FireMelee", "HackConsole",
+			"HorrorTeleport", "NoPower", "OpenDoor", "PowerDown", "PowerUp", "Repair", "Spawn", "Tracking", "creak", "explode",
+			"Critter", "Horror", "Zombie", "Ghost", "Super" };
+		SoundEmitter emitter = prefab.AddComponent<SoundEmitter>();
+		SetField(emitter, "attachedSoundEffects", names.Select(name =>
+		{
+			SoundEmitter.SoundEffect effect = new SoundEmitter.SoundEffect();
+			SetField(effect, "name", name);
+			SetField(effect, "sounds", new AudioClip[0]);
+			return effect;
+		}).ToArray());
+	}
+
+	/// <summary>
+	/// The component's serialized fields a prefab wires: objects, transforms and components to bare
+	/// children, meshes blank quads, materials, textures and sounds blank, arrays empty.
+	/// </summary>
+	static void Wire(Component component)
+	{
+		for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+			{
+				if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField))) || field.GetValue(component) != null)
+					continue;
+				Type fieldType = field.FieldType;
+				object value = null;
+				if (fieldType.IsArray)
+					value = Array.CreateInstance(fieldType.GetElementType(), 0);
+				else if (fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract))
+				{
+					GameObject child = new GameObject(field.Name);
+					child.transform.SetParent(component.transform);
+					value = fieldType == typeof(GameObject) ? child : fieldType == typeof(Transform) ? child.transform : (object)child.AddComponent(fieldType);
+				}
+				else if (fieldType == typeof(Mesh))
+					value = new Mesh { vertices = new Vector3[4], triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+				else if (fieldType == typeof(Material))
+					value = new Material((Shader)null);
+				else if (fieldType == typeof(Texture2D))
+					value = new Texture2D(2, 2);
+				else if (fieldType == typeof(AudioClip))
+					value = new AudioClip();
+				if (value != null)
+					field.SetValue(component, value);
+			}
+		}
+	}
+
+	#endregion
 }
