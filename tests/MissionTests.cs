@@ -7,9 +7,10 @@ public class MissionTests
 {
 	/// <summary>
 	/// On a new campaign the introduction's jump, the scan and the deploy button's deployment load
-	/// the first mission through MapGameState.PrepareNextMission: the crew in the hatch room with its
-	/// hatch, every door on its door model, the power controllers, the network and power nodes, the
-	/// enemies and the watchers placed. The crew stand on the ship's model as soon as it is loaded.
+	/// the first mission through MapGameState.PrepareNextMission: the ship's outline snapshot, the
+	/// crew in the hatch room with its hatch, every door on its door model, the power controllers,
+	/// the network and power nodes, the enemies and the watchers placed. The crew stand on the
+	/// ship's model as soon as it is loaded.
 	/// </summary>
 	[Theory]
 	[MemberData(nameof(NewCampaignTests.Stories), MemberType = typeof(NewCampaignTests))]
@@ -34,6 +35,7 @@ public class MissionTests
 		LocationGameModel ship = location.GetGameModel<LocationGameModel>();
 		Assert.Same(DomainGameEntity.CurrentDomain.CurrentCampaign.Missions[0].Location, ship);
 		Assert.Equal(new[] { location.StartingPartition.GetGameModel<PartitionGameModel>() }, ship.HatchRooms);
+		Assert.False(string.IsNullOrEmpty(DomainGameEntity.GetGameStateData("locationSnapshot0")));
 		Assert.Equal(3, crewOnLoad);
 		Assert.Equal(3, EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().Count(crew => crew.OccupiedPartition == location.StartingPartition));
 		Assert.Single(EntityManager.GetEntitiesOfType<ArtifactGameEntity>(), hatch => hatch.GetUserInterfaceObject<ArtifactUserInterfaceObject>().IsHatch && hatch.OccupiedPartition == location.StartingPartition);
