@@ -10,7 +10,6 @@ using UnityEngine;
 public class CampaignReportDataDelegate : DataDelegate
 {
 	private StatTracker.EndGameData endGameData;
-	private StatTracker statTracker;
 
 	private string mvpName;
 	private Texture2D mvpPortrait;
@@ -52,9 +51,9 @@ public class CampaignReportDataDelegate : DataDelegate
 	}
 
 	/// <summary>
-	/// The report exists only at the end of a game: it is built once, when first read in the game
-	/// win or game over state, from the stats SetMVP kept, and counts as won in the game win state.
-	/// At any other time there is no report.
+	/// The report exists only at the end of a game: SetMVP builds it on entering the game win or
+	/// game over state, and it counts as won in the game win state. At any other time there is no
+	/// report.
 	/// </summary>
 	private StatTracker.EndGameData GetEndGameData()
 	{
@@ -65,18 +64,13 @@ public class CampaignReportDataDelegate : DataDelegate
 			return null;
 		}
 
-		if (endGameData == null && statTracker != null)
-		{
-			endGameData = new StatTracker.EndGameData(statTracker, gameWon);
-		}
-
 		return endGameData;
 	}
 
 	/// <summary>
-	/// Keeps the domain's stats for the report, picks the most valuable crew member and keeps their
-	/// portrait. It has to run while the domain and the crew's entities still exist, because the
-	/// portrait is taken from the crew member's interface object.
+	/// Builds the report, picks the most valuable crew member and keeps their portrait. It has to run
+	/// while the domain and the crew's entities still exist, because the portrait is taken from the
+	/// crew member's interface object.
 	/// The crew member who dealt the most damage is picked; with no damage dealt, the first living
 	/// crew member, or failing that the first of the squad.
 	/// </summary>
@@ -87,13 +81,15 @@ public class CampaignReportDataDelegate : DataDelegate
 		mvpName = null;
 		mvpPortrait = null;
 		mvpImageData = new Vector4(1f, 1f, 0f, 0f);
-		statTracker = null;
 
 		if (DomainGameEntity.CurrentDomain == null)
 		{
 			return;
 		}
-		statTracker = DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker;
+
+		StatTracker statTracker = DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker;
+		// The report reads the domain, so it is built now, before the ending unloads it.
+		endGameData = new StatTracker.EndGameData(statTracker, GameStateManager.IsGameStateActive<GameWinGameState>());
 
 		List<AgentGameModel> squad = DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().sectors
 			.SelectMany(s => s.AllDeadnauts)

@@ -71,6 +71,13 @@ public static class EnginePart
 		SceneObject<CharacterGenerationWorldControl>(new GameObject("Character Generation"), control => SetField(control, "defaultPortrait", new Texture2D(2, 2)));
 		SceneObject<CharacterBezelWorldControl>(new GameObject("Character Bezel"));
 		SceneObject<EquipmentCamera>(new GameObject("Equipment Camera"));
+		SceneObject<MFDWorldControl>(new GameObject("MFD"));
+		SceneObject<SignalsDelegateWorldControl>(new GameObject("Signals Delegate"));
+		SceneObject<StatsPanelWorldControl>(new GameObject("Stats Panel"));
+		SceneObject<CampaignReportWorldControl>(new GameObject("Campaign Report"));
+		// The escape menu's exit and abandon buttons.
+		Button(UserInterface<EscapeMenuGameState>(), "EscapeMenuExitButton").gameObject.AddComponent<ExitGameMenuButton>();
+		Button(UserInterface<EscapeMenuGameState>(), "EscapeMenuAbandonButton").gameObject.AddComponent<AbandonGameMenuButton>();
 		SceneObject<PopupUIHolder>(GameObject.Find("PopupGameState/0. User Interface"), holder =>
 		{
 			FieldInfo field = typeof(PopupUIHolder).GetField("popupContainers", BindingFlags.Instance | BindingFlags.NonPublic);

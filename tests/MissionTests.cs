@@ -57,7 +57,8 @@ public class MissionTests
 	/// <summary>
 	/// The objective met and the crew in the hatch room, the extract button's extraction brings the
 	/// ship back to MidMission: the first mission complete, the next waypoint revealed, the market
-	/// restocked and the wounded healed. The second mission's extraction ends the demo in game over.
+	/// restocked and the wounded healed. The second mission's extraction ends the demo in game over,
+	/// whose screen shows the campaign report.
 	/// </summary>
 	[Fact]
 	public void ExtractionGoesOnToTheNextMissionThenTheDemoEnds()
@@ -94,6 +95,11 @@ public class MissionTests
 		log += EnginePart.Logged(() => ExtractWithObjectiveMet(campaign.CurrentMission));
 
 		Assert.True(GameStateManager.IsGameStateActive<GameOverGameState>());
+		// The game over screen's campaign report, made before the domain was unloaded.
+		string report = null;
+		CampaignReportWorldControl.Instance.RegisterViewControlForData<string>("campaignStats", stats => report = stats);
+		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => report != null, 10));
+		Assert.Contains("Threats killed: ", report);
 		Assert.DoesNotContain("Exception: ", log);
 		EngineLoop.Reset();
 	}
