@@ -107,13 +107,19 @@ public class MissionTests
 	/// <summary>The mission's objectives taken as met; the extract button once extraction is allowed, and the extraction run.</summary>
 	static void ExtractWithObjectiveMet(Mission mission)
 	{
+		MeetObjectives(mission);
+		EnginePart.RunGameTime(() => MapGameState.CanDeadnautsBeExtracted, 10);
+		EnginePart.Click<ExtractDeadnautsButton>();
+		EnginePart.RunGameTime(() => !TransitionManager.DoingExtraction, 30);
+	}
+
+	/// <summary>The mission's objectives taken as met.</summary>
+	public static void MeetObjectives(Mission mission)
+	{
 		mission.KnowledgeTarget = null;
 		mission.KillAllPortals = mission.KillAllArtifacts = mission.KillAllThreats = mission.RecoverShipLog = mission.InvestigateAllClues = mission.Purify = false;
 		mission.KillSpecificEnemy.Clear();
 		mission.EnterRooms.Clear();
-		EnginePart.RunGameTime(() => MapGameState.CanDeadnautsBeExtracted, 10);
-		EnginePart.Click<ExtractDeadnautsButton>();
-		EnginePart.RunGameTime(() => !TransitionManager.DoingExtraction, 30);
 	}
 
 	static int Waypoints(Transform starMap)
