@@ -37,8 +37,10 @@ public static class EnginePart
 		TextWriter consoleOut = Console.Out;
 		TextWriter consoleError = Console.Error;
 		StringWriter log = new StringWriter();
-		Console.SetOut(TextWriter.Synchronized(log));
-		Console.SetError(TextWriter.Synchronized(log));
+		// One lock for both streams: the template loader's worker writes while the frames run.
+		TextWriter capture = TextWriter.Synchronized(log);
+		Console.SetOut(capture);
+		Console.SetError(capture);
 		try
 		{
 			Roots = Program.LoadFirstScene();
@@ -447,8 +449,10 @@ public static class EnginePart
 		TextWriter consoleOut = Console.Out;
 		TextWriter consoleError = Console.Error;
 		StringWriter log = new StringWriter();
-		Console.SetOut(TextWriter.Synchronized(log));
-		Console.SetError(TextWriter.Synchronized(log));
+		// One lock for both streams: the template loader's worker writes while the frames run.
+		TextWriter capture = TextWriter.Synchronized(log);
+		Console.SetOut(capture);
+		Console.SetError(capture);
 		try
 		{
 			steps();
