@@ -44,6 +44,8 @@ public static class EnginePart
 		try
 		{
 			Roots = Program.LoadFirstScene();
+			// The update check reads the stand-in update document on this machine.
+			SetField(Singleton<Game>.Instance, "updateAddress", UpdateCheckTests.DocumentPath);
 			MainMenu(UserInterface<MainMenuGameState>());
 			Scene();
 			MapScene();
@@ -70,7 +72,11 @@ public static class EnginePart
 		// The world controls and holders the universe and mid-mission states reach: the crew get the
 		// default portrait (blank), and a new user's first help popups (mid-mission's, the map's) are
 		// empty ones.
-		SceneObject<CharacterGenerationWorldControl>(new GameObject("Character Generation"), control => SetField(control, "defaultPortrait", new Texture2D(2, 2)));
+		SceneObject<CharacterGenerationWorldControl>(new GameObject("Character Generation"), control =>
+		{
+			SetField(control, "defaultPortrait", new Texture2D(2, 2));
+			SetField(control, "blankFrame", Frame(control.transform, "Blank frame"));
+		});
 		SceneObject<CharacterBezelWorldControl>(new GameObject("Character Bezel"));
 		SceneObject<EquipmentCamera>(new GameObject("Equipment Camera"));
 		SceneObject<MFDWorldControl>(new GameObject("MFD"));
@@ -100,8 +106,8 @@ public static class EnginePart
 	static void MainMenu(Transform ui)
 	{
 		MainMenuUIHolder holder = ui.gameObject.AddComponent<MainMenuUIHolder>();
-		SetField(holder, "newsFrame", Child<FrameViewControl>(ui, "NewsFrame"));
-		SetField(holder, "newsTextLabel", Child<LabelViewControl>(ui, "NewsTextLabel"));
+		SetField(holder, "newsFrame", Frame(ui, "NewsFrame"));
+		SetField(holder, "newsTextLabel", Label(ui, "NewsTextLabel"));
 		SetField(holder, "updateAvailableButton", Button(ui, "UpdateAvailableButton"));
 		Button(ui, "ContinueButtonEnabled").gameObject.AddComponent<ContineGameMenuButton>();
 		Button(ui, "ContinueButtonDisabled");
@@ -127,9 +133,37 @@ public static class EnginePart
 	public static ButtonViewControl Button(Transform parent, string name)
 	{
 		ButtonViewControl button = Child<ButtonViewControl>(parent, name);
-		Child<LabelViewControl>(button.transform, "LabelViewControl");
-		Child<FrameViewControl>(button.transform, "FrameViewControl");
+		Label(button.transform, "LabelViewControl");
+		Frame(button.transform, "FrameViewControl");
 		return button;
+	}
+
+	/// <summary>A frame: its skinned quad and the right and bottom edges that size it.</summary>
+	public static FrameViewControl Frame(Transform parent, string name)
+	{
+		FrameViewControl frame = Child<FrameViewControl>(parent, name);
+		SkinnedMeshRenderer skin = frame.gameObject.AddComponent<SkinnedMeshRenderer>();
+		skin.sharedMesh = Quad();
+		skin.sharedMaterial = new Material((Shader)null);
+		new GameObject("RightEdge").transform.SetParent(frame.transform);
+		new GameObject("BottomEdge").transform.SetParent(frame.transform);
+		return frame;
+	}
+
+	/// <summary>A label with the text mesh that draws it.</summary>
+	public static LabelViewControl Label(Transform parent, string name)
+	{
+		LabelViewControl label = Child<LabelViewControl>(parent, name);
+		label.gameObject.AddComponent<TMPro.TextMeshPro>();
+		return label;
+	}
+
+	public static Mesh Quad()
+	{
+		Mesh quad = new Mesh();
+		quad.vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f), new Vector3(0.5f, -0.5f, 0f) };
+		quad.triangles = new[] { 0, 1, 2, 2, 3, 0 };
+		return quad;
 	}
 
 	public static T Child<T>(Transform parent, string name) where T : Component
@@ -360,6 +394,259 @@ public static class EnginePart
 	static void SetStatic(Type type, string name, object value)
 	{
 		type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+	}
+
+	#endregion
+
+	#region The crew roster screen
+
+	/// <summary>
+	/// The engine's part for the crew roster screen: the first scene (the host's) run to the main menu,
+	/// and the screen's panels as bare GameObjects carrying the components the screen's code gets, with
+	/// their serialized fields set as the scene sets them. Clicks go to the buttons' input handlers.
+	/// </summary>
+	public class RosterScene
+	{
+		/// <summary>The data name the phases' option lists ask the world control for.</summary>
+		const string OptionsDataName = "charGenOptions";
+
+		static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+
+		public CharacterGenerationWorldControl Panel;
+		public CrewRosterMenuButton RosterMenuButton;
+		public CharGenCreateNew CreateNew;
+		public CharGenEditName EditName;
+		public TextInputViewControl NameBox;
+		public CharGenChangeGender ChangeGender;
+		public CharGenChangeStat RaiseVigor;
+		public CharGenNextPhaseButton NextPhase;
+		public CharGenPreviousPhaseButton PreviousPhase;
+		public CharGenImportPictureButton ImportPicture;
+		public ContainerViewControl FileList;
+		public FileBrowserImportButton ImportFile;
+		public CharGenCropPictureButton Crop;
+		public CharGenToMainMenuButton ToMainMenu;
+		public readonly Dictionary<CharacterGenerationGameState.Phases, ContainerViewControl> OptionLists = new Dictionary<CharacterGenerationGameState.Phases, ContainerViewControl>();
+
+		/// <summary>
+		/// A fresh scene with the screen, run until the main menu shows. A play session starts with the
+		/// scripts' statics new, so the screen's static state of an earlier scene in this process is
+		/// set back first.
+		/// </summary>
+		public static RosterScene Load()
+		{
+			EngineLoop.Reset();
+			RestoreInitialStatics();
+			SetStatic(typeof(WorldControlDataDelegate<CharacterGenerationWorldControl, CharacterGenerationDataDelegate>), "dataDelegate", null);
+
+			Program.LoadFirstScene();
+			RosterScene scene = new RosterScene();
+			scene.Build();
+			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState && !CameraManager.IsWorldCameraRotating);
+			return scene;
+		}
+
+		/// <summary>
+		/// A left click on the handler's control. The click comes from the engine's mouse message, so an
+		/// exception is logged and the frame goes on.
+		/// </summary>
+		public static void Click(ViewControlInputHandler handler)
+		{
+			try
+			{
+				handler.ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { LeftMouseButton = true });
+			}
+			catch (Exception exception)
+			{
+				UnityEngine.Debug.LogException(exception);
+			}
+			RunFrames(2);
+		}
+
+		/// <summary>Moves the mouse over the list entry holding the item, as the player picks it.</summary>
+		public static void Hover(ContainerViewControl list, object item)
+		{
+			ViewControl label = list.ControlsToObjects.First(pair => pair.Value == item).Key;
+			label.ProcessOnMouseOver(Input.mousePosition);
+		}
+
+		/// <summary>Enters the roster from the main menu, once the camera has turned.</summary>
+		public void EnterRoster()
+		{
+			Click(RosterMenuButton);
+			RunUntil(() => !CameraManager.IsWorldCameraRotating);
+		}
+
+		public void LeaveRoster()
+		{
+			RunUntil(() => !CameraManager.IsWorldCameraRotating);
+			Click(ToMainMenu);
+			RunUntil(() => !CameraManager.IsWorldCameraRotating);
+		}
+
+		/// <summary>Clicks the character's crew box, which makes it the current character.</summary>
+		public void Select(CharacterGenerator character)
+		{
+			CrewBoxViewControl crewBox = Panel.GetComponentsInChildren<CrewBoxViewControl>().Single(box => box.LinkedCharacterGenerator == character);
+			CharacterGenerationWorldControl.CrewBoxContainer.OnViewControlMouseButtonDown(new UserInterfaceObject.MouseInputState { LeftMouseButton = true }, crewBox);
+			RunFrames(2);
+		}
+
+		/// <summary>Opens the file browser, picks the file from its list and imports it.</summary>
+		public void ImportPortrait(string path)
+		{
+			Click(ImportPicture);
+			Func<CharacterGenerationDataDelegate.FileObjectWrapper> entry = () => FileList.ControlsToObjects.Values
+				.Cast<CharacterGenerationDataDelegate.FileObjectWrapper>().FirstOrDefault(file => file.AbsoluteFileAndPath == path);
+			RunUntil(() => entry() != null);
+			Hover(FileList, entry());
+			Click(FileList.GetComponent<FileBrowserListBox>());
+			Click(ImportFile);
+		}
+
+		/// <summary>Clears the name box opened by a click on the name and types the text.</summary>
+		public void TypeName(string text)
+		{
+			Click(EditName);
+			Input.AddInputString(new string('\b', 32) + text + "\n");
+			RunFrames(2);
+		}
+
+		public static void RunFrames(int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				EngineLoop.RunFrame();
+			}
+		}
+
+		/// <summary>Runs frames until the condition holds; the update timers tick with the game clock.</summary>
+		public static void RunUntil(Func<bool> condition)
+		{
+			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (watch.Elapsed > Timeout)
+				{
+					throw new TimeoutException("The scene did not reach the awaited state.");
+				}
+				EngineLoop.RunFrame();
+				Thread.Sleep(1);
+			}
+			RunFrames(10);
+		}
+
+		void Build()
+		{
+			GameObject root = new GameObject("Character generation panel");
+			root.SetActive(false);
+			Panel = root.AddComponent<CharacterGenerationWorldControl>();
+
+			ViewControl windowView = Child<ViewControl>(root.transform, "Character generation window");
+			ViewControl browserView = Child<ViewControl>(root.transform, "File browser window");
+			GameObject window = windowView.gameObject;
+			GameObject browser = browserView.gameObject;
+			browser.SetActive(false);
+
+			SetField(Panel, "characterGenWindow", windowView);
+			SetField(Panel, "fileBrowserWindow", browserView);
+			SetField(Panel, "blankFrame", Frame(window.transform, "Blank frame"));
+			SetField(Panel, "portraitPreview", Portrait("Portrait preview", window));
+			SetField(Panel, "defaultPortrait", new Texture2D(2, 2));
+			SetField(Panel, "internalPortraits", new CharacterGenerationWorldControl.InternalCharacterPortrait[0]);
+			SetField(Panel, "fadedForBlankSlate", new ViewControl[0]);
+			SetField(Panel, "hiddenForBlankSlate", new ViewControl[0]);
+			SetField(Panel, "stabilityButtons", new CharGenStabilityOption[0]);
+
+			NextPhase = Button<CharGenNextPhaseButton>("Next phase", window);
+			PreviousPhase = Button<CharGenPreviousPhaseButton>("Previous phase", window);
+			Crop = Button<CharGenCropPictureButton>("Crop", window);
+			SetField(Panel, "nextPhaseButton", NextPhase.GetComponent<ButtonViewControl>());
+			SetField(Panel, "previousPhaseButton", PreviousPhase.GetComponent<ButtonViewControl>());
+			SetField(Panel, "cropPortraitButton", Crop.GetComponent<ButtonViewControl>());
+
+			CrewBoxContainerViewControl crewBoxes = Child<CrewBoxContainerViewControl>(window.transform, "Crew boxes");
+			SetField(crewBoxes, "upButton", EnginePart.Button(crewBoxes.transform, "Up"));
+			SetField(crewBoxes, "downButton", EnginePart.Button(crewBoxes.transform, "Down"));
+			CrewBoxViewControl crewBox = Child<CrewBoxViewControl>(crewBoxes.transform, "Crew box");
+			SetField(crewBox, "portraitControl", Portrait("Portrait", crewBox.gameObject));
+			SetField(crewBox, "nameControl", Label(crewBox.transform, "Name"));
+			SetField(crewBox, "activeButton", EnginePart.Button(crewBox.transform, "Active"));
+			SetField(crewBoxes, "crewBoxTemplateControl", crewBox);
+			SetField(Panel, "crewBoxContainer", crewBoxes);
+
+			List<CharacterGenerationWorldControl.PhaseUserInterface> phases = new List<CharacterGenerationWorldControl.PhaseUserInterface>();
+			foreach (CharacterGenerationGameState.Phases phase in new[] { CharacterGenerationGameState.Phases.Birth, CharacterGenerationGameState.Phases.Childhood, CharacterGenerationGameState.Phases.YoungAdult, CharacterGenerationGameState.Phases.EarlyCareer })
+			{
+				CharacterGenerationWorldControl.PhaseUserInterface phaseInterface = new CharacterGenerationWorldControl.PhaseUserInterface();
+				ViewControl panel = Child<ViewControl>(window.transform, phase + " panel");
+				ContainerViewControl options = List(phase + " options", panel.gameObject, OptionsDataName);
+				options.gameObject.AddComponent<CharacterGenerationChildhoodOptions>();
+				OptionLists.Add(phase, options);
+				SetField(phaseInterface, "phase", phase);
+				SetField(phaseInterface, "phaseFrame", Child<ViewControl>(window.transform, phase + " frame"));
+				SetField(phaseInterface, "phasePanel", panel);
+				SetField(phaseInterface, "optionContainer", options);
+				phases.Add(phaseInterface);
+			}
+			SetField(Panel, "phases", phases.ToArray());
+
+			CreateNew = Button<CharGenCreateNew>("Create new", window);
+			EditName = Button<CharGenEditName>("Name", window);
+			NameBox = Child<TextInputViewControl>(EditName.transform, "Name box");
+			NameBox.gameObject.AddComponent<TMPro.TextMeshPro>();
+			NameBox.gameObject.SetActive(false);
+			SetField(EditName, "textInputControl", NameBox);
+			ChangeGender = Button<CharGenChangeGender>("Gender", window);
+			RaiseVigor = Button<CharGenChangeStat>("Raise vigor", window);
+			SetField(RaiseVigor, "stat", CharacterGenerationGameState.Stats.Vigor);
+			ImportPicture = Button<CharGenImportPictureButton>("Import picture", window);
+			ToMainMenu = Button<CharGenToMainMenuButton>("Main menu", window);
+
+			FileList = List("Files", browser, "charGenFiles");
+			FileList.gameObject.AddComponent<FileBrowserListBox>();
+			ImportFile = Button<FileBrowserImportButton>("Import", browser);
+			foreach (ViewControlInputHandler windowSwitch in new ViewControlInputHandler[] { ImportPicture, ImportFile })
+			{
+				SetField(windowSwitch, "fileBrowserWindow", browserView);
+				SetField(windowSwitch, "charGenWindow", windowView);
+			}
+
+			// The main menu's roster entry sits on the main menu's own panel.
+			RosterMenuButton = Button<CrewRosterMenuButton>("Crew roster", new GameObject("Main menu panel"));
+
+			root.SetActive(true);
+		}
+
+		/// <summary>A list whose entries are copies of a label template, fed by the panel's data.</summary>
+		ContainerViewControl List(string name, GameObject parent, string dataName)
+		{
+			ContainerViewControl list = Child<ContainerViewControl>(parent.transform, name);
+			SetField(list, "highlight", Child<ViewControl>(list.transform, "Highlight"));
+			LabelViewControl template = Label(list.transform, "Entry");
+			template.gameObject.AddComponent<BoxCollider>();
+			SetField(list, "templateLabelViewControl", template.gameObject);
+			SetField(list, "dataProviderName", dataName);
+			SetField(list, "worldControlDataProvider", Panel);
+			return list;
+		}
+
+		/// <summary>A button with its label and its input handler.</summary>
+		T Button<T>(string name, GameObject parent) where T : ViewControlInputHandler
+		{
+			return EnginePart.Button(parent.transform, name).gameObject.AddComponent<T>();
+		}
+
+		PortraitViewControl Portrait(string name, GameObject parent)
+		{
+			PortraitViewControl portrait = Child<PortraitViewControl>(parent.transform, name);
+			portrait.BaseQuadMesh = Quad();
+			// The scene keeps the portrait's own quad, which the control builds in the editor too.
+			SetField(portrait, "portraitMesh", UnityEngine.Object.Instantiate(portrait.BaseQuadMesh));
+			SetField(portrait, "originalVerticies", portrait.BaseQuadMesh.vertices);
+			SetField(portrait, "basePortraitMaterial", new Material((Shader)null));
+			return portrait;
+		}
 	}
 
 	#endregion

@@ -5,6 +5,7 @@ using StbImageSharp;
 using StbImageWriteSharp;
 using UnityEngine;
 using Xunit;
+using static EnginePart;
 
 /// <summary>
 /// Portraits imported on the crew roster screen through the file browser, kept by

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static EnginePart;
 using Phases = CharacterGenerationGameState.Phases;
 
 /// <summary>

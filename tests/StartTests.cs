@@ -11,8 +11,10 @@ public class StartTests
 	{
 		string log = EnginePart.StartAtMainMenu();
 
-		// A template step or the roster load that throws is logged as an error by the worker.
+		// A template step or the roster load that throws is logged as an error by the worker; a scene
+		// message that throws, as an exception.
 		Assert.DoesNotContain("Error: ", log);
+		Assert.DoesNotContain("Exception", log);
 		Assert.Contains("RTM: roster loaded", log);
 		RootTemplateManager templates = Singleton<RootTemplateManager>.Instance;
 		Assert.NotEmpty(templates.actions.registeredActions);

@@ -133,7 +133,7 @@ public class UpdateCheckTests : IDisposable
 	}
 
 	// stubs/UpdateServer/updates.xml, found by going up from the test's output folder.
-	private static string DocumentPath
+	internal static string DocumentPath
 	{
 		get
 		{
