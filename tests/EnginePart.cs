@@ -34,14 +34,7 @@ public static class EnginePart
 		EngineLoop.Reset();
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath ?? Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N")));
 		AddPrefabs();
-		TextWriter consoleOut = Console.Out;
-		TextWriter consoleError = Console.Error;
-		StringWriter log = new StringWriter();
-		// One lock for both streams: the template loader's worker writes while the frames run.
-		TextWriter capture = TextWriter.Synchronized(log);
-		Console.SetOut(capture);
-		Console.SetError(capture);
-		try
+		string log = Logged(() =>
 		{
 			Roots = Program.LoadFirstScene();
 			// The update check reads the stand-in update document on this machine.
@@ -50,14 +43,9 @@ public static class EnginePart
 			Scene();
 			MapScene();
 			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState, 60);
-		}
-		finally
-		{
-			Console.SetOut(consoleOut);
-			Console.SetError(consoleError);
-		}
+		});
 		Xunit.Assert.IsType<MainMenuGameState>(GameStateManager.GetActiveGameState());
-		return log.ToString();
+		return log;
 	}
 
 	static void Scene()
