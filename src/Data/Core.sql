@@ -575,15 +575,15 @@ CREATE TABLE vwTemplateComponentsOffensiveDamageMethods (
 INSERT INTO vwTemplateComponentsOffensiveDamageMethods VALUES
 	(6, 'BALLISTIC', 3, 5, 1, 2, 1, 2),
 	(7, 'BALLISTIC', 1, 3, 1, 1, 1, 2),
-	(8, 'MELEE', 2, 4, 1, 1, 0, 0),
+	(8, 'MELEE', 2, 4, 1, 1, 1, 1),
 	(9, 'BLAST', 3, 5, 1, 1, 2, 3),
-	(10, 'BEAM', 3, 5, 1, 1, 0, 1),
+	(10, 'BEAM', 3, 5, 1, 1, 1, 1),
 	(11, 'BALLISTIC', 2, 4, 1, 1, 3, 5),
 	(12, 'BLAST', 1, 3, 1, 1, 1, 2),
-	(13, 'BEAM', 1, 3, 1, 1, 0, 1),
+	(13, 'BEAM', 1, 3, 1, 1, 1, 1),
 	(66, 'BALLISTIC', 1, 3, 1, 2, 1, 2),
-	(78, 'MELEE', 2, 4, 1, 2, 0, 0),
-	(79, 'MELEE', 1, 2, 1, 1, 0, 0);
+	(78, 'MELEE', 2, 4, 1, 2, 1, 1),
+	(79, 'MELEE', 1, 2, 1, 1, 1, 1);
 
 CREATE TABLE vwTemplateComponentsDefensiveDamageMethods (
 	component_id INTEGER NOT NULL REFERENCES vwTemplateComponentsCommonProperties(component_id),
@@ -853,6 +853,7 @@ INSERT INTO vwTemplateArtifactEquipTypes VALUES
 	(23, 'PASSIVE'), (24, 'PASSIVE'), (25, 'PASSIVE'), (26, 'PASSIVE'), (27, 'PASSIVE'), (28, 'PASSIVE'),
 	(29, 'PASSIVE'),
 	(25, 'PRIMARY'), (29, 'PRIMARY'),
+	(66, 'PRIMARY'),
 	(30, 'STIM'), (31, 'STIM'), (32, 'STIM'), (33, 'STIM');
 
 -- The zones a partition layout is drawn in; symbol is the character used in vwPlacesLayouts
