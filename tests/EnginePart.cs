@@ -37,8 +37,10 @@ public static class EnginePart
 		TextWriter consoleOut = Console.Out;
 		TextWriter consoleError = Console.Error;
 		StringWriter log = new StringWriter();
-		Console.SetOut(TextWriter.Synchronized(log));
-		Console.SetError(TextWriter.Synchronized(log));
+		// One lock for both: the templates load on another thread while the frames log.
+		TextWriter synchronizedLog = TextWriter.Synchronized(log);
+		Console.SetOut(synchronizedLog);
+		Console.SetError(synchronizedLog);
 		try
 		{
 			Roots = Program.LoadFirstScene();
@@ -440,8 +442,10 @@ public static class EnginePart
 		TextWriter consoleOut = Console.Out;
 		TextWriter consoleError = Console.Error;
 		StringWriter log = new StringWriter();
-		Console.SetOut(TextWriter.Synchronized(log));
-		Console.SetError(TextWriter.Synchronized(log));
+		// One lock for both: the templates load on another thread while the frames log.
+		TextWriter synchronizedLog = TextWriter.Synchronized(log);
+		Console.SetOut(synchronizedLog);
+		Console.SetError(synchronizedLog);
 		try
 		{
 			steps();
