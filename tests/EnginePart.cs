@@ -47,6 +47,7 @@ public static class EnginePart
 			MainMenu(UserInterface<MainMenuGameState>());
 			Scene();
 			MapScene();
+			OrdersScene();
 			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState, 60);
 		}
 		finally
@@ -165,6 +166,7 @@ public static class EnginePart
 		AddPrefab("Prefabs/LocationPrefab", typeof(LocationGameEntity), typeof(LocationUserInterfaceObject));
 		AddPrefab("Prefabs/DeadnautAgentPrefab", typeof(DeadnautAgentGameEntity), typeof(DeadnautAgentUserInterfaceObject));
 		AddMapPrefabs();
+		AddOrderParts();
 	}
 
 	static void AddPrefab(string path, Type entity, Type userInterface = null, Action<GameObject> setup = null)
@@ -269,6 +271,8 @@ public static class EnginePart
 
 		CharacterBezelWorldControl bezel = UnityEngine.Object.FindObjectsOfType<CharacterBezelWorldControl>()[0];
 		EquipmentList = List(bezel, "equipViewAvailableEquipment");
+		// The list sits in the frame of available items, which the map hides.
+		EquipmentList.transform.SetParent(((GameObject)FieldValue(bezel, "availableItemsFrame")).transform);
 		EquipmentList.gameObject.AddComponent<EquipViewAvailableItemsContainer>();
 		SetField(bezel, "availableItemsContainer", EquipmentList);
 		foreach (string slots in new[] { "shieldSlotsTexture", "techSlotsTexture", "sensorSlotsTexture", "weaponSlotsTexture" })
@@ -517,12 +521,15 @@ public static class EnginePart
 			((GameObject)FieldValue(library, "waypointTemplate")).SetActive(false);
 			SetField(library, "plotCourseButton", Child<PlotCourseButton>(library.transform, "PlotCourseButton").gameObject);
 		});
-		// The map tags' template, which every tag is cloned from.
+		// The map tags' template, which every tag is cloned from, with the box it is clicked on; it
+		// is attached to nothing.
 		SceneObject<TagViewControl>(new GameObject("TagViewControl"), tag =>
 		{
 			tag.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 			tag.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+			tag.gameObject.AddComponent<BoxCollider>();
 			Wire(tag);
+			SetField(tag, "attachedGameObject", null);
 		});
 		// The anchor the floating texts and markers are placed against, and the interface's sounds.
 		SceneObject<UserInterfaceManager>(new GameObject("UserInterfaceManager"), manager => Wire(manager));
@@ -652,6 +659,73 @@ public static class EnginePart
 					field.SetValue(component, value);
 			}
 		}
+	}
+
+	#endregion
+
+	#region Orders on the map: the agents' hit spheres, things seen and tagged, the map's cursor, equipping and tags
+
+	/// <summary>
+	/// Each agent prefab carries the sphere its hits are checked against, half a grid cell across;
+	/// the things the crew come upon poll their visibility, so they are seen and tagged, and the
+	/// portal shows its particles when seen.
+	/// </summary>
+	static void AddOrderParts()
+	{
+		foreach (string agent in new[] { "DeadnautAgentPrefab", "EnemyAgentPrefab", "AlienAgentPrefab" })
+			((GameObject)Resources.Load("Prefabs/" + agent)).AddComponent<SphereCollider>().radius = 0.1f;
+		((GameObject)Resources.Load("Prefabs/PortalPrefab")).AddComponent<ParticleSystem>();
+		foreach (string seen in new[] { "ArtifactPrefab", "HatchArtifactPrefab", "DoorPrefab", "PowerControllerPrefab", "EnemyAgentPrefab", "SentinelPrefab", "PortalPrefab", "MysteriousArtifactPrefab" })
+			SetField(((GameObject)Resources.Load("Prefabs/" + seen)).GetComponent<UserInterfaceObject>(), "enableVisibilityUpdates", true);
+	}
+
+	/// <summary>
+	/// The map's cursor, which the interaction modes take their target point from, and the blank
+	/// sound of an order the crew cannot receive.
+	/// </summary>
+	static void OrdersScene()
+	{
+		SceneObject<GameEntityInteractionsRenderer>(new GameObject("GameEntityInteractionsRenderer"), renderer => Wire(renderer));
+		SetField(UnityEngine.Object.FindObjectsOfType<UserInterfaceManager>()[0], "failedCommsEffects", new[] { new AudioClip() });
+	}
+
+	/// <summary>
+	/// On the ship's screens (ShipScreens): the crew member's card clicked, the slot's button on the
+	/// crew panel clicked and right clicked to empty it, and the item picked from the list.
+	/// </summary>
+	public static void Equip(CardViewControl card, ArtifactTemplateManager.EquipTypes slot, ArtifactGameModel item)
+	{
+		card.OnViewControlMouseButtonDown(LeftClick);
+		CharacterBezelWorldControl bezel = UnityEngine.Object.FindObjectsOfType<CharacterBezelWorldControl>()[0];
+		Transform found = bezel.transform.Find(slot + " slot button");
+		ChangeEquipmentSlotButton button = found != null ? found.GetComponent<ChangeEquipmentSlotButton>() : Child<ViewControl>(bezel.transform, slot + " slot button").gameObject.AddComponent<ChangeEquipmentSlotButton>();
+		SetField(button, "slotType", slot);
+		button.ProcessMouseDownInput(LeftClick);
+		button.ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { RightMouseButton = true });
+		RunGameTime(() => false, 0.5f);
+		Hover(EquipmentList, entry => entry == item, click: true);
+	}
+
+	/// <summary>
+	/// The tag on the object, or the option of its tag with the text, left clicked with the pointer
+	/// over it, where it is drawn at the object.
+	/// </summary>
+	public static void ClickTag(GameObject tagged, string text = null)
+	{
+		TagViewControl tag = UnityEngine.Object.FindObjectsOfType<TagViewControl>().First(x => x.AttachedGameObject == tagged && (text == null || x.Text == text));
+		PointAt(tagged.transform.position);
+		tag.ProcessOnMouseOver(Input.mousePosition);
+		Input.SetMouseButton(0, true);
+		EngineLoop.RunFrame(0.1f);
+		tag.ProcessOnMouseOver(Input.mousePosition);
+		Input.SetMouseButton(0, false);
+		EngineLoop.RunFrame(0.1f);
+	}
+
+	/// <summary>The pointer moved over a point of the map, as the game camera shows it.</summary>
+	public static void PointAt(Vector3 position)
+	{
+		Input.mousePosition = CameraManager.Camera.WorldToScreenPoint(position);
 	}
 
 	#endregion
