@@ -1842,7 +1842,7 @@ CREATE TABLE vwPlacesCrewRanks (
 INSERT INTO vwPlacesCrewRanks VALUES
 	(1, 'Captain', 'In command of the ship', 0, 40),
 	(2, 'Crew', 'A member of the crew', 0, 0),
-	(3, 'Officer', 'In charge of a watch of the crew', 0, 5);
+	(3, 'Officer', 'In charge of a watch of the crew', 0, 3);
 
 -- Who each rank reports to; the captain reports to itself, the officers to the captain and the
 -- crew to the officers.
