@@ -133,7 +133,13 @@ public class MapOrdersTests
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;
 		DeadnautAgentGameEntity hacker = CrewMember(card);
 		int toolPower = hacker.GetActiveItemUsedForAction(ActionManager.ACTIONS.HACK).GetPowerUseActive();
+		// No enemy opens the door first.
+		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
+			entity.Delete();
+		// A click on a tag also reaches the map under the pointer and selects a crew member standing
+		// there, so the consoles are taken where the rest of the crew are not.
 		IEnumerable<ArtifactGameEntity> consoles = EntityManager.GetEntitiesOfType<ArtifactGameEntity>().Where(x => x.GetGameModel<ArtifactGameModel>()?.name == "Console")
+			.Where(x => !EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().Any(crew => crew != hacker && Vector3.Distance(crew.transform.position, x.transform.position) < 0.6f))
 			.OrderBy(x => Vector3.Distance(x.transform.position, hacker.transform.position)).ToList();
 
 		ArtifactGameEntity console = null;
@@ -142,21 +148,30 @@ public class MapOrdersTests
 		log += EnginePart.Logged(() =>
 		{
 			// Selected, and put beside a console the way the debug key does: the nearest console
-			// from which a closed door of its room is seen, best one on the room's network node.
+			// from which a closed door of its room is seen near it, so the hack line is short and
+			// seldom crosses a watcher; failing that, the console with the nearest such door.
 			EnginePart.PressKey(KeyCode.Alpha1 + card.OrderID);
+			System.Func<ArtifactGameEntity, Point> besideConsole = x => location.GetAccessiblePointsAroundPoint(location.WorldToModelPosition(x.transform.position), true, false).First();
+			float doorDistance = float.MaxValue;
 			foreach (ArtifactGameEntity candidate in consoles)
 			{
-				location.TeleportSelectedDeadnautsToCursor(location.GetAccessiblePointsAroundPoint(location.WorldToModelPosition(candidate.transform.position), true, false).First());
+				location.TeleportSelectedDeadnautsToCursor(besideConsole(candidate));
 				System.Func<DoorGameEntity> seenDoor = () => EntityManager.GetEntitiesOfType<DoorGameEntity>()
 					.Where(x => x.SeenOnceByPlayer && x.DoorState == DoorGameEntity.DoorStates.Closed && x.ConnectedPartitions.Contains(candidate.OccupiedPartition))
-					.OrderBy(x => ((IGameEntityHackable)x).OccupiedPartition != candidate.OccupiedPartition).FirstOrDefault();
-				EnginePart.RunGameTime(() => candidate.SeenOnceByPlayer && seenDoor() != null, 2);
-				door = seenDoor();
-				console = candidate;
-				if (door != null)
+					.OrderBy(x => Vector3.Distance(x.transform.position, candidate.transform.position)).FirstOrDefault();
+				EnginePart.RunGameTime(() => candidate.SeenOnceByPlayer && seenDoor() != null && Vector3.Distance(seenDoor().transform.position, candidate.transform.position) < 1.1f, 2);
+				DoorGameEntity found = seenDoor();
+				if (found != null && Vector3.Distance(found.transform.position, candidate.transform.position) < doorDistance)
+				{
+					door = found;
+					console = candidate;
+					doorDistance = Vector3.Distance(found.transform.position, candidate.transform.position);
+				}
+				if (doorDistance < 1.1f)
 					break;
 			}
 			Assert.NotNull(door);
+			location.TeleportSelectedDeadnautsToCursor(besideConsole(console));
 			EnginePart.RunGameTime(() => false, 0.5f);
 			// A console that is also cover lists its options, and the hack is picked.
 			bool listsOptions = ((IGameEntityInteractable)console).UpdateInteractionText() != "hack";
@@ -165,6 +180,7 @@ public class MapOrdersTests
 				EnginePart.ClickTag(console.gameObject, "hack");
 			EnginePart.RunGameTime(GameStateManager.IsGameStateActive<MapHackingGameState>, 5);
 			Assert.True(GameStateManager.IsGameStateActive<MapHackingGameState>());
+			Assert.Same(hacker, MapHackingGameState.HackingDeadnaut);
 
 			// A look at the network, and the door's tag clicked; an order lost to a glitch in the
 			// signal, or a hack a watcher intercepts, is given again.
