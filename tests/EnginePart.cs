@@ -673,7 +673,7 @@ public static class EnginePart
 	}
 
 	/// <summary>The game's static fields set back to their first values, their collections to their first contents.</summary>
-	static void RestoreInitialStatics()
+	internal static void RestoreInitialStatics()
 	{
 		foreach ((FieldInfo field, object value, object[] items) in initialStatics)
 		{
