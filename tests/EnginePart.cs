@@ -402,8 +402,6 @@ public static class EnginePart
 		/// <summary>The data name the phases' option lists ask the world control for.</summary>
 		const string OptionsDataName = "charGenOptions";
 
-		static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
-
 		public CharacterGenerationWorldControl Panel;
 		public CrewRosterMenuButton RosterMenuButton;
 		public CharGenCreateNew CreateNew;
@@ -515,15 +513,10 @@ public static class EnginePart
 		/// <summary>Runs frames until the condition holds; the update timers tick with the game clock.</summary>
 		public static void RunUntil(Func<bool> condition)
 		{
-			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-			while (!condition())
+			EnginePart.RunUntil(condition, 30);
+			if (!condition())
 			{
-				if (watch.Elapsed > Timeout)
-				{
-					throw new TimeoutException("The scene did not reach the awaited state.");
-				}
-				EngineLoop.RunFrame();
-				Thread.Sleep(1);
+				throw new TimeoutException("The scene did not reach the awaited state.");
 			}
 			RunFrames(10);
 		}

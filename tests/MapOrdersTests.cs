@@ -60,19 +60,10 @@ public class MapOrdersTests
 	[Fact]
 	public void ThePingAndTheManualBlastSpendTheirItemsPower()
 	{
-		EnginePart.StartAtMainMenu();
-		EnginePart.ShipScreens();
-		string log = EnginePart.Logged(() =>
-		{
-			EnginePart.StartNewCampaign(DebugManager.CampaignConfigs.ENHANCED);
-			EnginePart.ClosePopup();
-		});
-		KnowledgeManager knowledge = DomainGameEntity.CurrentDomain.KnowledgeManager;
-		ArtifactGameModel sensor = Buy(knowledge, "Base active sensor");
-		List<CardViewControl> cards = CrewCards();
 		// The sensor needs a sensor mount, which the scout suit has.
-		EnginePart.Equip(cards[0], ArtifactTemplateManager.EquipTypes.SUIT, knowledge.GetKnownItems().First(item => item.name == "Scout suit"));
-		EnginePart.Equip(cards[0], ArtifactTemplateManager.EquipTypes.PRIMARY, sensor);
+		string log = NewCampaignHolding("Base active sensor", "Scout suit");
+		KnowledgeManager knowledge = DomainGameEntity.CurrentDomain.KnowledgeManager;
+		List<CardViewControl> cards = CrewCards();
 		EnginePart.Equip(cards[1], ArtifactTemplateManager.EquipTypes.PRIMARY, knowledge.GetKnownItems().First(item => item.name == "Blaster"));
 		log += EnginePart.Logged(EnginePart.Deploy);
 		DeadnautAgentGameEntity pinger = CrewMember(cards[0]);
@@ -116,19 +107,10 @@ public class MapOrdersTests
 	[Fact]
 	public void AConsoleHackOpensADoor()
 	{
-		EnginePart.StartAtMainMenu();
-		EnginePart.ShipScreens();
-		string log = EnginePart.Logged(() =>
-		{
-			EnginePart.StartNewCampaign(DebugManager.CampaignConfigs.ENHANCED);
-			EnginePart.ClosePopup();
-		});
-		KnowledgeManager knowledge = DomainGameEntity.CurrentDomain.KnowledgeManager;
-		ArtifactGameModel tool = Buy(knowledge, "Base hack tool");
-		CardViewControl card = CrewCards()[0];
 		// The tool needs a tech mount, which the hacker suit has.
-		EnginePart.Equip(card, ArtifactTemplateManager.EquipTypes.SUIT, knowledge.GetKnownItems().First(item => item.name == "Hacker suit"));
-		EnginePart.Equip(card, ArtifactTemplateManager.EquipTypes.PRIMARY, tool);
+		string log = NewCampaignHolding("Base hack tool", "Hacker suit");
+		KnowledgeManager knowledge = DomainGameEntity.CurrentDomain.KnowledgeManager;
+		CardViewControl card = CrewCards()[0];
 		log += EnginePart.Logged(EnginePart.Deploy);
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;
 		DeadnautAgentGameEntity hacker = CrewMember(card);
@@ -255,6 +237,27 @@ public class MapOrdersTests
 	{
 		return (bool)typeof(UserInterfaceManager).GetField("playStuctureAlarm", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
 			.GetValue(Singleton<UserInterfaceManager>.Instance);
+	}
+
+	/// <summary>
+	/// A new campaign on the ship's screens, the item bought and equipped on the first crew card with
+	/// the suit that mounts it; gives what the game logged.
+	/// </summary>
+	static string NewCampaignHolding(string itemName, string suitName)
+	{
+		EnginePart.StartAtMainMenu();
+		EnginePart.ShipScreens();
+		string log = EnginePart.Logged(() =>
+		{
+			EnginePart.StartNewCampaign(DebugManager.CampaignConfigs.ENHANCED);
+			EnginePart.ClosePopup();
+		});
+		KnowledgeManager knowledge = DomainGameEntity.CurrentDomain.KnowledgeManager;
+		ArtifactGameModel item = Buy(knowledge, itemName);
+		CardViewControl card = CrewCards()[0];
+		EnginePart.Equip(card, ArtifactTemplateManager.EquipTypes.SUIT, knowledge.GetKnownItems().First(x => x.name == suitName));
+		EnginePart.Equip(card, ArtifactTemplateManager.EquipTypes.PRIMARY, item);
+		return log;
 	}
 
 	/// <summary>An item made from its template, offered on the market and bought into the arsenal.</summary>

@@ -114,7 +114,7 @@ public class MissionTests
 	}
 
 	/// <summary>The mission's objectives taken as met.</summary>
-	public static void MeetObjectives(Mission mission)
+	internal static void MeetObjectives(Mission mission)
 	{
 		mission.KnowledgeTarget = null;
 		mission.KillAllPortals = mission.KillAllArtifacts = mission.KillAllThreats = mission.RecoverShipLog = mission.InvestigateAllClues = mission.Purify = false;
