@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Globalization;
 
 public partial class CharacterGenerationGameState : GameState
 {
@@ -367,12 +368,12 @@ public partial class CharacterGenerationGameState : GameState
 			string[] split = filename.Split(',');
 			if (split.Length == 1)
 			{
-				currentCharacter.AssignPortraitFilename(string.Format("{0},{1},{2},{3},{4}",
+				currentCharacter.AssignPortraitFilename(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}",
 					filename, editData.x, editData.y, editData.z, editData.w));
 			}
 			else
 			{
-				currentCharacter.AssignPortraitFilename(string.Format("{0},{1},{2},{3},{4}",
+				currentCharacter.AssignPortraitFilename(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}",
 					split[0], editData.x, editData.y, editData.z, editData.w));
 			}
 		}
@@ -395,8 +396,8 @@ public partial class CharacterGenerationGameState : GameState
 		string[] split = portraitFilename.Split(',');
 		filename = split[0];
 		float x, y, z, w;
-		if (split.Length == 5 && float.TryParse(split[1], out x) && float.TryParse(split[2], out y) &&
-			float.TryParse(split[3], out z) && float.TryParse(split[4], out w))
+		if (split.Length == 5 && float.TryParse(split[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(split[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y) &&
+			float.TryParse(split[3], NumberStyles.Float, CultureInfo.InvariantCulture, out z) && float.TryParse(split[4], NumberStyles.Float, CultureInfo.InvariantCulture, out w))
 		{
 			imageData = new Vector4(x, y, z, w);
 		}

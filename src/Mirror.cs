@@ -129,16 +129,16 @@ public class Mirror : IKnowledgeMirror
 
         bool res = false;
 
-        // When an initial property is set, the first new reveal also marks it known, earning
-        // points a second time with the value of the revealed property.
-        if (initialProp != null && !knownProps.Contains(prop))
+        // When an initial property is set, the first new reveal also marks it known, earning its
+        // own value once.
+        if (initialProp != null && !knownProps.Contains(initialProp) && !knownProps.Contains(prop))
         {
             knownProps.Add(initialProp);
             res = true;
             // The indexer throws if prop was never added as a knowable, such as a derived property
             // or a name not found on this type.
-            this.KnowledgeManager.EarnKnowledge(this.GetType(), this.knowables[prop]);
-            this.DoDiscovererBonus(discoveredBy, this.knowables[prop]);
+            this.KnowledgeManager.EarnKnowledge(this.GetType(), this.knowables[initialProp]);
+            this.DoDiscovererBonus(discoveredBy, this.knowables[initialProp]);
         }
 
         if (!knownProps.Contains(prop))

@@ -17,4 +17,18 @@ public class KnowledgeManagerTests
 
 		Assert.Equal(1000, knowledge.KnowledgeAvailable);
 	}
+
+	/// <summary>A host's first reveal also reveals its name: each fact earns its value once.</summary>
+	[Fact]
+	public void EachRevealedFactEarnsItsValueOnce()
+	{
+		KnowledgeManager knowledge = new KnowledgeManager(false);
+		AlienAgentMirror host = new AlienAgentMirror(null, knowledge);
+
+		host.SetKnown(null, "Species");
+		host.SetKnown(null, "CrewLog");
+
+		Assert.Equal(30, host.GetKnowledgeScore());
+		Assert.Equal(host.GetKnowledgeScore(), knowledge.KnowledgeAvailable);
+	}
 }

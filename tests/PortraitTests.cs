@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using StbImageSharp;
@@ -13,6 +14,8 @@ using static EnginePart;
 /// </summary>
 public class PortraitTests : IDisposable
 {
+	readonly CultureInfo culture = CultureInfo.CurrentCulture;
+
 	[Fact]
 	public void ImportedPngAndJpegPortraitsAreSavedAndACroppedSharedOneOutlivesADeletedCharacter()
 	{
@@ -44,13 +47,16 @@ public class PortraitTests : IDisposable
 		string pngFile = Portrait(keptOnScreen);
 		AssertSaved(dataPath, pngFile, 6, 4, 255, 0, 0);
 
-		// Crop: one step of the wheel zooms in by half.
+		// Crop: one step of the wheel zooms in by half, kept alike under a comma-decimal culture.
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		RosterScene.Click(scene.Crop);
 		Input.SetAxis("Mouse ScrollWheel", 1f);
 		RosterScene.RunFrames(1);
 		CharacterGenerationWorldControl.PortraitPreviewViewControl.ProcessOnMouseOver(Input.mousePosition);
 		RosterScene.Click(scene.Crop);
 		Assert.Equal(pngFile + ",1.5,1.5,0,0", keptOnScreen.GetPortraitFilename());
+		CharacterGenerationGameState.ParsePortraitFilename(keptOnScreen.GetPortraitFilename(), out _, out Vector4 crop);
+		Assert.Equal(new Vector4(1.5f, 1.5f, 0f, 0f), crop);
 
 		// A new character takes the JPEG, then the same PNG.
 		RosterScene.Click(scene.CreateNew);
@@ -69,6 +75,7 @@ public class PortraitTests : IDisposable
 
 	public void Dispose()
 	{
+		CultureInfo.CurrentCulture = culture;
 		EngineLoop.Reset();
 	}
 
