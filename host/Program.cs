@@ -37,7 +37,7 @@ public static class Program
 	}
 
 	/// <summary>
-	/// The first scene's objects: a bare root for each game state with the two nodes the states look up,
+	/// The first scene's objects: a bare root for each game state, switched off, with the two nodes the states look up,
 	/// the game state manager handed those roots before it awakes, the lighting rig whose lights the
 	/// settings switch, the engine events hub, the debug switches as a release scene sets them, and
 	/// the object carrying InitialiseGame. Returns the state roots by state name.
@@ -48,6 +48,8 @@ public static class Program
 		foreach (Type type in typeof(GameState).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(GameState)) && !t.IsAbstract))
 		{
 			GameObject root = new GameObject(type.Name);
+			// Switched off as in the scene: GameStateManager switches a state's root on as it sets it.
+			root.SetActive(false);
 			new GameObject("0. User Interface").transform.SetParent(root.transform);
 			new GameObject("1. World").transform.SetParent(root.transform);
 			roots.Add(type.Name, root);

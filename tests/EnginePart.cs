@@ -44,6 +44,8 @@ public static class EnginePart
 			MapScene();
 			OrdersScene();
 			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState, 60);
+			// A player's first click comes after the menu's update button has flashed.
+			RunGameTime(() => false, 0.5f);
 		});
 		Xunit.Assert.IsType<MainMenuGameState>(GameStateManager.GetActiveGameState());
 		return log;
@@ -75,7 +77,7 @@ public static class EnginePart
 		// The escape menu's exit and abandon buttons.
 		Button(UserInterface<EscapeMenuGameState>(), "EscapeMenuExitButton").gameObject.AddComponent<ExitGameMenuButton>();
 		Button(UserInterface<EscapeMenuGameState>(), "EscapeMenuAbandonButton").gameObject.AddComponent<AbandonGameMenuButton>();
-		SceneObject<PopupUIHolder>(GameObject.Find("PopupGameState/0. User Interface"), holder =>
+		SceneObject<PopupUIHolder>(UserInterface<PopupGameState>().gameObject, holder =>
 		{
 			FieldInfo field = typeof(PopupUIHolder).GetField("popupContainers", BindingFlags.Instance | BindingFlags.NonPublic);
 			string[] popups = { "QEHelp", "MapHelp" };
