@@ -2,6 +2,7 @@
 // render texture, written as PNG or loaded from PNG bytes comes back the same (JPEG bytes load too); nothing is
 // uploaded or drawn.
 using System;
+using System.IO;
 using StbImageSharp;
 
 namespace UnityEngine
@@ -80,10 +81,24 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>The pixels as an 8-bit RGBA PNG image.</summary>
+        /// <summary>The pixels as an 8-bit RGBA PNG, written by StbImageWriteSharp.</summary>
         public byte[] EncodeToPNG()
         {
-            return PngCodec.Encode(pixelData, width, height);
+            byte[] rgba = new byte[width * height * 4];
+            for (int i = 0; i < pixelData.Length; i++)
+            {
+                // The image's rows run from the top down, the texture's from the bottom up.
+                int target = ((height - 1 - i / width) * width + i % width) * 4;
+                rgba[target] = pixelData[i].r;
+                rgba[target + 1] = pixelData[i].g;
+                rgba[target + 2] = pixelData[i].b;
+                rgba[target + 3] = pixelData[i].a;
+            }
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new StbImageWriteSharp.ImageWriter().WritePng(rgba, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
+                return stream.ToArray();
+            }
         }
 
         /// <summary>
