@@ -24,6 +24,9 @@ public static class EnginePart
 	/// <summary>The state roots of the loaded scene, by state name.</summary>
 	public static Dictionary<string, GameObject> Roots;
 
+	/// <summary>The crew roster screen of the loaded scene.</summary>
+	public static RosterScene Roster;
+
 	/// <summary>
 	/// A fresh scene in a fresh data folder (or the given one), the first scene loaded and run until
 	/// the main menu shows. Returns what the start logged.
@@ -31,6 +34,7 @@ public static class EnginePart
 	public static string StartAtMainMenu(string dataPath = null)
 	{
 		RestoreInitialStatics();
+		SetStatic(typeof(WorldControlDataDelegate<CharacterGenerationWorldControl, CharacterGenerationDataDelegate>), "dataDelegate", null);
 		EngineLoop.Reset();
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath ?? Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N")));
 		AddPrefabs();
@@ -43,7 +47,7 @@ public static class EnginePart
 			Scene();
 			MapScene();
 			OrdersScene();
-			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState, 60);
+			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState && !CameraManager.IsWorldCameraRotating, 60);
 			// A player's first click comes after the menu's update button has flashed.
 			RunGameTime(() => false, 0.5f);
 		});
@@ -53,22 +57,23 @@ public static class EnginePart
 
 	static void Scene()
 	{
-		// The five crew cards, found by their tag and ordered by OrderID.
+		// The crew roster screen, whose panel gives the crew their default portrait (blank), and the
+		// world controls and holders the universe and mid-mission states reach; a new user's first help
+		// popups (mid-mission's, the map's) are empty ones.
+		Roster = new RosterScene();
+		Roster.Build();
+		CharacterBezelWorldControl bezel = SceneObject<CharacterBezelWorldControl>(new GameObject("Character Bezel"));
+		// The five crew cards on the crew panel, found by their tag and ordered by OrderID.
 		for (int order = 0; order < 5; order++)
 		{
-			GameObject card = new GameObject("Card " + order);
+			GameObject card = Empty(bezel.transform, "Card " + order);
 			card.tag = "Cards";
-			SceneObject<CardViewControl>(card, control => SetField(control, "orderID", order));
+			SceneObject<CardViewControl>(card, control =>
+			{
+				SetField(control, "orderID", order);
+				control.CollisionType = ViewControl.CollisionTypes.InputOnly;
+			});
 		}
-		// The world controls and holders the universe and mid-mission states reach: the crew get the
-		// default portrait (blank), and a new user's first help popups (mid-mission's, the map's) are
-		// empty ones.
-		SceneObject<CharacterGenerationWorldControl>(new GameObject("Character Generation"), control =>
-		{
-			SetField(control, "defaultPortrait", new Texture2D(2, 2));
-			SetField(control, "blankFrame", Frame(control.transform, "Blank frame"));
-		});
-		SceneObject<CharacterBezelWorldControl>(new GameObject("Character Bezel"));
 		SceneObject<EquipmentCamera>(new GameObject("Equipment Camera"));
 		SceneObject<MFDWorldControl>(new GameObject("MFD"));
 		SceneObject<SignalsDelegateWorldControl>(new GameObject("Signals Delegate"));
@@ -117,13 +122,30 @@ public static class EnginePart
 	/// <summary>A left click on the first active button carrying the handler.</summary>
 	public static void Click<T>() where T : ViewControlInputHandler
 	{
-		UnityEngine.Object.FindObjectsOfType<T>()[0].ProcessMouseDownInput(LeftClick);
+		Click(UnityEngine.Object.FindObjectsOfType<T>()[0]);
+	}
+
+	/// <summary>
+	/// A click on the control (or the control a handler stands beside) as the engine delivers it:
+	/// the pointer over it, the button pressed in a frame and the control's mouse-over message in
+	/// that frame, then the button let go; the control takes it if it takes input in the active state.
+	/// </summary>
+	public static void Click(Component control, int button = 0)
+	{
+		UserInterfaceObject target = control.GetComponent<UserInterfaceObject>();
+		Input.SetMouseButton(button, true);
+		EngineLoop.RunFrame();
+		target.ProcessOnMouseOver(Input.mousePosition);
+		Input.SetMouseButton(button, false);
+		EngineLoop.RunFrame();
 	}
 
 	/// <summary>A button with the label and frame it looks up.</summary>
 	public static ButtonViewControl Button(Transform parent, string name)
 	{
 		ButtonViewControl button = Child<ButtonViewControl>(parent, name);
+		// The engine sends mouse messages to objects with a collider.
+		button.CollisionType = ViewControl.CollisionTypes.InputOnly;
 		Label(button.transform, "LabelViewControl");
 		Frame(button.transform, "FrameViewControl");
 		return button;
@@ -176,11 +198,13 @@ public static class EnginePart
 	}
 
 	/// <summary>Runs frames until the condition holds, at most that many seconds of real time.</summary>
-	public static void RunUntil(Func<bool> done, int seconds)
+	public static void RunUntil(Func<bool> done, int seconds = 30)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed < TimeSpan.FromSeconds(seconds))
+		while (!done())
 		{
+			if (watch.Elapsed > TimeSpan.FromSeconds(seconds))
+				throw new TimeoutException("The game did not reach the awaited state.");
 			EngineLoop.RunFrame();
 			Thread.Sleep(5);
 		}
@@ -295,10 +319,10 @@ public static class EnginePart
 		MarketList.gameObject.AddComponent<MarketListBox>();
 		OrderList = List(library, "commsOrderedItemsList");
 		OrderList.gameObject.AddComponent<MarketListBox>();
-		Child<ViewControl>(library.transform, "Transmit order button").gameObject.AddComponent<TransmitOrderButton>();
+		Button(library.transform, "Transmit order button").gameObject.AddComponent<TransmitOrderButton>();
 		DeadCrewList = List(library, "commsDeadCharacterList");
 		DeadCrewList.gameObject.AddComponent<DeadCharacterListBox>();
-		Child<ViewControl>(library.transform, "Clone button").gameObject.AddComponent<InitiateCloneButton>();
+		Button(library.transform, "Clone button").gameObject.AddComponent<InitiateCloneButton>();
 
 		CharacterBezelWorldControl bezel = UnityEngine.Object.FindObjectsOfType<CharacterBezelWorldControl>()[0];
 		EquipmentList = List(bezel, "equipViewAvailableEquipment");
@@ -308,7 +332,7 @@ public static class EnginePart
 		SetField(bezel, "availableItemsContainer", EquipmentList);
 		foreach (string slots in new[] { "shieldSlotsTexture", "techSlotsTexture", "sensorSlotsTexture", "weaponSlotsTexture" })
 			SetField(bezel, slots, Child<TextureViewControl>(bezel.transform, slots));
-		EquipmentSlotButton = Child<ViewControl>(bezel.transform, "Primary slot button").gameObject.AddComponent<ChangeEquipmentSlotButton>();
+		EquipmentSlotButton = Button(bezel.transform, "Primary slot button").gameObject.AddComponent<ChangeEquipmentSlotButton>();
 		SetField(EquipmentSlotButton, "slotType", ArtifactTemplateManager.EquipTypes.PRIMARY);
 
 		// The panel's buttons and dials sound one blank clip each.
@@ -355,9 +379,10 @@ public static class EnginePart
 		{
 			if (entry(label.Value))
 			{
-				label.Key.ProcessOnMouseOver(Input.mousePosition);
 				if (click)
-					list.GetComponent<ViewControlInputHandler>().ProcessMouseDownInput(LeftClick);
+					Click(label.Key);
+				else
+					label.Key.ProcessOnMouseOver(Input.mousePosition);
 				return;
 			}
 		}
@@ -420,46 +445,11 @@ public static class EnginePart
 		public CharGenToMainMenuButton ToMainMenu;
 		public readonly Dictionary<CharacterGenerationGameState.Phases, ContainerViewControl> OptionLists = new Dictionary<CharacterGenerationGameState.Phases, ContainerViewControl>();
 
-		/// <summary>
-		/// A fresh scene with the screen, run until the main menu shows. A play session starts with the
-		/// scripts' statics new, so the screen's static state of an earlier scene in this process is
-		/// set back first.
-		/// </summary>
+		/// <summary>A fresh game at the main menu in the data folder the environment names: its roster screen.</summary>
 		public static RosterScene Load()
 		{
-			EngineLoop.Reset();
-			RestoreInitialStatics();
-			SetStatic(typeof(WorldControlDataDelegate<CharacterGenerationWorldControl, CharacterGenerationDataDelegate>), "dataDelegate", null);
-
-			Program.LoadFirstScene();
-			RosterScene scene = new RosterScene();
-			scene.Build();
-			RunUntil(() => GameStateManager.GetActiveGameState() is MainMenuGameState && !CameraManager.IsWorldCameraRotating);
-			return scene;
-		}
-
-		/// <summary>
-		/// A left click on the handler's control. The click comes from the engine's mouse message, so an
-		/// exception is logged and the frame goes on.
-		/// </summary>
-		public static void Click(ViewControlInputHandler handler)
-		{
-			try
-			{
-				handler.ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { LeftMouseButton = true });
-			}
-			catch (Exception exception)
-			{
-				UnityEngine.Debug.LogException(exception);
-			}
-			RunFrames(2);
-		}
-
-		/// <summary>Moves the mouse over the list entry holding the item, as the player picks it.</summary>
-		public static void Hover(ContainerViewControl list, object item)
-		{
-			ViewControl label = list.ControlsToObjects.First(pair => pair.Value == item).Key;
-			label.ProcessOnMouseOver(Input.mousePosition);
+			StartAtMainMenu(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH"));
+			return Roster;
 		}
 
 		/// <summary>Enters the roster from the main menu, once the camera has turned.</summary>
@@ -479,9 +469,7 @@ public static class EnginePart
 		/// <summary>Clicks the character's crew box, which makes it the current character.</summary>
 		public void Select(CharacterGenerator character)
 		{
-			CrewBoxViewControl crewBox = Panel.GetComponentsInChildren<CrewBoxViewControl>().Single(box => box.LinkedCharacterGenerator == character);
-			CharacterGenerationWorldControl.CrewBoxContainer.OnViewControlMouseButtonDown(new UserInterfaceObject.MouseInputState { LeftMouseButton = true }, crewBox);
-			RunFrames(2);
+			Click(Panel.GetComponentsInChildren<CrewBoxViewControl>().Single(box => box.LinkedCharacterGenerator == character));
 		}
 
 		/// <summary>Opens the file browser, picks the file from its list and imports it.</summary>
@@ -491,8 +479,7 @@ public static class EnginePart
 			Func<CharacterGenerationDataDelegate.FileObjectWrapper> entry = () => FileList.ControlsToObjects.Values
 				.Cast<CharacterGenerationDataDelegate.FileObjectWrapper>().FirstOrDefault(file => file.AbsoluteFileAndPath == path);
 			RunUntil(() => entry() != null);
-			Hover(FileList, entry());
-			Click(FileList.GetComponent<FileBrowserListBox>());
+			Hover(FileList, file => file == entry(), click: true);
 			Click(ImportFile);
 		}
 
@@ -501,29 +488,10 @@ public static class EnginePart
 		{
 			Click(EditName);
 			Input.AddInputString(new string('\b', 32) + text + "\n");
-			RunFrames(2);
+			EngineLoop.RunFrame();
 		}
 
-		public static void RunFrames(int count)
-		{
-			for (int i = 0; i < count; i++)
-			{
-				EngineLoop.RunFrame();
-			}
-		}
-
-		/// <summary>Runs frames until the condition holds; the update timers tick with the game clock.</summary>
-		public static void RunUntil(Func<bool> condition)
-		{
-			EnginePart.RunUntil(condition, 30);
-			if (!condition())
-			{
-				throw new TimeoutException("The scene did not reach the awaited state.");
-			}
-			RunFrames(10);
-		}
-
-		void Build()
+		internal void Build()
 		{
 			GameObject root = new GameObject("Character generation panel");
 			root.SetActive(false);
@@ -556,6 +524,7 @@ public static class EnginePart
 			SetField(crewBoxes, "upButton", EnginePart.Button(crewBoxes.transform, "Up"));
 			SetField(crewBoxes, "downButton", EnginePart.Button(crewBoxes.transform, "Down"));
 			CrewBoxViewControl crewBox = Child<CrewBoxViewControl>(crewBoxes.transform, "Crew box");
+			crewBox.CollisionType = ViewControl.CollisionTypes.InputOnly;
 			SetField(crewBox, "portraitControl", Portrait("Portrait", crewBox.gameObject));
 			SetField(crewBox, "nameControl", Label(crewBox.transform, "Name"));
 			SetField(crewBox, "activeButton", EnginePart.Button(crewBox.transform, "Active"));
@@ -599,8 +568,7 @@ public static class EnginePart
 				SetField(windowSwitch, "charGenWindow", windowView);
 			}
 
-			// The main menu's roster entry sits on the main menu's own panel.
-			RosterMenuButton = Button<CrewRosterMenuButton>("Crew roster", new GameObject("Main menu panel"));
+			RosterMenuButton = UserInterface<MainMenuGameState>().Find("RosterButtonEnabled").GetComponent<CrewRosterMenuButton>();
 
 			root.SetActive(true);
 		}
@@ -717,26 +685,53 @@ public static class EnginePart
 		});
 	}
 
+	/// <summary>
+	/// What the game writes to the console, both streams under one lock: the template loader's
+	/// worker writes while the frames run.
+	/// </summary>
+	static readonly StringWriter log = new StringWriter();
+	static readonly TextWriter capture = TextWriter.Synchronized(log);
+
+	[System.Runtime.CompilerServices.ModuleInitializer]
+	internal static void CaptureConsole()
+	{
+		Console.SetOut(capture);
+		Console.SetError(capture);
+	}
+
 	/// <summary>What the game logs while the steps run.</summary>
 	public static string Logged(System.Action steps)
 	{
-		TextWriter consoleOut = Console.Out;
-		TextWriter consoleError = Console.Error;
-		StringWriter log = new StringWriter();
-		// One lock for both streams: the template loader's worker writes while the frames run.
-		TextWriter capture = TextWriter.Synchronized(log);
-		Console.SetOut(capture);
-		Console.SetError(capture);
-		try
+		int start;
+		lock (capture)
+			start = log.GetStringBuilder().Length;
+		steps();
+		lock (capture)
+			return log.ToString().Substring(start);
+	}
+
+	/// <summary>
+	/// A test that plays the game fails when the game logged an exception while it ran: the engine's
+	/// loop logs an exception thrown in a frame and goes on.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public class NoExceptionLoggedAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+	{
+		public override void Before(MethodInfo test)
 		{
-			steps();
+			lock (capture)
+				log.GetStringBuilder().Clear();
 		}
-		finally
+
+		public override void After(MethodInfo test)
 		{
-			Console.SetOut(consoleOut);
-			Console.SetError(consoleError);
+			string text;
+			lock (capture)
+				text = log.ToString();
+			int at = text.IndexOf("Exception: ");
+			if (at >= 0)
+				throw new Xunit.Sdk.XunitException("The game logged an exception:\n" + text.Substring(at, Math.Min(3000, text.Length - at)));
 		}
-		return log.ToString();
 	}
 
 	/// <summary>
@@ -796,7 +791,7 @@ public static class EnginePart
 		{
 			SetField(library, "starMap", Child<ViewControl>(library.transform, "Star Map"));
 			((GameObject)FieldValue(library, "waypointTemplate")).SetActive(false);
-			SetField(library, "plotCourseButton", Child<PlotCourseButton>(library.transform, "PlotCourseButton").gameObject);
+			SetField(library, "plotCourseButton", Button(library.transform, "PlotCourseButton").gameObject.AddComponent<PlotCourseButton>().gameObject);
 		});
 		// The map tags' template, which every tag is cloned from, with the box it is clicked on; it
 		// is attached to nothing.
@@ -810,10 +805,10 @@ public static class EnginePart
 		});
 		// The anchor the floating texts and markers are placed against, and the interface's sounds.
 		SceneObject<UserInterfaceManager>(new GameObject("UserInterfaceManager"), manager => Wire(manager));
-		// The deploy and extract buttons of the multi-function display.
-		GameObject display = new GameObject("MFD Buttons");
-		Button(display.transform, "DeployButton").gameObject.AddComponent<DeployDeadnautsButton>();
-		Button(display.transform, "ExtractButton").gameObject.AddComponent<ExtractDeadnautsButton>();
+		// The deploy and extract buttons on the multi-function display's panel.
+		Transform display = UnityEngine.Object.FindObjectsOfType<MFDWorldControl>()[0].transform;
+		Button(display, "DeployButton").gameObject.AddComponent<DeployDeadnautsButton>();
+		Button(display, "ExtractButton").gameObject.AddComponent<ExtractDeadnautsButton>();
 	}
 
 	/// <summary>
@@ -972,13 +967,13 @@ public static class EnginePart
 	/// </summary>
 	public static void Equip(CardViewControl card, ArtifactTemplateManager.EquipTypes slot, ArtifactGameModel item)
 	{
-		card.OnViewControlMouseButtonDown(LeftClick);
+		Click(card);
 		CharacterBezelWorldControl bezel = UnityEngine.Object.FindObjectsOfType<CharacterBezelWorldControl>()[0];
 		Transform found = bezel.transform.Find(slot + " slot button");
-		ChangeEquipmentSlotButton button = found != null ? found.GetComponent<ChangeEquipmentSlotButton>() : Child<ViewControl>(bezel.transform, slot + " slot button").gameObject.AddComponent<ChangeEquipmentSlotButton>();
+		ChangeEquipmentSlotButton button = found != null ? found.GetComponent<ChangeEquipmentSlotButton>() : Button(bezel.transform, slot + " slot button").gameObject.AddComponent<ChangeEquipmentSlotButton>();
 		SetField(button, "slotType", slot);
-		button.ProcessMouseDownInput(LeftClick);
-		button.ProcessMouseDownInput(new UserInterfaceObject.MouseInputState { RightMouseButton = true });
+		Click(button);
+		Click(button, 1);
 		RunGameTime(() => false, 0.5f);
 		Hover(EquipmentList, entry => entry == item, click: true);
 	}
@@ -991,12 +986,7 @@ public static class EnginePart
 	{
 		TagViewControl tag = UnityEngine.Object.FindObjectsOfType<TagViewControl>().First(x => x.AttachedGameObject == tagged && (text == null || x.Text == text));
 		PointAt(tagged.transform.position);
-		tag.ProcessOnMouseOver(Input.mousePosition);
-		Input.SetMouseButton(0, true);
-		EngineLoop.RunFrame(0.1f);
-		tag.ProcessOnMouseOver(Input.mousePosition);
-		Input.SetMouseButton(0, false);
-		EngineLoop.RunFrame(0.1f);
+		Click(tag);
 	}
 
 	/// <summary>The pointer moved over a point of the map, as the game camera shows it.</summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
+[EnginePart.NoExceptionLogged]
 public class LocationBuildTests
 {
 	/// <summary>

@@ -9,6 +9,7 @@ using Xunit;
 /// blast through the map's interaction modes, a remote hack from a console, and the mission's
 /// hazards.
 /// </summary>
+[EnginePart.NoExceptionLogged]
 public class MapOrdersTests
 {
 	/// <summary>

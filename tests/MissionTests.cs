@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+[EnginePart.NoExceptionLogged]
 public class MissionTests
 {
 	/// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
+[EnginePart.NoExceptionLogged]
 public class NewCampaignTests
 {
 	public static IEnumerable<object[]> Stories()

@@ -2,6 +2,7 @@ using System.Data.SQLite;
 using UnityEngine;
 using Xunit;
 
+[EnginePart.NoExceptionLogged]
 public class PauseTests
 {
 	/// <summary>
@@ -41,9 +42,9 @@ public class PauseTests
 		Assert.Equal("ABANDON GAME", abandon.GetComponent<ButtonViewControl>().Text);
 		log += EnginePart.Logged(() =>
 		{
-			abandon.ProcessMouseDownInput(EnginePart.LeftClick);
+			EnginePart.Click(abandon);
 			Assert.Equal("ARE YOU SURE?", abandon.GetComponent<ButtonViewControl>().Text);
-			abandon.ProcessMouseDownInput(EnginePart.LeftClick);
+			EnginePart.Click(abandon);
 			EnginePart.RunGameTime(() => GameStateManager.IsGameStateActive<MainMenuGameState>(), 2);
 		});
 

@@ -12,6 +12,7 @@ using static EnginePart;
 /// Portraits imported on the crew roster screen through the file browser, kept by
 /// UserResourcesManager.
 /// </summary>
+[EnginePart.NoExceptionLogged]
 public class PortraitTests : IDisposable
 {
 	readonly CultureInfo culture = CultureInfo.CurrentCulture;
@@ -49,17 +50,17 @@ public class PortraitTests : IDisposable
 
 		// Crop: one step of the wheel zooms in by half, kept alike under a comma-decimal culture.
 		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-		RosterScene.Click(scene.Crop);
+		Click(scene.Crop);
 		Input.SetAxis("Mouse ScrollWheel", 1f);
-		RosterScene.RunFrames(1);
+		EngineLoop.RunFrame();
 		CharacterGenerationWorldControl.PortraitPreviewViewControl.ProcessOnMouseOver(Input.mousePosition);
-		RosterScene.Click(scene.Crop);
+		Click(scene.Crop);
 		Assert.Equal(pngFile + ",1.5,1.5,0,0", keptOnScreen.GetPortraitFilename());
 		CharacterGenerationGameState.ParsePortraitFilename(keptOnScreen.GetPortraitFilename(), out _, out Vector4 crop);
 		Assert.Equal(new Vector4(1.5f, 1.5f, 0f, 0f), crop);
 
 		// A new character takes the JPEG, then the same PNG.
-		RosterScene.Click(scene.CreateNew);
+		Click(scene.CreateNew);
 		CharacterGenerator other = CrewBoxContainerViewControl.LinkedGenerators.Single(c => c != keptOnScreen);
 		scene.Select(other);
 		scene.ImportPortrait(jpeg);

@@ -10,6 +10,7 @@ using Phases = CharacterGenerationGameState.Phases;
 /// <summary>
 /// The crew roster screen, driven through its buttons' handlers in a scene run to the main menu.
 /// </summary>
+[EnginePart.NoExceptionLogged]
 public class RosterTests : IDisposable
 {
 	[Fact]
@@ -20,7 +21,7 @@ public class RosterTests : IDisposable
 		RosterScene scene = RosterScene.Load();
 		scene.EnterRoster();
 
-		RosterScene.Click(scene.CreateNew);
+		Click(scene.CreateNew);
 		CharacterGenerator mary = CharacterGenerationGameState.CurrentCharacter;
 		// A typed double space is taken, and the name box closes.
 		scene.TypeName("mary  ann");
@@ -29,30 +30,30 @@ public class RosterTests : IDisposable
 		scene.TypeName("mary ann smith");
 		Assert.Equal("Mary", mary.DeadnautInProgress.FirstName);
 		Assert.Equal("Ann Smith", mary.DeadnautInProgress.SecondName);
-		RosterScene.Click(scene.ChangeGender);
-		RosterScene.Click(scene.RaiseVigor);
+		Click(scene.ChangeGender);
+		Click(scene.RaiseVigor);
 		Assert.Equal(2, CharacterGenerationGameState.GetStat(CharacterGenerationGameState.Stats.Vigor));
 
 		// Birth and childhood: an option each. A chosen option shows as selected.
 		BackstoryOption birthOption = Choose(scene, Phases.Birth, option => !(option is BackstoryTrainer));
 		Assert.Equal(CharacterGenerationGameState.OptionStates.Selected, CharacterGenerationGameState.GetOptionState(birthOption));
-		RosterScene.Click(scene.NextPhase);
+		Click(scene.NextPhase);
 		Choose(scene, Phases.Childhood, option => !(option is BackstoryTrainer));
-		RosterScene.Click(scene.NextPhase);
+		Click(scene.NextPhase);
 
 		// The same trainer in young adulthood and early career; going back a phase keeps the first.
 		BackstoryOption trainer = Choose(scene, Phases.YoungAdult, option => option is BackstoryTrainer);
-		RosterScene.Click(scene.NextPhase);
+		Click(scene.NextPhase);
 		Choose(scene, Phases.EarlyCareer, option => option == trainer);
-		RosterScene.Click(scene.PreviousPhase);
+		Click(scene.PreviousPhase);
 		Assert.Equal(Phases.YoungAdult, CharacterGenerationGameState.CurrentPhase);
 		Assert.Same(trainer, CharacterGenerationGameState.CurrentTrainerForPhase);
-		RosterScene.Click(scene.NextPhase);
+		Click(scene.NextPhase);
 		Choose(scene, Phases.EarlyCareer, option => option == trainer);
 		Assert.True(CharacterGenerationGameState.IsValidCharacter());
 
 		// A second character, left unnamed, is not valid.
-		RosterScene.Click(scene.CreateNew);
+		Click(scene.CreateNew);
 		scene.LeaveRoster();
 
 		Assert.Equal(new[] { "Mary|Ann Smith|MALE|2" }, ReadUserFile(dataPath, "SELECT first_name || '|' || second_name || '|' || gender || '|' || vigor FROM rostered_crew"));
@@ -77,12 +78,12 @@ public class RosterTests : IDisposable
 	{
 		Assert.Equal(phase, CharacterGenerationGameState.CurrentPhase);
 		ContainerViewControl list = scene.OptionLists[phase];
-		RosterScene.RunUntil(() => list.ControlsToObjects.Count > 0);
+		RunUntil(() => list.ControlsToObjects.Count > 0);
 		BackstoryOption option = list.ControlsToObjects.Values.Cast<BackstoryOption>().First(option =>
 			match(option) && CharacterGenerationGameState.GetOptionState(option) == CharacterGenerationGameState.OptionStates.Available);
-		RosterScene.Hover(list, option);
-		RosterScene.Click(list.GetComponent<CharacterGenerationChildhoodOptions>());
-		RosterScene.RunFrames(10);
+		Hover(list, entry => entry == option, click: true);
+		// The lists take the choice on their next update.
+		RunGameTime(() => false, 1);
 		return option;
 	}
 

@@ -1,12 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The options screen from the main menu: its drop-down handlers change the settings, leaving the
-/// screen saves them, and the next start loads them back.
+/// The options screen from the main menu: its drop-downs change the settings, leaving the screen
+/// saves them, and the next start loads them back.
 /// </summary>
+[EnginePart.NoExceptionLogged]
 public class SettingsTests
 {
 	[Fact]
@@ -14,13 +16,13 @@ public class SettingsTests
 	{
 		string dataPath = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
 		EnginePart.StartAtMainMenu(dataPath);
-		Transform optionsUI = OptionsScreen();
+		DropDownButtonViewControl[] dropDowns = OptionsScreen();
 
 		EnginePart.Click<OptionsMenuButton>();
 		Assert.IsType<OptionsMenuGameState>(GameStateManager.GetActiveGameState());
-		DropDown<AntiAliasingDropDown>(optionsUI, "MSAA 4x");
-		DropDown<BloomDropDown>(optionsUI, "Disabled");
-		DropDown<VolumeDropDown>(optionsUI, "50%");
+		Choose(dropDowns[0], "MSAA 4x");
+		Choose(dropDowns[1], "Disabled");
+		Choose(dropDowns[2], "50%");
 		Assert.Equal(4, QualitySettings.antiAliasing);
 		Assert.False(((MonoBehaviour)CameraManager.WorldCamera.GetComponent("FastBloom")).enabled);
 		Assert.Equal(0.5f, OptionsMenuGameState.AudioSettings.MasterVolume);
@@ -39,37 +41,57 @@ public class SettingsTests
 		Assert.False(((MonoBehaviour)CameraManager.WorldCamera.GetComponent("FastBloom")).enabled);
 		Assert.Equal(0.5f, OptionsMenuGameState.AudioSettings.MasterVolume);
 
-		// Opening the options again, the drop-downs are handed the saved values.
-		OptionsScreen();
-		string antiAliasing = null, bloom = null, volume = null;
-		OptionsMenuWorldControl.Instance.RegisterViewControlForData<string>("optionsMenuAntiAliasingOnLoad", x => antiAliasing = x);
-		OptionsMenuWorldControl.Instance.RegisterViewControlForData<string>("optionsMenuBloomOnLoad", x => bloom = x);
-		OptionsMenuWorldControl.Instance.RegisterViewControlForData<string>("optionsMenuMasterVolumeOnLoad", x => volume = x);
+		// Opening the options again, the drop-downs show the saved values.
+		dropDowns = OptionsScreen();
 		EnginePart.Click<OptionsMenuButton>();
-		for (int frame = 0; frame < 5; frame++)
-		{
-			EngineLoop.RunFrame();
-		}
-		Assert.Equal(("MSAA 4x", "Disabled", "50%"), (antiAliasing, bloom, volume));
+		EnginePart.RunGameTime(() => false, 2);
+		Assert.Equal(new[] { "MSAA 4x", "Disabled", "50%" }, dropDowns.Select(dropDown => dropDown.SelectedOption));
 		EngineLoop.Reset();
 	}
 
-	// The options screen's scene objects: its world control and the back button.
-	static Transform OptionsScreen()
+	/// <summary>
+	/// The options screen's scene objects: its world control beside the controls, the back button,
+	/// and the anti-aliasing, bloom and volume drop-downs, each showing the saved value the world
+	/// control hands it.
+	/// </summary>
+	static DropDownButtonViewControl[] OptionsScreen()
 	{
 		Transform ui = EnginePart.UserInterface<OptionsMenuGameState>();
-		ui.gameObject.AddComponent<OptionsMenuWorldControl>();
+		OptionsMenuWorldControl options = EnginePart.Child<OptionsMenuWorldControl>(ui, "OptionsMenuWorldControl");
 		EnginePart.Button(ui, "BackButton").gameObject.AddComponent<OptionsMenuToMainMenuButton>();
-		return ui;
+		return new[]
+		{
+			DropDown<AntiAliasingDropDown>(ui, options, "optionsMenuAntiAliasingOnLoad", "Disabled", "MSAA 2x", "MSAA 4x", "MSAA 8x"),
+			DropDown<BloomDropDown>(ui, options, "optionsMenuBloomOnLoad", "Enabled", "Disabled"),
+			DropDown<VolumeDropDown>(ui, options, "optionsMenuMasterVolumeOnLoad", "100%", "50%", "0%"),
+		};
 	}
 
-	// A drop-down whose option label shows the player's choice, then its handler's click.
-	static void DropDown<T>(Transform parent, string option) where T : ViewControlInputHandler
+	/// <summary>A drop-down with its frames, its option label and highlight, and its handler.</summary>
+	static DropDownButtonViewControl DropDown<T>(Transform parent, OptionsMenuWorldControl options, string savedValue, params string[] values) where T : ViewControlInputHandler
 	{
 		DropDownButtonViewControl dropDown = EnginePart.Child<DropDownButtonViewControl>(parent, typeof(T).Name);
-		LabelViewControl label = EnginePart.Child<LabelViewControl>(dropDown.transform, "Option");
-		label.Text = option;
+		dropDown.CollisionType = ViewControl.CollisionTypes.InputOnly;
+		EnginePart.SetField(dropDown, "options", values);
+		EnginePart.SetField(dropDown, "buttonFrameViewControl", EnginePart.Frame(dropDown.transform, "Frame"));
+		EnginePart.SetField(dropDown, "dropDownFrameViewControl", EnginePart.Frame(dropDown.transform, "Drop-down frame"));
+		LabelViewControl label = EnginePart.Label(dropDown.transform, "Option");
+		label.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
 		EnginePart.SetField(dropDown, "optionViewControl", label);
-		dropDown.gameObject.AddComponent<T>().ProcessMouseDownInput(EnginePart.LeftClick);
+		TextureViewControl highlight = EnginePart.Child<TextureViewControl>(dropDown.transform, "Highlight");
+		highlight.gameObject.AddComponent<MeshFilter>();
+		highlight.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		EnginePart.SetField(dropDown, "highlightViewControl", highlight);
+		EnginePart.SetField(dropDown, "defaultOptionDataProvider", savedValue);
+		EnginePart.SetField(dropDown, "worldControlDataProvider", options);
+		dropDown.gameObject.AddComponent<T>();
+		return dropDown;
+	}
+
+	/// <summary>The drop-down clicked open, then the option clicked.</summary>
+	static void Choose(DropDownButtonViewControl dropDown, string option)
+	{
+		EnginePart.Click(dropDown);
+		EnginePart.Click(dropDown.GetComponentsInChildren<LabelViewControl>().Last(label => label.Text == option));
 	}
 }

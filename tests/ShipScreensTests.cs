@@ -7,6 +7,7 @@ using Xunit;
 /// The ship's screens between missions, from a new campaign at MidMission: the library's market and
 /// cloning, the crew's equipment and the signals panel, each through its handlers.
 /// </summary>
+[EnginePart.NoExceptionLogged]
 public class ShipScreensTests
 {
 	static KnowledgeManager StartCampaign()

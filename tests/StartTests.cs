@@ -4,6 +4,7 @@ using Xunit;
 // The engine stand-in, the game's singletons and the databases are process-wide: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+[EnginePart.NoExceptionLogged]
 public class StartTests
 {
 	[Fact]
