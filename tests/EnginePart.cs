@@ -396,10 +396,10 @@ public static class EnginePart
 		return child;
 	}
 
-	/// <summary>A list on the panel whose entries are copies of a label template, fed by the panel's data.</summary>
-	static ContainerViewControl List(WorldControl panel, string dataName)
+	/// <summary>A list on the panel (or under the parent) whose entries are copies of a label template, fed by the panel's data.</summary>
+	static ContainerViewControl List(WorldControl panel, string dataName, Transform parent = null)
 	{
-		ContainerViewControl list = Child<ContainerViewControl>(panel.transform, dataName);
+		ContainerViewControl list = Child<ContainerViewControl>(parent ?? panel.transform, dataName);
 		SetField(list, "highlight", Child<ViewControl>(list.transform, "Highlight"));
 		LabelViewControl template = Child<LabelViewControl>(list.transform, "Entry");
 		template.gameObject.AddComponent<TMPro.TextMeshPro>();
@@ -536,7 +536,7 @@ public static class EnginePart
 			{
 				CharacterGenerationWorldControl.PhaseUserInterface phaseInterface = new CharacterGenerationWorldControl.PhaseUserInterface();
 				ViewControl panel = Child<ViewControl>(window.transform, phase + " panel");
-				ContainerViewControl options = List(phase + " options", panel.gameObject, OptionsDataName);
+				ContainerViewControl options = List(Panel, OptionsDataName, panel.transform);
 				options.gameObject.AddComponent<CharacterGenerationChildhoodOptions>();
 				OptionLists.Add(phase, options);
 				SetField(phaseInterface, "phase", phase);
@@ -559,7 +559,7 @@ public static class EnginePart
 			ImportPicture = Button<CharGenImportPictureButton>("Import picture", window);
 			ToMainMenu = Button<CharGenToMainMenuButton>("Main menu", window);
 
-			FileList = List("Files", browser, "charGenFiles");
+			FileList = List(Panel, "charGenFiles", browser.transform);
 			FileList.gameObject.AddComponent<FileBrowserListBox>();
 			ImportFile = Button<FileBrowserImportButton>("Import", browser);
 			foreach (ViewControlInputHandler windowSwitch in new ViewControlInputHandler[] { ImportPicture, ImportFile })
@@ -571,19 +571,6 @@ public static class EnginePart
 			RosterMenuButton = UserInterface<MainMenuGameState>().Find("RosterButtonEnabled").GetComponent<CrewRosterMenuButton>();
 
 			root.SetActive(true);
-		}
-
-		/// <summary>A list whose entries are copies of a label template, fed by the panel's data.</summary>
-		ContainerViewControl List(string name, GameObject parent, string dataName)
-		{
-			ContainerViewControl list = Child<ContainerViewControl>(parent.transform, name);
-			SetField(list, "highlight", Child<ViewControl>(list.transform, "Highlight"));
-			LabelViewControl template = Label(list.transform, "Entry");
-			template.gameObject.AddComponent<BoxCollider>();
-			SetField(list, "templateLabelViewControl", template.gameObject);
-			SetField(list, "dataProviderName", dataName);
-			SetField(list, "worldControlDataProvider", Panel);
-			return list;
 		}
 
 		/// <summary>A button with its label and its input handler.</summary>

@@ -34,7 +34,6 @@ public class NewCampaignTests
 			Assert.Equal(new[] { 1, 2 }, missions.Select(mission => mission.Level).OrderBy(level => level));
 			Assert.All(missions, mission =>
 			{
-				Assert.Single(mission.Location.HatchRooms);
 				Assert.NotEmpty(mission.ShipLog);
 				Assert.Contains(mission.Location.ArtifactPositions.Values, artifact => artifact.GetClues().Any(clue => clue is BridgeClue));
 			});

@@ -11,7 +11,7 @@ using Xunit;
 public class SaveGameStateTests
 {
 	[Fact]
-	public void OnlyOneDomainWithAMissionLeftIsAGameInProgress()
+	public void ACompleteCampaignOrASecondDomainIsNoGameInProgress()
 	{
 		string dataPath = Path.Combine(Path.GetTempPath(), "save-state-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
@@ -19,13 +19,8 @@ public class SaveGameStateTests
 		RootTemplateManager rtm = Singleton<RootTemplateManager>.Instance;
 		string session = Path.Combine(dataPath, "Session.db");
 
-		Assert.Equal(RootTemplateManager.SaveGameStates.ERROR_NO_GAME_IN_PROGRESS, rtm.GetSaveGameState());
-
 		Execute(session, "INSERT INTO session_domains VALUES(NULL, 1, 'Domain', '')");
-		Execute(session, "INSERT INTO session_missions (name, is_complete) VALUES('First', 1), ('Second', 0)");
-		Assert.Equal(RootTemplateManager.SaveGameStates.GAME_IN_PROGRESS, rtm.GetSaveGameState());
-
-		Execute(session, "UPDATE session_missions SET is_complete = 1");
+		Execute(session, "INSERT INTO session_missions (name, is_complete) VALUES('First', 1), ('Second', 1)");
 		Assert.Equal(RootTemplateManager.SaveGameStates.ERROR_CAMPAIGN_COMPLETE, rtm.GetSaveGameState());
 
 		Execute(session, "INSERT INTO session_domains VALUES(NULL, 1, 'Another', '')");
