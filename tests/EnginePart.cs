@@ -277,9 +277,31 @@ public static class EnginePart
 	public static DialWorldControl SignalsDial;
 
 	/// <summary>
+	/// The crew panel's inspect controls: the gauge between the physical and mental panel and the
+	/// relationships panel, the dial between the history view (its text) and the skills view, and the
+	/// bio switch.
+	/// </summary>
+	public static GaugeWorldControl PanelGauge;
+	public static GameObject PhysicalMentalPanel, RelationshipsPanel, HistoryView, SkillsView;
+	public static ScrollingTextViewControl HistoryText;
+	public static DialWorldControl HistoryDial;
+	public static ButtonWorldControl BioSwitch;
+
+	/// <summary>The library's campaign and comms sections, the comms section's button and its market category drop-down.</summary>
+	public static GameObject CampaignSection, CommsSection;
+	public static ButtonWorldControl CommsSectionButton;
+	public static DropDownButtonViewControl MarketCategories;
+
+	/// <summary>The multi-function display's mission and sector panels, the sector panel's name label and its mode button.</summary>
+	public static GameObject MissionPanel, SectorPanel;
+	public static LabelViewControl SectorName;
+	public static ButtonWorldControl SectorModeButton;
+
+	/// <summary>
 	/// From the main menu, before the campaign: the library panel with the comms lists and buttons,
-	/// the equipment screen's list, slot button and slot icons on the crew panel, and the signals
-	/// panel's dial with its boost lights and direct signal buttons. Run a frame so they start, as the
+	/// the equipment screen's list, slot button and slot icons on the crew panel, the signals panel's
+	/// dial with its boost lights and direct signal buttons, the crew panel's inspect controls, the
+	/// library's sections and the multi-function display's modes. Run a frame so they start, as the
 	/// scene's objects have started by the time a campaign begins.
 	/// </summary>
 	public static void ShipScreens()
@@ -319,11 +341,7 @@ public static class EnginePart
 			boostLights[i] = Child<LightWorldControl>(signals.transform, dialSignals[i] + " boost light");
 		SignalsDial = SceneObject<DialWorldControl>(Empty(signals.transform, "Signals dial"), dial =>
 		{
-			FieldInfo field = typeof(DialWorldControl).GetField("dialPositions", BindingFlags.Instance | BindingFlags.NonPublic);
-			Array positions = Array.CreateInstance(field.FieldType.GetElementType(), 3);
-			for (int i = 0; i < 3; i++)
-				positions.SetValue(Activator.CreateInstance(field.FieldType.GetElementType(), true), i);
-			field.SetValue(dial, positions);
+			SetEntries(dial, "dialPositions", new object[0], new object[0], new object[0]);
 			SetField(dial.gameObject.AddComponent<SignalsDialInteractionHandler>(), "boostLights", boostLights);
 		});
 		foreach (GlitchManager.SignalTypes signal in dialSignals)
@@ -334,7 +352,150 @@ public static class EnginePart
 			direct.gameObject.AddComponent<ButtonWorldControl>();
 		}
 
+		InspectControls(bezel);
+		LibrarySections(library);
+		MFDModes(UnityEngine.Object.FindObjectsOfType<MFDWorldControl>()[0]);
 		EngineLoop.RunFrame();
+	}
+
+	/// <summary>
+	/// The controls a player clicks on these screens sit in a row of six places in front of the
+	/// camera, a step apart, so the pointer over one is over that one only.
+	/// </summary>
+	static Vector3 InRow(int place)
+	{
+		Transform eye = CameraManager.Camera.transform;
+		return eye.position + eye.forward * 6f + eye.right * 1.5f * (place - 2.5f);
+	}
+
+	/// <summary>
+	/// The crew panel's inspect controls: the panel gauge with the two panels it swaps and the four
+	/// places the switch moves them through, the history dial with the history (a scrolling text) and
+	/// skills views, and the bio switch, a toggle.
+	/// </summary>
+	static void InspectControls(CharacterBezelWorldControl bezel)
+	{
+		PhysicalMentalPanel = Empty(bezel.transform, "Physical and mental panel");
+		RelationshipsPanel = Empty(bezel.transform, "Relationships panel");
+		RelationshipsPanel.SetActive(false);
+		SetEntries(bezel, "panels",
+			new object[] { "panelMode", CharacterBezelWorldControl.CharacterPanelModes.PhysicalMental, "panelObject", PhysicalMentalPanel },
+			new object[] { "panelMode", CharacterBezelWorldControl.CharacterPanelModes.Relationships, "panelObject", RelationshipsPanel });
+		string[] places = { "frontPosition", "midPosition", "downPosition", "backPosition" };
+		Vector3[] spots = { new Vector3(0f, 0f, 0f), new Vector3(0f, -0.1f, 0f), new Vector3(0f, -0.2f, 0f), new Vector3(0f, 0f, 0.1f) };
+		for (int i = 0; i < places.Length; i++)
+		{
+			GameObject place = Empty(bezel.transform, places[i]);
+			place.transform.localPosition = spots[i];
+			SetField(bezel, places[i], place.transform);
+		}
+		PanelGauge = Child<GaugeWorldControl>(bezel.transform, "Panel gauge");
+		PanelGauge.transform.position = InRow(0);
+		PanelGauge.gameObject.AddComponent<BoxCollider>();
+		PanelGauge.gameObject.AddComponent<CharacterPanelModeInteractionHandler>();
+
+		HistoryDial = Child<DialWorldControl>(bezel.transform, "History dial");
+		HistoryDial.transform.position = InRow(1);
+		HistoryDial.gameObject.AddComponent<BoxCollider>();
+		SetEntries(HistoryDial, "dialPositions", new object[] { "Name", "History" }, new object[] { "Name", "Skills", "Rotation", 90f });
+		HistoryAndSkillsInteractionHandler history = HistoryDial.gameObject.AddComponent<HistoryAndSkillsInteractionHandler>();
+		HistoryView = Empty(bezel.transform, "History");
+		HistoryText = Child<ScrollingTextViewControl>(HistoryView.transform, "History text");
+		SetField(HistoryText, "textControl", Label(HistoryText.transform, "Text"));
+		SetField(HistoryText, "upArrow", Child<TextureViewControl>(HistoryText.transform, "Up arrow"));
+		SetField(HistoryText, "downArrow", Child<TextureViewControl>(HistoryText.transform, "Down arrow"));
+		SkillsView = Empty(bezel.transform, "Skills");
+		SkillsView.SetActive(false);
+		SetField(history, "historyViewControl", HistoryView.AddComponent<ViewControl>());
+		SetField(history, "historyText", HistoryText);
+		SetField(history, "skillsViewControl", SkillsView.AddComponent<ViewControl>());
+
+		BioSwitch = Child<ButtonWorldControl>(bezel.transform, "Bio switch");
+		BioSwitch.transform.position = InRow(2);
+		SetField(BioSwitch, "buttonType", ButtonWorldControl.ButtonTypes.Toggle);
+		BioSwitch.gameObject.AddComponent<BioSwitchInteractionHandler>();
+	}
+
+	/// <summary>
+	/// The library's campaign section, shown first, and its comms section with the button that shows
+	/// it and the market's category drop-down: a button frame, the frame the options drop into, the
+	/// label showing the choice (which each option copies) and the highlight.
+	/// </summary>
+	static void LibrarySections(LibraryWorldControl library)
+	{
+		CampaignSection = Empty(library.transform, "Campaign section");
+		CommsSection = Empty(library.transform, "Comms section");
+		CommsSection.SetActive(false);
+		SetEntries(library, "categoryPanels",
+			new object[] { "category", LibraryWorldControl.Categories.Campaign, "panel", CampaignSection },
+			new object[] { "category", LibraryWorldControl.Categories.Comms, "panel", CommsSection });
+		CommsSectionButton = Child<ButtonWorldControl>(library.transform, "Comms button");
+		CommsSectionButton.transform.position = InRow(3);
+		SetField(CommsSectionButton.gameObject.AddComponent<LibraryButtonInteractionHandler>(), "category", LibraryWorldControl.Categories.Comms);
+
+		MarketCategories = Child<DropDownButtonViewControl>(CommsSection.transform, "Market categories");
+		MarketCategories.transform.position = InRow(4);
+		MarketCategories.CollisionType = ViewControl.CollisionTypes.InputOnly;
+		string[] categories = { "Suits", "Primary weapons", "Side arms", "Passive", "Stims" };
+		SetField(MarketCategories, "options", categories);
+		SetField(MarketCategories, "buttonFrameViewControl", Frame(MarketCategories.transform, "Button frame"));
+		SetField(MarketCategories, "dropDownFrameViewControl", Frame(MarketCategories.transform, "Drop-down frame"));
+		// The choice's text is a tenth of a unit high, and the options are spaced by its height.
+		LabelViewControl choice = Label(MarketCategories.transform, "Choice");
+		choice.GetComponent<TMPro.TextMeshPro>().fontSize = 1f;
+		choice.Text = categories[0];
+		choice.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		SetField(MarketCategories, "optionViewControl", choice);
+		TextureViewControl highlight = Child<TextureViewControl>(MarketCategories.transform, "Highlight");
+		highlight.gameObject.AddComponent<MeshFilter>();
+		highlight.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+		SetField(MarketCategories, "highlightViewControl", highlight);
+		MarketCategories.gameObject.AddComponent<MarketCategoryDropDown>();
+	}
+
+	/// <summary>
+	/// The multi-function display's mission and sector panels, the sector panel showing the sector's
+	/// name, and their mode buttons, radio buttons of one group.
+	/// </summary>
+	static void MFDModes(MFDWorldControl display)
+	{
+		// A play session starts with the display's data delegate new.
+		SetStatic(typeof(WorldControlDataDelegate<MFDWorldControl, MFDDataDelegate>), "dataDelegate", null);
+		MissionPanel = Empty(display.transform, "Mission panel");
+		SectorPanel = Empty(display.transform, "Sector panel");
+		SectorName = Label(SectorPanel.transform, "Sector name");
+		SetField(SectorName, "dataProviderName", "sectorName");
+		SetField(SectorName, "worldControlDataProvider", display);
+		SetEntries(display, "panels",
+			new object[] { "mode", MFDWorldControl.MFDModes.Mission, "panel", MissionPanel },
+			new object[] { "mode", MFDWorldControl.MFDModes.Sector, "panel", SectorPanel });
+		MFDWorldControl.MFDModes[] modes = { MFDWorldControl.MFDModes.Mission, MFDWorldControl.MFDModes.Sector };
+		ButtonWorldControl[] buttons = new ButtonWorldControl[modes.Length];
+		for (int i = 0; i < modes.Length; i++)
+		{
+			buttons[i] = Child<ButtonWorldControl>(display.transform, modes[i] + " mode button");
+			SetField(buttons[i], "buttonType", ButtonWorldControl.ButtonTypes.Radio);
+			SetField(buttons[i], "buttonGroupName", "MFD modes");
+			SetField(buttons[i], "buttonGroup", buttons);
+			SetField(buttons[i].gameObject.AddComponent<MFDButtonInteractionHandler>(), "mfdMode", modes[i]);
+		}
+		SectorModeButton = buttons[1];
+		SectorModeButton.transform.position = InRow(5);
+	}
+
+	/// <summary>A serialized array of a control's entries, each entry's fields set from name and value pairs.</summary>
+	static void SetEntries(Component control, string name, params object[][] entries)
+	{
+		FieldInfo field = control.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+		Array array = Array.CreateInstance(field.FieldType.GetElementType(), entries.Length);
+		for (int i = 0; i < entries.Length; i++)
+		{
+			object entry = Activator.CreateInstance(field.FieldType.GetElementType(), true);
+			for (int j = 0; j < entries[i].Length; j += 2)
+				SetField(entry, (string)entries[i][j], entries[i][j + 1]);
+			array.SetValue(entry, i);
+		}
+		field.SetValue(control, array);
 	}
 
 	/// <summary>A direct signal button of the signals panel.</summary>

@@ -5,7 +5,8 @@ using Xunit;
 
 /// <summary>
 /// The ship's screens between missions, from a new campaign at MidMission: the library's market and
-/// cloning, the crew's equipment and the signals panel, each through its handlers.
+/// cloning, the crew's equipment, the signals panel, the crew panel's inspect controls, a library
+/// section with its drop-down and an MFD mode, each through its handlers.
 /// </summary>
 public class ShipScreensTests
 {
@@ -23,6 +24,22 @@ public class ShipScreensTests
 	{
 		for (float time = 0f; time < seconds; time += 0.1f)
 			EngineLoop.RunFrame(0.1f);
+	}
+
+	/// <summary>
+	/// A left click as a player makes it: the pointer moved over the control, which the game's pointer
+	/// handling (UserInterfaceManager) finds under it, then the button pressed for a frame, which the
+	/// game hands to the control through ProcessOnMouseOver, and let go; then a second of frames.
+	/// </summary>
+	static void Click(UserInterfaceObject control)
+	{
+		EnginePart.PointAt(control.transform.position);
+		EngineLoop.RunFrame(0.1f);
+		Assert.True(control.IsMouseOver, control.name + " is not under the pointer.");
+		Input.SetMouseButton(0, true);
+		EngineLoop.RunFrame(0.1f);
+		Input.SetMouseButton(0, false);
+		RunFrames(1f);
 	}
 
 	[Fact]
@@ -124,5 +141,47 @@ public class ShipScreensTests
 		Assert.True(GlitchManager.GetBoostModifierForSignalType(GlitchManager.SignalTypes.Video) > 0f);
 		Assert.Equal(0f, GlitchManager.GetBoostModifierForSignalType(GlitchManager.SignalTypes.Audio));
 		EngineLoop.Reset();
+	}
+
+	[Fact]
+	public void TheInspectControlsALibrarySectionsDropDownAndAnMFDModeButtonChangeWhatTheScreensShow()
+	{
+		string log = EnginePart.Logged(() =>
+		{
+			StartCampaign();
+			DeadnautAgentGameModel crewMember = UserInterfaceManager.GetSelectedObjectGameEntity<DeadnautAgentGameEntity>().GetGameModel<DeadnautAgentGameModel>();
+
+			// The gauge turns over and brings the relationships panel to the front.
+			Click(EnginePart.PanelGauge);
+			RunFrames(4f);
+			Assert.True(EnginePart.RelationshipsPanel.activeSelf && !EnginePart.PhysicalMentalPanel.activeSelf);
+			Assert.Equal(1f, EnginePart.PanelGauge.CurrentValue);
+			// The dial turns to the skills, and back to the selected crew member's history.
+			Click(EnginePart.HistoryDial);
+			Assert.True(EnginePart.SkillsView.activeSelf && !EnginePart.HistoryView.activeSelf);
+			Click(EnginePart.HistoryDial);
+			Assert.True(EnginePart.HistoryView.activeSelf && !EnginePart.SkillsView.activeSelf);
+			Assert.Equal(crewMember.Backstory, EnginePart.HistoryText.Text);
+			// The bio switch turns the cards over.
+			Click(EnginePart.BioSwitch);
+			Assert.All(GameObject.FindGameObjectsWithTag("Cards"), card => Assert.True(card.transform.forward.z < -0.99f));
+
+			// The comms section shown, its category drop-down opened and the primary weapons picked:
+			// the market lists the primary weapons.
+			Click(EnginePart.CommsSectionButton);
+			Assert.True(EnginePart.CommsSection.activeSelf && !EnginePart.CampaignSection.activeSelf);
+			Click(EnginePart.MarketCategories);
+			Click(EnginePart.MarketCategories.GetComponentsInChildren<LabelViewControl>().Single(option => option.Text == "Primary weapons"));
+			Assert.Equal("Primary weapons", EnginePart.MarketCategories.SelectedOption);
+			Assert.NotEmpty(EnginePart.MarketList.ControlsToObjects);
+			Assert.All(EnginePart.MarketList.ControlsToObjects.Values, entry => Assert.Contains(ArtifactTemplateManager.EquipTypes.PRIMARY, ((LibraryDataDelegate.MarketItem)entry).Item.EquippableTypes));
+
+			// The MFD's sector button shows the sector panel with the sector's name.
+			Click(EnginePart.SectorModeButton);
+			Assert.True(EnginePart.SectorPanel.activeSelf && !EnginePart.MissionPanel.activeSelf);
+			Assert.Equal(SectorGameEntity.CurrentSector.GetGameModel<SectorGameModel>().Name, EnginePart.SectorName.Text);
+			EngineLoop.Reset();
+		});
+		Assert.DoesNotContain("Exception: ", log);
 	}
 }
