@@ -19,8 +19,6 @@ public static class EnginePart
 {
 	static bool prefabsAdded;
 
-	public static readonly UserInterfaceObject.MouseInputState LeftClick = new UserInterfaceObject.MouseInputState { LeftMouseButton = true };
-
 	/// <summary>The state roots of the loaded scene, by state name.</summary>
 	public static Dictionary<string, GameObject> Roots;
 
@@ -385,16 +383,6 @@ public static class EnginePart
 	}
 
 	/// <summary>
-	/// The controls a player clicks on these screens sit in a row of six places in front of the
-	/// camera, a step apart, so the pointer over one is over that one only.
-	/// </summary>
-	static Vector3 InRow(int place)
-	{
-		Transform eye = CameraManager.Camera.transform;
-		return eye.position + eye.forward * 6f + eye.right * 1.5f * (place - 2.5f);
-	}
-
-	/// <summary>
 	/// The crew panel's inspect controls: the panel gauge with the two panels it swaps and the four
 	/// places the switch moves them through, the history dial with the history (a scrolling text) and
 	/// skills views, and the bio switch, a toggle.
@@ -416,12 +404,10 @@ public static class EnginePart
 			SetField(bezel, places[i], place.transform);
 		}
 		PanelGauge = Child<GaugeWorldControl>(bezel.transform, "Panel gauge");
-		PanelGauge.transform.position = InRow(0);
 		PanelGauge.gameObject.AddComponent<BoxCollider>();
 		PanelGauge.gameObject.AddComponent<CharacterPanelModeInteractionHandler>();
 
 		HistoryDial = Child<DialWorldControl>(bezel.transform, "History dial");
-		HistoryDial.transform.position = InRow(1);
 		HistoryDial.gameObject.AddComponent<BoxCollider>();
 		SetEntries(HistoryDial, "dialPositions", new object[] { "Name", "History" }, new object[] { "Name", "Skills", "Rotation", 90f });
 		HistoryAndSkillsInteractionHandler history = HistoryDial.gameObject.AddComponent<HistoryAndSkillsInteractionHandler>();
@@ -437,7 +423,6 @@ public static class EnginePart
 		SetField(history, "skillsViewControl", SkillsView.AddComponent<ViewControl>());
 
 		BioSwitch = Child<ButtonWorldControl>(bezel.transform, "Bio switch");
-		BioSwitch.transform.position = InRow(2);
 		SetField(BioSwitch, "buttonType", ButtonWorldControl.ButtonTypes.Toggle);
 		BioSwitch.gameObject.AddComponent<BioSwitchInteractionHandler>();
 	}
@@ -456,11 +441,9 @@ public static class EnginePart
 			new object[] { "category", LibraryWorldControl.Categories.Campaign, "panel", CampaignSection },
 			new object[] { "category", LibraryWorldControl.Categories.Comms, "panel", CommsSection });
 		CommsSectionButton = Child<ButtonWorldControl>(library.transform, "Comms button");
-		CommsSectionButton.transform.position = InRow(3);
 		SetField(CommsSectionButton.gameObject.AddComponent<LibraryButtonInteractionHandler>(), "category", LibraryWorldControl.Categories.Comms);
 
 		MarketCategories = Child<DropDownButtonViewControl>(CommsSection.transform, "Market categories");
-		MarketCategories.transform.position = InRow(4);
 		MarketCategories.CollisionType = ViewControl.CollisionTypes.InputOnly;
 		string[] categories = { "Suits", "Primary weapons", "Side arms", "Passive", "Stims" };
 		SetField(MarketCategories, "options", categories);
@@ -506,7 +489,6 @@ public static class EnginePart
 			SetField(buttons[i].gameObject.AddComponent<MFDButtonInteractionHandler>(), "mfdMode", modes[i]);
 		}
 		SectorModeButton = buttons[1];
-		SectorModeButton.transform.position = InRow(5);
 	}
 
 	/// <summary>A serialized array of a control's entries, each entry's fields set from name and value pairs.</summary>

@@ -21,26 +21,16 @@ public class ShipScreensTests
 		return DomainGameEntity.CurrentDomain.KnowledgeManager;
 	}
 
-	static void RunFrames(float seconds)
-	{
-		for (float time = 0f; time < seconds; time += 0.1f)
-			EngineLoop.RunFrame(0.1f);
-	}
-
-	/// <summary>
-	/// A left click as a player makes it: the pointer moved over the control, which the game's pointer
-	/// handling (UserInterfaceManager) finds under it, then the button pressed for a frame, which the
-	/// game hands to the control through ProcessOnMouseOver, and let go; then a second of frames.
-	/// </summary>
+	/// <summary>A left click on the control, then a second of frames as its screen changes.</summary>
 	static void Click(UserInterfaceObject control)
 	{
-		EnginePart.PointAt(control.transform.position);
-		EngineLoop.RunFrame(0.1f);
-		Assert.True(control.IsMouseOver, control.name + " is not under the pointer.");
-		Input.SetMouseButton(0, true);
-		EngineLoop.RunFrame(0.1f);
-		Input.SetMouseButton(0, false);
+		EnginePart.Click(control);
 		RunFrames(1f);
+	}
+
+	static void RunFrames(float seconds)
+	{
+		EnginePart.RunGameTime(() => false, seconds);
 	}
 
 	[Fact]
@@ -110,20 +100,19 @@ public class ShipScreensTests
 	{
 		StartCampaign();
 		CardViewControl card = GameObject.FindGameObjectsWithTag("Cards").Select(x => x.GetComponent<CardViewControl>()).First(x => x.HasLivingDeadnaut);
-		card.OnViewControlMouseButtonDown(EnginePart.LeftClick);
+		EnginePart.Click(card);
 		DeadnautAgentGameModel crewMember = card.DockedGameObject.GetComponent<DeadnautAgentGameEntity>().GetGameModel<DeadnautAgentGameModel>();
 		ChangeEquipmentSlotButton slot = EnginePart.EquipmentSlotButton;
-		UserInterfaceObject.MouseInputState rightClick = new UserInterfaceObject.MouseInputState { RightMouseButton = true };
 
 		// The primary slot selected and emptied, and the blaster picked from the list of primaries.
-		slot.ProcessMouseDownInput(EnginePart.LeftClick);
-		slot.ProcessMouseDownInput(rightClick);
+		EnginePart.Click(slot);
+		EnginePart.Click(slot, 1);
 		Assert.True(crewMember.IsSlotFree(ArtifactTemplateManager.EquipTypes.PRIMARY));
 		RunFrames(0.5f);
 		EnginePart.Hover(EnginePart.EquipmentList, entry => ((ArtifactGameModel)entry).name == "Blaster", click: true);
 		Assert.Equal("Blaster", crewMember.EquippedItems[ArtifactTemplateManager.EquipTypes.PRIMARY].name);
 
-		slot.ProcessMouseDownInput(rightClick);
+		EnginePart.Click(slot, 1);
 		Assert.True(crewMember.IsSlotFree(ArtifactTemplateManager.EquipTypes.PRIMARY));
 		EngineLoop.Reset();
 	}
@@ -135,8 +124,7 @@ public class ShipScreensTests
 		// The dial starts on audio, which is boosted.
 		Assert.True(GlitchManager.GetBoostModifierForSignalType(GlitchManager.SignalTypes.Audio) > 0f);
 
-		EnginePart.DirectSignalButton(GlitchManager.SignalTypes.Video).SendButtonDown();
-		RunFrames(1f);
+		Click(EnginePart.DirectSignalButton(GlitchManager.SignalTypes.Video));
 
 		Assert.Equal(1, EnginePart.SignalsDial.CurrentDialPosition);
 		Assert.True(GlitchManager.GetBoostModifierForSignalType(GlitchManager.SignalTypes.Video) > 0f);
