@@ -44,7 +44,7 @@ public static class SenseManager
 
         // Starting the timer at initialisation means no intuition fires in the first 20 seconds of
         // a location.
-        lastIntuitionInMilliseconds = TimeManager.Time;
+        lastIntuitionInMilliseconds = TimeManager.TimeInMilliseconds;
         _senseHistory.Clear();
 
         foreach (var sense in (Senses[])Enum.GetValues(typeof(Senses)))
