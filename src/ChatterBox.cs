@@ -247,22 +247,43 @@ public class ChatterBox
 	/// <summary>
 	/// The antagonism types double as stability lines: they say what the agent would rather have,
 	/// so a situation that is present gives the DISLIKE type and one that is missing the LIKE type.
-	/// The same types serve whether the speaker talks about itself or about another member, who is
-	/// then the entry's primary other. Factors without chat types give null.
+	/// About another member, who is then the entry's primary other, the ANTAG types serve; about
+	/// the speaker itself, the SELF types of the same factor, which name no other. Factors without
+	/// chat types give null.
 	/// </summary>
 	public static ChatType? MatchSituationToChatType(AgentManager.SituationFactors factor, bool situationPresent, bool aboutSelf)
 	{
 		switch (factor)
 		{
 			case AgentManager.SituationFactors.ISOLATION:
+				if (aboutSelf)
+				{
+					return situationPresent ? ChatType.SELF_ENVIRO_ISOLATED_DISLIKE : ChatType.SELF_ENVIRO_ISOLATED_LIKE;
+				}
 				return situationPresent ? ChatType.ANTAG_ENVIRO_ISOLATED_DISLIKE : ChatType.ANTAG_ENVIRO_ISOLATED_LIKE;
 			case AgentManager.SituationFactors.COLLAPSE:
+				if (aboutSelf)
+				{
+					return situationPresent ? ChatType.SELF_ENVIRO_DESTRUCTION_DISLIKE : ChatType.SELF_ENVIRO_DESTRUCTION_LIKE;
+				}
 				return situationPresent ? ChatType.ANTAG_ENVIRO_DESTRUCTION_DISLIKE : ChatType.ANTAG_ENVIRO_DESTRUCTION_LIKE;
 			case AgentManager.SituationFactors.COMBAT:
+				if (aboutSelf)
+				{
+					return situationPresent ? ChatType.SELF_ENVIRO_COMBAT_DISLIKE : ChatType.SELF_ENVIRO_COMBAT_LIKE;
+				}
 				return situationPresent ? ChatType.ANTAG_ENVIRO_COMBAT_DISLIKE : ChatType.ANTAG_ENVIRO_COMBAT_LIKE;
 			case AgentManager.SituationFactors.DEATH:
+				if (aboutSelf)
+				{
+					return situationPresent ? ChatType.SELF_ENVIRO_DEATH_DISLIKE : ChatType.SELF_ENVIRO_DEATH_LIKE;
+				}
 				return situationPresent ? ChatType.ANTAG_ENVIRO_DEATH_DISLIKE : ChatType.ANTAG_ENVIRO_DEATH_LIKE;
 			case AgentManager.SituationFactors.CONFINEMENT:
+				if (aboutSelf)
+				{
+					return situationPresent ? ChatType.SELF_ENVIRO_CONFINED_DISLIKE : ChatType.SELF_ENVIRO_CONFINED_LIKE;
+				}
 				return situationPresent ? ChatType.ANTAG_ENVIRO_CONFINED_DISLIKE : ChatType.ANTAG_ENVIRO_CONFINED_LIKE;
 			default:
 				return null;
