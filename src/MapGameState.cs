@@ -351,14 +351,16 @@ public class MapGameState : GameState
             }
 
             int structuralIntAverage = locationModel.AverageStructuralIntegrity;
-            // At 10 or below the ship is destroyed, and this check waits for the destruction
-            // sequence to finish. The alarm check below also applies, because 10 or below is also
-            // 20 or below.
+            // At 10 or below the ship is destroyed: this check waits for the destruction sequence
+            // to finish and fade out, then the game is over and this check stops running.
             if (structuralIntAverage <= 10)
             {
                 LocationGameEntity.CurrentLocation.DoShipDestruction();
                 while (LocationGameEntity.CurrentLocation.DoingShipDestruction)
                     yield return new WaitForSeconds(0.5f);
+                yield return new WaitForSeconds(2.5f);
+                GameStateManager.SetGameState<GameOverGameState>();
+                yield break;
             }
 
             if (structuralIntAverage <= 20)

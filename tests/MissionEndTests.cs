@@ -8,6 +8,23 @@ using Xunit;
 public class MissionEndTests
 {
 	/// <summary>
+	/// The ship's structure worn down to 10 everywhere: the ship is destroyed and the game is over.
+	/// </summary>
+	[Fact]
+	public void TheShipsDestructionEndsTheGame()
+	{
+		string log = EnginePart.StartMission(DebugManager.CampaignConfigs.ENHANCED);
+		foreach (PartitionGameModel partition in LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().Partitions)
+			partition.StructuralIntegrity = 10;
+		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => GameStateManager.IsGameStateActive<GameOverGameState>(), 60));
+
+		Assert.True(GameStateManager.IsGameStateActive<GameOverGameState>());
+		Assert.False(LocationGameEntity.IsLocationLoaded);
+		Assert.DoesNotContain("Exception: ", log);
+		EngineLoop.Reset();
+	}
+
+	/// <summary>
 	/// Badly wounded and ill at ease where they stand, the crew speak of each other's wounds and of
 	/// their own unease, among their other remarks: every remark in the transcript has its words.
 	/// </summary>
