@@ -28,6 +28,8 @@ public class CampaignReportWorldControl : WorldControlDataDelegate<CampaignRepor
     public static void SetMVP()
     {
         DataDelegate.SetMVP();
+        // The report suspended on the return from an earlier ending runs again for this one.
+        Instance.ResumeDataDelegate();
     }
 
     public static void UpdateDataDelegate()

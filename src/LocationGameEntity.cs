@@ -561,6 +561,8 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 		currentLocation.StopAllCoroutines();
 
 		TagViewControl.ClearAllTags();
+		//Remove all projectiles -- map is gone
+		Projectile.DestroyAllProjectiles();
 		NodeGameEntity.ClearAllNodeData();
 		NetworkNodeUserInterfaceObject.ClearAllNetworkNodeUIData();
 		NetworkNodeGameEntity.ClearAllNetworkNodeData();

@@ -206,13 +206,27 @@ public class WorldControlDataDelegate<TWorldControl, TDataDelegate> : WorldContr
 	}
 
 	/// <summary>
-	/// Stops the delegate until its game state is activated again, so it does not read game data
-	/// that is about to be torn down.
+	/// Stops the delegate until ResumeDataDelegate or its game state's next activation, so it does
+	/// not read game data that is about to be torn down.
 	/// </summary>
 	public void SuspendDataDelegate()
 	{
 		suspendedByRequest = true;
 		DataDelegate.Suspend();
+	}
+
+	/// <summary>
+	/// Lifts a suspension by request; the delegate runs again unless one of its suspending game
+	/// states is active.
+	/// </summary>
+	public void ResumeDataDelegate()
+	{
+		suspendedByRequest = false;
+
+		if (!suspendedByGameState)
+		{
+			DataDelegate.Resume();
+		}
 	}
 
 	public void RegisterViewControlForData<T>(string dataName, Action<T> receiver)

@@ -1004,4 +1004,34 @@ public static class EnginePart
 	}
 
 	#endregion
+
+	#region The game over screen: its button back to the main menu
+
+	/// <summary>
+	/// The game over screen's button back to the main menu, left clicked with the pointer over it as
+	/// the engine delivers the click, once the screen's transitions are over. The button is added the
+	/// first time the screen shows, so that it starts, and registers, in the game over state, as the
+	/// scene's button does when the state's root is switched on.
+	/// </summary>
+	public static void ReturnFromGameOver()
+	{
+		RunGameTime(() => !TransitionManager.AreTransitionsRunning, 10);
+		Transform screen = UserInterface<GameOverGameState>();
+		ButtonViewControl button = screen.Find("ReturnButton")?.GetComponent<ButtonViewControl>();
+		if (button == null)
+		{
+			button = Button(screen, "ReturnButton");
+			button.gameObject.AddComponent<BoxCollider>();
+			button.gameObject.AddComponent<ReturnToMainMenuFromGameOver>();
+			EngineLoop.RunFrame(0.1f);
+		}
+		PointAt(button.transform.position);
+		Input.SetMouseButton(0, true);
+		EngineLoop.RunFrame(0.1f);
+		button.ProcessOnMouseOver(Input.mousePosition);
+		Input.SetMouseButton(0, false);
+		EngineLoop.RunFrame(0.1f);
+	}
+
+	#endregion
 }

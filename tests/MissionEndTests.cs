@@ -1,4 +1,7 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -7,6 +10,45 @@ using Xunit;
 /// </summary>
 public class MissionEndTests
 {
+	/// <summary>
+	/// The crew lost on the map, a shot of theirs still in flight, ends the game: the game over
+	/// screen shows the campaign's report and its button goes back to the main menu. A second
+	/// campaign lost there shows its own report.
+	/// </summary>
+	[Fact]
+	public void ACrewLostTwiceShowsEachCampaignsReport()
+	{
+		EnginePart.StartAtMainMenu();
+		string report = null;
+		CampaignReportWorldControl.Instance.RegisterViewControlForData<string>("campaignStatus", status => report = status);
+		string log = "";
+		for (int campaign = 0; campaign < 2; campaign++)
+		{
+			string ship = null;
+			log += EnginePart.Logged(() =>
+			{
+				EnginePart.StartNewCampaign(DebugManager.CampaignConfigs.ENHANCED);
+				EnginePart.ClosePopup();
+				EnginePart.Deploy();
+				ship = DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMission.Location.Name;
+				if (campaign == 0)
+					UnderFire();
+				foreach (DeadnautAgentGameEntity member in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList())
+					member.SetHealth(0);
+				EnginePart.RunGameTime(() => GameStateManager.IsGameStateActive<GameOverGameState>(), 10);
+				EnginePart.RunGameTime(() => !string.IsNullOrEmpty(report), 10);
+			});
+			Assert.True(GameStateManager.IsGameStateActive<GameOverGameState>());
+			Assert.Contains("Squad lost on " + ship, report);
+
+			log += EnginePart.Logged(EnginePart.ReturnFromGameOver);
+			Assert.True(GameStateManager.IsGameStateActive<MainMenuGameState>());
+			report = null;
+		}
+		Assert.DoesNotContain("Exception: ", log);
+		EngineLoop.Reset();
+	}
+
 	/// <summary>
 	/// The ship's structure worn down to 10 everywhere: the ship is destroyed and the game is over.
 	/// </summary>
@@ -50,5 +92,20 @@ public class MissionEndTests
 		Assert.All(mission.Transcript, line => Assert.DoesNotMatch(": $", line));
 		Assert.DoesNotContain("Exception: ", log);
 		EngineLoop.Reset();
+	}
+
+	/// <summary>
+	/// An enemy comes into the hatch room at its far end, until the crew fire on it.
+	/// </summary>
+	static void UnderFire()
+	{
+		LocationGameEntity location = LocationGameEntity.CurrentLocation;
+		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
+		EnemyAgentGameModel enemy = new EnemyAgentGameModel(DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().EnemyTypes.Values.First());
+		Point point = location.GetAvailableCellsInPartition(location.StartingPartition).OrderByDescending(cell => crew.Min(member => Point.Distance(cell, member.ModelPosition))).First();
+		Assert.True(location.CreateAndPlaceEnemy(point, enemy, skipDeadnautCheck: true));
+		IList inFlight = (IList)typeof(Combat.Projectile).GetField("projectiles", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		EnginePart.RunGameTime(() => inFlight.Count > 0, 90);
+		Assert.NotEmpty(inFlight);
 	}
 }
