@@ -1291,6 +1291,8 @@ public class AgentGameEntity : GameEntity
 	protected sealed override void OnStart()
 	{
 		lastKnownPositionSet = false;
+		// A pooled agent takes a new model: its name is read from that model.
+		fullName = null;
 
 		if (activities == null)
 		{

@@ -124,6 +124,8 @@ public class MapGameState : GameState
         CameraManager.SetCameraPanningBounds(boundsMin, boundsMax);
         
         Projectile.UpdateCollisionProvider(currentLocation);
+        // The crew's intuition keeps quiet for its delay from the location's start.
+        SenseManager.Initialise();
 
         this.numberMappedDeadnautEntities.Clear();
 

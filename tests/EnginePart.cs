@@ -80,6 +80,8 @@ public static class EnginePart
 		// The escape menu's exit and abandon buttons.
 		Button(UserInterface<EscapeMenuGameState>(), "EscapeMenuExitButton").gameObject.AddComponent<ExitGameMenuButton>();
 		Button(UserInterface<EscapeMenuGameState>(), "EscapeMenuAbandonButton").gameObject.AddComponent<AbandonGameMenuButton>();
+		// The game over screen's button back to the main menu.
+		Button(UserInterface<GameOverGameState>(), "ReturnButton").gameObject.AddComponent<ReturnToMainMenuFromGameOver>();
 		SceneObject<PopupUIHolder>(UserInterface<PopupGameState>().gameObject, holder =>
 		{
 			FieldInfo field = typeof(PopupUIHolder).GetField("popupContainers", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -1123,36 +1125,6 @@ public static class EnginePart
 	public static void PointAt(Vector3 position)
 	{
 		Input.mousePosition = CameraManager.Camera.WorldToScreenPoint(position);
-	}
-
-	#endregion
-
-	#region The game over screen: its button back to the main menu
-
-	/// <summary>
-	/// The game over screen's button back to the main menu, left clicked with the pointer over it as
-	/// the engine delivers the click, once the screen's transitions are over. The button is added the
-	/// first time the screen shows, so that it starts, and registers, in the game over state, as the
-	/// scene's button does when the state's root is switched on.
-	/// </summary>
-	public static void ReturnFromGameOver()
-	{
-		RunGameTime(() => !TransitionManager.AreTransitionsRunning, 10);
-		Transform screen = UserInterface<GameOverGameState>();
-		ButtonViewControl button = screen.Find("ReturnButton")?.GetComponent<ButtonViewControl>();
-		if (button == null)
-		{
-			button = Button(screen, "ReturnButton");
-			button.gameObject.AddComponent<BoxCollider>();
-			button.gameObject.AddComponent<ReturnToMainMenuFromGameOver>();
-			EngineLoop.RunFrame(0.1f);
-		}
-		PointAt(button.transform.position);
-		Input.SetMouseButton(0, true);
-		EngineLoop.RunFrame(0.1f);
-		button.ProcessOnMouseOver(Input.mousePosition);
-		Input.SetMouseButton(0, false);
-		EngineLoop.RunFrame(0.1f);
 	}
 
 	#endregion

@@ -8,6 +8,7 @@ using Xunit;
 /// <summary>
 /// A mission's end on the map, the crew lost or the ship destroyed, and what the crew say on the way.
 /// </summary>
+[EnginePart.NoExceptionLogged]
 public class MissionEndTests
 {
 	/// <summary>
@@ -31,8 +32,9 @@ public class MissionEndTests
 				EnginePart.ClosePopup();
 				EnginePart.Deploy();
 				ship = DomainGameEntity.CurrentDomain.CurrentCampaign.CurrentMission.Location.Name;
-				if (campaign == 0)
-					UnderFire();
+				// The crew's objects, reused in the second campaign, carry their new members' names.
+				Assert.All(EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>(), member => Assert.Equal(member.GetGameModel<AgentGameModel>().FullName, member.FullName));
+				UnderFire();
 				foreach (DeadnautAgentGameEntity member in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList())
 					member.SetHealth(0);
 				EnginePart.RunGameTime(() => GameStateManager.IsGameStateActive<GameOverGameState>(), 10);
@@ -41,7 +43,12 @@ public class MissionEndTests
 			Assert.True(GameStateManager.IsGameStateActive<GameOverGameState>());
 			Assert.Contains("Squad lost on " + ship, report);
 
-			log += EnginePart.Logged(EnginePart.ReturnFromGameOver);
+			// The screen takes the click once its transitions are over.
+			log += EnginePart.Logged(() =>
+			{
+				EnginePart.RunGameTime(() => !TransitionManager.AreTransitionsRunning, 10);
+				EnginePart.Click<ReturnToMainMenuFromGameOver>();
+			});
 			Assert.True(GameStateManager.IsGameStateActive<MainMenuGameState>());
 			report = null;
 		}
