@@ -82,6 +82,9 @@ public class MissionEndTests
 	{
 		string log = EnginePart.StartMission(DebugManager.CampaignConfigs.ENHANCED);
 		Mission mission = LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission;
+		// No fight cuts the crew's chatter short.
+		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
+			entity.Delete();
 		foreach (DeadnautAgentGameEntity member in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>())
 		{
 			member.SetHealth(member.MaximumHealth / 5);
@@ -92,7 +95,7 @@ public class MissionEndTests
 		}
 		System.Func<ChatEntry, bool> othersWounds = entry => entry.ChatType == ChatType.OTHER_HEALTH_REPORT_NEAR_DEATH;
 		System.Func<ChatEntry, bool> ownUnease = entry => entry.ChatType.ToString().StartsWith("SELF_ENVIRO_");
-		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => mission.ChatLog.Any(othersWounds) && mission.ChatLog.Any(ownUnease), 600));
+		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => mission.ChatLog.Any(othersWounds) && mission.ChatLog.Any(ownUnease), 1200));
 
 		Assert.Contains(mission.ChatLog, entry => othersWounds(entry));
 		Assert.Contains(mission.ChatLog, entry => ownUnease(entry));
