@@ -225,8 +225,18 @@ public class MapGameState : GameState
             PlayerPrefs.Save();
 
             PopupGameState.SetPopupsToShow("MapHelp");
-            GameStateManager.SetGameState<PopupGameState>(true, true);
+            UnityEvents.StartAsCoroutine(ShowHelpOnceStarted());
         }
+    }
+
+    /// <summary>
+    /// Opens the help popup a frame later, once the mission's new objects have started and
+    /// registered for the map rather than for the popup.
+    /// </summary>
+    private IEnumerator ShowHelpOnceStarted()
+    {
+        yield return null;
+        GameStateManager.SetGameState<PopupGameState>(true, true);
     }
 
     /// <summary>
