@@ -136,9 +136,9 @@ public class AlienAgentGameEntity : AgentGameEntity, IGameEntityInteractable, IG
 		}
 
 		bool isMapState = GameStateManager.IsGameStateActive<MapGameState>();
-		// On the map, the entity shows only when its partition is the active or previous active
-		// partition.
-		if (isMapState && GameEntityInteractionsRenderer.ActivePartition != OccupiedPartition && GameEntityInteractionsRenderer.PreviousActivePartition != OccupiedPartition)
+		// On the map, the entity shows only when its partition is the active, previous active or
+		// revealed partition.
+		if (isMapState && GameEntityInteractionsRenderer.ActivePartition != OccupiedPartition && GameEntityInteractionsRenderer.PreviousActivePartition != OccupiedPartition && GameEntityInteractionsRenderer.RevealedPartition != OccupiedPartition)
 		{
 			return false;
 		}

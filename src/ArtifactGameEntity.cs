@@ -347,10 +347,10 @@ public class ArtifactGameEntity : GameEntity, IGameEntityInteractable, IGameEnti
 		{
 			return false;
 		}
-		// On the map, the tag shows only when the artifact's partition is the active or previous
-		// active partition.
+		// On the map, the tag shows only when the artifact's partition is the active, previous
+		// active or revealed partition.
 		PartitionGameEntity partition = OccupiedPartition;
-		if (GameStateManager.IsGameStateActive<MapGameState>() && GameEntityInteractionsRenderer.ActivePartition != partition && GameEntityInteractionsRenderer.PreviousActivePartition != partition)
+		if (GameStateManager.IsGameStateActive<MapGameState>() && GameEntityInteractionsRenderer.ActivePartition != partition && GameEntityInteractionsRenderer.PreviousActivePartition != partition && GameEntityInteractionsRenderer.RevealedPartition != partition)
 		{
 			return false;
 		}

@@ -627,7 +627,7 @@ public class DoorGameEntity : GameEntity, Combat.ICombatTarget, IGameEntityHacka
             return false;
         }
 
-        if (ConnectedPartitions.Contains(GameEntityInteractionsRenderer.ActivePartition) || ConnectedPartitions.Contains(GameEntityInteractionsRenderer.PreviousActivePartition))
+        if (ConnectedPartitions.Contains(GameEntityInteractionsRenderer.ActivePartition) || ConnectedPartitions.Contains(GameEntityInteractionsRenderer.PreviousActivePartition) || ConnectedPartitions.Contains(GameEntityInteractionsRenderer.RevealedPartition))
         {
             return true;
         }

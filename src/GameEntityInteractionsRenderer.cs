@@ -79,6 +79,18 @@ public class GameEntityInteractionsRenderer : MonoBehaviourBase
     private static PartitionGameEntity previousPartition;
     public static PartitionGameEntity ActivePartition { get { return activePartition; } }
     public static PartitionGameEntity PreviousActivePartition { get { return previousPartition; } }
+    /// <summary>
+    /// While Tab is held with a crew member selected (MapGameState.RevealTagsInSelectedDeadnautPartition),
+    /// that crew member's partition, whose tags show as the active partition's do; otherwise null.
+    /// </summary>
+    public static PartitionGameEntity RevealedPartition
+    {
+        get
+        {
+            DeadnautAgentGameEntity selected = UserInterfaceManager.GetSelectedObjectGameEntity<DeadnautAgentGameEntity>();
+            return MapGameState.RevealTagsInSelectedDeadnautPartition && selected != null ? selected.OccupiedPartition : null;
+        }
+    }
 
     private static GameEntity overGameEntity;
     public static GameEntity OverGameEntity { get { return overGameEntity; } }

@@ -378,13 +378,13 @@ public class PowerControllerGameEntity : GameEntity, IGameEntityHackable, IGameE
 			return true;
 		} else {
 			// Outside hacking, the controller is shown only when agents can see it, and on the map
-			// only when it is in the active or previously active partition.
+			// only when it is in the active, previously active or revealed partition.
 			if(this.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.NotVisible) {
 				return false;
 			}
 			bool isMapActive = GameStateManager.IsGameStateActive<MapGameState>();
 			PartitionGameEntity partitionOfEntity = LocationGameEntity.CurrentLocation.GetPartitionForWorldPosition(this.transform.position);
-			if(isMapActive && GameEntityInteractionsRenderer.ActivePartition != partitionOfEntity && GameEntityInteractionsRenderer.PreviousActivePartition != partitionOfEntity) {
+			if(isMapActive && GameEntityInteractionsRenderer.ActivePartition != partitionOfEntity && GameEntityInteractionsRenderer.PreviousActivePartition != partitionOfEntity && GameEntityInteractionsRenderer.RevealedPartition != partitionOfEntity) {
 				return false;
 			}
 			return true;
