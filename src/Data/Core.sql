@@ -391,9 +391,9 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(21, 'Minor spectral charge', 'Reaches past the flesh of whatever the weapon hits', 0);
 
 -- Shields, fields and their boosts.
-INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, storage_needed, active_power_use_min, active_power_use_max, passive_power_use_min, passive_power_use_max) VALUES
-	(22, 'Shield base', 'A projector for a protective shell', 1, NULL, NULL, 1, 1),
-	(23, 'Field base', 'A generator for a protective field', 1, 1, 2, NULL, NULL);
+INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, storage_needed, active_range_min, active_range_max, active_power_use_min, active_power_use_max, passive_power_use_min, passive_power_use_max) VALUES
+	(22, 'Shield base', 'A projector for a protective shell', 1, NULL, NULL, NULL, NULL, 1, 1),
+	(23, 'Field base', 'A generator for a protective field', 1, 2, 4, 1, 2, NULL, NULL);
 INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc) VALUES
 	(24, 'Ballistic plating', 'Stops projectiles'),
 	(25, 'Blast plating', 'Absorbs explosions'),
@@ -426,7 +426,7 @@ INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, 
 	(49, 'Radio dampener', 'Hides radio emissions', NULL, NULL, NULL, NULL),
 	(50, 'Spectral dampener', 'Hides from presences beyond', NULL, NULL, NULL, NULL);
 INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, active_range_min, active_range_max, active_power_use_min, active_power_use_max) VALUES
-	(51, 'Short range booster', 'Extends an active sensor sweep', 1, 2, 2, 3);
+	(51, 'Short range booster', 'Extends an active sensor sweep', 20, 24, 2, 3);
 
 -- Power and tools.
 INSERT INTO vwTemplateComponentsCommonProperties (component_id, component_name, component_desc, power_generation_min, power_generation_max, power_generation_recharge) VALUES
@@ -852,7 +852,7 @@ INSERT INTO vwTemplateArtifactEquipTypes VALUES
 	(12, 'SIDE_ARM'), (13, 'SIDE_ARM'), (14, 'SIDE_ARM'), (21, 'SIDE_ARM'), (22, 'SIDE_ARM'),
 	(23, 'PASSIVE'), (24, 'PASSIVE'), (25, 'PASSIVE'), (26, 'PASSIVE'), (27, 'PASSIVE'), (28, 'PASSIVE'),
 	(29, 'PASSIVE'),
-	(25, 'PRIMARY'), (29, 'PRIMARY'),
+	(24, 'PRIMARY'), (25, 'PRIMARY'), (29, 'PRIMARY'),
 	(66, 'PRIMARY'),
 	(30, 'STIM'), (31, 'STIM'), (32, 'STIM'), (33, 'STIM');
 
@@ -1023,7 +1023,7 @@ CREATE TABLE vwTemplateBackstoryFlaws (
 	short_name TEXT NOT NULL
 );
 INSERT INTO vwTemplateBackstoryFlaws
-	SELECT f.id, p.id, f.name, f."desc", 0, f.short_name
+	SELECT f.id, p.id, f.name, f."desc", -2, f.short_name
 	FROM (SELECT 1 AS id, 'Attention seeker' AS name, 'Needs to be noticed' AS "desc", 'ATTENTION_SEEKER' AS short_name
 		UNION ALL SELECT 2, 'Bad vibes', 'Puts others on edge', 'BAD_VIBES'
 		UNION ALL SELECT 3, 'Memory lapse', 'Forgets what matters', 'MEMORY_LAPSE'
