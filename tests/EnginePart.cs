@@ -128,9 +128,11 @@ public static class EnginePart
 	/// <summary>
 	/// A click on the control (or the control a handler stands beside) as the engine delivers it:
 	/// the pointer over it, the button pressed in a frame and the control's mouse-over message in
-	/// that frame, then the button let go; the control takes it if it takes input in the active state.
+	/// that frame, then the button let go and the pointer gone (or, with stay, still over it, as over
+	/// a drop-down the pointer goes on to the options from); the control takes it if it takes input
+	/// in the active state.
 	/// </summary>
-	public static void Click(Component control, int button = 0)
+	public static void Click(Component control, int button = 0, bool stay = false)
 	{
 		UserInterfaceObject target = control.GetComponent<UserInterfaceObject>();
 		Input.SetMouseButton(button, true);
@@ -138,6 +140,8 @@ public static class EnginePart
 		target.ProcessOnMouseOver(Input.mousePosition);
 		Input.SetMouseButton(button, false);
 		EngineLoop.RunFrame();
+		if (!stay)
+			target.ProcessOnMouseExit();
 	}
 
 	/// <summary>A button with the label and frame it looks up.</summary>
@@ -222,6 +226,7 @@ public static class EnginePart
 		AddPrefab("Prefabs/DeadnautAgentPrefab", typeof(DeadnautAgentGameEntity), typeof(DeadnautAgentUserInterfaceObject));
 		AddMapPrefabs();
 		AddOrderParts();
+		AddRoomFloors();
 	}
 
 	static void AddPrefab(string path, Type entity, Type userInterface = null, Action<GameObject> setup = null)
@@ -1125,6 +1130,86 @@ public static class EnginePart
 	public static void PointAt(Vector3 position)
 	{
 		Input.mousePosition = CameraManager.Camera.WorldToScreenPoint(position);
+	}
+
+	#endregion
+
+	#region A new player's first mission: the rooms' floors, clicks on the map and on controls, the stim and overlay buttons
+
+	/// <summary>
+	/// Each room prefab carries the collider of its floor, its cells 0.2 units across, its long
+	/// side along z as the map lays rooms out; the corridor's collider is its floor, one cell wide,
+	/// and a door's hatches are half a cell wide: the pointer's ray meets the floor of a room
+	/// beyond a door, and the room takes the clicks over it.
+	/// </summary>
+	static void AddRoomFloors()
+	{
+		((GameObject)Resources.Load("Prefabs/Partitions/Corridor")).GetComponent<BoxCollider>().size = new Vector3(0.2f, 0.01f, 0.2f);
+		foreach (BoxCollider hatch in ((GameObject)Resources.Load("Prefabs/DoorPrefab")).GetComponentsInChildren<BoxCollider>(true))
+			hatch.size = new Vector3(0.1f, 0.2f, 0.1f);
+		foreach (string size in new[] { "5x5", "7x5", "9x9" })
+		{
+			int[] cells = size.Split('x').Select(int.Parse).OrderBy(x => x).ToArray();
+			BoxCollider floor = ((GameObject)Resources.Load("Prefabs/Partitions/Room " + size)).AddComponent<BoxCollider>();
+			floor.size = new Vector3(cells[0] * 0.2f, 0.01f, cells[1] * 0.2f);
+		}
+	}
+
+	/// <summary>
+	/// The pointer moved over a point of the map's floor and the mouse button (0 left, 1 right, 2
+	/// middle) pressed there for a frame: the map and whatever the pointer's ray meets take it.
+	/// </summary>
+	public static void ClickAt(Vector3 position, int button)
+	{
+		PointAt(new Vector3(position.x, 0f, position.z));
+		EngineLoop.RunFrame(0.1f);
+		Input.SetMouseButton(button, true);
+		EngineLoop.RunFrame(0.1f);
+		Input.SetMouseButton(button, false);
+		EngineLoop.RunFrame(0.1f);
+	}
+
+	/// <summary>
+	/// The cabin moved away from the map: the ship's screens (ShipScreens), the crew panel, the display and the
+	/// world camera, and the user interface camera with the anchor the tags are drawn against. The
+	/// blank scene has them all at the world's origin, where the hatch room lies, so the pointer's
+	/// rays over the map would meet their controls and tags first.
+	/// </summary>
+	public static void CabinAwayFromMap()
+	{
+		Vector3 cabin = new Vector3(1000f, -1000f, 1000f);
+		foreach (string screen in new[] { "/Library", "/Signals", "/Character Bezel", "/MFD" })
+			GameObject.Find(screen).transform.position = cabin;
+		CameraManager.WorldCamera.transform.position = cabin;
+		CameraManager.UserInterfaceCamera.transform.position -= cabin;
+		UserInterfaceManager.UserInterfaceAnchor.transform.position -= cabin;
+	}
+
+	/// <summary>The stim slot's button on the crew panel's mission frame, as the scene has it.</summary>
+	public static ViewControl StimSlotButton(int slot)
+	{
+		CharacterBezelWorldControl bezel = UnityEngine.Object.FindObjectsOfType<CharacterBezelWorldControl>()[0];
+		ViewControl button = Child<ViewControl>(((GameObject)FieldValue(bezel, "equipItemFrameOnMission")).transform, "STIM slot button " + slot);
+		button.transform.localPosition = Vector3.zero;
+		button.gameObject.AddComponent<BoxCollider>();
+		ChangeEquipmentSlotButton handler = button.gameObject.AddComponent<ChangeEquipmentSlotButton>();
+		SetField(handler, "slotType", ArtifactTemplateManager.EquipTypes.STIM);
+		SetField(handler, "slotNumber", slot);
+		EngineLoop.RunFrame(0.1f);
+		return button;
+	}
+
+	/// <summary>An overlay's toggle button on the map's panel, as the scene has it, sounding a blank clip.</summary>
+	public static ButtonWorldControl OverlayButton(OverlaysInteractionHandler.Overlays overlay)
+	{
+		foreach (string sounds in new[] { "worldButtonUpSounds", "worldButtonDownSounds" })
+			SetField(Singleton<UserInterfaceManager>.Instance, sounds, new[] { new AudioClip() });
+		GameObject holder = Empty(new GameObject("Overlay buttons").transform, overlay + " overlay button");
+		SetField(holder.AddComponent<OverlaysInteractionHandler>(), "overlayMode", overlay);
+		ButtonWorldControl button = holder.AddComponent<ButtonWorldControl>();
+		SetField(button, "buttonType", ButtonWorldControl.ButtonTypes.Toggle);
+		EngineLoop.RunFrame(0.1f);
+		return button;
 	}
 
 	#endregion

@@ -56,7 +56,8 @@ public class MapOrdersTests
 	/// <summary>
 	/// With the active sensor and a blaster equipped on the ship's screens, the middle button puts
 	/// the selected crew member's map in ping or blast mode and the left button uses it: the ping
-	/// goes out and the blast strikes a door at the cursor, each for the item's power.
+	/// goes out and scans an enemy in its reach whom the crew cannot see, and the blast strikes a
+	/// door at the cursor, each for the item's power.
 	/// </summary>
 	[Fact]
 	public void ThePingAndTheManualBlastSpendTheirItemsPower()
@@ -73,15 +74,28 @@ public class MapOrdersTests
 		int blasterPower = blaster.GetActiveItemUsedForAction(ActionManager.ACTIONS.ATTACK).GetPowerUseActive();
 		Assert.True(sensorPower > 0 && blasterPower > 0);
 
+		// An enemy in the next room, within two units of the pinger and out of the crew's sight.
+		LocationGameEntity location = LocationGameEntity.CurrentLocation;
+		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
+		Point hidden = location.Partitions.Values.Where(x => x != location.StartingPartition).SelectMany(x => location.GetAvailableCellsInPartition(x))
+			.Where(cell => Vector3.Distance(location.ModelToWorldPosition(cell), pinger.transform.position) < 2f && !crew.Any(x => location.AreWorldPointsVisible(x.transform.position, location.ModelToWorldPosition(cell), out bool diagonal)))
+			.OrderBy(cell => Vector3.Distance(location.ModelToWorldPosition(cell), pinger.transform.position)).First();
+		EnemyAgentGameModel enemyModel = new EnemyAgentGameModel(DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().EnemyTypes.Values.First());
+		Assert.True(location.CreateAndPlaceEnemy(hidden, enemyModel, skipDeadnautCheck: true));
+		EnemyAgentGameEntity enemy = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Single(x => x.GetGameModel<EnemyAgentGameModel>() == enemyModel);
+
 		float reserve = 0f;
 		log += EnginePart.Logged(() =>
 		{
 			EnginePart.PressKey(KeyCode.Alpha1 + cards[0].OrderID);
-			EnginePart.PointAt(pinger.transform.position + Vector3.right * 0.4f);
+			EnginePart.PointAt(enemy.transform.position);
 			reserve = UseMode<PingInteractionMode>(pinger);
+			AssertSpent(sensorPower, reserve, pinger);
+			EnginePart.RunGameTime(() => PingSpecialEffect.IsScannedEntity(enemy), 3);
 		});
-		AssertSpent(sensorPower, reserve, pinger);
 		Assert.Equal(1f, knowledge.StatTracker.GetTotalSumOfStat(StatTracker.Stats.SENSOR_PINGS));
+		Assert.True(PingSpecialEffect.IsScannedEntity(enemy));
+		enemy.Delete();
 
 		DoorGameEntity door = EntityManager.GetEntitiesOfType<DoorGameEntity>().Where(x => x.DoorState == DoorGameEntity.DoorStates.Closed)
 			.OrderBy(x => Vector3.Distance(x.transform.position, blaster.transform.position)).First();
@@ -89,7 +103,7 @@ public class MapOrdersTests
 		log += EnginePart.Logged(() =>
 		{
 			EnginePart.PressKey(KeyCode.Alpha1 + cards[1].OrderID);
-			EnginePart.PointAt(door.transform.position);
+			EnginePart.PointAt(door.transform.position + Vector3.up * 0.05f);
 			reserve = UseMode<ManualRangeAttackInteractionMode>(blaster);
 			AssertSpent(blasterPower, reserve, blaster);
 			EnginePart.RunGameTime(() => ((ICombatTarget)door).Health < doorStrength, 5);
@@ -225,12 +239,193 @@ public class MapOrdersTests
 	}
 
 	/// <summary>
+	/// A new player's first mission, the map's help closed as a player closes it: a crew member is
+	/// selected by key and by a click; a held Tab shows the tags of their room; the stim of the first
+	/// slot is taken; a middle click on another crew member casts the field on them; a right click
+	/// across the room walks them there; a door's tag opens or closes the door, and a power
+	/// controller's tag changes the power of its core.
+	/// </summary>
+	[Fact]
+	public void ANewPlayerGivesOrdersOnTheMapOfTheFirstMission()
+	{
+		// The field needs a defense mount, which the shield suit has.
+		string log = NewCampaignHolding("Base field", "Shield suit");
+		List<CardViewControl> cards = CrewCards();
+		EnginePart.CabinAwayFromMap();
+		log += EnginePart.Logged(EnginePart.Deploy);
+		LocationGameEntity location = LocationGameEntity.CurrentLocation;
+		DeadnautAgentGameEntity caster = CrewMember(cards[0]);
+		DeadnautAgentGameEntity other = CrewMember(cards[1]);
+		// The signal's glitches are switched off, as the debug key does, so no order is lost to a
+		// weak signal, and no enemy interrupts the orders.
+		GlitchManager.DisableGlitching = true;
+		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
+			entity.Delete();
+		System.Func<DeadnautAgentGameEntity> selected = UserInterfaceManager.GetSelectedObjectGameEntity<DeadnautAgentGameEntity>;
+		// The tagged things the crew see.
+		List<IGameEntityInteractable> tagged = UnityEngine.Object.FindObjectsOfType<TagViewControl>().Where(x => x.AttachedGameObject != null).Select(x => x.AttachedGameObject.GetComponent<GameEntity>())
+			.Where(x => x.GetVisibilityToEntityType<DeadnautAgentGameEntity>() != GameEntity.GameEntityVisibilityStates.NotVisible).Cast<IGameEntityInteractable>().ToList();
+		// The power controller farthest from the crew with a free cell beside it, and where there is
+		// one a free cell beyond it too: from there a crew member steps onto the controller (a walk
+		// stops short of a cell before a blocked one).
+		System.Func<GameEntity, Point> cellOf = x => location.WorldToModelPosition(x.transform.position);
+		(PowerControllerGameEntity controller, Point beside) = EntityManager.GetEntitiesOfType<PowerControllerGameEntity>().Where(x => !location.IsPointBlocked(cellOf(x)))
+			.SelectMany(x => location.GetAccessiblePointsAroundPoint(cellOf(x), true, true).Select(near => (x, near)))
+			.OrderBy(pair => location.IsPointBlocked(new Point(2 * cellOf(pair.x).X - pair.near.X, 2 * cellOf(pair.x).Y - pair.near.Y)))
+			.ThenByDescending(pair => Vector3.Distance(pair.x.transform.position, caster.transform.position)).First();
+		PartitionGameEntity controllerRoom = location.GetPartitionForWorldPosition(controller.transform.position);
+		int corePower = location.GetPowerInCore(controllerRoom);
+
+		log += EnginePart.Logged(() =>
+		{
+			EnginePart.PressKey(KeyCode.Alpha1 + cards[1].OrderID);
+			Assert.Same(other, selected());
+			EnginePart.ClickAt(caster.transform.position, 0);
+			Assert.Same(caster, selected());
+
+			// With the pointer off the ship, only a held Tab shows the tags of the room.
+			Assert.NotEmpty(tagged);
+			EnginePart.ClickAt(new Vector3(-20f, 0f, 0f), 0);
+			Assert.DoesNotContain(tagged, x => x.CheckInteractionVisibility());
+			Input.SetKey(KeyCode.Tab, true);
+			EngineLoop.RunFrame(0.1f);
+			Assert.All(tagged, x => Assert.True(x.CheckInteractionVisibility()));
+			Input.SetKey(KeyCode.Tab, false);
+			EngineLoop.RunFrame(0.1f);
+
+			EnginePart.Click(EnginePart.StimSlotButton(0));
+			Assert.Contains(caster.GetGameModel<DeadnautAgentGameModel>().Buffs, x => x is StimBuff);
+			EnginePart.ClickAt(other.transform.position, 2);
+			Assert.True(CastFieldsActivity.IsEntityFielded(other));
+
+			// A right click on a free cell of the room two cells away walks the crew member there (or
+			// beside it, where furniture stops the walk short).
+			HashSet<Point> free = new HashSet<Point>(FloorInSight(location.StartingPartition));
+			free.ExceptWith(EntityManager.GetEntitiesOfType<AgentGameEntity>().Select(x => x.ModelPosition));
+			Point across = free.Where(cell => Point.Distance(cell, caster.ModelPosition) >= 2f && Reachable(caster, cell)).OrderBy(cell => Point.Distance(cell, caster.ModelPosition)).First();
+			EnginePart.ClickAt(location.ModelToWorldPosition(across), 1);
+			Assert.True(caster.Activities.IsPerformingActivity<MoveActivity>());
+			EnginePart.RunGameTime(() => !caster.Activities.IsPerformingActivity<MoveActivity>(), 20);
+			Assert.InRange(Point.Distance(caster.ModelPosition, across), 0f, 1.5f);
+
+			// The tagged door of the room nearest the crew member opened, or closed, by its tag.
+			DoorGameEntity door = null;
+			EnginePart.RunGameTime(() => (door = EntityManager.GetEntitiesOfType<DoorGameEntity>().Where(x => x.ConnectedPartitions.Contains(location.StartingPartition)
+				&& UnityEngine.Object.FindObjectsOfType<TagViewControl>().Any(tag => tag.AttachedGameObject == x.gameObject))
+				.OrderBy(x => Vector3.Distance(x.transform.position, caster.transform.position)).FirstOrDefault()) != null, 5);
+			DoorGameEntity.DoorStates doorState = door.DoorState;
+			Assert.True(GivenUntilDone(() => EnginePart.ClickTag(door.gameObject), () => door.DoorState != doorState, 90));
+
+			// The other crew member, put beside the power controller as the debug key does, clicks
+			// its tag and the first option it offers.
+			EnginePart.PressKey(KeyCode.Alpha1 + cards[1].OrderID);
+			location.TeleportSelectedDeadnautsToCursor(beside);
+			EnginePart.RunGameTime(() => UnityEngine.Object.FindObjectsOfType<TagViewControl>().Any(x => x.AttachedGameObject == controller.gameObject), 5);
+			Assert.True(GivenUntilDone(() =>
+			{
+				EnginePart.ClickTag(controller.gameObject);
+				EnginePart.ClickTag(controller.gameObject, UnityEngine.Object.FindObjectsOfType<TagViewControl>().First(x => x.AttachedGameObject == controller.gameObject && x.Text != "power").Text);
+			}, () => location.GetPowerInCore(controllerRoom) != corePower, 10));
+		});
+
+		Assert.DoesNotContain("Exception: ", log);
+		EngineLoop.Reset();
+	}
+
+	/// <summary>
+	/// On the map of the first mission, D pans the game camera, Z orbits it a quarter turn about
+	/// what it looks at, and the wheel over the map zooms it in a step; the power overlay's button
+	/// shows the power network and hides it again.
+	/// </summary>
+	[Fact]
+	public void TheMapCameraPansOrbitsAndZoomsAndAnOverlayToggles()
+	{
+		string log = EnginePart.StartMission(DebugManager.CampaignConfigs.ENHANCED);
+		Transform camera = CameraManager.Camera.transform;
+		bool powerShown = NodeGameEntity.GetNodeGraphVisibility<PowerNodeGameEntity>();
+		ButtonWorldControl overlay = EnginePart.OverlayButton(OverlaysInteractionHandler.Overlays.PowerNodes);
+		log += EnginePart.Logged(() =>
+		{
+			// The pointer over the middle of the map, away from its panning edges.
+			EnginePart.PointAt(LocationGameEntity.CurrentLocation.StartingPartition.transform.position);
+			EnginePart.RunGameTime(() => false, 1);
+			Vector3 position = camera.position;
+			Input.SetKey(KeyCode.D, true);
+			EnginePart.RunGameTime(() => false, 0.5f);
+			Input.SetKey(KeyCode.D, false);
+			EngineLoop.RunFrame(0.1f);
+			Assert.True(Along(camera.position - position, camera.right) > 0.1f);
+
+			Vector3 facing = Level(camera.forward);
+			EnginePart.PressKey(KeyCode.Z);
+			EnginePart.RunGameTime(() => false, 1);
+			Assert.InRange(Along(Level(camera.forward), facing), -0.01f, 0.01f);
+
+			position = camera.position;
+			Input.SetAxis("Mouse ScrollWheel", 1f);
+			EnginePart.RunGameTime(() => false, 1);
+			Assert.True(Along(camera.position - position, camera.forward) > 1f);
+
+			EnginePart.Click(overlay);
+			Assert.NotEqual(powerShown, NodeGameEntity.GetNodeGraphVisibility<PowerNodeGameEntity>());
+			EnginePart.RunGameTime(() => false, 1);
+			EnginePart.Click(overlay);
+			Assert.Equal(powerShown, NodeGameEntity.GetNodeGraphVisibility<PowerNodeGameEntity>());
+		});
+		Assert.DoesNotContain("Exception: ", log);
+		EngineLoop.Reset();
+	}
+
+	/// <summary>
 	/// The crew member's power reserve fell by the item's power, less what the suit has recharged
 	/// in the frames since.
 	/// </summary>
 	static void AssertSpent(int power, float reserveBefore, DeadnautAgentGameEntity user)
 	{
 		Assert.InRange(reserveBefore - user.CurrentReserve, 0.01f, power);
+	}
+
+	/// <summary>The cells of the room whose floor the pointer's ray over them meets first: nothing stands on them.</summary>
+	/// <summary>Whether the agent finds a path to the cell.</summary>
+	static bool Reachable(AgentGameEntity agent, Point cell)
+	{
+		PooledList<Vector3> path = LocationGameEntity.CurrentLocation.GetPathToWorldPositionFromPosition(agent.transform.position, LocationGameEntity.CurrentLocation.ModelToWorldPosition(cell));
+		bool reachable = path.Count > 0;
+		path.Dispose();
+		return reachable;
+	}
+
+	static IEnumerable<Point> FloorInSight(PartitionGameEntity room)
+	{
+		LocationGameEntity location = LocationGameEntity.CurrentLocation;
+		return location.GetAvailableCellsInPartition(room).Where(cell => Physics.Raycast(CameraManager.Camera.ScreenPointToRay(CameraManager.Camera.WorldToScreenPoint(location.ModelToWorldPosition(cell))),
+			out RaycastHit hit, 2048f) && hit.collider.gameObject == room.gameObject);
+	}
+
+	/// <summary>
+	/// An order given until it is carried out, at most three times, as a player gives it again when
+	/// a crew member stops short of it; gives whether it was carried out.
+	/// </summary>
+	static bool GivenUntilDone(System.Action order, System.Func<bool> done, float seconds)
+	{
+		for (int attempt = 0; attempt < 3 && !done(); attempt++)
+		{
+			order();
+			EnginePart.RunGameTime(done, seconds);
+		}
+		return done();
+	}
+
+	/// <summary>How far the move goes along the direction, of unit length.</summary>
+	static float Along(Vector3 move, Vector3 direction)
+	{
+		return move.x * direction.x + move.y * direction.y + move.z * direction.z;
+	}
+
+	/// <summary>The direction turned level, of unit length.</summary>
+	static Vector3 Level(Vector3 direction)
+	{
+		return new Vector3(direction.x, 0f, direction.z).normalized;
 	}
 
 	/// <summary>Whether the structure alarm is sounding.</summary>

@@ -91,7 +91,7 @@ public class SettingsTests
 	/// <summary>The drop-down clicked open, then the option clicked.</summary>
 	static void Choose(DropDownButtonViewControl dropDown, string option)
 	{
-		EnginePart.Click(dropDown);
+		EnginePart.Click(dropDown, stay: true);
 		EnginePart.Click(dropDown.GetComponentsInChildren<LabelViewControl>().Last(label => label.Text == option));
 	}
 }

@@ -159,7 +159,7 @@ public class ShipScreensTests
 			// the market lists the primary weapons.
 			Click(EnginePart.CommsSectionButton);
 			Assert.True(EnginePart.CommsSection.activeSelf && !EnginePart.CampaignSection.activeSelf);
-			Click(EnginePart.MarketCategories);
+			EnginePart.Click(EnginePart.MarketCategories, stay: true);
 			Click(EnginePart.MarketCategories.GetComponentsInChildren<LabelViewControl>().Single(option => option.Text == "Primary weapons"));
 			Assert.Equal("Primary weapons", EnginePart.MarketCategories.SelectedOption);
 			Assert.NotEmpty(EnginePart.MarketList.ControlsToObjects);
