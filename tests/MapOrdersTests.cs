@@ -219,6 +219,9 @@ public class MapOrdersTests
 		DeadnautAgentGameModel flawed = ship.Deadnauts.Keys.First();
 		BackstoryManager backstory = Singleton<RootTemplateManager>.Instance.backstory;
 		BackstoryFlaw shortCircuit = backstory.RegisteredFlaws.Single(flaw => flaw.flawType == FLAWS.SHORT_CIRCUIT);
+		// The short circuit is the crew's only flaw.
+		foreach (List<BackstoryOption> options in ship.Deadnauts.Keys.SelectMany(member => member.BackstoryOptions.Values))
+			options.RemoveAll(option => option is BackstoryFlaw);
 		shortCircuit.ApplyBackstoryOption(backstory.RegisteredPhases.First(phase => shortCircuit.IsAvailable(phase, flawed)), flawed);
 		PartitionGameModel room = ship.PointsToPartitions[ship.Deadnauts[flawed]];
 		int power = ship.GetPowerInPartition(room);
@@ -256,6 +259,8 @@ public class MapOrdersTests
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;
 		DeadnautAgentGameEntity caster = CrewMember(cards[0]);
 		DeadnautAgentGameEntity other = CrewMember(cards[1]);
+		// Random crew take flaws to pay for their training.
+		Assert.Contains(Enumerable.Range(0, 10).Select(x => Singleton<RootTemplateManager>.Instance.rosterManager.GenerateRandomDeadnaut(false, new DeadnautAgentGameModel[0])), member => member.Flaws.Any());
 		// The signal's glitches are switched off, as the debug key does, so no order is lost to a
 		// weak signal, and no enemy interrupts the orders.
 		GlitchManager.DisableGlitching = true;
@@ -449,6 +454,9 @@ public class MapOrdersTests
 			EnginePart.ClosePopup();
 		});
 		KnowledgeManager knowledge = DomainGameEntity.CurrentDomain.KnowledgeManager;
+		// The crew carry no flaws, so no order is ignored or undone by one.
+		foreach (List<BackstoryOption> options in SectorGameEntity.CurrentSector.GetGameModel<SectorGameModel>().AllDeadnauts.SelectMany(member => member.BackstoryOptions.Values))
+			options.RemoveAll(option => option is BackstoryFlaw);
 		ArtifactGameModel item = Buy(knowledge, itemName);
 		CardViewControl card = CrewCards()[0];
 		EnginePart.Equip(card, ArtifactTemplateManager.EquipTypes.SUIT, knowledge.GetKnownItems().First(x => x.name == suitName));

@@ -932,12 +932,12 @@ CREATE TABLE vwTrainers (
 	package_id INTEGER NOT NULL
 );
 INSERT INTO vwTrainers VALUES
-	(1, 'Drill instructor', 'Trained in arms and in holding the line', 3, 1),
-	(2, 'Systems mentor', 'Taught to read and bend ship systems', 3, 1),
-	(3, 'Detective', 'Learned to look closely and think it through', 2, 1),
-	(4, 'Scout leader', 'Learned to move quietly and keep a team together', 2, 1),
-	(5, 'Field medic', 'Learned to keep others standing', 2, 1),
-	(6, 'Sensor technician', 'Learned to read what the instruments say', 3, 1);
+	(1, 'Drill instructor', 'Trained in arms and in holding the line', 8, 1),
+	(2, 'Systems mentor', 'Taught to read and bend ship systems', 8, 1),
+	(3, 'Detective', 'Learned to look closely and think it through', 7, 1),
+	(4, 'Scout leader', 'Learned to move quietly and keep a team together', 7, 1),
+	(5, 'Field medic', 'Learned to keep others standing', 7, 1),
+	(6, 'Sensor technician', 'Learned to read what the instruments say', 8, 1);
 
 -- The phases a trainer can be taken in; phase_id is a vwPhases id.
 CREATE TABLE vwPhaseTrainers (
