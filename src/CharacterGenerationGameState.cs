@@ -404,7 +404,7 @@ public partial class CharacterGenerationGameState : GameState
 	}
 
 	/// <summary>
-	/// Expects a current character. The portrait file is deleted even if another character uses it.
+	/// Expects a current character. The portrait file is deleted unless another character uses it.
 	/// </summary>
 	public static void DeleteCurrentCharacter()
 	{
@@ -417,7 +417,7 @@ public partial class CharacterGenerationGameState : GameState
 		string filename = string.Empty;
 		Vector4 imageData;
 		ParsePortraitFilename(currentCharacter.GetPortraitFilename(), out filename, out imageData);
-		if (!string.IsNullOrEmpty(filename))
+		if (!string.IsNullOrEmpty(filename) && !CrewBoxContainerViewControl.LinkedGenerators.Any(x => { ParsePortraitFilename(x.GetPortraitFilename(), out string file, out Vector4 edit); return file == filename; }))
 		{
 			UserResourcesManager.DeleteResource(filename);
 		}

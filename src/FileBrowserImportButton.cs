@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Linq;
 
 /// <summary>
 /// Loads the chosen image as the portrait, saves it into the user's resources, and replaces the
@@ -44,8 +45,8 @@ public class FileBrowserImportButton : ViewControlInputHandler
                 CharacterGenerationGameState.ParsePortraitFilename(CharacterGenerationGameState.CurrentCharacter.GetPortraitFilename(), out oldFilenameCrop, out oldFilenameRect);
 
                 // The old portrait file is deleted only when the new save did not land on an
-                // existing file.
-                if (!isDuplicate && !string.IsNullOrEmpty(oldFilenameCrop))
+                // existing file and no other character uses it.
+                if (!isDuplicate && !string.IsNullOrEmpty(oldFilenameCrop) && !CrewBoxContainerViewControl.LinkedGenerators.Any(x => { CharacterGenerationGameState.ParsePortraitFilename(x.GetPortraitFilename(), out string file, out Vector4 edit); return x != CharacterGenerationGameState.CurrentCharacter && file == oldFilenameCrop; }))
                 {
                     UserResourcesManager.DeleteResource(oldFilenameCrop);
                 }

@@ -27,12 +27,13 @@ public class ChatterBoxTests : IClassFixture<FreshTemplatesFixture>
 		chatterBox.SetChatText(report);
 		Assert.Equal(string.Empty, report.Chatter);
 
-		// No template of this tone: one of another tone of the same type serves.
+		// No template of this tone: one of another tone of the same type serves. A room named once
+		// carries "the " in its name.
 		ChatEntry entering = new ChatEntry(speaker);
 		entering.ChatType = ChatType.ROOM_DISCOVER;
 		entering.ChatTone = ChatTones.CALM;
 		PartitionGameModel room = new PartitionGameModel();
-		room.FullName = "Cargo Bay";
+		room.FullName = "the Cargo Bay";
 		entering.PartitionsPrimary.Add(room);
 		chatterBox.SetChatText(entering);
 		Assert.Equal("Entering the Cargo Bay.", entering.Chatter);

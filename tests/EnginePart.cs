@@ -593,6 +593,7 @@ public static class EnginePart
 		public FileBrowserImportButton ImportFile;
 		public CharGenCropPictureButton Crop;
 		public CharGenToMainMenuButton ToMainMenu;
+		public CharGenDelete Delete;
 		public readonly Dictionary<CharacterGenerationGameState.Phases, ContainerViewControl> OptionLists = new Dictionary<CharacterGenerationGameState.Phases, ContainerViewControl>();
 
 		/// <summary>A fresh game at the main menu in the data folder the environment names: its roster screen.</summary>
@@ -708,6 +709,7 @@ public static class EnginePart
 			SetField(RaiseVigor, "stat", CharacterGenerationGameState.Stats.Vigor);
 			ImportPicture = Button<CharGenImportPictureButton>("Import picture", window);
 			ToMainMenu = Button<CharGenToMainMenuButton>("Main menu", window);
+			Delete = Button<CharGenDelete>("Delete", window);
 
 			FileList = List(Panel, "charGenFiles", browser.transform);
 			FileList.gameObject.AddComponent<FileBrowserListBox>();

@@ -56,8 +56,10 @@ public class MapOrdersTests
 	/// <summary>
 	/// With the active sensor and a blaster equipped on the ship's screens, the middle button puts
 	/// the selected crew member's map in ping or blast mode and the left button uses it: the ping
-	/// goes out and scans an enemy in its reach whom the crew cannot see, and the blast strikes a
-	/// door at the cursor, each for the item's power.
+	/// goes out a little away from an enemy whom the crew cannot see and scans it, but not an unseen
+	/// enemy beyond its reach, and the blast strikes a door at the cursor, each for the item's power.
+	/// The crew member's intuition finds an unseen enemy near them only once 20 seconds have passed
+	/// since the location loaded.
 	/// </summary>
 	[Fact]
 	public void ThePingAndTheManualBlastSpendTheirItemsPower()
@@ -74,44 +76,78 @@ public class MapOrdersTests
 		int blasterPower = blaster.GetActiveItemUsedForAction(ActionManager.ACTIONS.ATTACK).GetPowerUseActive();
 		Assert.True(sensorPower > 0 && blasterPower > 0);
 
-		// An enemy in the next room, within two units of the pinger and out of the crew's sight.
+		// An enemy in the next room, within two units of the pinger and out of the crew's sight; the
+		// ping is aimed half a unit from it, within the unit the booster's range of 20 gives the
+		// sweep, and a second unseen enemy stands three units from where it is aimed.
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;
+		float loaded = TimeManager.TimeInMilliseconds;
 		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
-		Point hidden = location.Partitions.Values.Where(x => x != location.StartingPartition).SelectMany(x => location.GetAvailableCellsInPartition(x))
-			.Where(cell => Vector3.Distance(location.ModelToWorldPosition(cell), pinger.transform.position) < 2f && !crew.Any(x => location.AreWorldPointsVisible(x.transform.position, location.ModelToWorldPosition(cell), out bool diagonal)))
+		// No enemy of the mission's comes between the crew and their orders, and the crew only return
+		// fire, so none fires on the enemies the ping shows.
+		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
+			entity.Delete();
+		foreach (DeadnautAgentGameEntity member in crew)
+			member.SetReactionRule((int)AttackerReactionRules.ReturnFire);
+		List<Point> unseen = location.Partitions.Values.Where(x => x != location.StartingPartition).SelectMany(x => location.GetAvailableCellsInPartition(x))
+			.Where(cell => !crew.Any(x => location.AreWorldPointsVisible(x.transform.position, location.ModelToWorldPosition(cell), out bool diagonal))).ToList();
+		Point hidden = unseen.Where(cell => Vector3.Distance(location.ModelToWorldPosition(cell), pinger.transform.position) < 2f)
 			.OrderBy(cell => Vector3.Distance(location.ModelToWorldPosition(cell), pinger.transform.position)).First();
-		EnemyAgentGameModel enemyModel = new EnemyAgentGameModel(DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().EnemyTypes.Values.First());
-		Assert.True(location.CreateAndPlaceEnemy(hidden, enemyModel, skipDeadnautCheck: true));
-		EnemyAgentGameEntity enemy = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Single(x => x.GetGameModel<EnemyAgentGameModel>() == enemyModel);
+		EnemyAgentGameEntity enemy = PlaceEnemy(hidden);
+		Vector3 aim = enemy.transform.position + (pinger.transform.position - enemy.transform.position).normalized * 0.5f;
+		EnemyAgentGameEntity beyond = PlaceEnemy(unseen.OrderBy(cell => Mathf.Abs(Vector3.Distance(location.ModelToWorldPosition(cell), aim) - 3f)).First());
+		// No intuition in the first 20 seconds.
+		Assert.DoesNotContain(true, Enumerable.Range(0, 1000).Select(x => SenseManager.TrySense(pinger)).ToList());
 
 		float reserve = 0f;
 		log += EnginePart.Logged(() =>
 		{
 			EnginePart.PressKey(KeyCode.Alpha1 + cards[0].OrderID);
-			EnginePart.PointAt(enemy.transform.position);
+			EnginePart.PointAt(aim);
 			reserve = UseMode<PingInteractionMode>(pinger);
 			AssertSpent(sensorPower, reserve, pinger);
-			EnginePart.RunGameTime(() => PingSpecialEffect.IsScannedEntity(enemy), 3);
+			EnginePart.RunGameTime(() => false, 3);
 		});
 		Assert.Equal(1f, knowledge.StatTracker.GetTotalSumOfStat(StatTracker.Stats.SENSOR_PINGS));
 		Assert.True(PingSpecialEffect.IsScannedEntity(enemy));
+		Assert.False(PingSpecialEffect.IsScannedEntity(beyond));
 		enemy.Delete();
+		beyond.Delete();
 
-		DoorGameEntity door = EntityManager.GetEntitiesOfType<DoorGameEntity>().Where(x => x.DoorState == DoorGameEntity.DoorStates.Closed)
-			.OrderBy(x => Vector3.Distance(x.transform.position, blaster.transform.position)).First();
+		// The blaster is put beside the nearest closed door, square to it, as the debug key does, so
+		// no wall beside the door takes the shot.
+		(DoorGameEntity door, Point front) = EntityManager.GetEntitiesOfType<DoorGameEntity>().Where(x => x.DoorState == DoorGameEntity.DoorStates.Closed)
+			.SelectMany(x => location.GetAccessiblePointsAroundPoint(location.WorldToModelPosition(x.transform.position), true, true).Select(cell => (x, cell)))
+			.OrderBy(pair => Vector3.Distance(pair.x.transform.position, blaster.transform.position)).First();
+		EnginePart.PressKey(KeyCode.Alpha1 + cards[1].OrderID);
+		location.TeleportSelectedDeadnautsToCursor(front);
 		float doorStrength = ((ICombatTarget)door).Health;
 		log += EnginePart.Logged(() =>
 		{
-			EnginePart.PressKey(KeyCode.Alpha1 + cards[1].OrderID);
 			EnginePart.PointAt(door.transform.position + Vector3.up * 0.05f);
 			reserve = UseMode<ManualRangeAttackInteractionMode>(blaster);
 			AssertSpent(blasterPower, reserve, blaster);
 			EnginePart.RunGameTime(() => ((ICombatTarget)door).Health < doorStrength, 5);
 		});
 
-		Assert.DoesNotContain("Exception: ", log);
 		Assert.True(((ICombatTarget)door).Health < doorStrength);
+
+		// Once 20 seconds have passed, the intuition finds an unseen enemy in a room next to the
+		// pinger's, at the chance the pinger's intuition gives.
+		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => TimeManager.TimeInMilliseconds - loaded > 20000f, 25));
+		PartitionGameModel pingerRoom = location.GetGameModel<LocationGameModel>().DNRoomLookup.First(x => x.Value.Contains(pinger.GetGameModel<DeadnautAgentGameModel>())).Key;
+		EnemyAgentGameEntity sensed = PlaceEnemy(unseen.First(cell => SenseManager.GetConnectingRooms(pingerRoom).Contains(location.GetPartitionByModelPosition(cell).GetGameModel<PartitionGameModel>())));
+		Assert.Contains(true, Enumerable.Range(0, 1000).Select(x => SenseManager.TrySense(pinger)).ToList());
+		Assert.Equal(GameEntity.SeenStates.Full, sensed.SeenState);
+		Assert.DoesNotContain("Exception: ", log);
 		EngineLoop.Reset();
+	}
+
+	/// <summary>An enemy of the mission's kind put on the cell.</summary>
+	static EnemyAgentGameEntity PlaceEnemy(Point cell)
+	{
+		EnemyAgentGameModel model = new EnemyAgentGameModel(DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().EnemyTypes.Values.First());
+		Assert.True(LocationGameEntity.CurrentLocation.CreateAndPlaceEnemy(cell, model, skipDeadnautCheck: true));
+		return EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Single(x => x.GetGameModel<EnemyAgentGameModel>() == model);
 	}
 
 	/// <summary>
@@ -390,7 +426,6 @@ public class MapOrdersTests
 		Assert.InRange(reserveBefore - user.CurrentReserve, 0.01f, power);
 	}
 
-	/// <summary>The cells of the room whose floor the pointer's ray over them meets first: nothing stands on them.</summary>
 	/// <summary>Whether the agent finds a path to the cell.</summary>
 	static bool Reachable(AgentGameEntity agent, Point cell)
 	{
@@ -400,6 +435,7 @@ public class MapOrdersTests
 		return reachable;
 	}
 
+	/// <summary>The cells of the room whose floor the pointer's ray over them meets first: nothing stands on them.</summary>
 	static IEnumerable<Point> FloorInSight(PartitionGameEntity room)
 	{
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;

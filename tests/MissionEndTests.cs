@@ -75,7 +75,8 @@ public class MissionEndTests
 
 	/// <summary>
 	/// Badly wounded and ill at ease where they stand, the crew speak of each other's wounds and of
-	/// their own unease, among their other remarks: every remark in the transcript has its words.
+	/// their own unease, and one put into a room named once, as the debug key does, speaks of entering
+	/// it, among their other remarks: every remark in the transcript has its words, all filled in.
 	/// </summary>
 	[Fact]
 	public void TheTranscriptHoldsNoEmptyRemark()
@@ -93,13 +94,20 @@ public class MissionEndTests
 			foreach (AgentManager.SituationFactors factor in model.SituationPreference.Keys.ToList())
 				model.SituationPreference[factor] = 1 - model.SituationEnvironment[factor];
 		}
+		LocationGameEntity location = LocationGameEntity.CurrentLocation;
+		DeadnautAgentGameEntity explorer = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().First();
+		PartitionGameEntity namedOnce = location.Partitions.Values.First(x => x.ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored && x.GetGameModel<PartitionGameModel>().FullName.StartsWith("the "));
+		UserInterfaceManager.SelectGameObject(explorer.gameObject);
+		location.TeleportSelectedDeadnautsToCursor(location.GetAvailableCellsInPartition(namedOnce).First());
 		System.Func<ChatEntry, bool> othersWounds = entry => entry.ChatType == ChatType.OTHER_HEALTH_REPORT_NEAR_DEATH;
 		System.Func<ChatEntry, bool> ownUnease = entry => entry.ChatType.ToString().StartsWith("SELF_ENVIRO_");
-		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => mission.ChatLog.Any(othersWounds) && mission.ChatLog.Any(ownUnease), 1200));
+		System.Func<ChatEntry, bool> entering = entry => entry.ChatType == ChatType.ROOM_DISCOVER;
+		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => mission.ChatLog.Any(othersWounds) && mission.ChatLog.Any(ownUnease) && mission.ChatLog.Any(entering), 1200));
 
 		Assert.Contains(mission.ChatLog, entry => othersWounds(entry));
 		Assert.Contains(mission.ChatLog, entry => ownUnease(entry));
-		Assert.All(mission.Transcript, line => Assert.DoesNotMatch(": $", line));
+		Assert.Contains(mission.ChatLog, entry => entering(entry));
+		Assert.All(mission.Transcript, line => Assert.DoesNotMatch(": $|%[A-Z_]+%|(?i)\\bthe the\\b", line));
 		Assert.DoesNotContain("Exception: ", log);
 		EngineLoop.Reset();
 	}

@@ -18,7 +18,7 @@ public class PortraitTests : IDisposable
 	readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
 	[Fact]
-	public void ImportedPngAndJpegPortraitsAreSavedAndACroppedSharedOneOutlivesADeletedCharacter()
+	public void ImportedPngAndJpegPortraitsAreSavedAndACroppedSharedOneOutlivesAReplacedOrDeletedUse()
 	{
 		string dataPath = Path.Combine(Path.GetTempPath(), "portrait-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
@@ -26,8 +26,10 @@ public class PortraitTests : IDisposable
 		Directory.CreateDirectory(pictures);
 		string png = Path.Combine(pictures, "red.png");
 		string jpeg = Path.Combine(pictures, "green.jpg");
+		string blue = Path.Combine(pictures, "blue.png");
 		Write(png, 6, 4, 255, 0, 0);
 		Write(jpeg, 8, 8, 0, 255, 0);
+		Write(blue, 4, 4, 0, 0, 255);
 		// The browser opens where the player last browsed.
 		PlayerPrefs.SetString("LastFileBrowserPath", pictures);
 		PlayerPrefs.Save();
@@ -67,6 +69,20 @@ public class PortraitTests : IDisposable
 		AssertSaved(dataPath, Portrait(other), 8, 8, 0, 255, 0);
 		scene.ImportPortrait(png);
 		Assert.Equal(pngFile, Portrait(other));
+
+		// A new picture for one of two characters sharing one leaves the other's picture.
+		scene.ImportPortrait(blue);
+		AssertSaved(dataPath, pngFile, 6, 4, 255, 0, 0);
+		scene.ImportPortrait(png);
+		// So does the delete button's two clicks on a third character sharing it.
+		Click(scene.CreateNew);
+		CharacterGenerator third = CrewBoxContainerViewControl.LinkedGenerators.Single(c => c != keptOnScreen && c != other);
+		scene.Select(third);
+		scene.ImportPortrait(png);
+		Click(scene.Delete);
+		Click(scene.Delete);
+		Assert.DoesNotContain(third, CrewBoxContainerViewControl.LinkedGenerators);
+		AssertSaved(dataPath, pngFile, 6, 4, 255, 0, 0);
 
 		// Leaving deletes the unnamed character, but not the picture the kept one still shows.
 		scene.LeaveRoster();

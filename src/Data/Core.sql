@@ -1405,7 +1405,7 @@ CREATE TABLE chat_templates (
 INSERT INTO chat_templates VALUES
 	(1, 'Contact! Something is moving out there.'),
 	(2, 'I have a target.'),
-	(3, 'Entering the %PARTITIONS_PRIMARY%.'),
+	(3, 'Entering %PARTITIONS_PRIMARY%.'),
 	(4, 'I''m hurt.'),
 	(5, 'I''m not going to make it...'),
 	(6, 'Hack complete.'),
@@ -1474,11 +1474,11 @@ INSERT INTO chat_templates VALUES
 	(69, 'These walls are too close. I can''t breathe in here.'),
 	(70, 'Too much open space. I''d rather have a wall at my back.'),
 	(71, 'I can''t stop looking at the bodies.'),
-	(72, 'Strange. I feel calmer around the dead.'),
+	(72, 'Not a body in sight. I''d feel calmer around the dead.'),
 	(73, 'I''ve had enough of the shooting.'),
 	(74, 'Too quiet. I''d rather be fighting.'),
 	(75, 'This whole ship could come apart around us.'),
-	(76, 'Let the old wreck fall apart. I''m enjoying this.');
+	(76, 'Too solid. I''d rather hear this old wreck fall apart.');
 
 -- One row per template and the chat type and tone it is used for.
 CREATE TABLE chat_template_types (
