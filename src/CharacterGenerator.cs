@@ -162,17 +162,7 @@ public class CharacterGenerator {
     	}
 
 	    // Flaws give points back, so a character can take one to afford more training.
-	    foreach(var a in backstoryTemplates.RegisteredFlaws) {
-	    	bool available = false;
-	    	if(filterForDeadnaut) {
-	    		available = a.IsAvailable( current, DeadnautInProgress );
-	    	} else {
-	    		available = a.IsAvailable( current );
-	    	}
-      		if(available) {
-        		rtn.Add(a);
-      		}
-    	}
+	    rtn.AddRange(backstoryTemplates.RegisteredFlaws.Where(a => filterForDeadnaut ? a.IsAvailable( current, DeadnautInProgress ) : a.IsAvailable( current )));
 
     	return rtn;
 	}

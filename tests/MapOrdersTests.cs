@@ -26,11 +26,9 @@ public class MapOrdersTests
 		// The crew return fire only, as the reaction rule buttons set it.
 		foreach (DeadnautAgentGameEntity member in crew)
 			member.SetReactionRule((int)AttackerReactionRules.ReturnFire);
-		EnemyAgentGameModel enemyModel = new EnemyAgentGameModel(DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().EnemyTypes.Values.First());
 		Point point = location.GetAvailableCellsInPartition(location.StartingPartition).Where(cell => crew.All(member => Point.Distance(cell, member.ModelPosition) >= 2f))
 			.OrderBy(cell => crew.Min(member => Point.Distance(cell, member.ModelPosition))).First();
-		Assert.True(location.CreateAndPlaceEnemy(point, enemyModel, skipDeadnautCheck: true));
-		EnemyAgentGameEntity enemy = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Single(x => x.GetGameModel<EnemyAgentGameModel>() == enemyModel);
+		EnemyAgentGameEntity enemy = PlaceEnemy(point);
 		Assert.DoesNotContain(crew, member => enemy.CanSeeGameEntity(member));
 		// The claw strikes one blow at a time, with a pause between.
 		Assert.True(((ICombatAttacker)enemy).GetAttack().BaseDelay > 0f);
