@@ -206,7 +206,7 @@ public class ScanForGameEntitiesActivity : Activity<AgentGameEntity>
                     entityAsAgent = null;
                 }
 
-                //Checks the points of the Game Entity in order until one is out of range or the entity is seen.
+                //Checks the points of the Game Entity in order until the entity is seen.
                 foreach (var point in entity.GetPointsVisibleFrom())
                 {
                     // check if close enough to see the point
@@ -215,11 +215,12 @@ public class ScanForGameEntitiesActivity : Activity<AgentGameEntity>
                     bool canSeeEntity = false;
                     bool passesAwarenessThreshold = false;
                     var distance = Vector3.Distance(agentPos, point);
-                    // The points are ordered, so the first point out of range ends the check for
-                    // the whole entity. Both the agent's visual range and the 10 unit cap apply.
+                    // A point out of range is passed over: a door's far side can be out of range
+                    // while its near side is in sight. Both the agent's visual range and the 10
+                    // unit cap apply.
                     if (distance >= agentVisualRange || distance > maximumDistance)
                     {
-                        break;
+                        continue;
                     }
                     else
                     {

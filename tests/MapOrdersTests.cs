@@ -26,7 +26,9 @@ public class MapOrdersTests
 		// The crew return fire only, as the reaction rule buttons set it.
 		foreach (DeadnautAgentGameEntity member in crew)
 			member.SetReactionRule((int)AttackerReactionRules.ReturnFire);
+		// It comes in where a crew member has it in sight: an inner wall of the room may hide the rest.
 		Point point = location.GetAvailableCellsInPartition(location.StartingPartition).Where(cell => crew.All(member => Point.Distance(cell, member.ModelPosition) >= 2f))
+			.Where(cell => crew.Any(member => location.AreWorldPointsVisible(member.transform.position, location.ModelToWorldPosition(cell), out bool doorway) && !doorway))
 			.OrderBy(cell => crew.Min(member => Point.Distance(cell, member.ModelPosition))).First();
 		EnemyAgentGameEntity enemy = PlaceEnemy(point);
 		Assert.DoesNotContain(crew, member => enemy.CanSeeGameEntity(member));
@@ -86,8 +88,13 @@ public class MapOrdersTests
 			entity.Delete();
 		foreach (DeadnautAgentGameEntity member in crew)
 			member.SetReactionRule((int)AttackerReactionRules.ReturnFire);
-		List<Point> unseen = location.Partitions.Values.Where(x => x != location.StartingPartition).SelectMany(x => location.GetAvailableCellsInPartition(x))
-			.Where(cell => !crew.Any(x => location.AreWorldPointsVisible(x.transform.position, location.ModelToWorldPosition(cell), out bool diagonal))).ToList();
+		// The sensor reaches two units, so the pinger is put, as the debug key does, on a free cell of
+		// the hatch room about a unit from the rooms beyond it.
+		List<Point> beyondHatchRoom = location.Partitions.Values.Where(x => x != location.StartingPartition).SelectMany(x => location.GetAvailableCellsInPartition(x)).ToList();
+		EnginePart.PressKey(KeyCode.Alpha1 + cards[0].OrderID);
+		location.TeleportSelectedDeadnautsToCursor(location.GetAvailableCellsInPartition(location.StartingPartition).Where(cell => !crew.Any(x => x.ModelPosition == cell))
+			.OrderBy(cell => Mathf.Abs(beyondHatchRoom.Min(other => Point.Distance(cell, other)) - 6f)).First());
+		List<Point> unseen = beyondHatchRoom.Where(cell => !crew.Any(x => location.AreWorldPointsVisible(x.transform.position, location.ModelToWorldPosition(cell), out bool diagonal))).ToList();
 		Point hidden = unseen.Where(cell => Vector3.Distance(location.ModelToWorldPosition(cell), pinger.transform.position) < 2f)
 			.OrderBy(cell => Vector3.Distance(location.ModelToWorldPosition(cell), pinger.transform.position)).First();
 		EnemyAgentGameEntity enemy = PlaceEnemy(hidden);
@@ -301,9 +308,17 @@ public class MapOrdersTests
 		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
 			entity.Delete();
 		System.Func<DeadnautAgentGameEntity> selected = UserInterfaceManager.GetSelectedObjectGameEntity<DeadnautAgentGameEntity>;
-		// The tagged things the crew see.
-		List<IGameEntityInteractable> tagged = UnityEngine.Object.FindObjectsOfType<TagViewControl>().Where(x => x.AttachedGameObject != null).Select(x => x.AttachedGameObject.GetComponent<GameEntity>())
-			.Where(x => x.GetVisibilityToEntityType<DeadnautAgentGameEntity>() != GameEntity.GameEntityVisibilityStates.NotVisible).Cast<IGameEntityInteractable>().ToList();
+		// An inner wall of the hatch room may hide its door, or the crew from each other, where they
+		// start, so the crew member is put, as the debug key does, in front of the door, and the
+		// other beside them.
+		System.Func<Point, IEnumerable<Point>> besideInRoom = cell => location.GetAccessiblePointsAroundPoint(cell, true).Where(x => location.GetPartitionByModelPosition(x) == location.StartingPartition);
+		Point front = EntityManager.GetEntitiesOfType<DoorGameEntity>().Where(x => x.ConnectedPartitions.Contains(location.StartingPartition))
+			.SelectMany(x => besideInRoom(location.WorldToModelPosition(x.transform.position))).First();
+		EnginePart.PressKey(KeyCode.Alpha1 + cards[0].OrderID);
+		location.TeleportSelectedDeadnautsToCursor(front);
+		EnginePart.PressKey(KeyCode.Alpha1 + cards[1].OrderID);
+		location.TeleportSelectedDeadnautsToCursor(besideInRoom(front).First());
+		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => false, 1));
 		// The power controller farthest from the crew with a free cell beside it, and where there is
 		// one a free cell beyond it too: from there a crew member steps onto the controller (a walk
 		// stops short of a cell before a blocked one).
@@ -322,7 +337,11 @@ public class MapOrdersTests
 			EnginePart.ClickAt(caster.transform.position, 0);
 			Assert.Same(caster, selected());
 
-			// With the pointer off the ship, only a held Tab shows the tags of the room.
+			// The tags of the hatch room show while the pointer is over it; with the pointer off the
+			// ship, only a held Tab shows them.
+			List<IGameEntityInteractable> tagged = UnityEngine.Object.FindObjectsOfType<TagViewControl>().Where(x => x.AttachedGameObject != null).Select(x => x.AttachedGameObject.GetComponent<GameEntity>())
+				.Where(x => x is DoorGameEntity door ? door.ConnectedPartitions.Contains(location.StartingPartition) : location.GetPartitionForWorldPosition(x.transform.position) == location.StartingPartition)
+				.Cast<IGameEntityInteractable>().Where(x => x.CheckInteractionVisibility()).ToList();
 			Assert.NotEmpty(tagged);
 			EnginePart.ClickAt(new Vector3(-20f, 0f, 0f), 0);
 			Assert.DoesNotContain(tagged, x => x.CheckInteractionVisibility());
@@ -337,11 +356,18 @@ public class MapOrdersTests
 			EnginePart.ClickAt(other.transform.position, 2);
 			Assert.True(CastFieldsActivity.IsEntityFielded(other));
 
-			// A right click on a free cell of the room two cells away walks the crew member there (or
-			// beside it, where furniture stops the walk short).
-			HashSet<Point> free = new HashSet<Point>(FloorInSight(location.StartingPartition));
-			free.ExceptWith(EntityManager.GetEntitiesOfType<AgentGameEntity>().Select(x => x.ModelPosition));
-			Point across = free.Where(cell => Point.Distance(cell, caster.ModelPosition) >= 2f && Reachable(caster, cell)).OrderBy(cell => Point.Distance(cell, caster.ModelPosition)).First();
+			// A right click on a free cell of the room two cells along a row or a column walks the crew
+			// member there (or beside it, where furniture stops the walk short). In frames of a tenth
+			// of a second a walk crosses into a cell exactly on its edge and may look at the cell after
+			// it, so a walk that turns beside a blocked cell stops short: the crew member is first put,
+			// as the debug key does, where a straight walk over free cells ends nearest the door (not
+			// in front of it, where the click meets the door).
+			HashSet<Point> free = new HashSet<Point>(FloorInSight(location.StartingPartition)) { caster.ModelPosition };
+			free.ExceptWith(EntityManager.GetEntitiesOfType<AgentGameEntity>().Where(x => x != caster).Select(x => x.ModelPosition));
+			(Point from, Point across) = free.SelectMany(cell => new[] { new Point(1, 0), new Point(-1, 0), new Point(0, 1), new Point(0, -1) }
+				.Where(step => free.Contains(cell + step) && free.Contains(cell + step * 2) && cell + step * 2 != front).Select(step => (from: cell, across: cell + step * 2)))
+				.OrderBy(pair => Point.Distance(pair.across, front)).First();
+			location.TeleportSelectedDeadnautsToCursor(from);
 			EnginePart.ClickAt(location.ModelToWorldPosition(across), 1);
 			Assert.True(caster.Activities.IsPerformingActivity<MoveActivity>());
 			EnginePart.RunGameTime(() => !caster.Activities.IsPerformingActivity<MoveActivity>(), 20);
@@ -422,15 +448,6 @@ public class MapOrdersTests
 	static void AssertSpent(int power, float reserveBefore, DeadnautAgentGameEntity user)
 	{
 		Assert.InRange(reserveBefore - user.CurrentReserve, 0.01f, power);
-	}
-
-	/// <summary>Whether the agent finds a path to the cell.</summary>
-	static bool Reachable(AgentGameEntity agent, Point cell)
-	{
-		PooledList<Vector3> path = LocationGameEntity.CurrentLocation.GetPathToWorldPositionFromPosition(agent.transform.position, LocationGameEntity.CurrentLocation.ModelToWorldPosition(cell));
-		bool reachable = path.Count > 0;
-		path.Dispose();
-		return reachable;
 	}
 
 	/// <summary>The cells of the room whose floor the pointer's ray over them meets first: nothing stands on them.</summary>

@@ -95,10 +95,14 @@ public class MissionEndTests
 				model.SituationPreference[factor] = 1 - model.SituationEnvironment[factor];
 		}
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;
-		DeadnautAgentGameEntity explorer = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().First();
+		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
 		PartitionGameEntity namedOnce = location.Partitions.Values.First(x => x.ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored && x.GetGameModel<PartitionGameModel>().FullName.StartsWith("the "));
-		UserInterfaceManager.SelectGameObject(explorer.gameObject);
+		UserInterfaceManager.SelectGameObject(crew[0].gameObject);
 		location.TeleportSelectedDeadnautsToCursor(location.GetAvailableCellsInPartition(namedOnce).First());
+		// The other two stand side by side, as the debug key puts them, so no inner wall of the room
+		// parts them.
+		UserInterfaceManager.SelectGameObject(crew[2].gameObject);
+		location.TeleportSelectedDeadnautsToCursor(location.GetAccessiblePointsAroundPoint(crew[1].ModelPosition, true, true).First());
 		System.Func<ChatEntry, bool> othersWounds = entry => entry.ChatType == ChatType.OTHER_HEALTH_REPORT_NEAR_DEATH;
 		System.Func<ChatEntry, bool> ownUnease = entry => entry.ChatType.ToString().StartsWith("SELF_ENVIRO_");
 		System.Func<ChatEntry, bool> entering = entry => entry.ChatType == ChatType.ROOM_DISCOVER;
@@ -113,14 +117,17 @@ public class MissionEndTests
 	}
 
 	/// <summary>
-	/// An enemy comes into the hatch room at its far end, until the crew fire on it.
+	/// An enemy comes into the hatch room at its far end in the crew's sight (an inner wall of the room
+	/// may hide the rest), until the crew fire on it.
 	/// </summary>
 	static void UnderFire()
 	{
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;
 		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
 		EnemyAgentGameModel enemy = new EnemyAgentGameModel(DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().EnemyTypes.Values.First());
-		Point point = location.GetAvailableCellsInPartition(location.StartingPartition).OrderByDescending(cell => crew.Min(member => Point.Distance(cell, member.ModelPosition))).First();
+		Point point = location.GetAvailableCellsInPartition(location.StartingPartition)
+			.Where(cell => crew.Any(member => location.AreWorldPointsVisible(member.transform.position, location.ModelToWorldPosition(cell), out bool doorway) && !doorway))
+			.OrderByDescending(cell => crew.Min(member => Point.Distance(cell, member.ModelPosition))).First();
 		Assert.True(location.CreateAndPlaceEnemy(point, enemy, skipDeadnautCheck: true));
 		IList inFlight = (IList)typeof(Combat.Projectile).GetField("projectiles", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
 		EnginePart.RunGameTime(() => inFlight.Count > 0, 90);

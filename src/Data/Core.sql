@@ -1733,7 +1733,9 @@ INSERT INTO vwPlacesPartitions VALUES
 	(9, 'Galley', 'GALLEY', 'Where the crew eat', 1);
 
 -- Zone plans drawn in vwPlacesLayoutZones symbols, one line per row of the room. Lines are
--- separated by CR LF in the stored pattern ('/' below).
+-- separated by CR LF in the stored pattern ('/' below). The walkways ('.') join the middle of
+-- every side, where doors are, and touch every other cell, so furniture never cuts a room in two
+-- or walls a cell in.
 CREATE TABLE vwPlacesLayouts (
 	id INTEGER PRIMARY KEY,
 	name TEXT NOT NULL,
@@ -1744,23 +1746,23 @@ CREATE TABLE vwPlacesLayouts (
 INSERT INTO vwPlacesLayouts
 	SELECT id, name, "desc", short_name, replace(plan, '/', char(13, 10))
 	FROM (SELECT 1 AS id, 'Small square A' AS name, 'Furniture round the walls' AS "desc", 'SMALL_SQUARE_A' AS short_name,
-			'##.##/#ggg#/.gsg./#ggg#/##.##' AS plan
+			'x..#x/#g.g./...../.g.g#/x#..x' AS plan
 		UNION ALL SELECT 2, 'Small square B', 'Furniture in the middle', 'SMALL_SQUARE_B',
-			'#.#.#/.ggg./#gsg#/.ggg./#.#.#'
+			'x..#x/#..../..s../....#/x#..x'
 		UNION ALL SELECT 3, 'Small square C', 'A clear cross through the room', 'SMALL_SQUARE_C',
-			'#####/#g.g#/..s../#g.g#/##.##'
+			'x#..x/.s.g#/...../#g.s./x..#x'
 		UNION ALL SELECT 4, 'Medium rectangle A', 'Two clusters of furniture', 'MED_RECT_A',
-			'###.###/#g...g#/..gsg../#g...g#/###.###'
+			'x##.##x/.g...g./...s.../.g...g./x##.##x'
 		UNION ALL SELECT 5, 'Medium rectangle B', 'Two rows of furniture', 'MED_RECT_B',
-			'#.###.#/.ggsgg./#.....#/.ggsgg./#.###.#'
+			'x##.##x/.gs.gg./......./.gg.sg./x##.##x'
 		UNION ALL SELECT 6, 'Medium rectangle C', 'Four corners of furniture', 'MED_RECT_C',
-			'##.#.##/#gg.gg#/...s.../#gg.gg#/##.#.##'
+			'x#...#x/.gg.gg./......./.gg.gg./x#...#x'
 		UNION ALL SELECT 7, 'Large square A', 'A ring of furniture', 'LARGE_SQUARE_A',
-			'####.####/#g.....g#/#.ggsgg.#/#.g...g.#/..s.x.s../#.g...g.#/#.ggsgg.#/#g.....g#/####.####'
+			'x###.##.x/........#/#.gg.gg.#/#.g...g.#/....s..../#.g...g.#/#.gg.gg.#/#......../x.##.###x'
 		UNION ALL SELECT 8, 'Large square B', 'Rows of furniture', 'LARGE_SQUARE_B',
-			'#.#####.#/........./.ggg.ggg./.gsg.gsg./........./.ggg.ggg./.gsg.gsg./........./#.#####.#'
-		UNION ALL SELECT 9, 'Large square C', 'A central block', 'LARGE_SQUARE_C',
-			'###.#.###/#g.....g#/#.......#/..ggsgg../...sxs.../..ggsgg../#.......#/#g.....g#/###.#.###');
+			'#.##.##.#/........./.ggg.ggg./.gsg.gsg./........./.ggg.ggg./.gsg.gsg./........./#.##.##.#'
+		UNION ALL SELECT 9, 'Large square C', 'Two central rows with an aisle between', 'LARGE_SQUARE_C',
+			'x.##.##.x/........./#.......#/#.ggsgg.#/........./#.ggsgg.#/#.......#/........./x.##.##.x');
 
 -- The shapes a partition can take; joining_partition marks corridors.
 CREATE TABLE vwPlacesPartitionFormTypes (
