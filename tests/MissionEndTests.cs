@@ -95,14 +95,12 @@ public class MissionEndTests
 				model.SituationPreference[factor] = 1 - model.SituationEnvironment[factor];
 		}
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;
-		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
-		PartitionGameEntity namedOnce = location.Partitions.Values.First(x => x.ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored && x.GetGameModel<PartitionGameModel>().FullName.StartsWith("the "));
-		UserInterfaceManager.SelectGameObject(crew[0].gameObject);
+		DeadnautAgentGameEntity explorer = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().First();
+		// The room is not the mission's objective, which would end the chatter with the mission.
+		PartitionGameEntity namedOnce = location.Partitions.Values.First(x => x.ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored && x.GetGameModel<PartitionGameModel>().FullName.StartsWith("the ")
+			&& x.GetGameModel<PartitionGameModel>() != mission.Location.MissionDestination);
+		UserInterfaceManager.SelectGameObject(explorer.gameObject);
 		location.TeleportSelectedDeadnautsToCursor(location.GetAvailableCellsInPartition(namedOnce).First());
-		// The other two stand side by side, as the debug key puts them, so no inner wall of the room
-		// parts them.
-		UserInterfaceManager.SelectGameObject(crew[2].gameObject);
-		location.TeleportSelectedDeadnautsToCursor(location.GetAccessiblePointsAroundPoint(crew[1].ModelPosition, true, true).First());
 		System.Func<ChatEntry, bool> othersWounds = entry => entry.ChatType == ChatType.OTHER_HEALTH_REPORT_NEAR_DEATH;
 		System.Func<ChatEntry, bool> ownUnease = entry => entry.ChatType.ToString().StartsWith("SELF_ENVIRO_");
 		System.Func<ChatEntry, bool> entering = entry => entry.ChatType == ChatType.ROOM_DISCOVER;
