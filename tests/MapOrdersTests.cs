@@ -119,8 +119,10 @@ public class MapOrdersTests
 		beyond.Delete();
 
 		// The blaster is put beside the nearest closed door, square to it, as the debug key does, so
-		// no wall beside the door takes the shot.
-		(DoorGameEntity door, Point front) = EntityManager.GetEntitiesOfType<DoorGameEntity>().Where(x => x.DoorState == DoorGameEntity.DoorStates.Closed)
+		// no wall beside the door takes the shot; a door the pinged enemy began to open reads closed
+		// while it swings, and the shot would pass through it.
+		(DoorGameEntity door, Point front) = EntityManager.GetEntitiesOfType<DoorGameEntity>()
+			.Where(x => x.DoorState == DoorGameEntity.DoorStates.Closed && !x.GetUserInterfaceObject<DoorUserInterfaceObject>().IsAnimating)
 			.SelectMany(x => location.GetAccessiblePointsAroundPoint(location.WorldToModelPosition(x.transform.position), true, true).Select(cell => (x, cell)))
 			.OrderBy(pair => Vector3.Distance(pair.x.transform.position, blaster.transform.position)).First();
 		EnginePart.PressKey(KeyCode.Alpha1 + cards[1].OrderID);
