@@ -86,6 +86,9 @@ public class MissionEndTests
 		// No fight cuts the crew's chatter short.
 		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
 			entity.Delete();
+		// No flaw sends a crew member off on an errand of its own, away from the one they speak of.
+		foreach (List<BackstoryOption> options in LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().Deadnauts.Keys.SelectMany(member => member.BackstoryOptions.Values))
+			options.RemoveAll(option => option is BackstoryFlaw);
 		foreach (DeadnautAgentGameEntity member in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>())
 		{
 			member.SetHealth(member.MaximumHealth / 5);
