@@ -26,9 +26,7 @@ public class MapOrdersTests
 		// The crew return fire only, as the reaction rule buttons set it.
 		foreach (DeadnautAgentGameEntity member in crew)
 			member.SetReactionRule((int)AttackerReactionRules.ReturnFire);
-		// It comes in where a crew member has it in sight: an inner wall of the room may hide the rest.
 		Point point = location.GetAvailableCellsInPartition(location.StartingPartition).Where(cell => crew.All(member => Point.Distance(cell, member.ModelPosition) >= 2f))
-			.Where(cell => crew.Any(member => location.AreWorldPointsVisible(member.transform.position, location.ModelToWorldPosition(cell), out bool doorway) && !doorway))
 			.OrderBy(cell => crew.Min(member => Point.Distance(cell, member.ModelPosition))).First();
 		EnemyAgentGameEntity enemy = PlaceEnemy(point);
 		Assert.DoesNotContain(crew, member => enemy.CanSeeGameEntity(member));
@@ -358,16 +356,21 @@ public class MapOrdersTests
 			EnginePart.ClickAt(other.transform.position, 2);
 			Assert.True(CastFieldsActivity.IsEntityFielded(other));
 
-			// A right click on a free cell of the room two cells along a row or a column walks the crew
-			// member there (or beside it, where furniture stops the walk short). In frames of a tenth
-			// of a second a walk crosses into a cell exactly on its edge and may look at the cell after
-			// it, so a walk that turns beside a blocked cell stops short: the crew member is first put,
-			// as the debug key does, where a straight walk over free cells ends nearest the door (not
-			// in front of it, where the click meets the door).
-			HashSet<Point> free = new HashSet<Point>(FloorInSight(location.StartingPartition)) { caster.ModelPosition };
-			free.ExceptWith(EntityManager.GetEntitiesOfType<AgentGameEntity>().Where(x => x != caster).Select(x => x.ModelPosition));
-			(Point from, Point across) = free.SelectMany(cell => new[] { new Point(1, 0), new Point(-1, 0), new Point(0, 1), new Point(0, -1) }
-				.Where(step => free.Contains(cell + step) && free.Contains(cell + step * 2) && cell + step * 2 != front).Select(step => (from: cell, across: cell + step * 2)))
+			// A right click on a free cell of the room in the pointer's sight, two cells along a row or a
+			// column, walks the crew member there (or beside it, where furniture stops the walk short).
+			// In frames of a tenth of a second a walk crosses into a cell exactly on its edge and may
+			// look at the cell after it, so a walk that turns beside a blocked cell stops short: the
+			// crew member is first put, as the debug key does, where a straight walk over free cells
+			// ends nearest the door (not in front of it, where the click meets the door), and away from
+			// the camera, so they do not stand in the pointer's way.
+			HashSet<Point> open = new HashSet<Point>(location.GetAvailableCellsInPartition(location.StartingPartition));
+			open.ExceptWith(EntityManager.GetEntitiesOfType<AgentGameEntity>().Where(x => x != caster).Select(x => x.ModelPosition));
+			HashSet<Point> free = new HashSet<Point>(FloorInSight(location.StartingPartition));
+			free.IntersectWith(open);
+			Vector3 camera = CameraManager.Camera.transform.position;
+			(Point from, Point across) = open.SelectMany(cell => new[] { new Point(1, 0), new Point(-1, 0), new Point(0, 1), new Point(0, -1) }
+				.Where(step => open.Contains(cell + step) && free.Contains(cell + step * 2) && cell + step * 2 != front).Select(step => (from: cell, across: cell + step * 2)))
+				.Where(pair => Along(location.ModelToWorldPosition(pair.from) - location.ModelToWorldPosition(pair.across), camera - location.ModelToWorldPosition(pair.across)) <= 0f)
 				.OrderBy(pair => Point.Distance(pair.across, front)).First();
 			location.TeleportSelectedDeadnautsToCursor(from);
 			EnginePart.ClickAt(location.ModelToWorldPosition(across), 1);
