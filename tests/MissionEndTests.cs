@@ -125,6 +125,10 @@ public class MissionEndTests
 	{
 		LocationGameEntity location = LocationGameEntity.CurrentLocation;
 		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
+		// The mission's own enemies are taken away: a passive ping still sweeping an unseen enemy when
+		// its crew member falls reads their scan, which is gone with them.
+		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
+			entity.Delete();
 		EnemyAgentGameModel enemy = new EnemyAgentGameModel(DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().EnemyTypes.Values.First());
 		Point point = location.GetAvailableCellsInPartition(location.StartingPartition)
 			.Where(cell => crew.Any(member => location.AreWorldPointsVisible(member.transform.position, location.ModelToWorldPosition(cell), out bool doorway) && !doorway))
