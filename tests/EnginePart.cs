@@ -886,6 +886,20 @@ public static class EnginePart
 		Xunit.Assert.True(GameStateManager.IsGameStateActive<MapGameState>() && LocationGameEntity.IsLocationLoaded, "The mission is not loaded");
 	}
 
+	/// <summary>The mission's enemies and sentinels taken off the map.</summary>
+	public static void DeleteEnemies()
+	{
+		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
+			entity.Delete();
+	}
+
+	/// <summary>The crew members' flaws taken out of their backstories.</summary>
+	public static void ClearFlaws(IEnumerable<AgentGameModel> crew)
+	{
+		foreach (List<BackstoryOption> options in crew.SelectMany(member => member.BackstoryOptions.Values))
+			options.RemoveAll(option => option is BackstoryFlaw);
+	}
+
 	/// <summary>A popup showing is closed as a player does, with a key once its guard time is over.</summary>
 	public static void ClosePopup()
 	{

@@ -82,8 +82,7 @@ public class MapOrdersTests
 		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
 		// No enemy of the mission's comes between the crew and their orders, and the crew only return
 		// fire, so none fires on the enemies the ping shows.
-		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
-			entity.Delete();
+		EnginePart.DeleteEnemies();
 		foreach (DeadnautAgentGameEntity member in crew)
 			member.SetReactionRule((int)AttackerReactionRules.ReturnFire);
 		// The sensor reaches two units, so the pinger is put, as the debug key does, on a free cell of
@@ -172,8 +171,7 @@ public class MapOrdersTests
 		DeadnautAgentGameEntity hacker = CrewMember(card);
 		int toolPower = hacker.GetActiveItemUsedForAction(ActionManager.ACTIONS.HACK).GetPowerUseActive();
 		// No enemy opens the door first.
-		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
-			entity.Delete();
+		EnginePart.DeleteEnemies();
 		// A click on a tag also reaches the map under the pointer and selects a crew member standing
 		// there, so the consoles are taken where the rest of the crew are not.
 		IEnumerable<ArtifactGameEntity> consoles = EntityManager.GetEntitiesOfType<ArtifactGameEntity>().Where(x => x.GetGameModel<ArtifactGameModel>()?.name == "Console")
@@ -261,8 +259,7 @@ public class MapOrdersTests
 		BackstoryManager backstory = Singleton<RootTemplateManager>.Instance.backstory;
 		BackstoryFlaw shortCircuit = backstory.RegisteredFlaws.Single(flaw => flaw.flawType == FLAWS.SHORT_CIRCUIT);
 		// The short circuit is the crew's only flaw.
-		foreach (List<BackstoryOption> options in ship.Deadnauts.Keys.SelectMany(member => member.BackstoryOptions.Values))
-			options.RemoveAll(option => option is BackstoryFlaw);
+		EnginePart.ClearFlaws(ship.Deadnauts.Keys);
 		shortCircuit.ApplyBackstoryOption(backstory.RegisteredPhases.First(phase => shortCircuit.IsAvailable(phase, flawed)), flawed);
 		PartitionGameModel room = ship.PointsToPartitions[ship.Deadnauts[flawed]];
 		int power = ship.GetPowerInPartition(room);
@@ -305,8 +302,7 @@ public class MapOrdersTests
 		// The signal's glitches are switched off, as the debug key does, so no order is lost to a
 		// weak signal, and no enemy interrupts the orders.
 		GlitchManager.DisableGlitching = true;
-		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
-			entity.Delete();
+		EnginePart.DeleteEnemies();
 		System.Func<DeadnautAgentGameEntity> selected = UserInterfaceManager.GetSelectedObjectGameEntity<DeadnautAgentGameEntity>;
 		// An inner wall of the hatch room may hide its door, or the crew from each other, where they
 		// start, so the crew member is put, as the debug key does, in front of the door, and the
@@ -511,8 +507,7 @@ public class MapOrdersTests
 		});
 		KnowledgeManager knowledge = DomainGameEntity.CurrentDomain.KnowledgeManager;
 		// The crew carry no flaws, so no order is ignored or undone by one.
-		foreach (List<BackstoryOption> options in SectorGameEntity.CurrentSector.GetGameModel<SectorGameModel>().AllDeadnauts.SelectMany(member => member.BackstoryOptions.Values))
-			options.RemoveAll(option => option is BackstoryFlaw);
+		EnginePart.ClearFlaws(SectorGameEntity.CurrentSector.GetGameModel<SectorGameModel>().AllDeadnauts);
 		ArtifactGameModel item = Buy(knowledge, itemName);
 		CardViewControl card = CrewCards()[0];
 		EnginePart.Equip(card, ArtifactTemplateManager.EquipTypes.SUIT, knowledge.GetKnownItems().First(x => x.name == suitName));

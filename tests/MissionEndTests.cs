@@ -84,11 +84,9 @@ public class MissionEndTests
 		string log = EnginePart.StartMission(DebugManager.CampaignConfigs.ENHANCED);
 		Mission mission = LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().CampaignMission;
 		// No fight cuts the crew's chatter short.
-		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
-			entity.Delete();
+		EnginePart.DeleteEnemies();
 		// No flaw sends a crew member off on an errand of its own, away from the one they speak of.
-		foreach (List<BackstoryOption> options in LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().Deadnauts.Keys.SelectMany(member => member.BackstoryOptions.Values))
-			options.RemoveAll(option => option is BackstoryFlaw);
+		EnginePart.ClearFlaws(LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>().Deadnauts.Keys);
 		foreach (DeadnautAgentGameEntity member in EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>())
 		{
 			member.SetHealth(member.MaximumHealth / 5);
@@ -127,8 +125,7 @@ public class MissionEndTests
 		List<DeadnautAgentGameEntity> crew = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().ToList();
 		// The mission's own enemies are taken away: a passive ping still sweeping an unseen enemy when
 		// its crew member falls reads their scan, which is gone with them.
-		foreach (GameEntity entity in EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>().Cast<GameEntity>().Concat(EntityManager.GetEntitiesOfType<SentinelGameEntity>()).ToList())
-			entity.Delete();
+		EnginePart.DeleteEnemies();
 		EnemyAgentGameModel enemy = new EnemyAgentGameModel(DomainGameEntity.CurrentDomain.GetGameModel<DomainGameModel>().EnemyTypes.Values.First());
 		Point point = location.GetAvailableCellsInPartition(location.StartingPartition)
 			.Where(cell => crew.Any(member => location.AreWorldPointsVisible(member.transform.position, location.ModelToWorldPosition(cell), out bool doorway) && !doorway))
