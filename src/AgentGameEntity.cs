@@ -776,27 +776,31 @@ public class AgentGameEntity : GameEntity
 		detectionRangeLOS = -1;
 		detectionRangeNonLOS = -1;
 		combatAIDimensions.Clear();
+		weapons.Clear();
 	}
 
 	public bool EquipItem(ArtifactTemplateManager.EquipTypes equipType, ArtifactGameModel item)
 	{
+		bool result = GetGameModel<AgentGameModel>().EquipItem(equipType, item, true);
 		FlushBonusCache();
 		RefreshPowerState(false);
-		return GetGameModel<AgentGameModel>().EquipItem(equipType, item, true);
+		return result;
 	}
 
 	public bool EquipItem(ArtifactTemplateManager.EquipTypes equipType, ArtifactGameModel item, int position)
 	{
+		bool result = GetGameModel<AgentGameModel>().EquipItem(equipType, item, position, true);
 		FlushBonusCache();
 		RefreshPowerState(false);
-		return GetGameModel<AgentGameModel>().EquipItem(equipType, item, position, true);
+		return result;
 	}
 
 	public bool UnEquipItem(ArtifactGameModel item)
 	{
+		bool result = GetGameModel<AgentGameModel>().UnEquipItem(item);
 		FlushBonusCache();
 		RefreshPowerState(false);
-		return GetGameModel<AgentGameModel>().UnEquipItem(item);
+		return result;
 	}
 
 	public void SetRelationship(AgentGameEntity otherAgent, int score)
@@ -1729,7 +1733,7 @@ public class AgentGameEntity : GameEntity
 									   penetration, melee, projectiles);
 
 			if (primaryMethod == ArtifactTemplateManager.DamageMethods.MELEE)
-				attack.SetAttackPenetrationAndDamage(damagePenetrations, this.damageEffects);
+				attack.SetAttackPenetrationAndDamage(damageMethods, damageEffects);
 
 			foreach (var kvp in damageEffects)
 			{

@@ -111,6 +111,8 @@ public class ShipScreensTests
 		RunFrames(0.5f);
 		EnginePart.Hover(EnginePart.EquipmentList, entry => ((ArtifactGameModel)entry).name == "Blaster", click: true);
 		Assert.Equal("Blaster", crewMember.EquippedItems[ArtifactTemplateManager.EquipTypes.PRIMARY].name);
+		// The crew member's power use is that of the new loadout.
+		Assert.Equal(Mathf.Clamp(crewMember.EquippedItems[ArtifactTemplateManager.EquipTypes.PRIMARY].GetPowerUseActive(), 0, 50), card.DockedGameObject.GetComponent<DeadnautAgentGameEntity>().ActivePower);
 
 		EnginePart.Click(slot, 1);
 		Assert.True(crewMember.IsSlotFree(ArtifactTemplateManager.EquipTypes.PRIMARY));
