@@ -329,9 +329,9 @@ public class AgentGameModel : GameModel
 		return VAWGBase[attribute] + VAWGmods[attribute];
 	}
 	public Dictionary<AgentTemplate.Attributes, int> GetVAWGAll() {
-		// When modifiers sum to zero the base dictionary itself is returned, so callers must not
-		// change it; offsetting mods such as +1 and -1 also take this path.
-		if (VAWGmods.Values.Sum() == 0) {
+		// When every modifier is zero the base dictionary itself is returned, so callers must not
+		// change it.
+		if (VAWGmods.Values.All(v => v == 0)) {
 			return VAWGBase;
 		} else {
 			return VAWGBase.MergeAndSum(VAWGmods);
@@ -965,9 +965,9 @@ public class AgentGameModel : GameModel
 		// Flaw and relationship event offsets are cleared first, so the mutation is measured
 		// against a bonus without them; mutation offsets themselves are kept and accumulate.
 		RemoveAllBonuses();
+		InvalidateSkillBonusCache();
 
-		// With the cache still stale, this reads the previous bonus including the offsets just
-		// cleared.
+		// The cache is rebuilt here, so this reads the bonus without the offsets just cleared.
 		int actualMod = Mathf.CeilToInt((multiplier * SkillBonuses[skill]) - (SkillBonuses[skill]));
 
 		if (!_skillMutations.ContainsKey(skill)) {
