@@ -68,26 +68,26 @@ public static class AgentGameModelStringExtensions
     /// </summary>
     public static string HeSheItThey<T>(this IEnumerable<T> agents) where T : AgentGameModel
     {
-        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.SUBJECT, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.SINGULAR);
+        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.SUBJECT, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.PLURAL);
     }
 
     public static string HisHersItsTheirs<T>(this IEnumerable<T> agents) where T : AgentGameModel
     {
-        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.POSSESSIVE, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.SINGULAR);
+        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.POSSESSIVE, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.PLURAL);
     }
 
     public static string HisHerItsTheir<T>(this IEnumerable<T> agents) where T : AgentGameModel
     {
-        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.POSSESSIVE_ADJECTIVE, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.SINGULAR);
+        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.POSSESSIVE_ADJECTIVE, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.PLURAL);
     }
 
     public static string HimHerItThem<T>(this IEnumerable<T> agents) where T : AgentGameModel
     {
-        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.OBJECT, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.SINGULAR);
+        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.OBJECT, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.PLURAL);
     }
 
     public static string HimselfHerselfItselfThemselves<T>(this IEnumerable<T> agents) where T : AgentGameModel
     {
-        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.REFLEXIVE, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.SINGULAR);
+        return Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun(agents.Count() == 1 ? agents.First().gender : AgentTemplate.Genders.NONE, PronounTypes.REFLEXIVE, PronounPerspectives.THIRD_PERSON, agents.Count() == 1 ? PronounGroups.SINGULAR : PronounGroups.PLURAL);
     }
 }

@@ -27,7 +27,8 @@ public class ChatterBox
 
 	public enum PronounGroups
 	{
-		SINGULAR
+		SINGULAR,
+		PLURAL
 	}
 
 	/// <summary>

@@ -1610,7 +1610,12 @@ INSERT INTO vwPronounTable VALUES
 	('NONE', 'OBJECT', 'THIRD_PERSON', 'SINGULAR', 'it'),
 	('NONE', 'POSSESSIVE', 'THIRD_PERSON', 'SINGULAR', 'its'),
 	('NONE', 'POSSESSIVE_ADJECTIVE', 'THIRD_PERSON', 'SINGULAR', 'its'),
-	('NONE', 'REFLEXIVE', 'THIRD_PERSON', 'SINGULAR', 'itself');
+	('NONE', 'REFLEXIVE', 'THIRD_PERSON', 'SINGULAR', 'itself'),
+	('NONE', 'SUBJECT', 'THIRD_PERSON', 'PLURAL', 'they'),
+	('NONE', 'OBJECT', 'THIRD_PERSON', 'PLURAL', 'them'),
+	('NONE', 'POSSESSIVE', 'THIRD_PERSON', 'PLURAL', 'theirs'),
+	('NONE', 'POSSESSIVE_ADJECTIVE', 'THIRD_PERSON', 'PLURAL', 'their'),
+	('NONE', 'REFLEXIVE', 'THIRD_PERSON', 'PLURAL', 'themselves');
 
 -- Descriptions. level is a RelativeDescriptionQualifiers name, format BACKSTORY or LIBRARY.
 CREATE TABLE vwAttributeDescriptions (
