@@ -69,6 +69,8 @@ public static class AntagonismManager
 		_locEntity = LocationGameEntity.CurrentLocation;
 		lastAntagUtterance = TimeManager.TimeInMilliseconds;
 		antagCounts.Clear();
+		antagonist = null;
+		target = null;
 		// The pair may stay null when nobody dislikes anyone enough; DoAntagonism then returns
 		// false.
 		ConfigureAntagPair();
