@@ -158,7 +158,7 @@ public abstract class AttachableViewControl : ViewControl
     {
         // Does nothing when no target is set, so calling it twice is harmless and the hook fires
         // once per detachment.
-        if(attachedGameObject != null)
+        if(isAttached || attachedGameObject != null)
         {
 			GameObject previouslyAttachedGameObject = attachedGameObject;
 			
