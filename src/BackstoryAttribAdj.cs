@@ -38,12 +38,13 @@ public class BackstoryAttribAdj : BackstoryOption
     }
 
     /// <summary>
-    /// Only makes sure the phase has a list on the agent; the option itself is not added here.
+    /// Makes sure the phase has a list on the agent and records this option in it.
     /// </summary>
     public override void ApplyBackstoryOption(BackstoryPhase phase, AgentGameModel deadnaut) {
         if (!deadnaut.BackstoryOptions.ContainsKey(phase)) {
             deadnaut.BackstoryOptions.Add(phase, new List<BackstoryOption>());
         }
+        deadnaut.BackstoryOptions[phase].Add(this);
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ public class BackstorySituationAdjustment : BackstoryOption
     }
 
     /// <summary>
-    /// Only makes sure the phase has an entry. The adjustment itself is not added to the list.
+    /// Makes sure the phase has an entry and records this adjustment in it.
     /// </summary>
     public override void ApplyBackstoryOption(BackstoryPhase phase, AgentGameModel deadnaut)
     {
@@ -43,6 +43,7 @@ public class BackstorySituationAdjustment : BackstoryOption
         {
             deadnaut.BackstoryOptions.Add(phase, new System.Collections.Generic.List<BackstoryOption>());
         }
+        deadnaut.BackstoryOptions[phase].Add(this);
     }
 
     public override void RemoveBackstoryOption(AgentGameModel deadnaut)
