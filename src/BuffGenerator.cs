@@ -151,9 +151,10 @@ public class RelationshipBuff : BuffData {
 		return true;
 	}
 	public override bool OnRemove (bool force = false) {
-		// This clears every temporary relationship change on the agent, including ones not added
-		// by this buff.
-		Agent.RelationshipTempChange.Clear();
+		// This reverses only the temporary relationship changes that this buff added.
+		foreach (AgentGameModel item in OtherDNs.Select((DeadnautAgentGameEntity o) => o.GetGameModel<AgentGameModel>())) {
+			Agent.AddRelationshipTempMod(item, -Magnitude, false);
+		}
 		return true;
 	}
 }
