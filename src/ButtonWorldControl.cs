@@ -52,7 +52,8 @@ public class ButtonWorldControl : WorldControl
 	private float hoverLerp = 0.15f;
 	/// <summary>
 	/// Shared across all instances by group name; the first Radio button to start with a non-empty
-	/// group registers it, and later registrations under the same name are ignored.
+	/// group registers it, and later registrations under the same name are ignored while any button
+	/// of the registered group still exists.
 	/// </summary>
 	private static Dictionary<string, ButtonWorldControl[]> buttonGroups = new Dictionary<string,ButtonWorldControl[]>();
 	public static ButtonWorldControl[] GetButtonGroup(string groupName)
@@ -65,6 +66,18 @@ public class ButtonWorldControl : WorldControl
 			group = new ButtonWorldControl[0];
 		}
 		return group;
+	}
+
+	private static bool IsGroupDestroyed(ButtonWorldControl[] group)
+	{
+		foreach (ButtonWorldControl button in group)
+		{
+			if (button != null)
+			{
+				return false;
+			}
+		}
+		return true;
 	}
 
 	public ButtonTypes ButtonType
@@ -111,9 +124,9 @@ public class ButtonWorldControl : WorldControl
 			if (!string.IsNullOrEmpty(buttonGroupName) &&
 				buttonGroup != null &&
 				buttonGroup.Length > 0 &&
-				!buttonGroups.ContainsKey(buttonGroupName))
+				(!buttonGroups.ContainsKey(buttonGroupName) || IsGroupDestroyed(buttonGroups[buttonGroupName])))
 			{
-				buttonGroups.Add(buttonGroupName, buttonGroup);
+				buttonGroups[buttonGroupName] = buttonGroup;
 			}
 		}
 		onInteractionHandler = GetComponent<WorldControlInteractionScript>();
