@@ -694,7 +694,7 @@ public class Campaign {
 
             // Each attempt picks a room with fewer start markers than max(2, w*h*perRoomSq): a
             // 10x10 room holds up to 2, a 20x20 room up to 8. Stops as soon as no room qualifies.
-            var roomsObeyingDensiteDeSpawn = GetEnemyStartMarkersPerRoom(location).Where(room => room.Value < Mathf.Max(2, room.Key.w * room.Key.h * perRoomSq));
+            var roomsObeyingDensiteDeSpawn = GetEnemyStartMarkersPerRoom(location).Where(room => partitions.Contains(room.Key) && room.Value < Mathf.Max(2, room.Key.w * room.Key.h * perRoomSq));
             if (!roomsObeyingDensiteDeSpawn.Any()) {
                 return;
             }
