@@ -54,8 +54,7 @@ public class CastFieldsActivity : Activity<AgentGameEntity>
     }
 
     /// <summary>
-    /// Returns on the first agent with a field item and a running CastFieldsActivity, so later
-    /// casters are never checked.
+    /// Checks every agent with a field item and a running CastFieldsActivity for the entity.
     /// </summary>
     public static bool IsEntityFielded(AgentGameEntity entity)
     {
@@ -72,9 +71,9 @@ public class CastFieldsActivity : Activity<AgentGameEntity>
 
             CastFieldsActivity fieldActivity = agent.Activities.GetPerformingActivity<CastFieldsActivity>();
 
-            if (fieldActivity != null)
+            if (fieldActivity != null && fieldActivity.IsCurrentFieldTarget(entity))
             {
-                return fieldActivity.IsCurrentFieldTarget(entity);
+                return true;
             }
         }
 
@@ -154,7 +153,7 @@ public class CastFieldsActivity : Activity<AgentGameEntity>
         if (fieldTargets.Count > 0 && !ranOutOfPower)
         {
             // No drain is taken while already out of power, so the flag can only clear through the
-            // item check below.
+            // item check below, and not in the tick the drain failed.
             isAgentOutOfPower = !activityTarget.UsePower(powerDrain, false);
         }
 
@@ -166,13 +165,13 @@ public class CastFieldsActivity : Activity<AgentGameEntity>
 
         //always use power for the field item (it is passive)
         var equippedField = activityTarget.GetEquippedField();
-        // The field item itself is paid for every tick; if that succeeds the out-of-power latch is
-        // released even though the target drain failed.
+        // The field item's power is checked every tick; if that succeeds the out-of-power latch is
+        // released, except in a tick where the target drain failed.
         var agentHasEnoughPowerForSelf = activityTarget.UsePowerForItem(equippedField, true);
 
 
         //if we can power ourselves, reset this flag
-        if(agentHasEnoughPowerForSelf)
+        if(agentHasEnoughPowerForSelf && !isAgentOutOfPower)
         {
             ranOutOfPower = false;
         }        
