@@ -136,8 +136,8 @@ public static class ChaosManager {
         // lets us reuse any we've already triggered if no unused ones remain
         if ((TimeManager.Time - lastFlawCheckInSecondsSinceStart) * 60 > resetFlawsEveryMinutes) {
             ResetFlaws();
+            lastFlawCheckInSecondsSinceStart = TimeManager.Time;
         }
-        lastFlawCheckInSecondsSinceStart = TimeManager.Time; 
         
         FLAWS? f = ChooseNextFlaw();
         if (f == null) {
@@ -173,15 +173,15 @@ public static class ChaosManager {
                 continue;
             }
 
-            // Every room in the list is checked and nothing breaks out of the loop, so a trigger
-            // whose rooms are all fully seen fires once per room and is added to the remove list
-            // once per room.
+            // Rooms are checked in order and the loop stops at the first fully seen room, so a
+            // trigger fires once and is added to the remove list once.
             foreach (PartitionGameModel rmModel in trapTrigger.Partitions) {
                 PartitionGameEntity rmEntity = rmModel.ModelToEntity<PartitionGameEntity>();
                 if (rmEntity.SeenState == GameEntity.SeenStates.Full) {
                     // go off
                     TriggerTrap(trapTrigger.TrapType);
                     trapTriggersToRemove.Add(trapTrigger);
+                    break;
                 }
             }
         }
@@ -284,11 +284,12 @@ public static class ChaosManager {
     #region Triggers
     public static bool TriggerFlaw(FLAWS flaw, bool force = false) {
         bool success = false;
-        // Even a forced flaw is blocked while the delay window is closed. Nothing here moves
-        // lastFlawInSecondsSinceStart forward.
+        // Even a forced flaw is blocked while the delay window is closed. Each attempt that
+        // passes the window moves lastFlawInSecondsSinceStart forward.
         if (!FlawWindowOpen) {
             return success;
         }
+        lastFlawInSecondsSinceStart = TimeManager.Time;
 
         #region Get dns
         // When force is true, any deadnaut is picked, even one without this flaw. Otherwise only
@@ -348,8 +349,8 @@ public static class ChaosManager {
         // Clear my rel event mods when timer runs out.
         if ((TimeManager.Time - lastRelCheckInSecondsSinceStart) * 60 > resetRelEventsEveryMinutes) {
             ResetRelEvents();
+            lastRelCheckInSecondsSinceStart = TimeManager.Time;
         }
-        lastRelCheckInSecondsSinceStart = TimeManager.Time;
 
         #region Who is nearby and who can see
         List<HashSet<DeadnautAgentGameEntity>> visGroups = GetUnstableOrVulnerableGroups();
