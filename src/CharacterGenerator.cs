@@ -86,7 +86,7 @@ public class CharacterGenerator {
 	/// </summary>
 	public string SetSecondName(string name) {
 		name = name.Trim();
-		if(rosterManager.GetRoster().Any(dn => dn != DeadnautInProgress && dn.SecondName.ToLower() == name.ToLower())) {
+		if(name.Length > 0 && rosterManager.GetRoster().Any(dn => dn != DeadnautInProgress && dn.SecondName.ToLower() == name.ToLower())) {
 			return "Second name already taken";
 		}
 		DeadnautInProgress.SecondName = name;
@@ -177,7 +177,7 @@ public class CharacterGenerator {
 
 	public List<BackstoryOption> GetUnavailableOptions() {
 		int pointsAvailable = GetPointsRemaining();
-		return GetAllOptionsForPhase(true).Where( bo => {return !bo.IsAvailable(GetCurrentPhase(), DeadnautInProgress) || bo.GetCost() > pointsAvailable;}).ToList();
+		return GetAllOptionsForPhase().Where( bo => {return !bo.IsAvailable(GetCurrentPhase(), DeadnautInProgress) || bo.GetCost() > pointsAvailable;}).ToList();
 	}
 
 	/// <summary>
