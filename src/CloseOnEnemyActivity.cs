@@ -95,6 +95,11 @@ public class CloseOnEnemyActivity : Activity<AgentGameEntity>
 
         bool hasLineOfSight = attacker.HasLineOfSight(target);
 
+        if (hasLineOfSight)
+        {
+            lastTargetPoint = location.WorldToModelPosition(target.Position);
+        }
+
         //make sure the enemy hasnt gone too far away and line of sight is obscured
         if(!hasLineOfSight && !isPlayerControlled)
         {
