@@ -186,9 +186,8 @@ public class CrewLog : IClue
 		// Despite the name, this collects entries that were skipped or failed. They are removed
 		// after the loop so the dictionaries are not changed while indexed.
 		List<int> indexAsSuccess = new List<int>();
-		// Reads keys 0..Count-1, so it relies on keys being contiguous from zero, as LoadLogEvent
-		// assigns them.
-		for (int i = 0; i < Descriptions.Count; i++)
+		// Iterates a snapshot of the existing keys, so gaps left by earlier removals are skipped.
+		foreach (int i in Descriptions.Keys.ToList())
 		{
 			switch (Functions[i])
 			{
