@@ -87,6 +87,7 @@ public class CriticalEffectFleeActivity : Activity<AgentGameEntity>
 
     public override void OnRemove(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget)
     {
+        list.SetLaneState(0, true);
         if (activityTarget is DeadnautAgentGameEntity)
         {
             activityTarget.GetUserInterfaceObject<DeadnautAgentUserInterfaceObject>().SetCriticalEffect(ArtifactTemplateManager.DamageCriticals.PANIC, false);

@@ -78,6 +78,7 @@ public class CriticalEffectStunActivity : Activity<AgentGameEntity>
 
     public override void OnRemove(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget)
     {
+        list.SetLaneState(0, true);
         if (activityTarget is DeadnautAgentGameEntity)
         {
             activityTarget.GetUserInterfaceObject<DeadnautAgentUserInterfaceObject>().SetCriticalEffect(ArtifactTemplateManager.DamageCriticals.STUN, false);
