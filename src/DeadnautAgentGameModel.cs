@@ -29,9 +29,9 @@ public class DeadnautAgentGameModel : AgentGameModel
     }
 	public Dictionary<ArtifactGameModel, int> Arsenal(KnowledgeManager km)
     {
-        // storedItems is the template's own dictionary, not a copy, so every entry added or set to
-        // 100 below stays in template.accessibleArtifacts after the call.
-        Dictionary<ArtifactGameModel, int> storedItems = template.accessibleArtifacts;
+        // storedItems is a copy of the template's dictionary, so entries added or set to 100 below
+        // do not change template.accessibleArtifacts.
+        Dictionary<ArtifactGameModel, int> storedItems = new Dictionary<ArtifactGameModel, int>(template.accessibleArtifacts, template.accessibleArtifacts.Comparer);
 
         // Each known item is paired with every stored entry and kept once per entry whose name
         // differs, so an item can appear several times; the dictionary checks below absorb those
