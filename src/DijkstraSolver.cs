@@ -76,6 +76,10 @@ public class DijkstraSolver<T> where T : class
 
         while (queue.Count > 0)
         {
+            // Nodes can be queued more than once; each dequeue marks the node closed so later
+            // copies are skipped as neighbours.
+            currentNode = queue.Dequeue();
+            closed.Add(currentNode);
 			// The target is tested when it becomes current, before expanding it, so the loop stops
 			// as soon as it is dequeued.
 			if (currentNode == endNode)
@@ -91,19 +95,17 @@ public class DijkstraSolver<T> where T : class
 				if (closed.Contains(nearNode))
 					continue;
 				
-				// The queue priority is the distance from startNode to the neighbour as given by
-				// distanceFunction, not a sum along the route, so the result depends on what that
-				// function measures.
-				int distance = distanceFunction(startNode, nearNode);
-				queue.Enqueue(nearNode, distance);
-				distancesCache[nearNode] = distance;
-				previousCache[nearNode] = currentNode;
+				// The queue priority is the distance from startNode along the route through
+				// currentNode, summing distanceFunction over each edge.
+				int distance = distancesCache[currentNode] + distanceFunction(currentNode, nearNode);
+				int knownDistance;
+				if (!distancesCache.TryGetValue(nearNode, out knownDistance) || distance < knownDistance)
+				{
+					queue.Enqueue(nearNode, distance);
+					distancesCache[nearNode] = distance;
+					previousCache[nearNode] = currentNode;
+				}
 			}
-            
-            // Nodes can be queued more than once; each dequeue marks the node closed so later
-            // copies are skipped as neighbours.
-            currentNode = queue.Dequeue();
-            closed.Add(currentNode);
         }
 		
 		//return empty array if we didn't find a path

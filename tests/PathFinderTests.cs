@@ -40,6 +40,28 @@ public class PathFinderTests
 		Assert.Empty(finder.CreatePath(start, end, false, new HashSet<Point>()));
 	}
 
+	/// <summary>
+	/// The room route search as LocationGameEntity.GetPartitionsBetweenPartitions builds it: rooms
+	/// at their centres, distances between centres times 100. The route is the shortest one, not
+	/// the one through the room nearest the start, and the far end of a chain of rooms is reached.
+	/// </summary>
+	[Fact]
+	public void TheRoomRouteIsTheShortestAndReachesTheEndOfAChain()
+	{
+		Dictionary<string, Vector2> centres = new Dictionary<string, Vector2>
+		{
+			{ "start", new Vector2(0, 0) }, { "near", new Vector2(0, 9) }, { "short", new Vector2(5, 1) }, { "end", new Vector2(10, 0) }, { "beyond", new Vector2(20, 0) },
+		};
+		Dictionary<string, string[]> links = new Dictionary<string, string[]>
+		{
+			{ "start", new[] { "near", "short" } }, { "near", new[] { "start", "end" } }, { "short", new[] { "start", "end" } },
+			{ "end", new[] { "near", "short", "beyond" } }, { "beyond", new[] { "end" } },
+		};
+		DijkstraSolver<string> solver = new DijkstraSolver<string>(centres.Keys.ToArray(), x => links[x], (x, y) => (int)(Vector2.Distance(centres[x], centres[y]) * 100f));
+		Assert.Equal(new[] { "short", "end" }, solver.GetShortestPath("start", "end"));
+		Assert.Equal(new[] { "end", "beyond" }, solver.GetShortestPath("short", "beyond"));
+	}
+
 	static bool[,] OpenGrid(int width, int height)
 	{
 		bool[,] grid = new bool[width, height];
