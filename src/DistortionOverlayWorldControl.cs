@@ -188,7 +188,7 @@ public class DistortionOverlayWorldControl : WorldControl, GlitchManager.IGlitch
     /// </summary>
     public void PowerUpDisplay(float speed)
     {
-        if (isPoweredOn)
+        if (isPoweredOn && !changingPowerState)
         {
             return;
         }
@@ -229,7 +229,7 @@ public class DistortionOverlayWorldControl : WorldControl, GlitchManager.IGlitch
     /// </summary>
     public void PowerDownDisplay(float speed)
     {
-        if (!isPoweredOn)
+        if (!isPoweredOn && !changingPowerState)
         {
             return;
         }
