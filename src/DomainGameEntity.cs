@@ -333,7 +333,7 @@ public class DomainGameEntity : GameEntity
         IEnumerable<KeyValuePair<CultureDimension, AgentTemplate.Biases>> diBiases = newAgentTemplate.cultureBiases.Shuffle().Where(kvp => kvp.Value == AgentTemplate.Biases.HIGH || kvp.Value == AgentTemplate.Biases.LOW);
         List<CultureAspect> definingAspects = diBiases.SelectMany(kvp => RootTemplateManager.Instance.cultures.dimensions, (kvp, dim) => new { kvp, dim }).Where(a => a.dim == a.kvp.Key).Select(a => a.kvp.Value == AgentTemplate.Biases.HIGH ? a.dim.highAspect : a.dim.lowAspect).ToList();
 
-        if(definingAspects.Count() > 2){
+        if(definingAspects.Count() >= 2){
             newAgentTemplate.DefiningCultureAspectPrimary = definingAspects.ElementAt(0);
             newAgentTemplate.DefiningCultureAspectSecondary = definingAspects.ElementAt(1);
         }
