@@ -21,8 +21,14 @@ public class DomainTemplateBuilder : MonoBehaviour {
         // Create the command and DataTable
         using(var cmd = con.CreateCommand())
         {
-            cmd.CommandText = "Select * FROM vwTemplatePackageDomains WHERE domain_package_id = @package_ids";
-            cmd.Parameters.AddWithValue("package_ids", StringUtilities.JoinAsString(packageIds, " OR " ));
+            var packageParamNames = new List<string>();
+            foreach (var packageId in packageIds)
+            {
+                var paramName = "@package_id" + packageParamNames.Count;
+                cmd.Parameters.AddWithValue(paramName, packageId);
+                packageParamNames.Add(paramName);
+            }
+            cmd.CommandText = "Select * FROM vwTemplatePackageDomains WHERE domain_package_id IN (" + string.Join(", ", packageParamNames.ToArray()) + ")";
 
             using(var dataTable = new DataTable())
             {
