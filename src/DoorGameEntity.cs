@@ -840,6 +840,8 @@ public class DoorGameEntity : GameEntity, Combat.ICombatTarget, IGameEntityHacka
         connections.Clear();
         gridConnections = null;
         visibilityPositions = null;
+        doorStrength = 100;
+        networkPartition = null;
         // Reset restores the default closed, locked and enabled state and drops every cache so
         // positions and connections are rebuilt for the next placement.
         canInteract = true;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Combat;
 using UnityEngine;
 using Xunit;
 
@@ -72,6 +73,14 @@ public class MissionTests
 		DeadnautAgentGameEntity wounded = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().First();
 		wounded.SetHealth(wounded.MaximumHealth / 2);
 		Assert.Equal(1, Waypoints(starMap));
+		// A door blown apart goes back to the pool, and comes out whole on the next ship.
+		DoorGameEntity blown = EntityManager.GetEntitiesOfType<DoorGameEntity>().First();
+		log += EnginePart.Logged(() =>
+		{
+			((ICombatTarget)blown).TakeDamage(1000f);
+			EnginePart.RunGameTime(() => !EntityManager.GetEntitiesOfType<DoorGameEntity>().Contains(blown), 10);
+		});
+		Assert.DoesNotContain(blown, EntityManager.GetEntitiesOfType<DoorGameEntity>());
 
 		log += EnginePart.Logged(() => ExtractWithObjectiveMet(campaign.CurrentMission));
 
@@ -92,6 +101,8 @@ public class MissionTests
 			EnginePart.Deploy();
 		});
 		Assert.Same(campaign.Missions[1].Location, LocationGameEntity.CurrentLocation.GetGameModel<LocationGameModel>());
+		Assert.Contains(blown, EntityManager.GetEntitiesOfType<DoorGameEntity>());
+		Assert.All(EntityManager.GetEntitiesOfType<DoorGameEntity>(), door => Assert.Equal(100f, ((ICombatTarget)door).Health));
 
 		log += EnginePart.Logged(() => ExtractWithObjectiveMet(campaign.CurrentMission));
 
