@@ -219,7 +219,8 @@ public class DropDownButtonViewControl : ViewControl
         optionIndexes.Clear();
 
         // With an empty list this clamps to -1, so no option is written to the selected label.
-        defaultOption = Mathf.Clamp(defaultOption, 0, options.Length - 1);
+        if (defaultOptionText == null)
+            defaultOption = Mathf.Clamp(defaultOption, 0, options.Length - 1);
 
         for (var i = 0; i < optionControls.Count; ++i)
         {
@@ -230,7 +231,10 @@ public class DropDownButtonViewControl : ViewControl
                 // A provider-chosen default sets defaultOption to -1, so later rebuilds keep the
                 // provider's text.
                 if (defaultOption >= 0 && i == defaultOption)
+                {
                     optionViewControl.Text = options[i];
+                    selectedOption = i;
+                }
 
                 control.Renderer.sharedMaterial = optionMaterial;
                 control.Text = options[i];
@@ -245,6 +249,9 @@ public class DropDownButtonViewControl : ViewControl
                 optionIndexes.Add(control, i);
             }
         }
+
+        for (var i = options.Length; i < activeControlCount; ++i)
+            optionControls[i].gameObject.SetActive(false);
 
         activeControlCount = options.Length;
 
