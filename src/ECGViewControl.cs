@@ -37,6 +37,8 @@ public class ECGViewControl : ViewControl
 
     private float previousHealth;
 
+    private float previousMaxHealth;
+
     private float health;
 
     private float maxHealth;
@@ -117,7 +119,7 @@ public class ECGViewControl : ViewControl
                 ECG.SetVisibilityState(true);
         }
 
-        if (health != previousHealth)
+        if (health != previousHealth || maxHealth != previousMaxHealth)
         {
             // Health as a fraction of maximum: 30 of 100 gives 0.3, so deviation 0.595 and speed
             // 3.6.
@@ -147,6 +149,7 @@ public class ECGViewControl : ViewControl
 
             ECG.RefreshECG();
             previousHealth = health;
+            previousMaxHealth = maxHealth;
         }
     }
 
