@@ -265,11 +265,11 @@ public class FrameViewControl : ViewControl
             this.skinRenderer = (SkinnedMeshRenderer)this.renderer;
         }
 
-        // EdgeInitialPositions is never cleared here, so a second rebuild throws on a duplicate
-        // key unless that map is already empty.
+        // Both edge maps are cleared before each rebuild so the children can be added afresh.
         if (this.Edges.Count == 0 || this.rightEdge == null || this.bottomEdge == null)
         {
             this.Edges.Clear();
+            this.EdgeInitialPositions.Clear();
 
             // Only children named exactly TopEdge, BottomEdge, LeftEdge or RightEdge are used;
             // without a right and a bottom child, UpdateFrame will dereference null.
