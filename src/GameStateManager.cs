@@ -167,7 +167,7 @@ public sealed class GameStateManager : Singleton<GameStateManager>
             /// prepare the new game state to be activated.
             newState.OnPreGameStateActivation();
             /// only persist the current state if needed.
-            if (!persistCurrentState)
+            if (!persistCurrentState && Instance.gameStates.Count > 0)
             {
                 /// remove the old state.
                 Instance.gameStates.Pop();
