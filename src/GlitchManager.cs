@@ -73,13 +73,10 @@ public class GlitchManager : Singleton<GlitchManager> {
     public static void ResetGlitchManagerForNewGame() {
         // Casting the loop index to SignalTypes relies on the enum values being 0..Count-1 and
         // matching the three dictionary keys; adding a key without a matching enum value breaks
-        // this. This applies one regen step of deadnautSignalRegenRate * Time.deltaTime and never
-        // lowers a strength.
+        // this. This restores every strength to full.
         for (int i = 0; i < Instance.signalStrengths.Count; i++) {
             SignalTypes signal = (SignalTypes)i;
-            float currentSignal = Instance.signalStrengths[signal];
-            Instance.signalStrengths[signal] =
-                Mathf.Min(1f, currentSignal + deadnautSignalRegenRate * Time.deltaTime);
+            Instance.signalStrengths[signal] = 1f;
         }
     }
 
