@@ -19,9 +19,9 @@ public class GraveRob1AA : EventCardTemplate
 
 		var characters = mission.Location.CrewAvailable.Where(c => c != baseEvent.Author).Shuffle().ToList();
 		var author = characters.First ();
-		// author2 is never used here, but indexing [1] still throws unless at least two crew
+		// author2 is never used here, and is null unless at least two crew
 		// besides the author are available.
-		var author2 = characters[1];
+		var author2 = characters.ElementAtOrDefault(1);
 
 		if (Coin.Toss ()) {
 			eventText.AppendLine (string.Format ("The team has been away for a few hours. ", author.SecondNameAndRank));

@@ -82,6 +82,13 @@ public class NewCampaignTests
 				}
 			}
 		}
+
+		// Cards told when only the captain, their author, and one other crew member are alive.
+		Mission few = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
+		foreach (AlienAgentGameModel member in few.Location.Crew.Where(c => c.Rank.reportsTo != c.Rank).Skip(1))
+			member.IsDead = true;
+		foreach (EventCardTemplate template in new EventCardTemplate[] { new GraveRob1AA(), new GraveRob2A(), new KillCat1AA() })
+			Assert.False(string.IsNullOrEmpty(template.GenerateEvent(few, null).EventCardText), template.GetType().Name);
 		EngineLoop.Reset();
 	}
 }
