@@ -19,8 +19,8 @@ public class GraveRob2A : EventCardTemplate
 
 		var characters = mission.Location.CrewAvailable.Where(c => c != baseEvent.Author).Shuffle().ToList();
 		var author = characters.First ();
-		// author2 is unused, but [1] still requires two crew besides the author or it throws.
-		var author2 = characters[1];
+		// author2 is unused; it is null when fewer than two crew besides the author are available.
+		var author2 = characters.ElementAtOrDefault(1);
 
 		if (Coin.Toss ()) {
 			eventText.AppendLine (string.Format ("The crew brought some items back with them. "));
