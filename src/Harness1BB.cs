@@ -12,13 +12,13 @@ public class Harness1BB : EventCardTemplate
 																EventCard newCard = new EventCard(mission, this, predecessorEvent);
 																System.Text.StringBuilder EventCardBody = new System.Text.StringBuilder();
 		
-																// Two crew members other than the author must be
-																// available, or crew[1] throws.
+																// One crew member other than the author must be
+																// available, or First() throws.
 																List<AlienAgentGameModel> crew = mission.Location.CrewAvailable.Where(c=>c != newCard.Author).Shuffle().ToList();
 																AlienAgentGameModel crewMember = crew.First();
-																// crewMember2 is read here but appears in no text or
-																// effect below.
-																AlienAgentGameModel crewMember2 = crew[1];
+																// crewMember2 appears in no text or effect below, and is
+																// null when only one other crew member is available.
+																AlienAgentGameModel crewMember2 = crew.ElementAtOrDefault(1);
 		
 																if (Coin.Toss()){
 																								EventCardBody.AppendLine($"After examining the book overnight, {crewMember.SecondNameAndRank} may have found a solution. ");

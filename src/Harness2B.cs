@@ -12,11 +12,11 @@ public class Harness2B : EventCardTemplate
 																EventCard newCard = new EventCard(mission, this, predecessorEvent);
 																System.Text.StringBuilder EventCardBody = new System.Text.StringBuilder();
 		
-																// Needs two non-author crew members, or crew[1]
-																// throws.
+																// Needs one non-author crew member, or First() throws;
+																// the unused crewMember2 is null without a second.
 																List<AlienAgentGameModel> crew = mission.Location.CrewAvailable.Where(c=>c != newCard.Author).Shuffle().ToList();
 																AlienAgentGameModel crewMember = crew.First();
-																AlienAgentGameModel crewMember2 = crew[1];
+																AlienAgentGameModel crewMember2 = crew.ElementAtOrDefault(1);
 		
 																if (Coin.Toss()){
 																								// Pronouns come from the crew member's own methods,

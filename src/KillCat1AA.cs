@@ -29,13 +29,13 @@ public class KillCat1AA : EventCardTemplate
 																}
 																newCard.EventCardText = EventCardBody.ToString();
 		
-																// Two non-author crew members are needed, or crew[1]
-																// throws, even when the first log branch never uses
-																// the second.
+																// The second non-author crew member is taken only if
+																// there is one; otherwise the first log branch, which
+																// never uses the second, is always chosen.
 																List<AlienAgentGameModel> crew = mission.Location.CrewAvailable.Where(c=>c != newCard.Author).Shuffle().ToList();
 																AlienAgentGameModel crewMember = crew.First();
-																AlienAgentGameModel crewMember2 = crew[1];
-																if (Coin.Toss()){
+																AlienAgentGameModel crewMember2 = crew.Count > 1 ? crew[1] : null;
+																if (crewMember2 == null || Coin.Toss()){
 																								CrewLog log = crewMember.OpenCrewLog(newCard.Date.AddMinutes(1));
 																								log.LoadLogEvent(newCard.Date.AddMinutes(12),$"We did it. We now have a prototype {techDeviceName}. {newCard.Author.SecondNameAndRank} wants us to keep working on it. ");
 																} else {
