@@ -78,6 +78,12 @@ public class LEDWorldControl : WorldControl
         }
     }
 
+    protected override void OnUserInterfaceDisable()
+    {
+        // Deactivation stops the fade coroutine, so a later toggle must be able to start a new one.
+        animating = false;
+    }
+
     protected override void OnUserInterfaceObjectValidate()
     {
         if (!Application.isPlaying)
