@@ -212,7 +212,7 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
         // If the landing cell turns out to be shared, queue a move to the accessible neighbour
         // nearest where the leaper stood before.
         AgentGameEntity gameEntityAtPosition = currentLocation.GetGameEntityAtPosition<AgentGameEntity, PartitionGameEntity>(point, activityTarget);
-        if (gameEntityAtPosition != null)
+        if (this.isLeaping && gameEntityAtPosition != null)
         {
             List<Point> list2 = (from x in currentLocation.GetAccessiblePointsAroundPoint(point, false, true)
             orderby Vector2.Distance(x.ToVector(), modelPosition.ToVector())
