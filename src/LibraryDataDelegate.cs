@@ -211,8 +211,8 @@ public class LibraryDataDelegate : DataDelegate
 			{
 				foreach (LocationGameModel item in knowledge.Keys)
 				{
-					// Ships without a name are skipped here, yet alienCrewList indexes the full
-					// value list, so a skipped ship shifts the indices between the two lists.
+					// Ships without a name are skipped here, and alienCrewList skips the same
+					// ships so the indices of the two lists line up.
 					if (item.Knowledge.ShipName == null) continue;
 					ret.Add(string.Format("The {0} - {1} - Complement: {2}", item.Knowledge.ShipName, item.Knowledge.ShipTypeName, item.Crew.Count));
 				}
@@ -233,7 +233,7 @@ public class LibraryDataDelegate : DataDelegate
 		{
 			// The crew list index picks from the dictionary values in enumeration order, which has
 			// to match the key order used to build alienShipsForManifests.
-			var knowledge = km().GetAliensCrewKnowledge().Values.ToList();
+			var knowledge = km().GetAliensCrewKnowledge().Where(x => x.Key.Knowledge.ShipName != null).Select(x => x.Value).DefaultIfEmpty(new List<AlienAgentMirror>()).ToList();
 			List<AlienAgentMirror> list = knowledge[LibraryWorldControl.ActiveCrewListIndex];
 			// Crew members without a name are left out of the list.
 			return (from x in list
