@@ -435,9 +435,9 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 
 			foreach (DeadnautAgentGameEntity de2 in dn)
 			{
-				// Range is measured from this location's transform, not from de1; deadnauts in the
+				// Sight and range are measured from de1; deadnauts in the
 				// same partition are always grouped, visible or not.
-				var canSee = CanSeeGameEntity(de2) && Vector3.Distance(transform.position, de2.transform.position) <= sensRange;
+				var canSee = ((DeadnautAgentGameEntity)de1).CanSeeGameEntity(de2) && Vector3.Distance(de1.transform.position, de2.transform.position) <= sensRange;
 				if (((DeadnautAgentGameEntity)de1).OccupiedPartitionIdentifier == ((DeadnautAgentGameEntity)de2).OccupiedPartitionIdentifier || canSee)
 					deSet.Add((DeadnautAgentGameEntity)de2);
 
@@ -644,7 +644,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 	public bool IsPartitionPowerDamaged(PartitionGameEntity partition)
 	{
 		// The damaged set is rebuilt lazily after UpdateCaches clears it. Once a rebuild finds
-		// nothing, this flag stays set and further lookups always return false.
+		// nothing, this flag stays set and lookups return false until the next cache refresh.
 		if (noDamagedPowerPartitions)
 			return false;
 
@@ -680,6 +680,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 				list.Invalidate();
 			}
 			partitionsWithDamagedPower.Clear();
+			noDamagedPowerPartitions = false;
 			yield return wfs;
 		}
 	}
