@@ -20,9 +20,15 @@ public class LocationTemplateBuilder : MonoBehaviour
         // Get Location.
         using (var cmd = con.CreateCommand())
         {
-            cmd.CommandText = "select * from vwTemplateSectorLocations WHERE sector_id = @sector_id AND (location_package_id = @package_ids)";
+            var packageParams = new List<string>();
+            foreach (var packageId in packageIds)
+            {
+                var paramName = "@package_id" + packageParams.Count;
+                packageParams.Add(paramName);
+                cmd.Parameters.AddWithValue(paramName, packageId);
+            }
+            cmd.CommandText = "select * from vwTemplateSectorLocations WHERE sector_id = @sector_id AND (location_package_id IN (" + string.Join(", ", packageParams.ToArray()) + "))";
             cmd.Parameters.AddWithValue("sector_id", sectorId);
-            cmd.Parameters.AddWithValue("package_ids", StringUtilities.JoinAsString(packageIds, " OR "));
             using (var dataTable = new DataTable())
             {
                 using (var da = new SQLiteDataAdapter(cmd))
@@ -51,9 +57,15 @@ public class LocationTemplateBuilder : MonoBehaviour
         {
             // The layout query must run after the location is chosen, because it filters on
             // locationTemplate.id.
-            cmd.CommandText = "select * from vwTemplateLocationLayouts WHERE location_id = @location_id AND (form_package_id = @package_ids)";
+            var packageParams = new List<string>();
+            foreach (var packageId in packageIds)
+            {
+                var paramName = "@package_id" + packageParams.Count;
+                packageParams.Add(paramName);
+                cmd.Parameters.AddWithValue(paramName, packageId);
+            }
+            cmd.CommandText = "select * from vwTemplateLocationLayouts WHERE location_id = @location_id AND (form_package_id IN (" + string.Join(", ", packageParams.ToArray()) + "))";
             cmd.Parameters.AddWithValue("location_id", locationTemplate.id);
-            cmd.Parameters.AddWithValue("package_ids", StringUtilities.JoinAsString( packageIds, " OR "));
             using (var dataTable = new DataTable())
             {
                 using (var da = new SQLiteDataAdapter(cmd))
