@@ -56,7 +56,7 @@ public class MainMenuGameState : GameState
 		MainMenuUIHolder uiHolder = UserInterfaceNode.GetComponent<MainMenuUIHolder>();
 		// Waits a tenth of a second before setting the text and flashing the button.
 		yield return new WaitForSeconds(0.1f);
-		uiHolder.UpdateAvailableButton.SetText("Get the full game");
+		uiHolder.UpdateAvailableButton.SetText(Game.IsUpdateAvailable() ? "Update available" : "Get the full game");
 		uiHolder.UpdateAvailableButton.FlashButton();
 	}
 
