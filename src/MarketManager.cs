@@ -810,7 +810,7 @@ public static class MarketManager
             component.FromTemplate(template);
             tool.AddComponent(component, false);
             // Recomputed from the whole tool after each addition rather than incremented.
-            slotsUsed = tool.GetAttachPointsRequired().Values.Sum();
+            slotsUsed = tool.GetAttachPointsRequired().Values.Sum() - baseSlots;
         }
 
         string toolType = "firewaller";
