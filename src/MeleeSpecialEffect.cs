@@ -169,9 +169,8 @@ public class MeleeSpecialEffect : SpecialEffect
         // distance gives NaN or infinity here.
         float currentDistance = distance / this.totalDistance;
         
-        // The effect ends on arrival, and also whenever more than 0.25 units remain. So a strike
-        // from farther than 0.25 away is removed on its first frame.
-        if (currentDistance == 0f || this.specialEffectPosition == this.endPosition || distance > 0.25f)
+        // The effect ends on arrival, and also once fewer than 0.25 units remain.
+        if (currentDistance == 0f || this.specialEffectPosition == this.endPosition || distance < 0.25f)
         {
             this.Destroy();
             return;
