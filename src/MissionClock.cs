@@ -30,6 +30,7 @@ public class MissionClock : MonoBehaviourBase
     private static float timePassed;
     private static StringBuilder timeStringBuilder = new StringBuilder(2);
     private static bool timeInitialised;
+    private static MissionClock timeOwner;
 
     [SerializeField]
     public TimeTypes timeType;
@@ -76,12 +77,36 @@ public class MissionClock : MonoBehaviourBase
         // advance once per clock.
         if (!timeInitialised)
         {
+            timeOwner = this;
             StartCoroutine(UpdateTime());
         }
 
         missionClocks.Add(this);
         StartCoroutine(ChangeTime());
         timeInitialised = true;
+    }
+
+    private void OnDestroy()
+    {
+        missionClocks.Remove(this);
+        if (timeOwner != this)
+        {
+            return;
+        }
+
+        // Hand the accumulator to another live clock, or let the next clock to start run it.
+        timeOwner = null;
+        timeInitialised = false;
+        foreach (var clock in missionClocks)
+        {
+            if (clock != null && clock.isActiveAndEnabled)
+            {
+                timeOwner = clock;
+                timeInitialised = true;
+                clock.StartCoroutine(clock.UpdateTime());
+                break;
+            }
+        }
     }
 
     private IEnumerator ChangeTime()
