@@ -279,11 +279,14 @@ public class NetworkNodeGameEntity : NodeGameEntity, IGameEntityHackable {
         WaitForSeconds hackWFS = new WaitForSeconds(hackTick);
         List<GameEntity> hacksToRemove = new List<GameEntity>(32);
         float previousTickTime = 0f;
+        float previousRealTime = Time.time;
         Vector3 hackPosition;
 
         while (true) {
 
             float currentTickTime = TimeManager.Time;
+            float elapsedTicks = (Time.time - previousRealTime) / hackTick;
+            previousRealTime = Time.time;
             IEnumerable<GameEntity> watchers = EntityManager.GetEntitiesOfType(typeof(WatcherGameEntity));
             IEnumerable<GameEntity> nodes = EntityManager.GetEntitiesOfType(typeof(NetworkNodeGameEntity));
 
@@ -375,7 +378,7 @@ public class NetworkNodeGameEntity : NodeGameEntity, IGameEntityHackable {
                     }
                     else {
                         // The increment is divided by the number of concurrent hacks going on.
-                        float hackIncrement = hack.HackSpeed * hackSpeedModifier * TimeManager.TimeRate / activeHacks.Count;
+                        float hackIncrement = hack.HackSpeed * hackSpeedModifier * TimeManager.TimeRate * elapsedTicks / activeHacks.Count;
                         float timeTaken = Time.time - hack.HackStartTime;
                         hack.HackProgress = Mathf.Min(hack.HackDistance, hack.HackProgress + hackIncrement);
                         // Remaining time is extrapolated from average progress so far, scaled by
