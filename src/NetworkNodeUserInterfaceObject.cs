@@ -532,6 +532,9 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
         if ( NetworkNodeGameEntity.IsGameEntityBeingHacked( entity ) ) {
             return;
         }
+        if ( currentHackableEntity != entity ) {
+            currentNodePath = null;
+        }
         currentHackableEntity = entity;
         targetNode = NodeGameEntity.GetNodeByPartition<NetworkNodeGameEntity>( hackEntity.OccupiedPartition );
     }
@@ -763,6 +766,9 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
             return;
         }
 
+        if ( currentHackableEntity != gameEntity ) {
+            currentNodePath = null;
+        }
         currentNode = this;
         targetNode = gameEntity.LinkedNode;
         currentHackableEntity = gameEntity;
