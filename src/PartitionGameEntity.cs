@@ -24,7 +24,7 @@ public class PartitionGameEntity : GameEntity
     // Base structural integrity damage that every partition receives from a damage claim...
     private static float baseIntegrityDamage = 5f;
 
-    // Integrity level at or below which the partition is sealed and deadnauts in it take damage...
+    // Integrity level at or below which the partition is sealed; below it deadnauts in it take damage...
     private static float levelToDoDamage = 10f;
     /// <summary>
     /// Not read in this file.
@@ -136,9 +136,9 @@ public class PartitionGameEntity : GameEntity
         if (integrity > PartitionGameEntity.levelToDoDamage) {
             return 0f;
         } else {
-            // Scales with remaining integrity: at 10 it is 10/10 × 5 = 5, at 4 it is 2, so lower
-            // integrity yields a smaller value.
-            return (((float)integrity / PartitionGameEntity.levelToDoDamage) * PartitionGameEntity.deadnautHealthImpact);
+            // Scales with lost integrity below the threshold: at 10 it is 0/10 × 5 = 0, at 4 it is 3, so lower
+            // integrity yields a larger value.
+            return (((PartitionGameEntity.levelToDoDamage - integrity) / PartitionGameEntity.levelToDoDamage) * PartitionGameEntity.deadnautHealthImpact);
         }
     }
 
