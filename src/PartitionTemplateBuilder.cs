@@ -20,9 +20,8 @@ public class PartitionTemplateBuilder : MonoBehaviour
 
         using (var cmd = con.CreateCommand())
         {
-            cmd.CommandText = "select * from vwTemplateLocationPartitions WHERE location_id = @location_id AND (partition_package_id = @package_ids)";
+            cmd.CommandText = "select * from vwTemplateLocationPartitions WHERE location_id = @location_id AND (partition_package_id IN (" + AddPackageIdParameters(cmd, packageIds) + "))";
             cmd.Parameters.AddWithValue("location_id", location_id);
-            cmd.Parameters.AddWithValue("package_ids", StringUtilities.JoinAsString(packageIds, " OR "));
 
             using (var dataTable = new DataTable())
             {
@@ -114,6 +113,18 @@ public class PartitionTemplateBuilder : MonoBehaviour
                };
     }
 
+    private static string AddPackageIdParameters(SQLiteCommand cmd, HashSet<int> packageIds)
+    {
+        var names = new List<string>();
+        foreach (var packageId in packageIds)
+        {
+            var name = "@package_id" + names.Count;
+            cmd.Parameters.AddWithValue(name, packageId);
+            names.Add(name);
+        }
+        return string.Join(", ", names.ToArray());
+    }
+
     /// <summary>
     /// Retrieves a list of PartitionTemplates that are loosely connence objects.
     /// A corridor, or escape pod for example.
@@ -124,9 +135,8 @@ public class PartitionTemplateBuilder : MonoBehaviour
         var partitions = new HashSet<PartitionTemplate>();
         using (var cmd = con.CreateCommand())
         {
-            cmd.CommandText = "select * from vwTemplateLocationPartitionsConnections WHERE location_id = @location_id AND (partition_package_id = @package_ids)";
+            cmd.CommandText = "select * from vwTemplateLocationPartitionsConnections WHERE location_id = @location_id AND (partition_package_id IN (" + AddPackageIdParameters(cmd, packageIds) + "))";
             cmd.Parameters.AddWithValue("location_id", location_id);
-            cmd.Parameters.AddWithValue("package_ids", StringUtilities.JoinAsString(packageIds, " OR "));
 
             using (var dataTable = new DataTable())
             {
