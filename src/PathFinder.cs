@@ -108,7 +108,7 @@ public class PathFinder
     }
 
     /// <summary>
-    /// Routes that depend on no temporary points come from and go into the recent-path cache keyed
+    /// Optimised routes that depend on no temporary points come from and go into the recent-path cache keyed
     /// by the ordered start/end pair. A found route includes the start point; an empty list means
     /// no route.
     /// </summary>
@@ -130,7 +130,7 @@ public class PathFinder
             {
                 List<Point> list;
 				
-                if (recentPaths.TryGetValue(pointPair, out list))
+                if (optimisePath && recentPaths.TryGetValue(pointPair, out list))
 				{
 					// Hands out a copy so callers cannot change the cached list.
 					return new PooledList<Point>(list);
@@ -187,7 +187,7 @@ public class PathFinder
                     finalPath = new PooledList<Point>(this.nodeList);
                 }
 
-                if (usingDynamicPoints == false)
+                if (usingDynamicPoints == false && optimisePath)
                 {
                     //save the path
                     List<Point> saveList;
@@ -890,7 +890,9 @@ public class PathFinder
         if (updatingCollision == false)
             throw (new Exception("A collision update was not initiated!"));
         // Applies the buffered values, then rebuilds every node's neighbours. Cached recent routes
-        // are not cleared here.
+        // are cleared as well.
+        recentPaths.Clear();
+        oldestPaths.Clear();
         foreach (Point p in cachedCollisionChanges.Keys)
         {
             bool value = cachedCollisionChanges[p];
@@ -1042,6 +1044,8 @@ public class PathFinder
 
         private static void BuildNeighbourCaches(int boundsX, int boundsY, PathFinder pathFinder)
         {
+            bool wasUsingDynamicPoints = pathFinder.usingDynamicPoints;
+            pathFinder.usingDynamicPoints = false;
             for (int i = 0; i < nodeCount; i++)
             {
                 PathNode node = allNodes[i];
@@ -1082,6 +1086,7 @@ public class PathFinder
                     }
                 }
             }
+            pathFinder.usingDynamicPoints = wasUsingDynamicPoints;
         }
 
         public static PathNode GetPathNode(Point point)
