@@ -122,7 +122,7 @@ public class PatrolActivity : Activity<AgentGameEntity>
                 // After each arrival the unit waits 4.5 to 7.5 seconds before the next leg.
                 patrolCooldown = time + Random.Range(4.5f, 7.5f);
                 return false;
-            } else if (time >= patrolCooldown)
+            } else if (time >= patrolCooldown && patrolPositions.Count > 0)
             {
                 // Wraps the index so the route repeats, e.g. with four positions the fifth move
                 // goes back to index 0.
@@ -132,6 +132,7 @@ public class PatrolActivity : Activity<AgentGameEntity>
                 }
 
                 var move = new MoveActivity(patrolPositions[patrolPositionsIndex], false, 0.45f, false);
+                patrolMoveActivity = move;
                 list.Add(move, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, -1);
                 patrolPositionsIndex += 1; 
             }
