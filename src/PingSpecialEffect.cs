@@ -77,7 +77,7 @@ public class PingSpecialEffect : SpecialEffect
 
     /// <summary>
     /// Runs twice per ping, once from the base constructor and once from this constructor. The quad
-    /// mesh and its vertices are fetched on each run.
+    /// mesh and its vertices are fetched on the first run only.
     /// </summary>
     protected override void Initialise()
     {
@@ -98,11 +98,14 @@ public class PingSpecialEffect : SpecialEffect
 
 	    // Store a reference to the mesh, so we don't need to call GetComponent<MeshFilter>().mesh
 	    // every time we render.
-	    quadMesh = SpecialEffectsManager.GetQuadMesh();
+	    if(quadMesh == null)
+	    {
+		    quadMesh = SpecialEffectsManager.GetQuadMesh();
 
-	    // Also store the mesh's vertices, so we can scale it when moving it (below in the Update function)
-	    // and we don't need to access an array set by the mesh filter.
-	    quadMeshVerts = quadMesh.vertices;
+		    // Also store the mesh's vertices, so we can scale it when moving it (below in the Update function)
+		    // and we don't need to access an array set by the mesh filter.
+		    quadMeshVerts = quadMesh.vertices;
+	    }
 
 	    // Reset the scale to default, in case another ping has already be this way.
 	    MeshUtilities.ScaleMesh(ref quadMesh, quadMeshVerts, pingSize);

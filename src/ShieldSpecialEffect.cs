@@ -88,6 +88,13 @@ public class ShieldSpecialEffect : SpecialEffect
 
     protected override void Initialise()
     {
+        // The base constructor's call comes before source and target are set; only the
+        // constructor's own call takes the pooled quad, material and line.
+        if(shieldSource == null)
+        {
+            return;
+        }
+
         if(propertyBlock == null)
         {
             propertyBlock = new MaterialPropertyBlock();
