@@ -59,6 +59,7 @@ public class Portal1bb : EventCardTemplate
             // be picked as a fallback on tiny crews.
             var stationEngineer = mission.Location.Crew
                 .OrderByDescending(c => c != ec.Author && (c.Branch.name.ToLower().Contains("research") || c.Branch.name.ToLower().Contains("engineer")))
+                .ThenByDescending(c => c != ec.Author)
                 .Take(2)
                 .ToList();
 

@@ -39,7 +39,8 @@ public class Portal2b : EventCardTemplate
                 .FirstOrDefault();
 
             crewVictim = mission.Location.Crew
-                .OrderByDescending(c => c != ec.Author && (c.Branch.name.ToLower().Contains("research") || c.Branch.name.ToLower().Contains("engineer"))).First();
+                .OrderByDescending(c => c != ec.Author && (c.Branch.name.ToLower().Contains("research") || c.Branch.name.ToLower().Contains("engineer")))
+                .ThenByDescending(c => c != ec.Author).First();
         }
 
 
