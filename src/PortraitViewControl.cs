@@ -96,6 +96,8 @@ public class PortraitViewControl : ViewControl
 		
 		// Runs in and out of play mode, so the tint is read from whichever material Initialise
 		// left in place.
+		if (basePortraitMaterial == null)
+			Initialise();
 		tint = basePortraitMaterial.GetColor("_Tint");
 		originalTint = tint;
 	}
@@ -196,6 +198,7 @@ public class PortraitViewControl : ViewControl
 			{
 				// Clearing the texture makes DrawPortrait skip drawing while nothing is selected.
 				currentTexture = null;
+				lastSelectedObject = null;
 			}
 
 			yield return wfs;
@@ -362,11 +365,12 @@ public class PortraitViewControl : ViewControl
 	private void Initialise()
 	{
 		if (basePortraitMaterial == null)
+		{
 			basePortraitMaterial = Instantiate(Resources.Load("Materials/PortraitMaterial")) as Material;
-		
-		// Added on every call, so the render queue grows each time Initialise runs on the same
-		// material.
-		basePortraitMaterial.renderQueue = basePortraitMaterial.renderQueue + RenderQueueOffset;
+			
+			// Added once, only to the freshly created material instance.
+			basePortraitMaterial.renderQueue = basePortraitMaterial.renderQueue + RenderQueueOffset;
+		}
 
 		if (portraitMesh == null)
 		{
