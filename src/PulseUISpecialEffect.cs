@@ -116,9 +116,9 @@ public class PulseUISpecialEffect : Activity<UserInterfaceObject>
 
         if (canSeeAgent)
         {
-            // Only the field is set here, not the material, so a visible enemy keeps whatever
-            // alpha was last applied.
+            // Both the field and the material are set to full alpha while the enemy is visible.
             this.pulseAlpha = 1f;
+            this.agentUI.ApplyPerMaterialProperty("_Alpha", this.pulseAlpha);
             return false;
         }
 
