@@ -94,7 +94,7 @@ public class ReactToEnemiesActivity : Activity<AgentGameEntity>
                 {
                     // Skip non-melee attackers or attackers without a current target.
                     ICombatTarget otherTarget = null;
-                    if (otherEnemyAttacker.GetAttack().IsMelee)
+                    if (otherEnemyAttacker.GetAttack() != null && otherEnemyAttacker.GetAttack().IsMelee)
                     {
                         otherEnemyAttacker.GetCurrentTarget(out otherTarget);
                     }
