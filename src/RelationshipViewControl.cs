@@ -36,6 +36,12 @@ public class RelationshipViewControl : ViewControl
 
 	private void GameStateManager_OnPostGameStateInitialisation (GameState gameState)
 	{
+		if (this == null)
+		{
+			GameStateManager.OnPostGameStateInitialisation -= GameStateManager_OnPostGameStateInitialisation;
+			return;
+		}
+		
 		if (gameState is MidMissionGameState)
 		{
 			Initialise();
@@ -144,7 +150,7 @@ public class RelationshipViewControl : ViewControl
 				Color c = Color.white;
 				
 				if (relationshipStrength >= 0.5f) {
-					c = Color.Lerp(white, lightBlue, (relationshipStrength - 0.5f) / 0.5f);
+					c = Color.Lerp(lightBlue, white, (relationshipStrength - 0.5f) / 0.5f);
 				} else {
 					c = Color.Lerp(red, lightBlue, relationshipStrength / 0.5f);
 				}
