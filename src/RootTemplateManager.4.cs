@@ -636,6 +636,8 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         using (SQLiteCommand cmd = con.CreateCommand())
         {
             SQLiteTransaction trans = con.BeginTransaction();
+            try
+            {
             
             // Save domain
             cmd.CommandText = string.Format("INSERT INTO session_domains VALUES(null, @template_id, @name, @desc)");
@@ -694,6 +696,17 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
             }
 
             trans.Commit();
+            }
+            catch
+            {
+                trans.Rollback();
+                con.Close();
+                throw;
+            }
+            finally
+            {
+                trans.Dispose();
+            }
         }
 
         con.Close();

@@ -408,6 +408,8 @@ public partial class RootTemplateManager: Singleton<RootTemplateManager>
         {
             // Transaction speeds this up 2x speed, suggested btw
             SQLiteTransaction transaction = con.BeginTransaction();
+            try
+            {
 
             // ===========================================
             // CAMPAIGN (completed missions)
@@ -627,6 +629,17 @@ public partial class RootTemplateManager: Singleton<RootTemplateManager>
             // ===========================================
             
             transaction.Commit();
+            }
+            catch
+            {
+                transaction.Rollback();
+                con.Close();
+                throw;
+            }
+            finally
+            {
+                transaction.Dispose();
+            }
         }
 
         con.Close();
