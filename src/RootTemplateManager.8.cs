@@ -254,9 +254,10 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
 
         dt = PullDataFromView("session_locations_power_factors");
         foreach (DataRow r in dt.Rows) {
-            // A power or security row for a location in another sector is not in locs and throws
-            // here, so these views must only hold rows for the sector being loaded.
-            var loc = locs[Convert.ToInt32(r["location"])];
+            // A power or security row for a location in another sector is not in locs and is
+            // skipped here.
+            LocationGameModel loc;
+            if (!locs.TryGetValue(Convert.ToInt32(r["location"]), out loc)) continue;
             var factor = (PlacesTemplateManager.PowerFactors)Enum.Parse(typeof(PlacesTemplateManager.PowerFactors), (string)r["factor"], true);
             var value = Convert.ToInt32(r["value"]);
 
@@ -266,7 +267,8 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
 
         dt = PullDataFromView("session_locations_security_factors");
         foreach (DataRow r in dt.Rows) {
-            var loc = locs[Convert.ToInt32(r["location"])];
+            LocationGameModel loc;
+            if (!locs.TryGetValue(Convert.ToInt32(r["location"]), out loc)) continue;
             var factor = (PlacesTemplateManager.SecurityFactors)Enum.Parse(typeof(PlacesTemplateManager.SecurityFactors), (string)r["factor"], true);
             var value = Convert.ToInt32(r["value"]);
 
@@ -287,6 +289,8 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         foreach (DataRow r in dt.Rows) {
             var location = Convert.ToInt32(r["location"]);
             if (location != currLoc.dbRef) {
+                // Rows for locations of another sector are skipped.
+                if (!partitionCache.ContainsKey(location)) continue;
                 currLoc = partitionCache[location];
             }
             var part = new PartitionGameModel();
@@ -320,9 +324,11 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         // across all locations, or ToDictionary throws.
         var conPartitions = locs.SelectMany(l => l.Partitions, (l, p) => p).ToDictionary(p => p.dbRef, p => p);
         foreach (DataRow r in dt.Rows) {
-            // add parent-child relationships
-            var parent = conPartitions[Convert.ToInt32(r["p1"])];
-            var child = conPartitions[Convert.ToInt32(r["p2"])];
+            // add parent-child relationships; links between partitions of another sector are
+            // skipped.
+            PartitionGameModel parent, child;
+            if (!conPartitions.TryGetValue(Convert.ToInt32(r["p1"]), out parent)) continue;
+            if (!conPartitions.TryGetValue(Convert.ToInt32(r["p2"]), out child)) continue;
             // Only parent.connections gets the link; the reverse link exists only if the view
             // holds a row with p1 and p2 swapped.
             parent.connections.Add(child);
