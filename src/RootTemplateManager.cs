@@ -456,9 +456,13 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
         foreach (DataRow row in PullDataFromView("vwPlacesPartitionBranches").Rows)
         {
             CrewBranch branch = places.CrewBranches[Convert.ToInt32(row["branch"])];
-            // This indexer throws for a partition outside the active packages, because only those
-            // partitions were registered.
-            PartitionTemplate partition = places.PartitionIDLookup[Convert.ToInt32(row["partition"])];
+            // Only partitions of the active packages were registered, so rows for other
+            // partitions are skipped.
+            PartitionTemplate partition;
+            if (!places.PartitionIDLookup.TryGetValue(Convert.ToInt32(row["partition"]), out partition))
+            {
+                continue;
+            }
             // Add throws if the same branch and partition pair appears twice, should
             // crewBranchWeight be a dictionary.
             partition.crewBranchWeight.Add(branch, Convert.ToInt32(row["weight"]));
@@ -547,39 +551,40 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
     public HashSet<PartitionTemplate> GetConnectionTemplates(int location_id)
     {
         HashSet<PartitionTemplate> partitions = new HashSet<PartitionTemplate>();
-        // The using disposes con when the method returns, so a later PullDataFromView finds it
-        // closed and throws until con is replaced by a new Initialise.
-        using (con)
+        // DatabaseManager hands out one shared Core connection, which the worker leaves open; it
+        // is opened here only if it was closed, and never disposed, as other callers reuse it.
+        SQLiteConnection con = DatabaseManager.GetDatabaseConnection(DatabaseManager.Databases.Core);
+        if (con.State == ConnectionState.Closed)
         {
             con.Open();
-            using (SQLiteCommand cmd = con.CreateCommand())
+        }
+        using (SQLiteCommand cmd = con.CreateCommand())
+        {
+            List<string> packageParams = new List<string>();
+            // Each active package gets its own parameter, @package_0, @package_1 and so on, so
+            // the ids stay out of the SQL text.
+            foreach (int packageId in activePackages)
             {
-                List<string> packageParams = new List<string>();
-                // Each active package gets its own parameter, @package_0, @package_1 and so on, so
-                // the ids stay out of the SQL text.
-                foreach (int packageId in activePackages)
+                string paramName = "@package_" + packageParams.Count;
+                packageParams.Add(paramName);
+                cmd.Parameters.AddWithValue(paramName, packageId);
+            }
+            // With no active packages the clause becomes IN (), which SQLite accepts and which
+            // matches no rows.
+            cmd.CommandText = "select * from vwTemplateLocationPartitionsConnections WHERE location_id = @location_id AND (partition_package_id IN (" + string.Join(",", packageParams.ToArray()) + "))";
+            // Passed without the @ prefix; System.Data.SQLite matches it to @location_id.
+            cmd.Parameters.AddWithValue("location_id", location_id);
+            using (DataTable result = new DataTable())
+            {
+                using (SQLiteDataAdapter da = new SQLiteDataAdapter(cmd))
                 {
-                    string paramName = "@package_" + packageParams.Count;
-                    packageParams.Add(paramName);
-                    cmd.Parameters.AddWithValue(paramName, packageId);
-                }
-                // With no active packages the clause becomes IN (), which SQLite accepts and which
-                // matches no rows.
-                cmd.CommandText = "select * from vwTemplateLocationPartitionsConnections WHERE location_id = @location_id AND (partition_package_id IN (" + string.Join(",", packageParams.ToArray()) + "))";
-                // Passed without the @ prefix; System.Data.SQLite matches it to @location_id.
-                cmd.Parameters.AddWithValue("location_id", location_id);
-                using (DataTable result = new DataTable())
-                {
-                    using (SQLiteDataAdapter da = new SQLiteDataAdapter(cmd))
+                    da.Fill(result);
+                    foreach (DataRow row in result.Rows)
                     {
-                        da.Fill(result);
-                        foreach (DataRow row in result.Rows)
-                        {
-                            // The rows are fresh PartitionTemplate objects rather than the ones
-                            // registered in places. Unless PartitionTemplate overrides equality,
-                            // repeated rows are not merged.
-                            partitions.Add(GetPartitionTemplate(row));
-                        }
+                        // The rows are fresh PartitionTemplate objects rather than the ones
+                        // registered in places. Unless PartitionTemplate overrides equality,
+                        // repeated rows are not merged.
+                        partitions.Add(GetPartitionTemplate(row));
                     }
                 }
             }
