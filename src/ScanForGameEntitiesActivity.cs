@@ -292,8 +292,8 @@ public class ScanForGameEntitiesActivity : Activity<AgentGameEntity>
                                         //Other Deadnauts can be warned if one Deadnaut is confident in seeing an enemy.
                                         var otherDeadnauts = EntityManager.GetUncastEntitiesOfType<DeadnautAgentGameEntity>();
                                         // Every Deadnaut is told about the enemy, whatever its
-                                        // distance, and this includes the scanning Deadnaut
-                                        // itself.
+                                        // distance. The scanning Deadnaut marks it seen through
+                                        // its own call below.
                                         foreach(DeadnautAgentGameEntity otherDeadnaut in otherDeadnauts)
                                         {
                                             var otherDeadnauScanAwareness = otherDeadnaut.Activities.GetPerformingActivity<ScanForGameEntitiesActivity>();
@@ -303,7 +303,10 @@ public class ScanForGameEntitiesActivity : Activity<AgentGameEntity>
                                                 otherDeadnauScanAwareness.MakeAwareOfEntityImmediately(entityAsAgent);
                                             }
 
-                                            otherDeadnaut.SeeGameEntity(entity, -1, GameEntity.SeenStates.Full);
+                                            if (otherDeadnaut != activityTarget)
+                                            {
+                                                otherDeadnaut.SeeGameEntity(entity, -1, GameEntity.SeenStates.Full);
+                                            }
                                         }
                                     }
                                     else if(passesAwarenessThreshold && activityTarget is EnemyAgentGameEntity)
