@@ -93,13 +93,13 @@ public class SectorGameEntity : GameEntity
                     IEnumerable<LocationGameEntity> locationEntities = EntityManager.GetEntitiesOfType<LocationGameEntity>();
                     foreach (LocationGameEntity locationEntity in locationEntities)
                     {
-                        // Every location entity must belong to this sector; any other location
-                        // entity throws, even one whose parent is a different sector.
+                        // Location entities of other sectors are skipped; a location entity with
+                        // no parent sector throws.
                         if (locationEntity.ParentSector == this)
                         {
                             locations.Add(locationEntity);
                         }
-                        else
+                        else if (locationEntity.ParentSector == null)
                         {
                             throw new System.Exception("Location exists with no parent sector! You must assign a parent sector to all generated locations!");
                         }
