@@ -71,12 +71,14 @@ public static class SenseManager
 
     public static bool TrySense(DeadnautAgentGameEntity dn)
     {
-        // lastIntuitionInMilliseconds is only set in Initialise, so once the delay has passed
-        // every later call proceeds.
+        // lastIntuitionInMilliseconds is set in Initialise and on each attempt that passes the
+        // delay check.
         if ((TimeManager.TimeInMilliseconds - lastIntuitionInMilliseconds) < intuitionDelay)
         {
             return false;
         }
+
+        lastIntuitionInMilliseconds = TimeManager.TimeInMilliseconds;
 
         var sense = ChooseNextSense();
 
@@ -126,7 +128,7 @@ public static class SenseManager
 
             case Senses.CLUES_NEAR:
 
-                var tempRms = new HashSet<PartitionGameModel>();
+                var tempRms = new HashSet<PartitionGameModel>(rooms);
                 var isFound = false;
 
                 foreach (var rm2 in tempRms)

@@ -139,8 +139,11 @@ public class MapOrdersTests
 		// pinger's, at the chance the pinger's intuition gives.
 		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => TimeManager.TimeInMilliseconds - loaded > 20000f, 25));
 		PartitionGameModel pingerRoom = location.GetGameModel<LocationGameModel>().DNRoomLookup.First(x => x.Value.Contains(pinger.GetGameModel<DeadnautAgentGameModel>())).Key;
+		// The first attempt after the quiet start rolls; the next waits another 20 seconds.
+		SenseManager.TrySense(pinger);
 		EnemyAgentGameEntity sensed = PlaceEnemy(unseen.First(cell => SenseManager.GetConnectingRooms(pingerRoom).Contains(location.GetPartitionByModelPosition(cell).GetGameModel<PartitionGameModel>())));
-		Assert.Contains(true, Enumerable.Range(0, 1000).Select(x => SenseManager.TrySense(pinger)).ToList());
+		Assert.DoesNotContain(true, Enumerable.Range(0, 1000).Select(x => SenseManager.TrySense(pinger)).ToList());
+		Assert.Contains(true, Enumerable.Range(0, 1000).Select(x => SenseManager.DoSense(pinger, SenseManager.Senses.ENEMY_NEAR)).ToList());
 		Assert.Equal(GameEntity.SeenStates.Full, sensed.SeenState);
 		Assert.DoesNotContain("Exception: ", log);
 		EngineLoop.Reset();
