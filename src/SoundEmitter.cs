@@ -52,6 +52,11 @@ public class SoundEmitter : MonoBehaviourBase
     private HashSet<string> stopSounds = new HashSet<string>(StringComparer.Ordinal);
 
     /// <summary>
+    /// Number of player coroutines started and not yet finished for each name.
+    /// </summary>
+    private Dictionary<string, int> runningPlays = new Dictionary<string, int>(StringComparer.Ordinal);
+
+    /// <summary>
     /// One shared 0.1 second wait, reused by every player coroutine, so the play loop polls stop
     /// and pause state about ten times a second.
     /// </summary>
@@ -74,7 +79,7 @@ public class SoundEmitter : MonoBehaviourBase
     static private List<SoundEffectModifier> cachedModifiersList = new List<SoundEffectModifier>(maxSoundObjects);
     /// <summary>
     /// Scratch list filled by the PlaySound overloads just before Play. It is shared and cleared on
-    /// every call, and coroutines receive this same list.
+    /// every call, so Play hands each coroutine a copy of it.
     /// </summary>
     static private List<SoundEffectModifier> modifierParameters = new List<SoundEffectModifier>(8);
 
@@ -246,9 +251,13 @@ public class SoundEmitter : MonoBehaviourBase
         stopSounds.Remove(name);
         playingSounds.Add(name);
 
-        // The shared modifier list is passed by reference. A PlaySound call made during this
-        // sound's delay replaces the list contents before this coroutine reads them.
-        StartCoroutine(SoundEffectPlayer(name, sound, delay, volume, modifierParameters, parentTransform, loop));
+        int running;
+        runningPlays.TryGetValue(name, out running);
+        runningPlays[name] = running + 1;
+
+        // The coroutine gets its own copy of the shared modifier list, so a PlaySound call made
+        // during this sound's delay does not change the modifiers it applies.
+        StartCoroutine(SoundEffectPlayer(name, sound, delay, volume, new List<SoundEffectModifier>(modifierParameters), parentTransform, loop));
     }
 
 
@@ -394,15 +403,16 @@ public class SoundEmitter : MonoBehaviourBase
 
         // A source taken from the pool may keep its old parent, filters and pitch from a previous
         // play, so it is reset below before use.
+        while (soundObjectPool.Count > 0 && soundObjectPool.Peek() == null)
+        {
+            soundObjectPool.Pop();
+        }
+
         if (soundObjectPool.Count > 0)
         {
             soundSource = soundObjectPool.Pop();
             soundSource.Stop();
             soundSource.time = 0;
-
-            // Any source reused from the pool plays without looping, whatever loop value the
-            // caller passed.
-            loop = false;
         }
         else
         {
@@ -478,10 +488,19 @@ public class SoundEmitter : MonoBehaviourBase
             yield return waiter;
         }
 
-        // If another play of the same name is still running, removing the name here marks it as
-        // not playing, even though it is.
-        playingSounds.Remove(name);
-        stopSounds.Remove(name);
+        // The name is cleared only when no other play of the same name is still running.
+        int remaining;
+        runningPlays.TryGetValue(name, out remaining);
+        if (remaining > 1)
+        {
+            runningPlays[name] = remaining - 1;
+        }
+        else
+        {
+            runningPlays.Remove(name);
+            playingSounds.Remove(name);
+            stopSounds.Remove(name);
+        }
 
         if (soundObjectPool.Count < maxSoundObjects)
         {
