@@ -15,6 +15,7 @@ public class SpawnProperty : ComponentProperty
 		{
 			return false;
 		}
+		this.template = template;
 		spawnPower = template.spawnPower;
 		return true;
 	}
