@@ -389,10 +389,8 @@ public class StatTracker
                 // investigations come from the domain's tracker, not this one.
                 float corpseCount = corpseList.Count;
                 float corpsesInvestigated = DomainGameEntity.CurrentDomain.KnowledgeManager.StatTracker.GetTotalSumOfStat(Stats.CORPSES_INVESTIGATED);
-                // With no corpses in completed missions this divides by zero: 0/0 gives NaN and a
-                // positive count gives Infinity, and NaN falls through every comparison below to
-                // "[perfect]".
-                float corpsesInvestigatedRatio = corpsesInvestigated / corpseCount;
+                // With no corpses in completed missions the ratio is taken as zero.
+                float corpsesInvestigatedRatio = corpseCount > 0 ? corpsesInvestigated / corpseCount : 0.0f;
                 String corpsesFoundRatioFormatted = String.Format("{0:P}", corpsesInvestigatedRatio);
                 string corpseRating = "0% [terrible]";
 
