@@ -238,6 +238,8 @@ public static class StringUtilities
 			}
 			if (oxfordComma)
 				conjunction = delimiter + conjunction;
+			else if (smartSpacing)
+				conjunction = " " + conjunction;
 			return (head + conjunction + enumerable.Last().ToString());
 		}
 	}
