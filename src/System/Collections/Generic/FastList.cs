@@ -37,7 +37,7 @@ namespace System.Collections.Generic{
             // The array doubles when the last index is taken, e.g. 32 becomes 64.
             if (nextAvailable == maximumCapacity-1) {
 
-                maximumCapacity = maximumCapacity*2;
+                maximumCapacity = maximumCapacity == 0 ? defaultCapacity : maximumCapacity*2;
                Resize();
             }
 			nextAvailable++;
@@ -70,8 +70,10 @@ namespace System.Collections.Generic{
 		}
 
 		public void Clear(){
+			Array.Clear(list, 0, list.Length);
 			availableSlots.Clear();
 			nextAvailable = -1;
+			position = -1;
 			count = 0;
 		}
 
