@@ -226,7 +226,7 @@ public static class TextGenerator
 				// Convert the chars to a string
 				outputString = output.JoinAsString(string.Empty, smartSpacing: false);
 
-				if (endFound)
+				if (endFound && !(IsBanned(outputString) && cleanWordsOnly))
 				{
 					// If we found a natural ender/valid word, exit the generation loop and return
 					naturalEnd = true;
