@@ -70,7 +70,7 @@ public class UnityEvents : MonoBehaviourBase, ITimeProvider
 	{
 		get
 		{
-			return Time.timeScale > 0f;
+			return Time.timeScale <= 0f;
 		}
 	}
 
