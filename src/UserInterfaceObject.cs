@@ -234,6 +234,11 @@ public abstract class UserInterfaceObject : MonoBehaviourBase
         OnUserInterfaceDisable();
     }
 
+    private void OnDestroy()
+    {
+        UnityEvents.OnResolutionChangedEvent -= UnityEvents_OnResolutionChangedEvent;
+    }
+
     private void OnMouseOver()
     {
         this.ProcessOnMouseOver(Input.mousePosition);
