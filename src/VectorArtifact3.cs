@@ -27,7 +27,7 @@ public class VectorArtifact3 : EventCardTemplate
         // toss1 is kept because it also picks which set of crew logs is written further down, so
         // the commander's text and the logs tell the same story.
         var toss1 = Coin.Toss();
-        if(toss1)
+        if(!toss1)
             cardBuilder.AppendLine($"The crew is spooked. Some have locked themselves in a room, others seem to be talking gibberish. ");
         else
             cardBuilder.AppendLine($"The crew is divided. Some seem entranced by the artifacts, others are fearful. Yet their extreme states seem to switch in an instant. It's not like anything I've seen. ");
@@ -99,8 +99,9 @@ public class VectorArtifact3 : EventCardTemplate
             log3.LoadLogEvent(e.Date.AddMinutes(70d), $"{agent1.SecondName} locked {agent1.HimselfHerselfItself()} in {room.FullName}. I called a security team, they opened the door, and {agent1.HeSheIt()} just ran at them. {agent3.SecondNameAndRank} killed {agent1.HimHerIt()}.");
         }
 
-        // agent0 is the corpse in both branches, even where the text has another crew member die.
-        MissionBuilder.PlaceCorpse(mission.Location, agent0);
+        // agent0 is left dead after the argument, which one log foretells and the other reports;
+        // agent1 is left dead after the lockout.
+        MissionBuilder.PlaceCorpse(mission.Location, toss1 ? agent0 : agent1);
 
         if (toss2)
         {
