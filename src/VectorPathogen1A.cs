@@ -45,7 +45,7 @@ public class VectorPathogen1A : EventCardTemplate
         AlienAgentGameModel non2 = candidates[1];
         AlienAgentGameModel non3 = candidates[2];
 
-        // Either non1 writes as the sick crew member, or non1 writes about non1 and non2 missing
+        // Either non1 writes as the sick crew member, or non3 writes about non1 and non2 missing
         // their shifts.
         if (Coin.Toss())
         {
@@ -54,7 +54,7 @@ public class VectorPathogen1A : EventCardTemplate
         }
         else
         {
-            CrewLog log = non1.OpenCrewLog(eventCard.Date.AddMinutes(1));
+            CrewLog log = non3.OpenCrewLog(eventCard.Date.AddMinutes(1));
             log.LoadLogEvent(eventCard.Date.AddMinutes(12), $"Strange. {non1.SecondName} rarely misses a shift. I heard that {non2.SecondName} didn't show up either. ");
         }
 

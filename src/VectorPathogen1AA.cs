@@ -21,8 +21,8 @@ public class VectorPathogen1AA : EventCardTemplate
         var candidates = mission.Location.CrewAvailable.Where(c => !ReferenceEquals(c, eventCard.Author)).Shuffle<AlienAgentGameModel>().ToList();
 
         AlienAgentGameModel non1 = candidates.First();
-        AlienAgentGameModel non2 = candidates[1];
-        AlienAgentGameModel non3 = candidates[2];
+        AlienAgentGameModel non2 = candidates.ElementAtOrDefault(1);
+        AlienAgentGameModel non3 = candidates.ElementAtOrDefault(2);
         // Room types that quarantine prefers to use over other rooms.
         var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes> { PlacesTemplateManager.PartitionTypes.CARGO_HOLD, PlacesTemplateManager.PartitionTypes.STOREROOM, PlacesTemplateManager.PartitionTypes.LIVING_QUARTERS, PlacesTemplateManager.PartitionTypes.DORMITORY, PlacesTemplateManager.PartitionTypes.WEAPON_LAB };
 

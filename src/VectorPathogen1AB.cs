@@ -18,12 +18,12 @@ public class VectorPathogen1AB : EventCardTemplate
 
         var sb = new StringBuilder();
 
-        // Still needs three non-author crew because of the fixed indexing below.
+        // Needs one non-author crew member; the unused non2 and non3 are null when absent.
         var candidates = mission.Location.CrewAvailable.Where(c => !ReferenceEquals(c, eventCard.Author)).Shuffle<AlienAgentGameModel>().ToList();
 
         AlienAgentGameModel non1 = candidates.First();
-        AlienAgentGameModel non2 = candidates[1];
-        AlienAgentGameModel non3 = candidates[2];
+        AlienAgentGameModel non2 = candidates.ElementAtOrDefault(1);
+        AlienAgentGameModel non3 = candidates.ElementAtOrDefault(2);
         // These rooms are ranked here, but this card never reads partitions; it shares the pick-up
         // steps with its sibling cards.
         var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes> { PlacesTemplateManager.PartitionTypes.MEDICAL_LAB, PlacesTemplateManager.PartitionTypes.SICK_BAY, PlacesTemplateManager.PartitionTypes.MORGUE, PlacesTemplateManager.PartitionTypes.CARGO_HOLD, PlacesTemplateManager.PartitionTypes.STOREROOM, PlacesTemplateManager.PartitionTypes.LIVING_QUARTERS, PlacesTemplateManager.PartitionTypes.DORMITORY };

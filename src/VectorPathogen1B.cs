@@ -21,8 +21,8 @@ public class VectorPathogen1B : EventCardTemplate
         var candidates = mission.Location.CrewAvailable.Where(c => !ReferenceEquals(c, eventCard.Author)).Shuffle<AlienAgentGameModel>().ToList();
 
         AlienAgentGameModel non1 = candidates.First();
-        AlienAgentGameModel non2 = candidates[1];
-        AlienAgentGameModel non3 = candidates[2];
+        AlienAgentGameModel non2 = candidates.ElementAtOrDefault(1);
+        AlienAgentGameModel non3 = candidates.ElementAtOrDefault(2);
         var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes> { PlacesTemplateManager.PartitionTypes.MEDICAL_LAB, PlacesTemplateManager.PartitionTypes.SICK_BAY, PlacesTemplateManager.PartitionTypes.MORGUE, PlacesTemplateManager.PartitionTypes.STOREROOM, PlacesTemplateManager.PartitionTypes.LIVING_QUARTERS, PlacesTemplateManager.PartitionTypes.DORMITORY };
 
         // Needs at least one accessible room; First() throws on none.

@@ -22,8 +22,8 @@ public class VectorPathogen2A : EventCardTemplate
         var candidates = mission.Location.CrewAvailable.Where(c => !ReferenceEquals(c, eventCard.Author)).Shuffle<AlienAgentGameModel>().ToList();
 
         AlienAgentGameModel non1 = candidates.First();
-        AlienAgentGameModel non2 = candidates[1];
-        AlienAgentGameModel non3 = candidates[2];
+        AlienAgentGameModel non2 = candidates.ElementAtOrDefault(1);
+        AlienAgentGameModel non3 = candidates.ElementAtOrDefault(2);
         // Medical, storage and living rooms are ranked first, so the lockdown favours them.
         var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes> { PlacesTemplateManager.PartitionTypes.MEDICAL_LAB, PlacesTemplateManager.PartitionTypes.SICK_BAY, PlacesTemplateManager.PartitionTypes.MORGUE, PlacesTemplateManager.PartitionTypes.STOREROOM, PlacesTemplateManager.PartitionTypes.LIVING_QUARTERS, PlacesTemplateManager.PartitionTypes.DORMITORY };
         var partitions = mission.Location.PartitionsAccessibleRoomsOnly.Shuffle().ToList().OrderByDescending(p => priorityTypes.Contains(p.partitionTemplate.partitionType)).ToList();

@@ -26,12 +26,12 @@ public class VectorPathogen2B : EventCardTemplate
 
 
 
-        // Needs at least three crew besides the author; with fewer, the indexers below throw. The
-        // shuffle makes each role a random pick.
+        // Needs one crew member besides the author; the unused quarantineTeam and guardTeam are
+        // null when absent. The shuffle makes each role a random pick.
         var crew = mission.Location.CrewAvailable.Where(c => c != opsEvent.Author).Shuffle().ToList();
         var medicTeam = crew.First();
-        var quarantineTeam = crew[1];
-        var guardTeam = crew[2];
+        var quarantineTeam = crew.ElementAtOrDefault(1);
+        var guardTeam = crew.ElementAtOrDefault(2);
 
 
         // Rooms whose type is in the set below are sorted first. OrderBy is a stable sort, so the
