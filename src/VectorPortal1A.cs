@@ -22,8 +22,8 @@ public class VectorPortal1A : EventCardTemplate
 
         var crew = mission.Location.CrewAvailable.Where(c => c != opsEvent.Author).Shuffle().ToList();
         var concernedCrewMember = crew.First();
-        var curiousCrewMember = crew[1];
-        var workingCrewMember = crew[2];
+        var curiousCrewMember = crew.ElementAtOrDefault(1);
+        var workingCrewMember = crew.ElementAtOrDefault(2);
 
         StringBuilder eventText = new StringBuilder();
 

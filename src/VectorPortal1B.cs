@@ -29,13 +29,13 @@ public class VectorPortal1B : EventCardTemplate
 
         StringBuilder eventText = new StringBuilder();
 
-        // When true, five sentinels are placed, while the text speaks of life support. When false,
-        // security power gets +30 and the text speaks of sentinels.
+        // When true, five sentinels are placed and the text speaks of sentinels. When false,
+        // security power gets +30 and the text speaks of raised power.
         var sentinels = Coin.Toss();
 
         eventText.AppendLine($"I'm finding it hard to believe, but the ship has become home to some kind of spatial rift. It's seemingly harmless. Some of the crew have walked through it, only to come out at another point on the ship. ");
         eventText.AppendLine($"It is of course a threat and the crew have been ordered to stay away from it until we can study it. ");
-        eventText.AppendLine($"{(sentinels ? "It seems to be draining the ship's power, so I've increased life support just in case" : "It may be localised to the ship, but I can't be sure. We'll put some more sentinels in for good measure")}. ");
+        eventText.AppendLine($"{(sentinels ? "It may be localised to the ship, but I can't be sure. We'll put some more sentinels in for good measure" : "It seems to be draining the ship's power, so I've increased life support just in case")}. ");
 
         if (sentinels)
         {
