@@ -215,8 +215,8 @@ public class ViewControlToUserInterfaceBinder : MonoBehaviourBase {
             // Only update if the values are different...
             public void Update() {
                 // Target is only written when its value differs, which avoids repeated setter side
-                // effects. A null Target throws here.
-                if (!Target.Equals(Source)) {
+                // effects. A null Target is compared like any other value.
+                if (!EqualityComparer<T>.Default.Equals(Target, Source)) {
                     Target = Source;
                 }
             }
