@@ -27,7 +27,7 @@ public class WH1A : EventCardTemplate
 
         sb.Append($"I spoke too soon. A portal has opened in {portalDockingbay.FullName} and, unlike the others we've encountered, it looks like it's sticking around. ");
 
-        AlienAgentGameModel portalReporter = mission.Location.CrewAvailable.Where(c => c != thisEvent.Author).ToList().Random();
+        AlienAgentGameModel portalReporter = mission.Location.CrewAvailable.Where(c => c != thisEvent.Author).ToList().Random() ?? thisEvent.Author;
 
         bool sealedDoor = Coin.Toss();
         // sealedDoor true means the reporter did not seal the door, so the text and both crew log
@@ -43,8 +43,10 @@ public class WH1A : EventCardTemplate
 
         bool actionPower = UnityEngine.Random.Range(0, 2) == 0 ? true : false;
         // includeSelf is passed but the author and reporter are then removed, so the subordinate
-        // is always someone else.
-        AlienAgentGameModel subordinate = thisEvent.Author.GetSubordinates(true).Except(new HashSet<AlienAgentGameModel>() { thisEvent.Author, portalReporter }).ToList().Random();
+        // is someone else whenever any other crew member is available.
+        AlienAgentGameModel subordinate = thisEvent.Author.GetSubordinates(true).Except(new HashSet<AlienAgentGameModel>() { thisEvent.Author, portalReporter }).ToList().Random()
+            ?? mission.Location.CrewAvailable.Where(c => c != thisEvent.Author && c != portalReporter).ToList().Random()
+            ?? thisEvent.Author;
 
         sb.AppendLine($"{subordinate.SecondNameAndRank} is assembling a team to go and take a look. In the meantime {(actionPower ? "I've boosted power to the bulkheads" : "I've deployed a few more sentinels around the ship")}. ");
 
