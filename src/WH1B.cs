@@ -22,9 +22,8 @@ public class WH1B : EventCardTemplate{
 		var smallestPartition = mission.Location.Partitions.Where (p=>!p.InAccessible).OrderByDescending (p => p.partitionForm.partitionFormType == PlacesTemplateManager.PartitionForms.SMALL)
 			.ThenByDescending (p => p.partitionForm.partitionFormType == PlacesTemplateManager.PartitionForms.MEDIUM).Last ();
 		EventCardText.Append (string.Format ("I spoke too soon. A large portal has opened in {0}. This one is different: it's sticking around. ", smallestPartition.FullName));
-		// The witness is never the author; with no other available crew, Random() has nothing to
-		// choose from.
-		var witness = mission.Location.CrewAvailable.Where(c=>c != newEventCard.Author).Random();
+		// The witness is another available crew member; with none, the author stands in.
+		var witness = mission.Location.CrewAvailable.Where(c=>c != newEventCard.Author).Random() ?? newEventCard.Author;
 		var openDoor = Coin.Toss ();
 		if (!openDoor) {
 			EventCardText.Append (string.Format ("{0} did the sensible thing and sealed the door. ", witness.SecondNameAndRank));
@@ -37,8 +36,11 @@ public class WH1B : EventCardTemplate{
 		// 1.
 		var boostPower = (UnityEngine.Random.Range (0,2) == 0) ? true : false;
 		// Excluding the author and the witness keeps the assistant a third person, which the log
-		// texts below rely on.
-		var assistant = newEventCard.Author.GetSubordinates(true).Except(new HashSet<AlienAgentGameModel>{newEventCard.Author, witness}).Random();
+		// texts below rely on; failing a subordinate, any other available crew member, else the
+		// author, leads the team.
+		var assistant = newEventCard.Author.GetSubordinates(true).Except(new HashSet<AlienAgentGameModel>{newEventCard.Author, witness}).Random()
+			?? mission.Location.CrewAvailable.Where(c => c != newEventCard.Author && c != witness).Random()
+			?? newEventCard.Author;
 	
 		EventCardText.AppendLine (string.Format ("{0} is assembling a team to go and take a look. In the meantime {1}. ", assistant.SecondNameAndRank, 
 		                                         (boostPower) ? "I've boosted power to the bulkheads" : "I've deployed a few more sentinels around the ship"));

@@ -24,7 +24,7 @@ public class WH1BA : EventCardTemplate{
 
 
 		EventCardText.AppendLine (string.Format ("While the portal is clearly a potential threat, we need to know more about it. ", smallestPartition.FullName));
-		var witness = mission.Location.CrewAvailable.Where(c=>c != newEventCard.Author).Random();
+		var witness = mission.Location.CrewAvailable.Where(c=>c != newEventCard.Author).Random() ?? newEventCard.Author;
 		// throwBarrier decides both the card text and the diary entry below, so both must read the
 		// same flag.
 		var throwBarrier = Coin.Toss ();

@@ -21,7 +21,7 @@ public class WH1BB : EventCardTemplate{
 		EventCardText.Append (string.Format ("The portal is enormous. {0} suggest the portal is highly unstable and is starting to cause {1}. Security {2}. ", new string[]{"Initial investigations", "Preliminary analysis", "Early reports"}.Random (),  new string[]{"structural damage"}.Random (), new string[]{"is reporting heavy signal activity"}.Random ()));
 		EventCardText.AppendLine (string.Format ("The portal is clearly a threat. Ideally, we'd want to know more about it, but we need to get it off the ship now. ", smallestPartition.FullName));
 	
-		var witness = mission.Location.CrewAvailable.Where(c=>c != newEventCard.Author).Random();
+		var witness = mission.Location.CrewAvailable.Where(c=>c != newEventCard.Author).Random() ?? newEventCard.Author;
 		var throwBarrier = Coin.Toss ();
 		if (throwBarrier) {
 			// Arguments 1 and 3 are title-cased because they begin sentences; argument 2 stays

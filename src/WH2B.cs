@@ -25,7 +25,7 @@ public class WH2B : EventCardTemplate{
 
 		// Chosen after the witnesses are marked dead, so it can only be one of them if
 		// CrewAvailable still lists dead crew.
-		var assistant = mission.Location.CrewAvailable.Where(c=>c != newEventCard.Author).Random ();
+		var assistant = mission.Location.CrewAvailable.Where(c=>c != newEventCard.Author).Random () ?? newEventCard.Author;
 		
 		var crewlogitem = assistant.OpenCrewLog(newEventCard.Date.AddMinutes(2d));
 		crewlogitem.LoadLogEvent(newEventCard.Date.AddMinutes(20d), 
