@@ -24,10 +24,10 @@ public class WH2BA : EventCardTemplate{
 		// Only the first weighted body size and composition are described, not a random draw.
 		var newGuyBodySizeBias = template.bodySizeWeights.First().Key.name;
 		var newGuyBodyCompositionBias = template.bodyCompositionWeights.First().Key.name;
-		// The part with the largest second bound (index 1) of its range is reported along with
-		// that range.
+		// The part with the largest count is reported. The evolved final enemy has equal bounds
+		// (min = max), so index 1 is that count.
 		var newGuyBodyPartsBias = template.bodyPartsMinMax.OrderByDescending (kvp => kvp.Value [1]).First ();
-		EventCardText.AppendLine (string.Format ("They tracked it into {0} and trapped it. {1}. {2}.", smallestPartition.FullName, new string[]{"It's a "+newGuyBodySizeBias.ToLower()+", "+newGuyBodyCompositionBias.ToLower()+" creature"}.Random (), new string[]{ "Notably, it has " + newGuyBodyPartsBias.Value + " " + newGuyBodyPartsBias.Key.name.ToLower ()}.Random ()));
+		EventCardText.AppendLine (string.Format ("They tracked it into {0} and trapped it. {1}. {2}.", smallestPartition.FullName, new string[]{"It's a "+newGuyBodySizeBias.ToLower()+", "+newGuyBodyCompositionBias.ToLower()+" creature"}.Random (), new string[]{ "Notably, it has " + newGuyBodyPartsBias.Value [1] + " " + newGuyBodyPartsBias.Key.name.ToLower ()}.Random ()));
 
 		// ElementAt(0), (1) and (2) need at least three attribute biases; the shuffle lets the
 		// card and the diary name different ones.

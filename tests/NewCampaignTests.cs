@@ -79,6 +79,7 @@ public class NewCampaignTests
 					card = template.GenerateEvent(mission, card);
 					Assert.Same(template, card.EventCardTemplate);
 					Assert.False(string.IsNullOrEmpty(card.EventCardText), template.GetType().Name);
+					Assert.DoesNotContain("System.", card.EventCardText);
 				}
 			}
 		}
