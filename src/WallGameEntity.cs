@@ -174,9 +174,9 @@ public class WallGameEntity : GameEntity
 
                 // Check if this wall will actually fit by iterating the size of our wall offset
                 Point checkPos = origin + (dir * wallOffset);
-                // The cell wallOffset steps in must be free, or the candidate is dropped. This
-                // check is not bounds-checked, so partitions must be wide enough on that axis.
-                if (availableCells[checkPos.X, checkPos.Y] == false)
+                // The cell wallOffset steps in must be inside the grid and free, or the candidate
+                // is dropped.
+                if (checkPos.X < 0 || checkPos.X > sizeX - 1 || checkPos.Y < 0 || checkPos.Y > sizeY - 1 || availableCells[checkPos.X, checkPos.Y] == false)
                 {
                     continue;
                 }
