@@ -18,10 +18,9 @@ public class WallUserInterfaceObject : GameEntityUserInterfaceObject<WallGameEnt
     public int Length {
         
         get {
-            // This reads the world x position, while the setter writes local x. The two agree only
-            // when the parent sits at the origin without scaling. An anchor at 0 reads as length
-            // 1.
-            return 1 + Mathf.RoundToInt(this.rearAnchor.position.x / LocationGameEntity.GetWorldGridIncrement());
+            // This reads the local x position, which is what the setter writes. An anchor at 0
+            // reads as length 0.
+            return Mathf.RoundToInt(this.rearAnchor.localPosition.x / LocationGameEntity.GetWorldGridIncrement());
         }
         
         set {
