@@ -4,7 +4,7 @@ using UnityEngine;
 public class CrewBoxContainerViewControl : ViewControl
 {
     /// <summary>
-    /// Number of crew boxes shown at once; the scroll limits below write it again as the literal 5.
+    /// Number of crew boxes shown at once.
     /// </summary>
     private const int crewBoxSlots = 5;
 
@@ -172,7 +172,7 @@ public class CrewBoxContainerViewControl : ViewControl
         else if (child == downButton)
         {
             // The largest index is count minus the slot count, and never below zero.
-            currentCrewBoxIndex = Mathf.Min(Mathf.Max(0, activeCrewBoxes.Count - 5), currentCrewBoxIndex + 1);
+            currentCrewBoxIndex = Mathf.Min(Mathf.Max(0, activeCrewBoxes.Count - crewBoxSlots), currentCrewBoxIndex + 1);
         }
         else if (crewBox != null && crewBoxActiveSet.Contains(crewBox))
         {
@@ -188,7 +188,7 @@ public class CrewBoxContainerViewControl : ViewControl
         }
         else if (UserInterfaceObject.MouseWheel < 0f)
         {
-            currentCrewBoxIndex = Mathf.Min(Mathf.Max(0, activeCrewBoxes.Count - 5), currentCrewBoxIndex + 1);
+            currentCrewBoxIndex = Mathf.Min(Mathf.Max(0, activeCrewBoxes.Count - crewBoxSlots), currentCrewBoxIndex + 1);
         }
     }
 

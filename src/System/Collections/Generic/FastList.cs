@@ -8,7 +8,7 @@ namespace System.Collections.Generic{
 	/// </summary>
 	public class FastList<T> where T : class
 	{
-		private int maximumCapacity = 32;
+		private int maximumCapacity = defaultCapacity;
 		private const int defaultCapacity = 32;
 
 		T[] list;
