@@ -987,7 +987,7 @@ public class ArtifactGameModel : GameModel
         // give 150.
         foreach( SpawnProperty prop in ComponentsWithProperty[ typeof( SpawnProperty ) ].SelectMany( c => c.PropertiesOfType[ typeof( SpawnProperty ) ] ) )
         {
-            foreach( KeyValuePair< AgentTemplate, int > kvp in ( ( SpawnProperty ) prop ).agentSpawnWeights )
+            foreach( KeyValuePair< AgentTemplate, int > kvp in prop.agentSpawnWeights )
             {
                 if( !spawnedTemplateWeights.ContainsKey( kvp.Key ) )
                 {

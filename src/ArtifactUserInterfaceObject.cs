@@ -102,7 +102,7 @@ using System.Collections;
 
         private IEnumerator CheckInteractableVisibility()
         {
-            IGameEntityInteractable interactor = this.Entity as IGameEntityInteractable;
+            IGameEntityInteractable interactor = this.Entity;
             WaitForSeconds wfs = new WaitForSeconds(0.1f);
             while(true)
             {

@@ -59,7 +59,7 @@ public class DebugText : MonoBehaviourBase
 		// nothing, so the average drops.
 		this.accum += Time.timeScale / Time.deltaTime;
 		this.frames++;
-		if ((double)this.timeleft <= 0.0)
+		if (this.timeleft <= 0.0)
 		{
 			// Average over the interval. Frames of 60, 60 and 30 fps give 50.
 			float num = this.accum / (float)this.frames;

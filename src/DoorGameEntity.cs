@@ -790,7 +790,7 @@ public class DoorGameEntity : GameEntity, Combat.ICombatTarget, IGameEntityHacka
             // they rebuild for a new location.
             if (connections.Count == 0)
             {
-                PartitionGameModel partition = LocationGameEntity.CurrentLocation.GetPartitionForWorldPosition(transform.position).GetGameModel<PartitionGameModel>() as PartitionGameModel;
+                PartitionGameModel partition = LocationGameEntity.CurrentLocation.GetPartitionForWorldPosition(transform.position).GetGameModel<PartitionGameModel>();
                 if (partition != null)
                 {
                     connections.Add(LocationGameEntity.CurrentLocation.PartitionsByModel[partition]);
@@ -960,7 +960,7 @@ public class DoorGameEntity : GameEntity, Combat.ICombatTarget, IGameEntityHacka
 
     public void AttemptInteraction(IEnumerable<DeadnautAgentGameEntity> agents)
     {
-        IGameEntityInteractable interactable = this as IGameEntityInteractable;
+        IGameEntityInteractable interactable = this;
         IInteraction defaultInteraction = interactable.DefaultInteraction;
         if (defaultInteraction != null)
         {

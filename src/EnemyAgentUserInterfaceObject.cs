@@ -262,19 +262,19 @@ public class EnemyAgentUserInterfaceObject : AgentUserInterfaceObject<EnemyAgent
                 switch(enemyModel.template.Morphology)
                 {
                     case AgentTemplate.Morphologies.TYPE_A:
-                        texture = (Texture2D)this.enemyTypeTextures[0];
+                        texture = this.enemyTypeTextures[0];
                         break;
 
                     case AgentTemplate.Morphologies.TYPE_B:
-                        texture = (Texture2D)this.enemyTypeTextures[1];
+                        texture = this.enemyTypeTextures[1];
                         break;
 
                     case AgentTemplate.Morphologies.TYPE_C:
-                        texture = (Texture2D)this.enemyTypeTextures[2];
+                        texture = this.enemyTypeTextures[2];
                         break;
 
                     case AgentTemplate.Morphologies.TYPE_D:
-                        texture = (Texture2D)this.enemyTypeTextures[3];
+                        texture = this.enemyTypeTextures[3];
                         break;
                 }
                 

@@ -373,7 +373,7 @@ public sealed class EntityManager : Singleton<EntityManager>, ICombatTargetsProv
             prefabList.Add(prefabName, entityPrefab);
         }
 
-        var newEntityObject = (GameObject)Instantiate(entityPrefab);
+        var newEntityObject = Instantiate(entityPrefab);
         // The name set here is the pool key used later by RecycleEntity.
         newEntityObject.name = hierarchyName;
         var newEntity = newEntityObject.GetComponent<GameEntity>();

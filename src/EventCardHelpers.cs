@@ -115,7 +115,7 @@ public static class EventCardHelpers
         int av = GetAverageSubordinateRelationships(author);
         int av2 = Mathf.CeilToInt((float)loc.Crew.Average(c => c.Relationships.Values.Average()));
         // A gap of 1 reads as "somewhat" and 2 or more as "much".
-        int difference = (int)Mathf.Abs(av - av2);
+        int difference = Mathf.Abs(av - av2);
 
         if (av == av2)
         {
