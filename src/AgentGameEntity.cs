@@ -1560,7 +1560,7 @@ public class AgentGameEntity : GameEntity
 		ArtifactTemplateManager.DamageMethods primaryMethod = damageMethods.First().Key;
 		Dictionary<ArtifactTemplateManager.DamageEffects, int> damageEffects = currentWeaponModel.GetOffensiveDamageEffectBonuses();
 
-		float range = 1f;
+		float projectileSpeed = 1f;
 		float penetration = damageMethods.Sum(x => x.Value);
 		bool melee = false;
 
@@ -1569,9 +1569,9 @@ public class AgentGameEntity : GameEntity
 		Dictionary<ArtifactTemplateManager.DamageMethods, int> scatter = currentWeaponModel.GetScatter();
 		if (scatter.Count > 0) projectiles = scatter.First().Value;
 
-		Func<float> missChanceModifier = () => 1.0f;
+		Func<float> accuracyProvider = () => 1.0f;
 		Func<float> maximumRangeProvider = () => 1.5f + currentWeaponModel.GetRange(true) * 0.1f;
-		Func<float> windupModifier = () => 0.0f;
+		Func<float> windupProvider = () => 0.0f;
 
 		// all weapon types should delay by 2 seconds or more, so base delay on half second:
 		float delayModifier = 1;
@@ -1579,31 +1579,31 @@ public class AgentGameEntity : GameEntity
 		{
 			BeamAttack beamAttack = new BeamAttack();
 			beamAttack.BeamLifetime = 0.075f;
-			range = 2048f; 
+			projectileSpeed = 2048f; 
 			attack = beamAttack;
 		}
 		else if (primaryMethod == ArtifactTemplateManager.DamageMethods.BALLISTIC)
 		{
 			attack = new BallisticAttack();
-			range = 4.25f;
+			projectileSpeed = 4.25f;
 		}
 		else if (primaryMethod == ArtifactTemplateManager.DamageMethods.MELEE)
 		{
 			attack = new MeleeAttack();
-			range = 2048f;
+			projectileSpeed = 2048f;
 			melee = true;
 		}
 		else if (primaryMethod == ArtifactTemplateManager.DamageMethods.BLAST)
 		{
 			attack = new BlastAttack();
-			range = 0.5f;
+			projectileSpeed = 0.5f;
 			delayModifier = 10;
 		}
 		else throw new Exception("Attack method not supported:" + primaryMethod.ToString());
 
 		Func<float> delayProvider = () => 1.0f * projectiles * delayModifier;
 		attack.SetAttackName(currentWeaponModel.name);
-		attack.SetAttackParameters(missChanceModifier, maximumRangeProvider, range, delayProvider, windupModifier, 
+		attack.SetAttackParameters(accuracyProvider, maximumRangeProvider, projectileSpeed, delayProvider, windupProvider, 
 								   penetration, melee, projectiles);
 		foreach (var kvp in damageEffects)
 		{
@@ -1647,7 +1647,7 @@ public class AgentGameEntity : GameEntity
 			Dictionary<ArtifactTemplateManager.DamageEffects, int> damageEffects = meleeOnly ? GetDamageEffectsForMeleeAttack(): GetDamageEffectsForAttack(sidearm);
 			
 
-			float range = 1f;
+			float projectileSpeed = 1f;
 			float penetration = damageMethods.Sum(x => x.Value);
 			bool melee = false;
 
@@ -1664,7 +1664,7 @@ public class AgentGameEntity : GameEntity
 				if (primaryMethod == ArtifactTemplateManager.DamageMethods.BLAST) baseDelay = 50;
 			}
 
-			Func<float> missChanceModifier = () => GetAccuracyForAttack() / 100f;
+			Func<float> accuracyProvider = () => GetAccuracyForAttack() / 100f;
 			Func<float> delayProvider = () =>
 			{
 				// all weapon types should delay by 2 seconds or more, so base delay on half second:
@@ -1689,7 +1689,7 @@ public class AgentGameEntity : GameEntity
 			};
 
 			Func<float> maximumRangeProvider = () => GetVisualRange() + 0.25f;
-			Func<float> windupModifier = () =>
+			Func<float> windupProvider = () =>
 			{
 				ArtifactTemplateManager.EquipTypes weaponEquipSlot = currentWeaponModel.EquippableTypes.First();
 				float tmp = weaponDelays[(int)weaponEquipSlot];
@@ -1701,18 +1701,18 @@ public class AgentGameEntity : GameEntity
 			{
 				BeamAttack beamAttack = new BeamAttack();
 				beamAttack.BeamLifetime = 0.075f;
-				range = 2048f;
+				projectileSpeed = 2048f;
 				attack = beamAttack;
 			}
 			else if (primaryMethod == ArtifactTemplateManager.DamageMethods.BALLISTIC)
 			{
 				attack = new BallisticAttack();
-				range = 4.25f;
+				projectileSpeed = 4.25f;
 			}
 			else if (primaryMethod == ArtifactTemplateManager.DamageMethods.MELEE)
 			{
 				attack = new MeleeAttack();
-				range = 2048f;
+				projectileSpeed = 2048f;
 				melee = true;
 			}
 			else if (primaryMethod == ArtifactTemplateManager.DamageMethods.BLAST)
@@ -1724,12 +1724,12 @@ public class AgentGameEntity : GameEntity
 					attack.SetAttackPenetrationAndDamage(damagePenetrations, this.damageEffects);
 					baseDelay = 40;
 				}
-				range = 0.5f;
+				projectileSpeed = 0.5f;
 			}
 			else throw new Exception("Attack method not supported:" + primaryMethod.ToString());
 
 			attack.SetAttackName(currentWeaponModel.name);
-			attack.SetAttackParameters(missChanceModifier, maximumRangeProvider, range, delayProvider, windupModifier, 
+			attack.SetAttackParameters(accuracyProvider, maximumRangeProvider, projectileSpeed, delayProvider, windupProvider, 
 									   penetration, melee, projectiles);
 
 			if (primaryMethod == ArtifactTemplateManager.DamageMethods.MELEE)

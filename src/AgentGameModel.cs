@@ -225,15 +225,15 @@ public class AgentGameModel : GameModel
 	// about 5 minutes for start stim
 	static int startStimTimeLimitMilliseconds = 300000;
 	// minute for withdrawals
-	static int startithdrawalLimitMilliseconds = 60000;
+	static int startWithdrawalLimitMilliseconds = 60000;
 
 	int currentStimTimeLimitMilliseconds = startStimTimeLimitMilliseconds;
-	int currentWithdrawalLimitMilliseconds = startithdrawalLimitMilliseconds;
+	int currentWithdrawalLimitMilliseconds = startWithdrawalLimitMilliseconds;
 	int stimPhase;
 
 	public void ResetStimVariables() {
 		currentStimTimeLimitMilliseconds = startStimTimeLimitMilliseconds;
-		currentWithdrawalLimitMilliseconds = startithdrawalLimitMilliseconds;
+		currentWithdrawalLimitMilliseconds = startWithdrawalLimitMilliseconds;
 		stimTimerInMilliseconds = 0;
 		stimPhase = 0;
 	}
@@ -452,16 +452,16 @@ public class AgentGameModel : GameModel
 			if (presetsMatchingmethodAndComposition.Count() == 0) {
 				throw new Exception("No templates found for " + template.name + " with " + bodyComposition.name + " and " + part.name);
 			}
-			Dictionary<ArtifactTemplate, int> preferanceWeights = new Dictionary<ArtifactTemplate, int>();
+			Dictionary<ArtifactTemplate, int> preferenceWeights = new Dictionary<ArtifactTemplate, int>();
 			// Template preferences limit choice only when one matches; otherwise any matching
 			// template is picked uniformly.
 			foreach (var preset in presetsMatchingmethodAndComposition.Where(t => template.bodyPartTemplatePreferences.Keys.Contains(t))) {
-				preferanceWeights.Add(preset, template.bodyPartTemplatePreferences[preset]);
+				preferenceWeights.Add(preset, template.bodyPartTemplatePreferences[preset]);
 			}
 			for (int i = 0; i < numberOfParts; i++) {
 				ArtifactTemplate selectedTemplate;
-				if (preferanceWeights.Count > 0) {
-					selectedTemplate = NumericUtilities.RandomElementByWeight(preferanceWeights, templateWeight => templateWeight.Value).Key;
+				if (preferenceWeights.Count > 0) {
+					selectedTemplate = NumericUtilities.RandomElementByWeight(preferenceWeights, templateWeight => templateWeight.Value).Key;
 				} else {
 					selectedTemplate = NumericUtilities.Random(presetsMatchingmethodAndComposition);
 				}
@@ -1140,7 +1140,7 @@ public class AgentGameModel : GameModel
 		sb.AppendLine("Stim variables: " + FullName);
 		sb.AppendLine("Timer: " + stimTimerInMilliseconds);
 		sb.AppendLine("Base start: " + startStimTimeLimitMilliseconds);
-		sb.AppendLine("Base w/d: " + startithdrawalLimitMilliseconds);
+		sb.AppendLine("Base w/d: " + startWithdrawalLimitMilliseconds);
 		sb.AppendLine("Current start: " + currentStimTimeLimitMilliseconds);
 		sb.AppendLine("Current w/d: " + currentWithdrawalLimitMilliseconds);
 		sb.AppendLine("Stim phase: " + stimPhase);

@@ -83,10 +83,10 @@ public class AttackActivity : Activity<AgentGameEntity>
             if (!hasPrimaryWeapon && failedDodgeRoll && shieldEquipped == null && !hasFieldProjector)
             {
                 // If the enemy 'drags away' or similar, break off the attack to drag elsewhere...
-                var enemyC11s = list.GetPerformingActivity<EnemyCapabilitiesActivity>(-1);
+                var enemyCapabilities = list.GetPerformingActivity<EnemyCapabilitiesActivity>(-1);
                 // Only enemies with the DragsAway capability that are not already dragging queue a
                 // drag, so at most one is added.
-                if (enemyC11s != null && enemyC11s[EnemyCapabilitiesActivity.EnemyCapabilities.DragsAway] && !list.IsPerformingActivity<DragTargetActivity>(-1))
+                if (enemyCapabilities != null && enemyCapabilities[EnemyCapabilitiesActivity.EnemyCapabilities.DragsAway] && !list.IsPerformingActivity<DragTargetActivity>(-1))
                 {
                     // Preempt the teleport / dragging around!
                     lastEncounterState = Encounter.EncounterResolutionStates.Ongoing;

@@ -213,11 +213,11 @@ public class Campaign {
 
         var templateSource = peripheralTemplate != null ? peripheralTemplate.eventCardTemplateDeck : template.eventCardTemplateDeck;
 
-        // Get the diagebtic event (should only be one...)
-        var diagebraticEvents = templateSource.Where(e => e.FollowsFromEvents.Count == 0).ToHashSet();
+        // Get the root event (should only be one...)
+        var rootEvents = templateSource.Where(e => e.FollowsFromEvents.Count == 0).ToHashSet();
         // Roots are templates that follow nothing. First throws if the deck has none; if there are
         // several, HashSet enumeration order decides which one starts.
-        var currentCard = diagebraticEvents.First();
+        var currentCard = rootEvents.First();
 
         // Like building a circuit, following link from 1 card to the next, or buildling a direct acycyclic graph
         while (currentCard != null) {

@@ -68,17 +68,17 @@ public class CampaignTemplateManager
         IEnumerable<CampaignTemplate> filteredCampaignTemplates = CampaignTemplateLookup.Values.Where(t=>t.category == category);
         if(storyName != null)
         {
-            IEnumerable<CampaignTemplate> filteredSotryTemplates = filteredCampaignTemplates.Where(t => t.CampaignTemplateName.ToLower().Contains(storyName.ToLower()));
+            IEnumerable<CampaignTemplate> filteredStoryTemplates = filteredCampaignTemplates.Where(t => t.CampaignTemplateName.ToLower().Contains(storyName.ToLower()));
             // The filter is lazy, so each Count() and First() re-runs the whole query.
-            if(filteredSotryTemplates.Count() == 0)
+            if(filteredStoryTemplates.Count() == 0)
             {
                 throw new Exception("Could not find story template: " + storyName);
             }
-            if(filteredSotryTemplates.Count() > 1)
+            if(filteredStoryTemplates.Count() > 1)
             {
                 throw new Exception("Multiple story templates found with name: " + storyName);
             }
-            template = filteredSotryTemplates.First();
+            template = filteredStoryTemplates.First();
         }
         else
         {

@@ -183,9 +183,9 @@ public class CrewLog : IClue
 	/// </summary>
 	public bool Discover(DeadnautAgentGameEntity discoveredBy, int bonus)
 	{
-		// Despite the name, this collects entries that were skipped or failed. They are removed
+		// Collects the entries that were skipped or failed. They are removed
 		// after the loop so the dictionaries are not changed while indexed.
-		List<int> indexAsSuccess = new List<int>();
+		List<int> indicesToRemove = new List<int>();
 		// Iterates a snapshot of the existing keys, so gaps left by earlier removals are skipped.
 		foreach (int i in Descriptions.Keys.ToList())
 		{
@@ -212,7 +212,7 @@ public class CrewLog : IClue
 					// CREW_MEMBER_REVEAL entries survive such a discovery.
 					if (bonus < Difficulty)
 					{
-						indexAsSuccess.Add(i);
+						indicesToRemove.Add(i);
 						continue;
 					}
 
@@ -239,7 +239,7 @@ public class CrewLog : IClue
 
 					if (!success)
 					{
-						indexAsSuccess.Add(i);
+						indicesToRemove.Add(i);
 						continue;
 					}
 
@@ -248,7 +248,7 @@ public class CrewLog : IClue
 			}
 		}
 
-		foreach (var idx in indexAsSuccess)
+		foreach (var idx in indicesToRemove)
 		{
 			Descriptions.Remove(idx);
 			Functions.Remove(idx);
@@ -344,13 +344,11 @@ public class CrewLog : IClue
 		{
 			if (ene.SpeciesName != null)
 			{
-				var asEne = ene as EnemySpeciesMirror;
-
-				if (asEne.SetKnownRandom(discoveredBy))
+				if (ene.SetKnownRandom(discoveredBy))
 				{
 					if (discoveredBy != null)
 					{
-						discoveredBy.Say("This log has some new data on the " + ChatterBox.MorphologyToName[asEne.GetReferenceTemplate().Morphology] + "s");
+						discoveredBy.Say("This log has some new data on the " + ChatterBox.MorphologyToName[ene.GetReferenceTemplate().Morphology] + "s");
 					}
 					return true;
 				}

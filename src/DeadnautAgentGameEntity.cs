@@ -591,8 +591,8 @@ public class DeadnautAgentGameEntity : AgentGameEntity, ICombatAttacker, ICombat
         // Summed intuition of the living crew, as a percentage, times 0.1, gives the chance each
         // unexplored accessible room is intuited. Example: total 60 gives 0.6, so 0.06 per room.
         int intScore = locModel.Deadnauts.Where(dn => !dn.Key.IsDead).Sum(d => d.Key.SkillBonuses.First(b => b.Key.label == Skills.INTUITION).Value);
-        var itnPc = intScore/100f;
-        float intPcPerCell = itnPc * 0.1f;
+        var intPc = intScore/100f;
+        float intPcPerCell = intPc * 0.1f;
 
         var unintPartitions = LocationGameEntity.CurrentLocation.Partitions.Where(p => p.Value.ExplorationState == PartitionGameEntity.ExplorationStates.Unexplored && !p.Value.IsCorridor && p.Value.IsAccessible);
         int intuitedCount = 0;

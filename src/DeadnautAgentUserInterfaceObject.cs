@@ -50,7 +50,7 @@ public class DeadnautAgentUserInterfaceObject : AgentUserInterfaceObject<Deadnau
 
 	VectorLine orderPathLine;
 
-	PortraitViewControl linkedPortratViewControl;
+	PortraitViewControl linkedPortraitViewControl;
 
 	static MaterialPropertyBlock agentMaterialBlock;
 	static Mesh suitMesh;
@@ -73,10 +73,10 @@ public class DeadnautAgentUserInterfaceObject : AgentUserInterfaceObject<Deadnau
 	public void AssignPortraitTexture(Texture2D texture, Vector4 imageData)
 	{
 		linkedPortraitTexture = texture;
-		if(linkedPortratViewControl != null)
+		if(linkedPortraitViewControl != null)
 		{
-			linkedPortratViewControl.LoadImage(linkedPortraitTexture);
-            linkedPortratViewControl.SetImageEditData(imageData);
+			linkedPortraitViewControl.LoadImage(linkedPortraitTexture);
+            linkedPortraitViewControl.SetImageEditData(imageData);
         }
 	}
 
@@ -132,7 +132,7 @@ public class DeadnautAgentUserInterfaceObject : AgentUserInterfaceObject<Deadnau
 
 	public PortraitViewControl LinkPortraitViewControl
 	{
-		get { return linkedPortratViewControl; }
+		get { return linkedPortraitViewControl; }
 	}
 
 	/// <summary>
@@ -141,16 +141,16 @@ public class DeadnautAgentUserInterfaceObject : AgentUserInterfaceObject<Deadnau
 	/// </summary>
 	public void SetLinkedPortraitViewControl(PortraitViewControl portrait)
 	{
-		linkedPortratViewControl = portrait;
+		linkedPortraitViewControl = portrait;
 
 		if(linkedPortraitTexture != null)
 		{
-			linkedPortratViewControl.LoadImage(linkedPortraitTexture);
+			linkedPortraitViewControl.LoadImage(linkedPortraitTexture);
 			string filename = string.Empty;
 			Vector4 editData = new Vector4(1f, 1f, 0f, 0f);
 
 			CharacterGenerationGameState.ParsePortraitFilename(Entity.GetGameModel<DeadnautAgentGameModel>().PortraitFileName, out filename, out editData);
-			linkedPortratViewControl.SetImageEditData(editData);
+			linkedPortraitViewControl.SetImageEditData(editData);
 		}
 	}
 

@@ -27,10 +27,10 @@ public class EnemyCapabilitiesActivity : Activity<AgentGameEntity>
 
     private EnumExtensions.EnumHelper<EnemyCapabilities> enemyCaps = new EnumExtensions.EnumHelper<EnemyCapabilities>();
 
-    public EnemyCapabilitiesActivity(params EnemyCapabilities[] capabilites)
+    public EnemyCapabilitiesActivity(params EnemyCapabilities[] capabilities)
     {
         // With no arguments the enemy has no capabilities.
-        enemyCaps.SetFlags(capabilites, true);
+        enemyCaps.SetFlags(capabilities, true);
     }
 
     public bool HasCapability(EnemyCapabilities capability)

@@ -140,13 +140,13 @@ namespace Combat
 		/// The providers are read each time they are needed, so they follow changes to the
 		/// attacker, such as its accuracy or a slowing critical.
 		/// </summary>
-		public void SetAttackParameters(Func<float> missChanceModifier, Func<float> maximumRangeProvider, float projectileSpeed, Func<float> delayProvider, Func<float> windupModifier, float penetration, bool melee, int projectiles)
+		public void SetAttackParameters(Func<float> accuracyProvider, Func<float> maximumRangeProvider, float projectileSpeed, Func<float> delayProvider, Func<float> windupProvider, float penetration, bool melee, int projectiles)
 		{
-			this.accuracyProvider = missChanceModifier;
+			this.accuracyProvider = accuracyProvider;
 			this.maximumRangeProvider = maximumRangeProvider;
 			this.projectileSpeed = projectileSpeed;
 			this.delayProvider = delayProvider;
-			this.windupProvider = windupModifier;
+			this.windupProvider = windupProvider;
 			this.penetration = penetration;
 			this.isMelee = melee;
 			// Every attack fires at least one projectile.

@@ -22,15 +22,15 @@ namespace System.Collections.Generic
             List<ArtifactGameModel> output = new List<ArtifactGameModel>();
             foreach (ArtifactGameModel artifact in artifacts)
             {
-                bool retErr = true;
+                bool hasAllProperties = true;
                 foreach (Type t in properties)
                 {
                     if (!artifact.ComponentsWithProperty.ContainsKey(t) || artifact.ComponentsWithProperty[t].Count() == 0)
                     {
-                        retErr = false;
+                        hasAllProperties = false;
                     }
                 }
-                if (retErr)
+                if (hasAllProperties)
                 {
                     output.Add(artifact);
                 }
