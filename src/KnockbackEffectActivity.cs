@@ -30,20 +30,20 @@ public class KnockbackEffectActivity : Activity<AgentGameEntity>
             {
                 return;
             }
-            float y = LocationGameEntity.CurrentLocation.EntityAnchor.transform.position.y;
+            float floorHeight = LocationGameEntity.CurrentLocation.EntityAnchor.transform.position.y;
             LocationGameEntity currentLocation = LocationGameEntity.CurrentLocation;
             // Reachability is tested one full grid increment out, while the agent only travels
             // 0.65 of that, keeping it clear of the blocked cell edge.
-            Vector3 vector = activityTarget.transform.position + this.pushDirection * LocationGameEntity.GetWorldGridIncrement();
-            vector.y = y;
-            if (currentLocation.CanReachPositionFromPosition(activityTarget.transform.position, vector))
+            Vector3 fullStepPosition = activityTarget.transform.position + this.pushDirection * LocationGameEntity.GetWorldGridIncrement();
+            fullStepPosition.y = floorHeight;
+            if (currentLocation.CanReachPositionFromPosition(activityTarget.transform.position, fullStepPosition))
             {
                 this.targetPosition = activityTarget.transform.position + this.pushDirection * LocationGameEntity.GetWorldGridIncrement() * 0.65f;
-                this.targetPosition.y = y;
+                this.targetPosition.y = floorHeight;
                 this.pushSpeed = 1.5f;
-                // Measured to the full-step probe, not to targetPosition, so num / startDistance
+                // Measured to the full-step probe, not to targetPosition, so remainingDistance / startDistance
                 // starts near 0.65 rather than 1.
-                this.startDistance = Vector3.Distance(activityTarget.transform.position, vector);
+                this.startDistance = Vector3.Distance(activityTarget.transform.position, fullStepPosition);
                 this.hasTargetPosition = true;
             }
     }
@@ -54,11 +54,11 @@ public class KnockbackEffectActivity : Activity<AgentGameEntity>
         {
             return true;
         }
-        float num = Vector3.Distance(activityTarget.transform.position, this.targetPosition);
+        float remainingDistance = Vector3.Distance(activityTarget.transform.position, this.targetPosition);
         // Speed eases from about 1.5 times 0.65 down toward 0.2 as the agent nears the target; for
         // example, with a grid increment of 1 the start ratio is 0.65, giving roughly 1.05.
-        float num2 = Mathf.Lerp(0.2f, this.pushSpeed, num / this.startDistance);
-        activityTarget.transform.position = Vector3.MoveTowards(activityTarget.transform.position, this.targetPosition, num2 * deltaTime);
+        float speed = Mathf.Lerp(0.2f, this.pushSpeed, remainingDistance / this.startDistance);
+        activityTarget.transform.position = Vector3.MoveTowards(activityTarget.transform.position, this.targetPosition, speed * deltaTime);
         // MoveTowards lands exactly on the target, so this exact comparison does end the push.
         if (activityTarget.transform.position == this.targetPosition)
             {

@@ -60,45 +60,45 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
             }
             LocationGameEntity currentLocation = LocationGameEntity.CurrentLocation;
             this.distance = Vector3.Distance(activityTarget.transform.position, this.targetPosition);
-            if (this.distance > 1f || this.distance < 0.35f)
+            if (this.distance > LeapMaxRange || this.distance < LeapMinRange)
             {
                 return true;
             }
-            bool flag = false;
-            bool flag2 = currentLocation.AreWorldPointsVisible(activityTarget.transform.position, this.targetPosition, out flag);
+            bool throughDiagonal = false;
+            bool visible = currentLocation.AreWorldPointsVisible(activityTarget.transform.position, this.targetPosition, out throughDiagonal);
             // The second out value must be false as well as the points being visible; either
             // failure abandons the leap.
-            if (!flag2 || flag)
+            if (!visible || throughDiagonal)
             {
                 return true;
             }
-            Point point = currentLocation.WorldToModelPosition(this.targetPosition);
-            Point point2 = currentLocation.WorldToModelPosition(activityTarget.transform.position);
-            AgentGameEntity gameEntityAtPosition = currentLocation.GetGameEntityAtPosition<AgentGameEntity, PartitionGameEntity>(point, null);
-            bool flag3 = false;
+            Point landingPoint = currentLocation.WorldToModelPosition(this.targetPosition);
+            Point leaperPoint = currentLocation.WorldToModelPosition(activityTarget.transform.position);
+            AgentGameEntity gameEntityAtPosition = currentLocation.GetGameEntityAtPosition<AgentGameEntity, PartitionGameEntity>(landingPoint, null);
+            bool noFreeNeighbour = false;
             // Retarget when the landing cell holds another agent or another enemy is already
             // leaping to it. The cast yields null for non-enemy leapers, and that null only ever
             // matches no other enemy.
-            if (gameEntityAtPosition != null || !this.CheckEndPosition(activityTarget as EnemyAgentGameEntity, point))
+            if (gameEntityAtPosition != null || !this.CheckEndPosition(activityTarget as EnemyAgentGameEntity, landingPoint))
             {
-                Point point3 = Point.Empty;
-                if (currentLocation.GetClosestAccessiblePointNextToPointFromPoint(point2, point, out point3))
+                Point closestPoint = Point.Empty;
+                if (currentLocation.GetClosestAccessiblePointNextToPointFromPoint(leaperPoint, landingPoint, out closestPoint))
                 {
-                    point = point3;
+                    landingPoint = closestPoint;
                 }
                 else
                 {
-                    flag3 = true;
+                    noFreeNeighbour = true;
                 }
             }
-            if (flag3)
+            if (noFreeNeighbour)
             {
                 // No accessible neighbour was found, so step one cell back toward the leaper,
                 // after rounding the normalized direction to a Point.
-                point += (point2.ToVector() - point.ToVector()).normalized.ToPoint();
+                landingPoint += (leaperPoint.ToVector() - landingPoint.ToVector()).normalized.ToPoint();
             }
             this.startPosition = activityTarget.transform.position;
-            this.endPosition = currentLocation.ModelToWorldPosition(point);
+            this.endPosition = currentLocation.ModelToWorldPosition(landingPoint);
             // Stops 0.125 short of the cell centre along the approach, unless that spot is
             // blocked.
             Vector3 v = this.endPosition - (this.startPosition - this.endPosition).normalized * 0.125f;
@@ -109,8 +109,8 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
             this.endPosition.y = activityTarget.transform.position.y;
             // Shorter leaps are lower and faster: at distance 0.5 the height is 0.675 and the
             // speed factor 1.375.
-            this.heightModifier = Mathf.Lerp(0.35f, 1f, Mathf.Clamp01(this.distance / 1f));
-            this.leapSpeedModifier = Mathf.Lerp(1.75f, 1f, Mathf.Clamp01(this.distance / 1f));
+            this.heightModifier = Mathf.Lerp(0.35f, 1f, Mathf.Clamp01(this.distance / LeapMaxRange));
+            this.leapSpeedModifier = Mathf.Lerp(1.75f, 1f, Mathf.Clamp01(this.distance / LeapMaxRange));
             this.isLeaping = true;
         }
         else
@@ -124,32 +124,32 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
                 activityTarget.transform.position = this.endPosition;
                 return true;
             }
-            Vector3 vector = Vector3.Lerp(this.startPosition, this.endPosition, this.leapPoint);
-            float num = 0.135f * this.heightModifier;
+            Vector3 leapPosition = Vector3.Lerp(this.startPosition, this.endPosition, this.leapPoint);
+            float peakHeight = 0.135f * this.heightModifier;
             // The height profile rises over the first 40%, holds for the middle 20% and falls over
             // the last 40%.
             if (this.leapPoint <= 0.4f)
             {
-                vector.y = Mathf.Lerp(this.startPosition.y, this.startPosition.y + num, this.leapPoint / 0.4f);
+                leapPosition.y = Mathf.Lerp(this.startPosition.y, this.startPosition.y + peakHeight, this.leapPoint / 0.4f);
             }
             else if (this.leapPoint >= 0.6f)
             {
-                vector.y = Mathf.Lerp(this.startPosition.y + num, this.startPosition.y, (this.leapPoint - 0.6f) / 0.4f);
+                leapPosition.y = Mathf.Lerp(this.startPosition.y + peakHeight, this.startPosition.y, (this.leapPoint - 0.6f) / 0.4f);
             }
             else
             {
-                vector.y = this.startPosition.y + num;
+                leapPosition.y = this.startPosition.y + peakHeight;
             }
-            activityTarget.transform.position = vector;
-            float num2 = this.leapSpeed * this.leapSpeedModifier;
-            this.leapPoint = Mathf.MoveTowards(this.leapPoint, 1f, num2 * deltaTime);
-            Vector3 position2 = vector;
-            position2.y = 0f;
+            activityTarget.transform.position = leapPosition;
+            float leapRate = this.leapSpeed * this.leapSpeedModifier;
+            this.leapPoint = Mathf.MoveTowards(this.leapPoint, 1f, leapRate * deltaTime);
+            Vector3 shadowPosition = leapPosition;
+            shadowPosition.y = 0f;
             MaterialPropertyBlock sharedMaterialBlock = SpecialEffectsManager.SharedMaterialBlock;
             sharedMaterialBlock.Clear();
             // Alpha follows the height ratio, from 0.05 on the ground to 1 at the peak.
-            sharedMaterialBlock.AddFloat("_Alpha", Mathf.Lerp(0.05f, 1f, (vector.y - this.startPosition.y) / num));
-            Graphics.DrawMesh(LeapAtEnemyActivity.shadowMesh, position2, Quaternion.Euler(90f, 0f, 0f), LeapAtEnemyActivity.shadowMaterial, 0, CameraManager.Camera, 0, sharedMaterialBlock);
+            sharedMaterialBlock.AddFloat("_Alpha", Mathf.Lerp(0.05f, 1f, (leapPosition.y - this.startPosition.y) / peakHeight));
+            Graphics.DrawMesh(LeapAtEnemyActivity.shadowMesh, shadowPosition, Quaternion.Euler(90f, 0f, 0f), LeapAtEnemyActivity.shadowMaterial, 0, CameraManager.Camera, 0, sharedMaterialBlock);
         }
         return false;
     }
@@ -182,7 +182,7 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
             return false;
         }
         LocationGameEntity currentLocation = LocationGameEntity.CurrentLocation;
-        float num = Vector3.Distance(startPosition, endPosition);
+        float distance = Vector3.Distance(startPosition, endPosition);
         if (leaper is EnemyAgentGameEntity)
         {
             AgentGameModel gameModel = agentGameEntity.GetGameModel<AgentGameModel>();
@@ -195,31 +195,31 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
                 leapMaxRange = 0.75f;
             }
         }
-        if (num > leapMaxRange || num < leapMinRange)
+        if (distance > leapMaxRange || distance < leapMinRange)
         {
             return false;
         }
-        bool flag;
-        bool flag2 = currentLocation.AreWorldPointsVisible(startPosition, endPosition, out flag);
-        return flag2 && !flag;
+        bool throughDiagonal;
+        bool visible = currentLocation.AreWorldPointsVisible(startPosition, endPosition, out throughDiagonal);
+        return visible && !throughDiagonal;
     }
 
     public override void OnEnd(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget, float time, float deltaTime)
     {
         LocationGameEntity currentLocation = LocationGameEntity.CurrentLocation;
         Point modelPosition = activityTarget.ModelPosition;
-        Point point = currentLocation.WorldToModelPosition(this.endPosition);
+        Point landingPoint = currentLocation.WorldToModelPosition(this.endPosition);
         // If the landing cell turns out to be shared, queue a move to the accessible neighbour
         // nearest where the leaper stood before.
-        AgentGameEntity gameEntityAtPosition = currentLocation.GetGameEntityAtPosition<AgentGameEntity, PartitionGameEntity>(point, activityTarget);
+        AgentGameEntity gameEntityAtPosition = currentLocation.GetGameEntityAtPosition<AgentGameEntity, PartitionGameEntity>(landingPoint, activityTarget);
         if (this.isLeaping && gameEntityAtPosition != null)
         {
-            List<Point> list2 = (from x in currentLocation.GetAccessiblePointsAroundPoint(point, false, true)
+            List<Point> freePoints = (from x in currentLocation.GetAccessiblePointsAroundPoint(landingPoint, false, true)
             orderby Vector2.Distance(x.ToVector(), modelPosition.ToVector())
             select x).ToList<Point>();
-            if (list2.Any<Point>())
+            if (freePoints.Any<Point>())
             {
-                MoveActivity activity = new MoveActivity(currentLocation.ModelToWorldPosition(list2.First<Point>()), false, 1f, false);
+                MoveActivity activity = new MoveActivity(currentLocation.ModelToWorldPosition(freePoints.First<Point>()), false, 1f, false);
                 list.Add(activity, 0, ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 0);
             }
         }
@@ -233,8 +233,8 @@ public class LeapAtEnemyActivity : Activity<AgentGameEntity>
     private bool CheckEndPosition(EnemyAgentGameEntity leaper, Point targetPoint)
     {
         LocationGameEntity currentLocation = LocationGameEntity.CurrentLocation;
-        IEnumerable<GameEntity> uncastEntitiesOfType = EntityManager.GetUncastEntitiesOfType<EnemyAgentGameEntity>();
-        foreach (EnemyAgentGameEntity enemyAgentGameEntity in uncastEntitiesOfType)
+        IEnumerable<GameEntity> enemies = EntityManager.GetUncastEntitiesOfType<EnemyAgentGameEntity>();
+        foreach (EnemyAgentGameEntity enemyAgentGameEntity in enemies)
         {
             if (!(enemyAgentGameEntity == leaper))
             {

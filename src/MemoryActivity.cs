@@ -26,15 +26,15 @@ public class MemoryActivity : Activity<AgentGameEntity>
 
     public override bool OnUpdate(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget, float time, float deltaTime)
     {
-        bool flag = list.IsPerformingActivity<MoveActivity>();
-            if (flag)
+        bool isMoving = list.IsPerformingActivity<MoveActivity>();
+            if (isMoving)
             {
-                Point y = LocationGameEntity.CurrentLocation.WorldToModelPosition(activityTarget.transform.position);
-                IEnumerable<GameEntity> entitiesOfType = EntityManager.GetEntitiesOfType(typeof(DoorGameEntity));
-                foreach (GameEntity gameEntity in entitiesOfType)
+                Point agentPoint = LocationGameEntity.CurrentLocation.WorldToModelPosition(activityTarget.transform.position);
+                IEnumerable<GameEntity> doors = EntityManager.GetEntitiesOfType(typeof(DoorGameEntity));
+                foreach (GameEntity gameEntity in doors)
                 {
-                    Point point = LocationGameEntity.CurrentLocation.WorldToModelPosition(gameEntity.transform.position);
-                    if (y == point)
+                    Point doorPoint = LocationGameEntity.CurrentLocation.WorldToModelPosition(gameEntity.transform.position);
+                    if (agentPoint == doorPoint)
                     {
                         // Comparing with the last door keeps a door from being queued again while
                         // the agent stays on its cell.
@@ -42,7 +42,7 @@ public class MemoryActivity : Activity<AgentGameEntity>
                         {
                             // Holds at most doorMemoryLimit (2) doors; the oldest is dropped
                             // first.
-                            if (this.lastPassedDoors.Count == 2)
+                            if (this.lastPassedDoors.Count == doorMemoryLimit)
                             {
                                 this.lastPassedDoors.Dequeue();
                             }

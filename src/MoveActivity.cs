@@ -40,22 +40,21 @@ public class MoveActivity : Activity<AgentGameEntity>
 
     public override void OnStart(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget, float time, float deltaTime)
     {
-        AgentGameEntity agentGameEntity = activityTarget;
-        Vector3 position = LocationGameEntity.CurrentLocation.EntityAnchor.transform.position;
-        Vector3 position2 = activityTarget.transform.position;
-        position2.y = position.y;
-        activityTarget.transform.position = position2;
+        Vector3 anchorPosition = LocationGameEntity.CurrentLocation.EntityAnchor.transform.position;
+        Vector3 groundedPosition = activityTarget.transform.position;
+        groundedPosition.y = anchorPosition.y;
+        activityTarget.transform.position = groundedPosition;
         // Shift moves ignore pathing and collision and go in a straight line to the destination.
         if (this.isShift)
         {
             this.movingPoints = new PooledList<Vector3>();
-            this.movingPoint = new Vector3(this.destination.x, agentGameEntity.transform.position.y, this.destination.z);
+            this.movingPoint = new Vector3(this.destination.x, activityTarget.transform.position.y, this.destination.z);
             this.moving = true;
             return;
         }
-        Vector3 position3 = agentGameEntity.transform.position;
-        EnemyCapabilitiesActivity performingActivity = list.GetPerformingActivity<EnemyCapabilitiesActivity>();
-        this.ignoreCollision = (performingActivity != null && performingActivity[EnemyCapabilitiesActivity.EnemyCapabilities.IgnoresCollision]);
+        Vector3 startPosition = activityTarget.transform.position;
+        EnemyCapabilitiesActivity capabilities = list.GetPerformingActivity<EnemyCapabilitiesActivity>();
+        this.ignoreCollision = (capabilities != null && capabilities[EnemyCapabilitiesActivity.EnemyCapabilities.IgnoresCollision]);
         LocationGameEntity currentLocation = LocationGameEntity.CurrentLocation;
         if (this.ignoreCollision)
         {
@@ -64,47 +63,47 @@ public class MoveActivity : Activity<AgentGameEntity>
                 this.destination
             };
             this.movingPoint = this.movingPoints[0];
-            this.movingPoint.y = agentGameEntity.transform.position.y;
+            this.movingPoint.y = activityTarget.transform.position.y;
             this.movingPoints.RemoveAt(0);
             this.moving = true;
         }
         else
         {
-            PooledList<Vector3> pathToWorldPositionFromPosition = currentLocation.GetPathToWorldPositionFromPosition(position3, this.destination, false, false, false);
+            PooledList<Vector3> path = currentLocation.GetPathToWorldPositionFromPosition(startPosition, this.destination, false, false, false);
             // Appending the exact destination lets the agent end off the cell centre; it also
             // means the path is never empty here.
             if (this.useRawPositionAsFinal)
             {
-                if (pathToWorldPositionFromPosition == null)
+                if (path == null)
                 {
-                    pathToWorldPositionFromPosition = new PooledList<Vector3>();
+                    path = new PooledList<Vector3>();
                 }
-                pathToWorldPositionFromPosition.Add(new Vector3(this.destination.x, agentGameEntity.transform.position.y, this.destination.z));
+                path.Add(new Vector3(this.destination.x, activityTarget.transform.position.y, this.destination.z));
             }
             // With no path, head for the accessible cell next to the destination and keep the
-            // requested point as originalDestination. If none is found, point stays Empty and
+            // requested point as originalDestination. If none is found, closestPoint stays Empty and
             // moving stays false.
-            if (pathToWorldPositionFromPosition == null || pathToWorldPositionFromPosition.Count == 0)
+            if (path == null || path.Count == 0)
             {
-                Point point = Point.Empty;
-                if (pathToWorldPositionFromPosition != null)
+                Point closestPoint = Point.Empty;
+                if (path != null)
                 {
-                    pathToWorldPositionFromPosition.Dispose();
-                    pathToWorldPositionFromPosition = null;
+                    path.Dispose();
+                    path = null;
                 }
-                if (currentLocation.GetClosestAccessiblePointNextToPointFromPoint(currentLocation.WorldToModelPosition(position3), currentLocation.WorldToModelPosition(this.destination), out point))
+                if (currentLocation.GetClosestAccessiblePointNextToPointFromPoint(currentLocation.WorldToModelPosition(startPosition), currentLocation.WorldToModelPosition(this.destination), out closestPoint))
                 {
-                    pathToWorldPositionFromPosition = currentLocation.GetPathToWorldPositionFromPosition(position3, currentLocation.ModelToWorldPosition(point), false, false, false);
+                    path = currentLocation.GetPathToWorldPositionFromPosition(startPosition, currentLocation.ModelToWorldPosition(closestPoint), false, false, false);
                 }
                 this.originalDestination = this.destination;
                 this.hasOriginalDestination = true;
-                this.destination = currentLocation.ModelToWorldPosition(point);
+                this.destination = currentLocation.ModelToWorldPosition(closestPoint);
             }
-            if (pathToWorldPositionFromPosition != null && pathToWorldPositionFromPosition.Count > 0)
+            if (path != null && path.Count > 0)
             {
-                this.movingPoints = pathToWorldPositionFromPosition;
+                this.movingPoints = path;
                 this.movingPoint = this.movingPoints[0];
-                this.movingPoint.y = agentGameEntity.transform.position.y;
+                this.movingPoint.y = activityTarget.transform.position.y;
                 this.movingPoints.RemoveAt(0);
                 this.moving = true;
             }
@@ -118,15 +117,15 @@ public class MoveActivity : Activity<AgentGameEntity>
     /// </summary>
     private bool GetFreePointAroundPoint(Point point, HashSet<Point> exclude, out Point freePoint)
     {
-        IOrderedEnumerable<Vector2> source = from x in LocationGameEntity.CurrentLocation.GetAccessiblePointsAroundPoint(point, false, true) 
+        IOrderedEnumerable<Vector2> freePoints = from x in LocationGameEntity.CurrentLocation.GetAccessiblePointsAroundPoint(point, false, true) 
         where !exclude.Contains(x)
         select x into x
         select x.ToVector() into x
         orderby Vector2.Distance(x, point.ToVector())
         select x;
-        if (source.Any<Vector2>())
+        if (freePoints.Any<Vector2>())
         {
-            freePoint = source.First<Vector2>().ToPoint();
+            freePoint = freePoints.First<Vector2>().ToPoint();
             return true;
         }
         freePoint = Point.Empty;
@@ -164,49 +163,47 @@ public class MoveActivity : Activity<AgentGameEntity>
                 return false;
             }
         }
-        AgentGameEntity agentGameEntity = activityTarget;
-        this.movingPoint.y = agentGameEntity.transform.position.y;
-        float num = agentGameEntity.MovementSpeed;
-        MoveSpeedDebuffActivity performingActivity = list.GetPerformingActivity<MoveSpeedDebuffActivity>();
-        if (performingActivity != null)
+        this.movingPoint.y = activityTarget.transform.position.y;
+        float movementSpeed = activityTarget.MovementSpeed;
+        MoveSpeedDebuffActivity speedDebuff = list.GetPerformingActivity<MoveSpeedDebuffActivity>();
+        if (speedDebuff != null)
         {
-            num *= performingActivity.SpeedReduction;
+            movementSpeed *= speedDebuff.SpeedReduction;
         }
         LocationGameEntity currentLocation = LocationGameEntity.CurrentLocation;
-        Point y = currentLocation.WorldToModelPosition(agentGameEntity.transform.position);
+        Point currentPoint = currentLocation.WorldToModelPosition(activityTarget.transform.position);
         // The step speed is capped at MaximumSpeed (0.5) after the debuff and modifier are
         // applied.
-        Vector3 vector = Vector3.MoveTowards(agentGameEntity.transform.position, this.movingPoint, deltaTime * Mathf.Min(0.5f, num * this.speedModifier));
-        vector.y = agentGameEntity.transform.position.y;
-        Point point = currentLocation.WorldToModelPosition(vector);
+        Vector3 newPosition = Vector3.MoveTowards(activityTarget.transform.position, this.movingPoint, deltaTime * Mathf.Min(MaximumSpeed, movementSpeed * this.speedModifier));
+        newPosition.y = activityTarget.transform.position.y;
+        Point newPoint = currentLocation.WorldToModelPosition(newPosition);
         if (!this.ignoreCollision)
         {
-            Vector3 normalized = (vector - agentGameEntity.transform.position).normalized;
+            Vector3 direction = (newPosition - activityTarget.transform.position).normalized;
             // The cell one grid step ahead is used for the blocking check; enemies also look 1.25
             // steps ahead so a door is caught before it is reached.
-            Point point2 = currentLocation.WorldToModelPosition(agentGameEntity.transform.position + normalized * LocationGameEntity.GetWorldGridIncrement());
-            EnemyAgentGameEntity enemyAgentGameEntity = agentGameEntity as EnemyAgentGameEntity;
+            Point aheadPoint = currentLocation.WorldToModelPosition(activityTarget.transform.position + direction * LocationGameEntity.GetWorldGridIncrement());
+            EnemyAgentGameEntity enemyAgentGameEntity = activityTarget as EnemyAgentGameEntity;
             if (enemyAgentGameEntity != null)
             {
-                Point y2 = currentLocation.WorldToModelPosition(agentGameEntity.transform.position + normalized * LocationGameEntity.GetWorldGridIncrement() * 1.25f);
-                EnemyCapabilitiesActivity performingActivity2 = list.GetPerformingActivity<EnemyCapabilitiesActivity>();
-                bool flag = performingActivity2 != null && performingActivity2[EnemyCapabilitiesActivity.EnemyCapabilities.CanOpenDoors];
-                if (flag)
+                Point farAheadPoint = currentLocation.WorldToModelPosition(activityTarget.transform.position + direction * LocationGameEntity.GetWorldGridIncrement() * 1.25f);
+                EnemyCapabilitiesActivity capabilities = list.GetPerformingActivity<EnemyCapabilitiesActivity>();
+                bool canOpenDoors = capabilities != null && capabilities[EnemyCapabilitiesActivity.EnemyCapabilities.CanOpenDoors];
+                if (canOpenDoors)
                 {
-                    DoorGameEntity gameEntityAtPosition = currentLocation.GetGameEntityAtPosition<DoorGameEntity>(point2, null);
-                    if (gameEntityAtPosition == null)
+                    DoorGameEntity door = currentLocation.GetGameEntityAtPosition<DoorGameEntity>(aheadPoint, null);
+                    if (door == null)
                     {
-                        gameEntityAtPosition = currentLocation.GetGameEntityAtPosition<DoorGameEntity>(y2, null);
+                        door = currentLocation.GetGameEntityAtPosition<DoorGameEntity>(farAheadPoint, null);
                     }
-                    if (gameEntityAtPosition != null)
+                    if (door != null)
                     {
-                        DoorGameEntity doorGameEntity = gameEntityAtPosition;
-                        DoorUserInterfaceObject userInterfaceObject = doorGameEntity.GetUserInterfaceObject<DoorUserInterfaceObject>();
+                        DoorUserInterfaceObject userInterfaceObject = door.GetUserInterfaceObject<DoorUserInterfaceObject>();
                         // Doors that are already open, being hacked or animating are left alone to
                         // avoid toggling them again.
-                        if (doorGameEntity != null && doorGameEntity.DoorState == DoorGameEntity.DoorStates.Closed && !doorGameEntity.IsBeingManuallyHacked && !userInterfaceObject.IsAnimating)
+                        if (door != null && door.DoorState == DoorGameEntity.DoorStates.Closed && !door.IsBeingManuallyHacked && !userInterfaceObject.IsAnimating)
                         {
-                            this.waitingForDoor = doorGameEntity;
+                            this.waitingForDoor = door;
                             userInterfaceObject.SwitchDoorState(false);
                             return false;
                         }
@@ -216,25 +213,25 @@ public class MoveActivity : Activity<AgentGameEntity>
             // The block check runs only when this step crosses into a new cell; a blocked cell
             // ahead turns the current cell's centre into the final point and drops the rest of the
             // path.
-            if (point != y)
+            if (newPoint != currentPoint)
             {
-                bool flag2 = currentLocation.IsPointBlocked(point2);
-                if (flag2)
+                bool blocked = currentLocation.IsPointBlocked(aheadPoint);
+                if (blocked)
                 {
-                    this.movingPoint = currentLocation.ModelToWorldPosition(y);
-                    this.movingPoint.y = agentGameEntity.transform.position.y;
+                    this.movingPoint = currentLocation.ModelToWorldPosition(currentPoint);
+                    this.movingPoint.y = activityTarget.transform.position.y;
                     this.destination = this.movingPoint;
                     this.movingPoints.Clear();
                 }
             }
         }
-        agentGameEntity.transform.position = vector;
-        if (agentGameEntity.transform.position == this.movingPoint)
+        activityTarget.transform.position = newPosition;
+        if (activityTarget.transform.position == this.movingPoint)
         {
             if (this.movingPoints.Count > 0)
             {
                 this.movingPoint = this.movingPoints[0];
-                this.movingPoint.y = agentGameEntity.transform.position.y;
+                this.movingPoint.y = activityTarget.transform.position.y;
                 this.movingPoints.RemoveAt(0);
             }
             else
@@ -245,7 +242,7 @@ public class MoveActivity : Activity<AgentGameEntity>
                     deadnautAgentGameEntity.TriggerDirectResponse(DeadnautAgentGameEntity.Reactions.DESTINATION_REACHED, deadnautAgentGameEntity.OccupiedPartition);
                 }
                 // Snapping here makes the exact-equality arrival test reliable.
-                agentGameEntity.transform.position = this.movingPoint;
+                activityTarget.transform.position = this.movingPoint;
                 this.moving = false;
                 return true;
             }

@@ -20,8 +20,8 @@ public class OpenDoorActivity : Activity<AgentGameEntity>
 
 	public override void OnStart(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget, float time, float deltaTime)
 	{
-		DoorUserInterfaceObject component = this.door.GetComponent<DoorUserInterfaceObject>();
-		if (this.door.DoorState == DoorGameEntity.DoorStates.Closed && !component.IsAnimating && !this.door.IsBeingManuallyHacked)
+		DoorUserInterfaceObject doorUserInterfaceObject = this.door.GetComponent<DoorUserInterfaceObject>();
+		if (this.door.DoorState == DoorGameEntity.DoorStates.Closed && !doorUserInterfaceObject.IsAnimating && !this.door.IsBeingManuallyHacked)
 		{
 			if (!this.door.IsLocked)
 			{
@@ -29,16 +29,16 @@ public class OpenDoorActivity : Activity<AgentGameEntity>
 				if (deadnautAgentGameEntity != null)
 				{
 					// The ring bar runs 0.15 s longer than the door animation.
-					deadnautAgentGameEntity.GetUserInterfaceObject<DeadnautAgentUserInterfaceObject>().ShowRingProgressBarForSeconds(component.DoorTime + 0.15f);
+					deadnautAgentGameEntity.GetUserInterfaceObject<DeadnautAgentUserInterfaceObject>().ShowRingProgressBarForSeconds(doorUserInterfaceObject.DoorTime + 0.15f);
 					this.door.SetInteractingDeadnaut(deadnautAgentGameEntity);
 				}
-				component.SwitchDoorState(false);
+				doorUserInterfaceObject.SwitchDoorState(false);
 			}
 			else
 			{
-				float value = NetworkNodeGameEntity.CalculateHackChallengeStartingTime(this.door, activityTarget as DeadnautAgentGameEntity);
+				float hackTime = NetworkNodeGameEntity.CalculateHackChallengeStartingTime(this.door, activityTarget as DeadnautAgentGameEntity);
 				// A minimum of 0.1 keeps the hack from starting with zero time.
-				this.door.SetUnlockTime(Mathf.Max(0.1f, value));
+				this.door.SetUnlockTime(Mathf.Max(0.1f, hackTime));
 			}
 		}
 	}
@@ -51,9 +51,9 @@ public class OpenDoorActivity : Activity<AgentGameEntity>
 		// Skips the first tick, since previousTickTime is 0 until the first update.
 		if (this.door.IsBeingManuallyHacked && this.previousTickTime > 0f)
 		{
-			float num = this.door.UnlockTime;
-			num = Mathf.Max(0f, num - (time - this.previousTickTime));
-			this.door.SetUnlockTime(num);
+			float unlockTime = this.door.UnlockTime;
+			unlockTime = Mathf.Max(0f, unlockTime - (time - this.previousTickTime));
+			this.door.SetUnlockTime(unlockTime);
 			// Hitting zero unlock time ends the manual hack, which then unlocks and opens the
 			// door.
 			if (!this.door.IsBeingManuallyHacked)
