@@ -159,8 +159,8 @@ public abstract class GameEntity : MonoBehaviourBase
 			{
 				// With requiresFullSeenState set, a Partial sighting is not enough. In either case
 				// at least one observer must be a DeadnautAgentGameEntity.
-				bool flag = !this.requiresFullSeenState || (this.requiresFullSeenState && this.seenState == GameEntity.SeenStates.Full);
-				if (flag && this.gameEntitiesVisibleTo.Count > 0 && this.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.Visible)
+				bool seenEnough = !this.requiresFullSeenState || (this.requiresFullSeenState && this.seenState == GameEntity.SeenStates.Full);
+				if (seenEnough && this.gameEntitiesVisibleTo.Count > 0 && this.GetVisibilityToEntityType<DeadnautAgentGameEntity>() == GameEntity.GameEntityVisibilityStates.Visible)
 				{
 					result = GameEntity.GameEntityVisibilityStates.Visible;
 				}
@@ -329,19 +329,19 @@ public abstract class GameEntity : MonoBehaviourBase
 				for (int i = 0; i < gameEntities.Count; i++)
 				{
 					GameEntity gameEntity = gameEntities[i];
-					float num = 0f;
-					if (this.persistVisibility.TryGetValue(gameEntity, out num))
+					float remainingTime = 0f;
+					if (this.persistVisibility.TryGetValue(gameEntity, out remainingTime))
 					{
 						// For example, a 2-second persist with a DeltaTime of 0.5 expires on the
 						// fourth unpaused frame.
-						num -= 1f * TimeManager.DeltaTime;
-						if (num <= 0f)
+						remainingTime -= 1f * TimeManager.DeltaTime;
+						if (remainingTime <= 0f)
 						{
 							this.persistVisibility.Remove(gameEntity);
 						}
 						else
 						{
-							this.persistVisibility[gameEntity] = num;
+							this.persistVisibility[gameEntity] = remainingTime;
 						}
 					}
 				}
@@ -462,16 +462,16 @@ public abstract class GameEntity : MonoBehaviourBase
 	/// </summary>
 	protected bool DoHitCheckOnGameEntity(Combat.Projectile projectile)
 	{
-		Collider componentInChildren = base.GetComponent<Collider>();
-		if (componentInChildren == null)
+		Collider ownCollider = base.GetComponent<Collider>();
+		if (ownCollider == null)
 		{
 			return false;
 		}
-		Vector3 vector = projectile.Position + projectile.Direction * projectile.CollisionPositionOffset;
+		Vector3 collisionPosition = projectile.Position + projectile.Direction * projectile.CollisionPositionOffset;
 		// Floored at 0.001 so a stationary projectile still casts a non-zero ray.
-		float maxDistance = Mathf.Max(0.001f, Vector3.Distance(projectile.PreviousPosition, vector));
-		Ray ray = new Ray(vector, projectile.ReverseDirection);
-		if (componentInChildren.bounds.Contains(vector))
+		float maxDistance = Mathf.Max(0.001f, Vector3.Distance(projectile.PreviousPosition, collisionPosition));
+		Ray ray = new Ray(collisionPosition, projectile.ReverseDirection);
+		if (ownCollider.bounds.Contains(collisionPosition))
 		{
 			return true;
 		}
@@ -480,7 +480,7 @@ public abstract class GameEntity : MonoBehaviourBase
 			return false;
 		}
 		RaycastHit raycastHit;
-		return componentInChildren.Raycast(ray, out raycastHit, maxDistance);
+		return ownCollider.Raycast(ray, out raycastHit, maxDistance);
 	}
 	
 	public enum GameEntityVisibilityStates

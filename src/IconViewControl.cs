@@ -78,7 +78,7 @@ public class IconViewControl : ViewControl
 
     protected override void RecalculateViewBounds()
     {
-        this.viewBounds = new Bounds(Vector3.zero, new Vector3((float)this.Width * IconSizeIncrement, (float)this.Height * IconSizeIncrement, 0f));
+        this.viewBounds = new Bounds(Vector3.zero, new Vector3(this.Width * IconSizeIncrement, this.Height * IconSizeIncrement, 0f));
     }
 
     public override void OnViewControlValidate()
@@ -109,7 +109,7 @@ public class IconViewControl : ViewControl
         }
 
         // Size is Width and Height in steps of 0.025; for example, a width of 40 gives 1 unit.
-        MeshUtilities.ScaleMesh(ref this.iconMesh, this.meshVerticies, new Vector3((float)this.Width * IconSizeIncrement, (float)this.Height * IconSizeIncrement, 1f));
+        MeshUtilities.ScaleMesh(ref this.iconMesh, this.meshVerticies, new Vector3(this.Width * IconSizeIncrement, this.Height * IconSizeIncrement, 1f));
 
         this.UpdateTexture();
     }

@@ -27,17 +27,17 @@ public class ItemCamera : MonoBehaviourBase
 		camera.ResetAspect();
 		if (this.anchorObject != null)
 		{
-			Vector3 position = camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, 0f));
+			Vector3 viewCentre = camera.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, 0f));
 			Vector3 anchorPosition = this.anchorObject.position;
-			anchorPosition.x = position.x;
-			anchorPosition.y = position.y;
+			anchorPosition.x = viewCentre.x;
+			anchorPosition.y = viewCentre.y;
 			this.anchorObject.position = anchorPosition;
 		}
-		RenderTexture active = RenderTexture.active;
+		RenderTexture previousActive = RenderTexture.active;
 		// Square power-of-two size that fits the larger side. For example, 800x600 gives 1024.
-		int num = Mathf.NextPowerOfTwo((int)Mathf.Max((float)camera.pixelWidth, (float)camera.pixelHeight));
+		int textureSize = Mathf.NextPowerOfTwo(Mathf.Max(camera.pixelWidth, camera.pixelHeight));
 		// 8x antialiasing.
-		RenderTexture renderTexture = RenderTexture.GetTemporary(num, num, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 8);
+		RenderTexture renderTexture = RenderTexture.GetTemporary(textureSize, textureSize, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default, 8);
 		renderTexture.filterMode = FilterMode.Trilinear;
 		renderTexture.anisoLevel = 9;
 		RenderTexture.active = renderTexture;
@@ -45,23 +45,23 @@ public class ItemCamera : MonoBehaviourBase
 		// Cleared to transparent so the area outside the item keeps zero alpha in the PNG.
 		GL.Clear(false, true, Color.clear);
 		camera.Render();
-		Texture2D texture2D = new Texture2D(num, num, TextureFormat.ARGB32, false);
+		Texture2D texture2D = new Texture2D(textureSize, textureSize, TextureFormat.ARGB32, false);
 		texture2D.filterMode = FilterMode.Trilinear;
 		texture2D.anisoLevel = 9;
-		Color32[] array = new Color32[texture2D.width * texture2D.height];
-		for (int i = 0; i < array.Length; i++)
+		Color32[] clearPixels = new Color32[texture2D.width * texture2D.height];
+		for (int i = 0; i < clearPixels.Length; i++)
 		{
-			array[i] = Color.clear;
+			clearPixels[i] = Color.clear;
 		}
-		texture2D.SetPixels32(array);
-		// The render texture is num square, so both offsets are zero and the whole image is
+		texture2D.SetPixels32(clearPixels);
+		// The render texture is textureSize square, so both offsets are zero and the whole image is
 		// copied.
-		texture2D.ReadPixels(new Rect(0f, 0f, (float)renderTexture.width, (float)renderTexture.height), num / 2 - renderTexture.width / 2, num / 2 - renderTexture.height / 2);
+		texture2D.ReadPixels(new Rect(0f, 0f, renderTexture.width, renderTexture.height), textureSize / 2 - renderTexture.width / 2, textureSize / 2 - renderTexture.height / 2);
 		texture2D.Apply();
 		camera.targetTexture = null;
 		RenderTexture.ReleaseTemporary(renderTexture);
 		// Restores the previous active target so later rendering is unaffected.
-		RenderTexture.active = active;
+		RenderTexture.active = previousActive;
 		byte[] bytes = texture2D.EncodeToPNG();
 		string path = this.assetPath + "/" + this.assetName + ".png";
 		File.WriteAllBytes(path, bytes);

@@ -881,39 +881,39 @@ public static partial class LocationBuilder
 			// x-then-y order; the second uses the opposite ordering to add another path across the
 			// layout.
 			var sorted = graph.Keys.OrderByDescending(p => p.centrePoint.x).ThenByDescending(p => p.centrePoint.y);
-			PartitionGameModel fieldCore = sorted.First();
-			PartitionGameModel fieldCore2 = sorted.Last();
+			PartitionGameModel firstEnd = sorted.First();
+			PartitionGameModel lastEnd = sorted.Last();
 			// The paths are sorted longest first, but Random picks any of them, so the sort has no
 			// effect on which one is chosen.
-			List<PartitionGameModel> fieldPath = locModel.GetPathsBetweenPartitions(fieldCore, fieldCore2, false).OrderByDescending((List<PartitionGameModel> path) => path.Count).Random();
-			AddPathToGraph(graph, fieldPath);
+			List<PartitionGameModel> backbonePath = locModel.GetPathsBetweenPartitions(firstEnd, lastEnd, false).OrderByDescending((List<PartitionGameModel> path) => path.Count).Random();
+			AddPathToGraph(graph, backbonePath);
 			
 			var sorted2 = graph.Keys.OrderBy(p => p.centrePoint.x).ThenBy(p => p.centrePoint.y);
-			fieldCore = sorted2.First();
-			fieldCore2 = sorted2.Last();
-			fieldPath = locModel.GetPathsBetweenPartitions(fieldCore, fieldCore2, false).OrderByDescending((List<PartitionGameModel> path) => path.Count).Random();
-			AddPathToGraph(graph, fieldPath);
-			HashSet<PartitionGameModel> hashSet = new HashSet<PartitionGameModel>();
-			HashSet<PartitionGameModel> hashSet2 = new HashSet<PartitionGameModel>();
-			foreach (KeyValuePair<PartitionGameModel, HashSet<PartitionGameModel>> item in graph)
+			firstEnd = sorted2.First();
+			lastEnd = sorted2.Last();
+			backbonePath = locModel.GetPathsBetweenPartitions(firstEnd, lastEnd, false).OrderByDescending((List<PartitionGameModel> path) => path.Count).Random();
+			AddPathToGraph(graph, backbonePath);
+			HashSet<PartitionGameModel> offBackbone = new HashSet<PartitionGameModel>();
+			HashSet<PartitionGameModel> onBackbone = new HashSet<PartitionGameModel>();
+			foreach (KeyValuePair<PartitionGameModel, HashSet<PartitionGameModel>> entry in graph)
 			{
-				if (item.Value.Count == 0)
+				if (entry.Value.Count == 0)
 				{
-					hashSet.Add(item.Key);
+					offBackbone.Add(entry.Key);
 				}
 				else
 				{
-					hashSet2.Add(item.Key);
+					onBackbone.Add(entry.Key);
 				}
 			}
 			// Every partition not on either backbone path is linked by one random path to a random
 			// partition already on it; if there is no path it stays unconnected.
-			foreach (PartitionGameModel item2 in hashSet)
+			foreach (PartitionGameModel partition in offBackbone)
 			{
-				// If no partition was put on a backbone path, hashSet2 is empty and the random
+				// If no partition was put on a backbone path, onBackbone is empty and the random
 				// pick has no core to use.
-				PartitionGameModel tCore = hashSet2.Random();
-				List<List<PartitionGameModel>> paths = locModel.GetPathsBetweenPartitions(item2, tCore, false);
+				PartitionGameModel tCore = onBackbone.Random();
+				List<List<PartitionGameModel>> paths = locModel.GetPathsBetweenPartitions(partition, tCore, false);
 				if (0 < paths.Count())
 				{
 					AddPathToGraph(graph, paths.Random());
@@ -978,27 +978,27 @@ public static partial class LocationBuilder
 				}
 
 				
-				PartitionGameModel fieldNode5 = tGraph.Where((KeyValuePair<PartitionGameModel, HashSet<PartitionGameModel>> kvp) => kvp.Value.Contains(poweredConnector)).First().Key;
-				tGraph[fieldNode5].Add(unConnectedPartition);
+				PartitionGameModel owningCore = tGraph.Where((KeyValuePair<PartitionGameModel, HashSet<PartitionGameModel>> kvp) => kvp.Value.Contains(poweredConnector)).First().Key;
+				tGraph[owningCore].Add(unConnectedPartition);
 			}
 			
 
 			// A snapshot of the keys is used because merging removes entries; the ContainsKey
 			// check skips cores that were merged away.
-			foreach (PartitionGameModel fieldNode3 in tGraph.Keys.ToList())
+			foreach (PartitionGameModel core in tGraph.Keys.ToList())
 			{	
-                if (!tGraph.ContainsKey(fieldNode3))
+                if (!tGraph.ContainsKey(core))
                 {
                     continue;
                 }
                 // A core with two or more rooms is left as it is; smaller cores are merged into a
                 // neighbouring core.
-                if (tGraph[fieldNode3].Where(partition => !partition.partitionForm.IsJoiningPartition).Count() >= 2)
+                if (tGraph[core].Where(partition => !partition.partitionForm.IsJoiningPartition).Count() >= 2)
 				{
 					continue;
 				}
 					
-				DiscoverAndMergeCore(fieldNode3, tGraph);
+				DiscoverAndMergeCore(core, tGraph);
 			}
 		
 			return tGraph;
@@ -1034,9 +1034,9 @@ public static partial class LocationBuilder
 		
 		private static void MergeCoresFromSubNodes(PartitionGameModel fromNode, PartitionGameModel toNode, Dictionary<PartitionGameModel, HashSet<PartitionGameModel>> graph)
 		{
-			PartitionGameModel fieldCore = graph.Where((KeyValuePair<PartitionGameModel, HashSet<PartitionGameModel>> kvp) => kvp.Value.Contains(fromNode)).First().Key;
-			PartitionGameModel fieldCore2 = graph.Where((KeyValuePair<PartitionGameModel, HashSet<PartitionGameModel>> kvp) => kvp.Value.Contains(toNode)).First().Key;
-			MergeCores(fieldCore, fieldCore2, graph);
+			PartitionGameModel fromCore = graph.Where((KeyValuePair<PartitionGameModel, HashSet<PartitionGameModel>> kvp) => kvp.Value.Contains(fromNode)).First().Key;
+			PartitionGameModel toCore = graph.Where((KeyValuePair<PartitionGameModel, HashSet<PartitionGameModel>> kvp) => kvp.Value.Contains(toNode)).First().Key;
+			MergeCores(fromCore, toCore, graph);
 		}
 
 		private static bool DiscoverAndMergeCore(PartitionGameModel fromCore, Dictionary<PartitionGameModel, HashSet<PartitionGameModel>> graph)
@@ -1068,10 +1068,10 @@ public static partial class LocationBuilder
 			// already be a key.
 			for (int i = 0; i < path.Count - 1; i++)
 			{
-				PartitionGameModel fieldNode = path[i];
-				PartitionGameModel fieldNode2 = path[i + 1];
-				graph[fieldNode].Add(fieldNode2);
-				graph[fieldNode2].Add(fieldNode);
+				PartitionGameModel current = path[i];
+				PartitionGameModel next = path[i + 1];
+				graph[current].Add(next);
+				graph[next].Add(current);
 			}
 		}
 	}

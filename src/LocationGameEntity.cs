@@ -417,19 +417,19 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 			// left from earlier calls do not linger.
 			if (MonoBehaviourBase.IsNullOrDestroyed(de1) || de1.IsDead || de1.GetGameModel<AgentGameModel>().IsDead)
 			{
-				visDict.Remove((DeadnautAgentGameEntity)de1);
+				visDict.Remove(de1);
 				continue;
 			}
-			if (((DeadnautAgentGameEntity)de1).OccupiedPartitionIdentifier == -1)
+			if (de1.OccupiedPartitionIdentifier == -1)
 			{
-				visDict.Remove((DeadnautAgentGameEntity)de1);
+				visDict.Remove(de1);
 				continue;
 			}
 
-			if (!visDict.TryGetValue((DeadnautAgentGameEntity)de1, out HashSet<DeadnautAgentGameEntity> deSet))
+			if (!visDict.TryGetValue(de1, out HashSet<DeadnautAgentGameEntity> deSet))
 			{
 				deSet = new HashSet<DeadnautAgentGameEntity>();
-				visDict.Add((DeadnautAgentGameEntity)de1, deSet);
+				visDict.Add(de1, deSet);
 			}
 			deSet.Clear();
 
@@ -437,12 +437,12 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 			{
 				// Sight and range are measured from de1; deadnauts in the
 				// same partition are always grouped, visible or not.
-				var canSee = ((DeadnautAgentGameEntity)de1).CanSeeGameEntity(de2) && Vector3.Distance(de1.transform.position, de2.transform.position) <= sensRange;
-				if (((DeadnautAgentGameEntity)de1).OccupiedPartitionIdentifier == ((DeadnautAgentGameEntity)de2).OccupiedPartitionIdentifier || canSee)
-					deSet.Add((DeadnautAgentGameEntity)de2);
+				var canSee = de1.CanSeeGameEntity(de2) && Vector3.Distance(de1.transform.position, de2.transform.position) <= sensRange;
+				if (de1.OccupiedPartitionIdentifier == de2.OccupiedPartitionIdentifier || canSee)
+					deSet.Add(de2);
 
 				if (!includeSelfInGroup)
-					deSet.Remove((DeadnautAgentGameEntity)de1);
+					deSet.Remove(de1);
 			}
 		}
 	}
@@ -1796,7 +1796,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 			// side; other sizes need a prefab registered under "WxH".
 			if (partitionModel.w == 1 || partitionModel.h == 1)
 			{
-				prefab = (GameObject) Instantiate(corridorPrefab);
+				prefab = Instantiate(corridorPrefab);
 				prefab.name = corridorPrefab.name;
 				prefab.GetComponent<PartitionUserInterfaceObject>().SetCorridorLength(partitionModel.h > partitionModel.w ? partitionModel.h : partitionModel.w);
 			}
@@ -1812,7 +1812,7 @@ public class LocationGameEntity : GameEntity, ICombatWorldCollisionProvider
 					throw new KeyNotFoundException("Prefab not found for partition size: " + lookup);
 				}
 
-				prefab = (GameObject)Instantiate(prefab) as GameObject;
+				prefab = Instantiate(prefab);
 				prefab.name = partitionPrefabs[lookup].name;
 			}
 			prefab.transform.parent = partitionAnchor.transform;

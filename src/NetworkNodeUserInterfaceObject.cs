@@ -365,8 +365,7 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
                 hackLineColour.a = 0.95f;
                 Color hackBackgroundColour = Color.black;
                 hackBackgroundColour.a = 0.95f;
-                foreach ( var keyValue in activeHackLines.Keys ) {
-                    var entity = keyValue;
+                foreach ( var entity in activeHackLines.Keys ) {
                     var hackLine = activeHackLines[entity];
                     float hackPercentage = NetworkNodeGameEntity.GetHackProgressForGameEntity(entity, true);
                     // Negative progress marks a finished or cancelled hack. The line is hidden now
@@ -469,11 +468,11 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
                     //Scoped vars for later.
                     bool isCustomHackLocation = false;
                     Vector3 customHackLocation = Vector3.zero;
-                    var overridenHackableEntity = currentHackableEntity as IGameEntityHackable;
+                    var overriddenHackableEntity = currentHackableEntity as IGameEntityHackable;
                     // An override moves the last point to a custom spot on the hackable instead of
                     // the node centre.
-                    if ( overridenHackableEntity != null && overridenHackableEntity.UseHackPositionOverride ) {
-                        customHackLocation = overridenHackableEntity.HackPositionOverride;
+                    if ( overriddenHackableEntity != null && overriddenHackableEntity.UseHackPositionOverride ) {
+                        customHackLocation = overriddenHackableEntity.HackPositionOverride;
                         isCustomHackLocation = true;
                     }
 

@@ -19,8 +19,8 @@ public class PathFinder
     private int maximumLineDistance = 64;
     private int cachedXBound = -1, cachedYBound = -1;
 
-    private Dictionary<PointPair, List<Point>> recentPaths = new Dictionary<PointPair, List<Point>>(32);
-    private Queue<PointPair> oldestPaths = new Queue<PointPair>(32);
+    private Dictionary<PointPair, List<Point>> recentPaths = new Dictionary<PointPair, List<Point>>(pathsToKeep);
+    private Queue<PointPair> oldestPaths = new Queue<PointPair>(pathsToKeep);
     private bool usingDynamicPoints;
     private HashSet<Point> dynamicPoints;
     private PriorityQueue<PathNode> openNodes = new PriorityQueue<PathNode>(pathsToKeep);

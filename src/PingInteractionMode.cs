@@ -40,7 +40,7 @@ public class PingInteractionMode : InteractionMode
     /// </summary>
     public static bool CanDeadnautPing(DeadnautAgentGameEntity deadnaut)
     {
-        if(MonoBehaviourBase.IsNullOrDestroyed((UnityEngine.Object)deadnaut))
+        if(MonoBehaviourBase.IsNullOrDestroyed(deadnaut))
             return false;
 
         ArtifactGameModel artifactGameModel = deadnaut.GetActiveItemUsedForAction(ActionManager.ACTIONS.PING);
@@ -49,10 +49,10 @@ public class PingInteractionMode : InteractionMode
         // why nothing happened.
         if(!deadnaut.UsePowerForItem(artifactGameModel, true))
         {
-            SoundEmitter component = deadnaut.GetComponent<SoundEmitter>();
-            if(component.CanPlaySound("NoPower"))
+            SoundEmitter soundEmitter = deadnaut.GetComponent<SoundEmitter>();
+            if(soundEmitter.CanPlaySound("NoPower"))
             {
-                component.PlaySound("NoPower", 0.0f, 0.5f, CameraManager.Camera.transform, false);
+                soundEmitter.PlaySound("NoPower", 0.0f, 0.5f, CameraManager.Camera.transform, false);
             }
             return false;
         }

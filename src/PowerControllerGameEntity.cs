@@ -50,7 +50,6 @@ public class PowerControllerGameEntity : GameEntity, IGameEntityHackable, IGameE
 
     public override void OnFirstSightingByPlayer()
     {
-        PowerControllerGameEntity controllerGameEntity = this;
         PowerControllerUserInterfaceObject controllerUserObject = this.GetUserInterfaceObject<PowerControllerUserInterfaceObject>();
         controllerUserObject.Reveal();
 
@@ -58,7 +57,7 @@ public class PowerControllerGameEntity : GameEntity, IGameEntityHackable, IGameE
         if (!isRepairStateSet)
         {
             this.isRepairStateSet = true;
-            ArtifactGameModel artifactModel = controllerGameEntity.GetGameModel<ArtifactGameModel>();
+            ArtifactGameModel artifactModel = this.GetGameModel<ArtifactGameModel>();
             
             // Defaults to working and repaired, so a controller whose artifact is functional never
             // offers the repair option.

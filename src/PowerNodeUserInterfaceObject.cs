@@ -95,39 +95,38 @@ public class PowerNodeUserInterfaceObject : GameEntityUserInterfaceObject<PowerN
     /// </summary>
     public static Dictionary<GameEntity, VectorLine> GenerateSubPowerLines(LocationGameEntity location)
     {
-        Dictionary<GameEntity, VectorLine> dictionary = new Dictionary<GameEntity, VectorLine>(128);
-        List<GameEntity> list = new List<GameEntity>(128);
-        EntityManager.GetEntitiesOfTypes(list, new Type[3]
+        Dictionary<GameEntity, VectorLine> subPowerLines = new Dictionary<GameEntity, VectorLine>(128);
+        List<GameEntity> poweredEntities = new List<GameEntity>(128);
+        EntityManager.GetEntitiesOfTypes(poweredEntities, new Type[3]
         {
             typeof(SentinelGameEntity),
             typeof(DoorGameEntity),
             typeof(PowerControllerGameEntity)
         });
-        HashSet<PowerNodeGameEntity> hashSet = new HashSet<PowerNodeGameEntity>(EntityManager.GetEntitiesOfType<PowerNodeGameEntity>());
-        if (hashSet.Count == 0)
+        HashSet<PowerNodeGameEntity> powerNodes = new HashSet<PowerNodeGameEntity>(EntityManager.GetEntitiesOfType<PowerNodeGameEntity>());
+        if (powerNodes.Count == 0)
         {
             return null;
         }
         // The material comes from the first node in the set, and its render queue is changed on
         // that shared asset.
-        Material material = hashSet.First().GetUserInterfaceObject<PowerNodeUserInterfaceObject>().subPowerLineMaterial;
+        Material material = powerNodes.First().GetUserInterfaceObject<PowerNodeUserInterfaceObject>().subPowerLineMaterial;
         material.renderQueue = 2995;
         PartitionGameEntity entityPartition;
-        foreach (GameEntity item in list)
+        foreach (GameEntity entity in poweredEntities)
         {
-            if (MonoBehaviourBase.IsNullOrDestroyed(item))
+            if (MonoBehaviourBase.IsNullOrDestroyed(entity))
             {
                 continue;
             }
             // Doors use their occupied partition instead of a position lookup.
-            if (item is DoorGameEntity)
+            if (entity is DoorGameEntity)
             {
-                entityPartition = (item as IGameEntityHackable).OccupiedPartition;
+                entityPartition = (entity as IGameEntityHackable).OccupiedPartition;
             }
             else
             {
-                Transform transform = item.transform;
-                entityPartition = location.GetPartitionForWorldPosition(transform.position);
+                entityPartition = location.GetPartitionForWorldPosition(entity.transform.position);
             }
             if (entityPartition == null)
             {
@@ -135,7 +134,7 @@ public class PowerNodeUserInterfaceObject : GameEntityUserInterfaceObject<PowerN
             }
             // A node matches when its model position equals the partition's model position; the
             // first match wins.
-            PowerNodeGameEntity node = hashSet.FirstOrDefault((PowerNodeGameEntity x) =>
+            PowerNodeGameEntity node = powerNodes.FirstOrDefault((PowerNodeGameEntity x) =>
             {
                 var point = location.WorldToModelPosition(x.transform.position);
                 Vector3 position = entityPartition.transform.position;
@@ -145,56 +144,55 @@ public class PowerNodeUserInterfaceObject : GameEntityUserInterfaceObject<PowerN
             {
                 continue;
             }
-            Vector3 position2 = node.transform.position;
-            Transform transform2 = item.transform;
-            Vector3 position3 = transform2.position;
-            IGameEntityPowered gameEntityPowered = item as IGameEntityPowered;
+            Vector3 nodePosition = node.transform.position;
+            Vector3 targetPosition = entity.transform.position;
+            IGameEntityPowered gameEntityPowered = entity as IGameEntityPowered;
             if (gameEntityPowered != null)
             {
-                position3 += gameEntityPowered.PowerPointWorldOffset;
+                targetPosition += gameEntityPowered.PowerPointWorldOffset;
             }
             // Five points: node, lift above node, corner(s), target. For example node at (0,0,0)
             // and target at (2,0,1) gives a rise to y 0.15 for a door, then a corner at x 0 or z 0
             // along the smaller offset.
-            Vector3[] array = new Vector3[5];
-            array[0] = position2;
-            if (item is PowerControllerGameEntity || item is SentinelGameEntity)
+            Vector3[] linePoints = new Vector3[5];
+            linePoints[0] = nodePosition;
+            if (entity is PowerControllerGameEntity || entity is SentinelGameEntity)
             {
-                array[1] = position2 + Vector3.up * 0.075f;
+                linePoints[1] = nodePosition + Vector3.up * 0.075f;
             }
             else
             {
-                array[1] = position2 + Vector3.up * 0.15f;
+                linePoints[1] = nodePosition + Vector3.up * 0.15f;
             }
-            array[2] = new Vector3(position3.x, array[1].y, position3.z);
+            linePoints[2] = new Vector3(targetPosition.x, linePoints[1].y, targetPosition.z);
             // Only a diagonal offset needs two corners; an aligned target uses a straight run,
             // with the target repeated as the last two points.
-            if (position2.x != position3.x && position2.z != position3.z)
+            if (nodePosition.x != targetPosition.x && nodePosition.z != targetPosition.z)
             {
-                array[3] = array[2];
-                Vector3 vector = new Vector3(Mathf.Abs(position2.x - position3.x), 0f, Mathf.Abs(position2.z - position3.z));
-                if (vector.x < vector.z)
+                linePoints[3] = linePoints[2];
+                Vector3 offset = new Vector3(Mathf.Abs(nodePosition.x - targetPosition.x), 0f, Mathf.Abs(nodePosition.z - targetPosition.z));
+                if (offset.x < offset.z)
                 {
-                    array[2].x = position2.x;
+                    linePoints[2].x = nodePosition.x;
                 }
                 else
                 {
-                    array[2].z = position2.z;
+                    linePoints[2].z = nodePosition.z;
                 }
             }
             else
             {
-                array[3] = position3;
+                linePoints[3] = targetPosition;
             }
-            array[4] = position3;
-            VectorLine vectorLine = new VectorLine("Sub power line: " + item.name, array, material, 5f, LineType.Continuous, Joins.Fill);
+            linePoints[4] = targetPosition;
+            VectorLine vectorLine = new VectorLine("Sub power line: " + entity.name, linePoints, material, 5f, LineType.Continuous, Joins.Fill);
             vectorLine.renderCamera = CameraManager.Camera;
             vectorLine.continuousTexture = true;
             vectorLine.vectorObject.transform.parent = NodeGameEntity.GetNodeAnchor<PowerNodeGameEntity>().transform;
             // Add throws if the same entity shows up twice in the list.
-            dictionary.Add(item, vectorLine);
+            subPowerLines.Add(entity, vectorLine);
         }
-        return dictionary;
+        return subPowerLines;
     }
 
     protected override void OnUserInterfaceObjectUpdate()
