@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 public class CloseDoorGameEntityInteraction : GameEntityInteraction<DoorGameEntity>
 {
-	public override void OnInitialisation(out string interationTextureName)
+	public override void OnInitialisation(out string interactionTextureName)
 	{
-		interationTextureName = "closedoor";
+		interactionTextureName = "closedoor";
 	}
 	
 	public override void ApplyInteraction(AgentGameEntity agent, DoorGameEntity interactor, UnityEngine.Point interactionPoint)
@@ -33,7 +33,7 @@ public abstract class GameEntityInteraction<T> : IInteraction where T : GameEnti
 {
 	private T interactorEntity;
 
-	public abstract void OnInitialisation(out string interationTextureName);
+	public abstract void OnInitialisation(out string interactionTextureName);
 
 	public abstract void ApplyInteraction(AgentGameEntity agent, T interactor, UnityEngine.Point interactionPoint);
 

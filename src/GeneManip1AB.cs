@@ -29,7 +29,7 @@ public class GeneManip1AB : EventCardTemplate
 		AlienAgentGameModel author = Others.First();
 		// The second shuffled crew member becomes the corpse, so the body and the log writer are
 		// always different people.
-		AlienAgentGameModel recepient = Others[1];
+		AlienAgentGameModel victim = Others[1];
 
 		var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>
 		{
@@ -49,7 +49,7 @@ public class GeneManip1AB : EventCardTemplate
 			.OrderByDescending(p => priorityTypes.Contains(p.partitionTemplate.partitionType))
 			.ToList();
 
-		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), recepient);
+		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), victim);
 
 		if (Coin.Toss())
 		{

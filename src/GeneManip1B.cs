@@ -25,7 +25,7 @@ public class GeneManip1B : EventCardTemplate
 			.ToList();
 		// Needs at least two crew besides the event author; Others[1] throws otherwise.
 		AlienAgentGameModel author = Others.First();
-		AlienAgentGameModel recepient = Others[1];
+		AlienAgentGameModel victim = Others[1];
 
 		var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>
 		{
@@ -44,7 +44,7 @@ public class GeneManip1B : EventCardTemplate
 			.OrderByDescending(p => priorityTypes.Contains(p.partitionTemplate.partitionType))
 			.ToList();
 
-		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), recepient);
+		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), victim);
 
 		if (Coin.Toss())
 		{

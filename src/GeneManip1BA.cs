@@ -26,7 +26,7 @@ public class GeneManip1BA : EventCardTemplate
 		// The diary author also stands in for the woken sleeper's pronouns below; the corpse is
 		// the second picked crew member.
 		AlienAgentGameModel author = Others.First();
-		AlienAgentGameModel recepient = Others[1];
+		AlienAgentGameModel victim = Others[1];
 
 		var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>
 		{
@@ -45,7 +45,7 @@ public class GeneManip1BA : EventCardTemplate
 			.OrderByDescending(p => priorityTypes.Contains(p.partitionTemplate.partitionType))
 			.ToList();
 
-		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), recepient);
+		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), victim);
 
 		if (Coin.Toss())
 		{

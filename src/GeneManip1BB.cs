@@ -26,7 +26,7 @@ public class GeneManip1BB : EventCardTemplate
 		// Needs two crew other than the event author; the first writes the diary, the second
 		// becomes the corpse.
 		AlienAgentGameModel author = Others.First();
-		AlienAgentGameModel recepient = Others[1];
+		AlienAgentGameModel victim = Others[1];
 
 		var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>
 		{
@@ -45,7 +45,7 @@ public class GeneManip1BB : EventCardTemplate
 			.OrderByDescending(p => priorityTypes.Contains(p.partitionTemplate.partitionType))
 			.ToList();
 
-		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), recepient);
+		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), victim);
 
 		if (Coin.Toss())
 		{

@@ -28,7 +28,7 @@ public class GeneManip2A : EventCardTemplate
 		// Crew is shuffled after removing the event author; fewer than two other crew makes
 		// Others[1] throw.
 		AlienAgentGameModel author = Others.First();
-		AlienAgentGameModel recepient = Others[1];
+		AlienAgentGameModel victim = Others[1];
 
 		var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>
 		{
@@ -48,7 +48,7 @@ public class GeneManip2A : EventCardTemplate
 			.ToList();
 
 		// The corpse is always the second picked crew member, never the diary author.
-		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), recepient);
+		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), victim);
 
 		if (Coin.Toss())
 		{

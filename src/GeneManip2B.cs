@@ -25,7 +25,7 @@ public class GeneManip2B : EventCardTemplate
 			.ToList();
 		// At least two crew besides the event author are required, or indexing Others[1] throws.
 		AlienAgentGameModel author = Others.First();
-		AlienAgentGameModel recepient = Others[1];
+		AlienAgentGameModel victim = Others[1];
 
 		var priorityTypes = new HashSet<PlacesTemplateManager.PartitionTypes>
 		{
@@ -44,7 +44,7 @@ public class GeneManip2B : EventCardTemplate
 			.OrderByDescending(p => priorityTypes.Contains(p.partitionTemplate.partitionType))
 			.ToList();
 
-		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), recepient);
+		MissionBuilder.PlaceCorpse(mission.Location, cands.First(), victim);
 
 		if (Coin.Toss())
 		{

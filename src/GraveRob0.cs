@@ -24,11 +24,11 @@ public class GraveRob0 : EventCardTemplate
 			.ToList();
 		// Only one crew member other than the event author is needed here; an empty list makes
 		// First throw.
-		AlienAgentGameModel recepient = Others.First();
+		AlienAgentGameModel recipient = Others.First();
 
 		if (Coin.Toss())
 		{
-			txt.AppendLine($"{recepient.SecondNameAndRank} picked up a signal. Could be a distress call, but it's hard to tell. ");
+			txt.AppendLine($"{recipient.SecondNameAndRank} picked up a signal. Could be a distress call, but it's hard to tell. ");
 		}
 		else
 		{
@@ -47,13 +47,13 @@ public class GraveRob0 : EventCardTemplate
 
 		if (Coin.Toss())
 		{
-			var cl = recepient.OpenCrewLog(ev.Date.AddMinutes(1));
+			var cl = recipient.OpenCrewLog(ev.Date.AddMinutes(1));
 			// The event author is quoted by name while a different crew member writes the diary.
 			cl.LoadLogEvent(ev.Date.AddMinutes(12), $"We've picked up a strange signal. {ev.Author.SecondNameAndRank} wants us to investigate. ");
 		}
 		else
 		{
-			var cl = recepient.OpenCrewLog(ev.Date.AddMinutes(1));
+			var cl = recipient.OpenCrewLog(ev.Date.AddMinutes(1));
 			cl.LoadLogEvent(ev.Date.AddMinutes(12), $"It would be nice to know why the signal we've found is so distorted. The signal dampeners could be messing with it. I'll take them down a few notches to see if it helps. ");
 			// Signal damping drops by 20 only when this diary variant is chosen, tying the ship
 			// change to the story text.

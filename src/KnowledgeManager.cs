@@ -232,7 +232,7 @@ public class KnowledgeManager
     {
         return GetMarketItems().SplitIntoEquipTypes();
     }
-    public List<AgentGameModel> GetDeadDeanauts()
+    public List<AgentGameModel> GetDeadDeadnauts()
     {
         return SectorGameEntity.CurrentSector.GetGameModel<SectorGameModel>().BringOutTheDead().ToList();
     }

@@ -344,7 +344,7 @@ public class LibraryDataDelegate : DataDelegate
 
 		CreateDataDelegate<object[]>("commsDeadCharacterList", delegate
 		{
-			List<AgentGameModel> dead = km().GetDeadDeanauts();
+			List<AgentGameModel> dead = km().GetDeadDeadnauts();
 			return dead.ToArray();
 		}, false);
 
@@ -440,23 +440,23 @@ public class LibraryDataDelegate : DataDelegate
 				{
 					sb.Append("Cloning procedure completed successfully.");
 
-					// Range with int arguments excludes the upper bound, so random and boo are
+					// Range with int arguments excludes the upper bound, so random and reactionIndex are
 					// each 0 to 3 and every branch below can be reached with equal chance.
 					int random = UnityEngine.Random.Range(0, 4);
 
 					if (random == 0)
 					{
-						int boo = UnityEngine.Random.Range(0, 4);
+						int reactionIndex = UnityEngine.Random.Range(0, 4);
 						string msg = string.Empty;
-						if (boo == 0)
+						if (reactionIndex == 0)
 						{
 							msg = "proceeded to eat the biomimetic gel from which it emerged";
 						}
-						else if (boo == 1)
+						else if (reactionIndex == 1)
 						{
 							msg = "tried to wrestle a nearby viewscreen to the ground";
 						}
-						else if (boo == 2)
+						else if (reactionIndex == 2)
 						{
 							msg = "attempted to, albeit clumsily, remove its eyes with a scalpel";
 						}

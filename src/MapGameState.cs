@@ -410,8 +410,8 @@ public class MapGameState : GameState
                         EntityManager.GetEntitiesOfType<ArtifactGameEntity>()
                         .Where(x =>
                         {
-                            ArtifactUserInterfaceObject artiface = x.GetUserInterfaceObject<ArtifactUserInterfaceObject>();
-                            if (artiface != null && artiface.IsHatch == true)
+                            ArtifactUserInterfaceObject artifactIface = x.GetUserInterfaceObject<ArtifactUserInterfaceObject>();
+                            if (artifactIface != null && artifactIface.IsHatch == true)
                                 return true;
                             return false;
                             });

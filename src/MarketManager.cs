@@ -527,19 +527,19 @@ public static class MarketManager
 
     public static ArtifactGameModel GenerateNewShield(ArtifactTemplateManager.DamageMethods? method, ArtifactTemplateManager.DamageEffects? effect, Quality qual)
     {
-        return GenerateNewFieldOrShield2(method, effect, qual, true);
+        return GenerateNewFieldOrShield(method, effect, qual, true);
     }
 
     public static ArtifactGameModel GenerateNewField(ArtifactTemplateManager.DamageMethods? method, ArtifactTemplateManager.DamageEffects? effect, Quality qual)
     {
-        return GenerateNewFieldOrShield2(method, effect, qual, false);
+        return GenerateNewFieldOrShield(method, effect, qual, false);
     }
 
     /// <summary>
     /// Shared builder for shields and fields. They differ only in base template, cost and name, and
     /// the final name comes from the range of the built item.
     /// </summary>
-    private static ArtifactGameModel GenerateNewFieldOrShield2(ArtifactTemplateManager.DamageMethods? method, ArtifactTemplateManager.DamageEffects? effect, Quality qual, bool shield)
+    private static ArtifactGameModel GenerateNewFieldOrShield(ArtifactTemplateManager.DamageMethods? method, ArtifactTemplateManager.DamageEffects? effect, Quality qual, bool shield)
     {
         if (artifactManager == null)
         {

@@ -43,16 +43,16 @@ public class MidMissionGameState : GameState
 		TransitionManager.FixCameras();
 
 		// Change MFD state
-		float cardTransisitonTime = 2.5f;
+		float cardTransitionTime = 2.5f;
 
 		MFDWorldControl.SetOnMissionTabState(false);
 		// With the intro, the card transition is cut to 1 s and the equip button flashes (-1
 		// passed as duration).
 		if (doIntroduction && !doneIntroduction) {
-			cardTransisitonTime = 1f;
+			cardTransitionTime = 1f;
 			MFDWorldControl.FlashEquipButton(-1f);
 		}
-		DistortionOverlayWorldControl.SetDistortionOverlayState(true, cardTransisitonTime);
+		DistortionOverlayWorldControl.SetDistortionOverlayState(true, cardTransitionTime);
 
 		// Tell lighting state to change.
 		LightingManager.TransitionBetweenGameStates(GameStateManager.GetPreviousGameState().GetType(), typeof(MidMissionGameState));

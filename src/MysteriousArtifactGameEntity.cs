@@ -162,9 +162,9 @@ public class MysteriousArtifactGameEntity : GameEntity, ICombatTarget, IGameEnti
         MysteriousArtifactUserInterfaceObject obj = GetUserInterfaceObject<MysteriousArtifactUserInterfaceObject>();
         obj.RevealArtifact();
         // Only the first visible deadnaut reacts, so the reveal line plays once.
-        IEnumerable<DeadnautAgentGameEntity> aill = GetGameEntitiesVisibleTo().OfType<DeadnautAgentGameEntity>();
-        if (aill.Any()) {
-            aill.First().TriggerDirectResponse(DeadnautAgentGameEntity.Reactions.ARTIFACT_REVEALED, null);
+        IEnumerable<DeadnautAgentGameEntity> deadnauts = GetGameEntitiesVisibleTo().OfType<DeadnautAgentGameEntity>();
+        if (deadnauts.Any()) {
+            deadnauts.First().TriggerDirectResponse(DeadnautAgentGameEntity.Reactions.ARTIFACT_REVEALED, null);
         }
     }
 }

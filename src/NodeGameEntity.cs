@@ -150,7 +150,7 @@ public abstract class NodeGameEntity : GameEntity
         linkedNode = node;
     }
 
-    public static Node<Point>[] GetPathBetweenNodes<T>(Node<Point> startNode, Node<Point> endNode, Node<Point>[] exludedNodes = null) where T : NodeGameEntity
+    public static Node<Point>[] GetPathBetweenNodes<T>(Node<Point> startNode, Node<Point> endNode, Node<Point>[] excludedNodes = null) where T : NodeGameEntity
     {
         var type = typeof(T);
 
@@ -164,7 +164,7 @@ public abstract class NodeGameEntity : GameEntity
             cachedSolvers.Add(type, solver);
         }
 
-        return solver.GetShortestPath(startNode, endNode, exludedNodes);
+        return solver.GetShortestPath(startNode, endNode, excludedNodes);
     }
 
     public static void GenerateNodeGraphNew<T>(LocationGameEntity location, Dictionary<PartitionGameModel, HashSet<PartitionGameModel>> graphData, bool dropEndCorridors = false,

@@ -104,15 +104,15 @@ public class NoiseUISpecialEffect : Activity<UserInterfaceObject>
 
     private void UpdateNoiseShader()
     {
-        var noiseRants = Random.Range(0f, 1f);
+        var noiseRandom = Random.Range(0f, 1f);
 
         if (this.toWholeMaterial)
         {
-            this.noiseMaterial.SetFloat("_NoiseRandom", noiseRants);
+            this.noiseMaterial.SetFloat("_NoiseRandom", noiseRandom);
         }
         else
         {
-            this.ui.ApplyPerMaterialProperty("_NoiseRandom", noiseRants);
+            this.ui.ApplyPerMaterialProperty("_NoiseRandom", noiseRandom);
         }
 
         // Once the strength falls to 0.25 or below, it almost always gets a new burst between 0.25

@@ -6,9 +6,9 @@ public class OpenDoorGameEntityInteraction : GameEntityInteraction<DoorGameEntit
     {
     }
 
-    public override void OnInitialisation(out string interationTextureName)
+    public override void OnInitialisation(out string interactionTextureName)
     {
-        interationTextureName = "opendoor";
+        interactionTextureName = "opendoor";
     }
 
     public override void ApplyInteraction(AgentGameEntity agent, DoorGameEntity interactor, Point interactionPoint)

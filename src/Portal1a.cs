@@ -21,7 +21,7 @@ public class Portal1a : EventCardTemplate
 		// Freighters search cargo holds. Every other location type searches tech labs, then weapon
 		// labs.
 		bool is_cargo = mission.Location.template.locationType == PlacesTemplateManager.LocationTypes.FREIGHTER;
-		PartitionGameModel who_checks = is_cargo
+		PartitionGameModel incident_room = is_cargo
 			? mission.Location.Partitions.OrderByDescending(p => 
 				p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.CARGO_HOLD).
 				FirstOrDefault()
@@ -36,7 +36,7 @@ public class Portal1a : EventCardTemplate
 
 		// The report text needs both a room and a reporter, so the card fails here rather than
 		// later in string formatting.
-		if (possible_reporter == null || who_checks == null)
+		if (possible_reporter == null || incident_room == null)
 			throw new Exception("Could not find room or reporter");
 		
 		System.Text.StringBuilder text = new System.Text.StringBuilder();
@@ -44,7 +44,7 @@ public class Portal1a : EventCardTemplate
 		string he_she_onboard = (Singleton<RootTemplateManager>.Instance.agents.ChatterBox.GetPronoun( possible_reporter.gender, 
 			                        PronounTypes.SUBJECT, PronounPerspectives.THIRD_PERSON, PronounGroups.SINGULAR));
 		text.AppendLine( string.Format("We're closing in on {0}. {1} reported something strange going on in {2}. Apparently, {3} saw some {4} just vanish. ",
-			mission.Location.sector.Name, possible_reporter.FullNameAndRank, who_checks.FullName, he_she_onboard, is_cargo ? "crates" : "equipment" ));
+			mission.Location.sector.Name, possible_reporter.FullNameAndRank, incident_room.FullName, he_she_onboard, is_cargo ? "crates" : "equipment" ));
 
 		// The scientist is excluded from being the reporter. With no other subordinate, the report
 		// says "I" and no second log is written.
@@ -57,7 +57,7 @@ public class Portal1a : EventCardTemplate
 		// The log opens one minute after the card and the entry comes at ten minutes.
 		CrewLog reporters_log = possible_reporter.OpenCrewLog(event_card.Date.AddMinutes(1));
 		reporters_log.LoadLogEvent(event_card.Date.AddMinutes(10), string.Format("Just saw the {0} thing in {1}. {2} {3}. {4}.",
-			NumericUtilities.Random( new string[]{"weirdest","strangest","oddest"}), who_checks.FullName, 
+			NumericUtilities.Random( new string[]{"weirdest","strangest","oddest"}), incident_room.FullName, 
 			(is_cargo ? "A bunch of crates" : "Some equipment"), 
 			NumericUtilities.Random( new string[]{"just... vanished","disappeared into thin air"}), 
 			NumericUtilities.Random( new string[]{"Felt like a fool, but I reported it to " + event_card.Author.SecondNameAndRank + " anyway"}) ));

@@ -22,7 +22,7 @@ public class Portal1ab : EventCardTemplate
 		// must hold at least three, author included.
 		AlienAgentGameModel injuredCrew = NumericUtilities.Random( mission.Location.Crew.Where( c => c != event_card.Author));
 
-		PartitionGameModel who_checks = is_cargo
+		PartitionGameModel incident_room = is_cargo
 			? mission.Location.Partitions.OrderByDescending(p => 
 				p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.CARGO_HOLD).
 				FirstOrDefault()
@@ -46,21 +46,21 @@ public class Portal1ab : EventCardTemplate
 		AlienAgentGameModel discoverer = NumericUtilities.Random(mission.Location.Crew.Where( c => c != event_card.Author && c != injuredCrew ));
 		// The first medical, sick bay or living partition is used. If there is none, the recovery
 		// line leaves out the room.
-		PartitionGameModel where_found = mission.Location.Partitions.Where( p => p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.MEDICAL_LAB || 
+		PartitionGameModel recovery_room = mission.Location.Partitions.Where( p => p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.MEDICAL_LAB || 
 			p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.SICK_BAY || p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.LIVING_QUARTERS || 
 			    p.partitionTemplate.partitionType == PlacesTemplateManager.PartitionTypes.DORMITORY).FirstOrDefault();
 
 		System.Text.StringBuilder text = new System.Text.StringBuilder();
 		text.Append( "This isn't the first crew injury we've had, but it's certainly the most peculiar. ");
 		text.Append( string.Format("{0} was in {1} when {2} felt a slight breeze. That was the last {3} remembered before collapsing. {4} discovered {5} only to find {6} was missing {7}. It didn't look like {8} was struck by anything. {9} was just gone. ",
-			injuredCrew.SecondNameAndRank, who_checks.FullName, injuredCrew.HeSheIt(), injuredCrew.HeSheIt(), discoverer.SecondNameAndRank, injuredCrew.HimHerIt(), injuredCrew.HeSheIt(), lost_bit.name.ToLower().AorAn(), injuredCrew.HeSheIt(), StringUtilities.StringToTitleCase(injuredCrew.HisHerIts()) + " " + lost_bit.name.ToLower()
+			injuredCrew.SecondNameAndRank, incident_room.FullName, injuredCrew.HeSheIt(), injuredCrew.HeSheIt(), discoverer.SecondNameAndRank, injuredCrew.HimHerIt(), injuredCrew.HeSheIt(), lost_bit.name.ToLower().AorAn(), injuredCrew.HeSheIt(), StringUtilities.StringToTitleCase(injuredCrew.HisHerIts()) + " " + lost_bit.name.ToLower()
 			));
-		if ( where_found == null )
+		if ( recovery_room == null )
 			text.Append( string.Format("{0} is not critical and slowly recuperating, but no-one has any explanation for this. ",
 				StringUtilities.StringToTitleCase(injuredCrew.HeSheIt()) ) );
 		else
 			text.Append( string.Format("{0} is not critical and slowly recuperating in {1}, but there's no explanation for this. ",
-				StringUtilities.StringToTitleCase(injuredCrew.HeSheIt()), where_found.FullName ) );
+				StringUtilities.StringToTitleCase(injuredCrew.HeSheIt()), recovery_room.FullName ) );
 
 		if ( Coin.Toss() ) {
 			CrewLog log = injuredCrew.OpenCrewLog(event_card.Date.AddMinutes(1));

@@ -8,9 +8,9 @@ public class UseCoverGameEntityInteraction : GameEntityInteraction<ArtifactGameE
     public UseCoverGameEntityInteraction()
     {
     }
-    public override void OnInitialisation(out string interationTextureName)
+    public override void OnInitialisation(out string interactionTextureName)
     {
-        interationTextureName = "cover";
+        interactionTextureName = "cover";
     }
     public override void ApplyInteraction(AgentGameEntity agent, ArtifactGameEntity interactor, Point interactionPoint)
     {

@@ -91,7 +91,7 @@ public class ShipScreensTests
 		Assert.NotSame(dead, card.DockedGameObject);
 		Assert.Same(crewMember, card.DockedGameObject.GetComponent<DeadnautAgentGameEntity>().GetGameModel<DeadnautAgentGameModel>());
 		Assert.True(card.HasLivingDeadnaut);
-		Assert.Empty(knowledge.GetDeadDeanauts());
+		Assert.Empty(knowledge.GetDeadDeadnauts());
 		EngineLoop.Reset();
 	}
 
