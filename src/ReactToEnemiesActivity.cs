@@ -54,8 +54,7 @@ public class ReactToEnemiesActivity : Activity<AgentGameEntity>
 
     public override bool OnUpdate(ActivityList<AgentGameEntity> list, AgentGameEntity activityTarget, float time, float deltaTime)
     {
-        var activityTargetAsAgent = activityTarget as AgentGameEntity;
-        var agentAttacker = activityTargetAsAgent as ICombatAttacker;
+        var agentAttacker = activityTarget as ICombatAttacker;
         if (agentAttacker == null)
         {
             return false;
@@ -80,7 +79,7 @@ public class ReactToEnemiesActivity : Activity<AgentGameEntity>
         
         if (currentAttackActivity == null)
         {
-            activityTargetAsAgent.GetVisibleGameEntities(visibleEntities);
+            activityTarget.GetVisibleGameEntities(visibleEntities);
 
             // Convert to pooled hash set
             var validTargets = new PooledHashSet<ICombatTarget>(visibleEntities.OfType<ICombatTarget>());
@@ -340,13 +339,13 @@ public class ReactToEnemiesActivity : Activity<AgentGameEntity>
             // then help by sending agents to flank the enemy (so they're closer to the front of partition).
             if (startedAttack && closestEnemyAttackTarget != null && enemyCapabilities != null && enemyCapabilities[EnemyCapabilitiesActivity.EnemyCapabilities.CallsForHelp])
             {
-                var partition = activityTargetAsAgent.OccupiedPartition;
+                var partition = activityTarget.OccupiedPartition;
                 if (partition != null)
                 {
                     var otherEnemies = EntityManager.GetEntitiesOfType<EnemyAgentGameEntity>();
                     foreach (var otherEnemy in otherEnemies)
                     {
-                        if (otherEnemy == activityTargetAsAgent)
+                        if (otherEnemy == activityTarget)
                         {
                             continue;
                         }
@@ -373,7 +372,7 @@ public class ReactToEnemiesActivity : Activity<AgentGameEntity>
                         var otherEnemyAttackers = EntityManager.GetEntitiesOfType(typeof(EnemyAgentGameEntity));
                         foreach (ICombatAttacker otherEnemyAttacker in otherEnemyAttackers)
                         {
-                            if (otherEnemyAttacker == activityTargetAsAgent)
+                            if (otherEnemyAttacker == activityTarget)
                             {
                                 continue;
                             }

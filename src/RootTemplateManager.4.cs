@@ -31,7 +31,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         {
             // Symbols are matched case-insensitively; a symbol with no matching enum member makes
             // Enum.Parse throw and stops the whole load.
-            ChatVariables variable = (ChatVariables)(int)Enum.Parse(typeof(ChatVariables), (string)row["symbol"],
+            ChatVariables variable = (ChatVariables)Enum.Parse(typeof(ChatVariables), (string)row["symbol"],
                 true);
             // The registered placeholder is rebuilt from the enum name rather than the row's text,
             // so a symbol stored as "name" is registered as "%NAME%" if that is how the member is
@@ -54,8 +54,8 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
                 agents.ChatterBox.ChatTemplateIDLookup.Add(template.id, template);
             }
             
-            ChatType chatType = (ChatType)(int)Enum.Parse(typeof(ChatType), (string)row["chat_type_short_name"], true);
-            ChatTones chatTone = (ChatTones)(int)Enum.Parse(typeof(ChatTones), (string)row["chat_tone_short_name"], true);
+            ChatType chatType = (ChatType)Enum.Parse(typeof(ChatType), (string)row["chat_type_short_name"], true);
+            ChatTones chatTone = (ChatTones)Enum.Parse(typeof(ChatTones), (string)row["chat_tone_short_name"], true);
             
             // Type and tone are added as a pair from each row, so a template with two types and
             // two tones gets both lists filled in step, duplicates included.
@@ -73,7 +73,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
             // Relies on the type/tone loop above having created every template; a variable row
             // whose template had no type/tone row throws KeyNotFoundException.
             ChatTemplate template = agents.ChatterBox.ChatTemplateIDLookup[Convert.ToInt32(row["template_id"])];
-            ChatVariables variable = (ChatVariables)(int)Enum.Parse(typeof(ChatVariables), (string)row["variable_symbol"],
+            ChatVariables variable = (ChatVariables)Enum.Parse(typeof(ChatVariables), (string)row["variable_symbol"],
                 true);
 			
             template.ChatVariables.Add(variable);
@@ -82,13 +82,13 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         // pronouns
         foreach(DataRow row in  PullDataFromView("vwPronounTable").Rows)
         {
-            AgentTemplate.Genders gender = (AgentTemplate.Genders)(int)Enum.Parse(typeof(AgentTemplate.Genders), (string)row["gender"], true);
+            AgentTemplate.Genders gender = (AgentTemplate.Genders)Enum.Parse(typeof(AgentTemplate.Genders), (string)row["gender"], true);
             PronounTypes type =
-                (PronounTypes)(int)Enum.Parse(typeof(PronounTypes), (string)row["pronoun_type"], true);
+                (PronounTypes)Enum.Parse(typeof(PronounTypes), (string)row["pronoun_type"], true);
             PronounPerspectives perspective =
-                (PronounPerspectives)(int)Enum.Parse(typeof(PronounPerspectives), (string)row["perspective"], true);
+                (PronounPerspectives)Enum.Parse(typeof(PronounPerspectives), (string)row["perspective"], true);
             PronounGroups grouping =
-                (PronounGroups)(int)Enum.Parse(typeof(PronounGroups), (string)row["grouping"], true);
+                (PronounGroups)Enum.Parse(typeof(PronounGroups), (string)row["grouping"], true);
             string pronoun = (string)row["pronoun"];
 			// Column order must match the order PronounTable's columns were declared in: gender,
 			// type, perspective, grouping, then the text.
@@ -99,13 +99,13 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         foreach(DataRow row in PullDataFromView("vwAttributeDescriptions").Rows)
         {
             AgentTemplate.Attributes attribute =
-                (AgentTemplate.Attributes)(int)Enum.Parse(typeof(AgentTemplate.Attributes), (string)row["attribute"],
+                (AgentTemplate.Attributes)Enum.Parse(typeof(AgentTemplate.Attributes), (string)row["attribute"],
                     true);
             RelativeDescriptionQualifiers qualifier =
-                (RelativeDescriptionQualifiers)(int)Enum.Parse(typeof(RelativeDescriptionQualifiers),
+                (RelativeDescriptionQualifiers)Enum.Parse(typeof(RelativeDescriptionQualifiers),
                     (string)row["level"], true);
             ChatFormat format =
-                (ChatFormat)(int)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
+                (ChatFormat)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
             string text = (string)row["text"];
             
             // Column order is format, qualifier, attribute, text; the other description tables
@@ -117,14 +117,14 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         foreach(DataRow row in PullDataFromView("vwCharacteristicsDescriptions").Rows)
         {
 	        CharacteristicsManager.AgentCharacteristicDimensions dimension =
-		        (CharacteristicsManager.AgentCharacteristicDimensions)(int)Enum.Parse(
+		        (CharacteristicsManager.AgentCharacteristicDimensions)Enum.Parse(
 			        typeof(CharacteristicsManager.AgentCharacteristicDimensions), (string)row["dimension"],
 			        true);
             RelativeDescriptionQualifiers qualifier =
-                (RelativeDescriptionQualifiers)(int)Enum.Parse(typeof(RelativeDescriptionQualifiers),
+                (RelativeDescriptionQualifiers)Enum.Parse(typeof(RelativeDescriptionQualifiers),
                     (string)row["level"], true);
             ChatFormat format =
-                (ChatFormat)(int)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
+                (ChatFormat)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
             string text = (string)row["text"];
             
 	        agents.ChatterBox.CharacteristicDescriptions.Rows.Add(new object[]{(int)format, (int)qualifier, (int)dimension, text});
@@ -134,11 +134,11 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         foreach(DataRow row in PullDataFromView("vwCompositionDescriptions").Rows)
         {
 	        ArtifactTemplateManager.CompositionTypes composition =
-		        (ArtifactTemplateManager.CompositionTypes)(int)Enum.Parse(
+		        (ArtifactTemplateManager.CompositionTypes)Enum.Parse(
 			        typeof(ArtifactTemplateManager.CompositionTypes), (string)row["composition"],
 			        true);
             ChatFormat format =
-                (ChatFormat)(int)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
+                (ChatFormat)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
             string text = (string)row["text"];
             
 	        // Composition descriptions carry no level qualifier, so this row has three columns
@@ -150,14 +150,14 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         foreach(DataRow row in PullDataFromView("vwCultureDescriptions").Rows)
         {
 	        CultureManager.AgentCultureDimensions dimension =
-		        (CultureManager.AgentCultureDimensions)(int)Enum.Parse(
+		        (CultureManager.AgentCultureDimensions)Enum.Parse(
 			        typeof(CultureManager.AgentCultureDimensions), (string)row["dimension"],
 			        true);
             RelativeDescriptionQualifiers qualifier =
-                (RelativeDescriptionQualifiers)(int)Enum.Parse(typeof(RelativeDescriptionQualifiers),
+                (RelativeDescriptionQualifiers)Enum.Parse(typeof(RelativeDescriptionQualifiers),
                     (string)row["level"], true);
             ChatFormat format =
-                (ChatFormat)(int)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
+                (ChatFormat)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
             string text = (string)row["text"];
             
 	        agents.ChatterBox.CultureDescriptions.Rows.Add(new object[]{(int)format, (int)qualifier, (int)dimension, text});
@@ -167,13 +167,13 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         foreach(DataRow row in PullDataFromView("vwSituationFactorDescriptions").Rows)
         {
             AgentManager.SituationFactors factor =
-                (AgentManager.SituationFactors)(int)Enum.Parse(typeof(AgentManager.SituationFactors),
+                (AgentManager.SituationFactors)Enum.Parse(typeof(AgentManager.SituationFactors),
                     (string)row["factor"], true);
             RelativeDescriptionQualifiers qualifier =
-                (RelativeDescriptionQualifiers)(int)Enum.Parse(typeof(RelativeDescriptionQualifiers),
+                (RelativeDescriptionQualifiers)Enum.Parse(typeof(RelativeDescriptionQualifiers),
                     (string)row["level"], true);
             ChatFormat format =
-                (ChatFormat)(int)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
+                (ChatFormat)Enum.Parse(typeof(ChatFormat), (string)row["format"], true);
             string text = (string)row["text"];
             
             agents.ChatterBox.SituationFactorDescriptions.Rows.Add(new object[]{(int)format, (int)qualifier, (int)factor, text});
@@ -203,7 +203,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
             }
 
             CampaignTemplateManager.CampaignCategories category =
-                (CampaignTemplateManager.CampaignCategories)(int)Enum.Parse(
+                (CampaignTemplateManager.CampaignCategories)Enum.Parse(
                     typeof(CampaignTemplateManager.CampaignCategories), (string)row["category_short_name"], true);
 
             // Read but not stored anywhere.
@@ -245,7 +245,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         {
             // This view names the story column "story", not "story_id".
             CampaignTemplate template = campaigns.CampaignTemplateLookup[Convert.ToInt32(row["story"])];
-            ThreatVectors vector = (ThreatVectors)(int)Enum.Parse(typeof(ThreatVectors), (string)row["short_name"], true);
+            ThreatVectors vector = (ThreatVectors)Enum.Parse(typeof(ThreatVectors), (string)row["short_name"], true);
 
             // Add throws on a duplicate vector for the same story.
             template.threatVectorWeights.Add(vector, Convert.ToInt32(row["weight"]));
@@ -255,7 +255,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         foreach(DataRow row in PullDataFromView("vwTemplateCampaignPeripheralMissionsAndLocations").Rows)
         {
             // Unlike the other enum lookups, this parse is case-sensitive.
-            PeripheralMissionTypes MissionType = (PeripheralMissionTypes) (int) Enum.Parse(typeof(PeripheralMissionTypes), (string) row["mission_short_name"]);
+            PeripheralMissionTypes MissionType = (PeripheralMissionTypes)Enum.Parse(typeof(PeripheralMissionTypes), (string) row["mission_short_name"]);
             PeripheralMissionTemplate template;
             // Missions are keyed by type, so two mission ids sharing a type collapse into the
             // first one read.
@@ -346,7 +346,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
 			rostered.SecondName = (string)row["second_name"];
 			rostered.age = Convert.ToInt32(row["age"]);
 			// Gender is stored as the enum name, matching the ToString written by SaveRosteredDN.
-			rostered.gender = (AgentTemplate.Genders)(int) Enum.Parse(typeof(AgentTemplate.Genders), (string)row["gender"], true);
+			rostered.gender = (AgentTemplate.Genders)Enum.Parse(typeof(AgentTemplate.Genders), (string)row["gender"], true);
 			
 			rostered.VAWGBase[AgentTemplate.Attributes.VIGOR] = Convert.ToInt32(row["vigor"]);
 			rostered.VAWGBase[AgentTemplate.Attributes.ACUITY] = Convert.ToInt32(row["acuity"]);

@@ -252,7 +252,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
             newTemplate.name = (string)row["name"];
             // short_name must match a PartitionTypes member, compared case-insensitively; an
             // unknown name makes Enum.Parse throw and aborts the load.
-            newTemplate.partitionType = (PlacesTemplateManager.PartitionTypes)(int)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionTypes), (string)row["short_name"], true);
+            newTemplate.partitionType = (PlacesTemplateManager.PartitionTypes)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionTypes), (string)row["short_name"], true);
             newTemplate.desc = (string)row["desc"];
             places.RegisterTemplate(newTemplate);
         }
@@ -264,7 +264,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
             newLayout.id = Convert.ToInt32(row["id"]);
             newLayout.name = (string)row["name"];
             newLayout.desc = (string)row["desc"];
-            newLayout.layoutType = (PlacesTemplateManager.PartitionLayouts)(int)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionLayouts), (string)row["short_name"], true);
+            newLayout.layoutType = (PlacesTemplateManager.PartitionLayouts)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionLayouts), (string)row["short_name"], true);
             newLayout.LoadRawPlan((string)row["pattern"]);
             // Add throws on a duplicate, so each layout short_name and id must be unique within
             // the view.
@@ -282,7 +282,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
             partitionForm.width = Convert.ToInt32(row["width"]);
             partitionForm.height = Convert.ToInt32(row["height"]);
             
-            partitionForm.partitionFormType = (PlacesTemplateManager.PartitionForms)(int)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionForms), (string)row["short_name"], true);
+            partitionForm.partitionFormType = (PlacesTemplateManager.PartitionForms)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionForms), (string)row["short_name"], true);
             partitionForm.IsJoiningPartition = Convert.ToBoolean(row["joining_partition"]);
             // Add throws here too, so form short_names and ids must be unique.
             places.PartitionFormTypeLookup.Add(partitionForm.partitionFormType, partitionForm);
@@ -292,8 +292,8 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
         // add partition's layout possibilities
         foreach (DataRow row in PullDataFromView("vwPlacesFormLayouts").Rows)
         {
-            PlacesTemplateManager.PartitionForms formType = (PlacesTemplateManager.PartitionForms)(int)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionForms), (string)row["form_short_name"], true);
-            PlacesTemplateManager.PartitionLayouts layoutType = (PlacesTemplateManager.PartitionLayouts)(int)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionLayouts), (string)row["layout_short_name"], true);
+            PlacesTemplateManager.PartitionForms formType = (PlacesTemplateManager.PartitionForms)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionForms), (string)row["form_short_name"], true);
+            PlacesTemplateManager.PartitionLayouts layoutType = (PlacesTemplateManager.PartitionLayouts)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionLayouts), (string)row["layout_short_name"], true);
             int weight = Convert.ToInt32(row["weight"]);
             PartitionForm partition;
             // A form or layout that is not registered is skipped quietly rather than treated as an
@@ -357,7 +357,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
                 location = new LocationTemplate();
                 location.id = Convert.ToInt32(row["id"]);
                 location.name = (string)row["name"];
-                location.locationType = (PlacesTemplateManager.LocationTypes)(int)System.Enum.Parse(typeof(PlacesTemplateManager.LocationTypes), (string)row["short_name"], true);
+                location.locationType = (PlacesTemplateManager.LocationTypes)System.Enum.Parse(typeof(PlacesTemplateManager.LocationTypes), (string)row["short_name"], true);
                 location.desc = (string)row["desc"];
                 location.minPartitions = Convert.ToInt32(row["partitions_min"]);
                 location.maxPartitions = Convert.ToInt32(row["partitions_max"]);
@@ -366,7 +366,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 
             // create the location family that this location is part of
             string locationFamilyName = (string)row["family_name"];
-            PlacesTemplateManager.LocationFamilies LocationFamilyEnum = (PlacesTemplateManager.LocationFamilies)(int)System.Enum.Parse(typeof(PlacesTemplateManager.LocationFamilies), locationFamilyName, true);
+            PlacesTemplateManager.LocationFamilies LocationFamilyEnum = (PlacesTemplateManager.LocationFamilies)System.Enum.Parse(typeof(PlacesTemplateManager.LocationFamilies), locationFamilyName, true);
             LocationFamily family;
             // A new family is built when none is found, but it is not added to
             // LocationFamilyLookup here, so each later row for the same family builds another
@@ -399,7 +399,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
             }
             // Unlike the lookups above, an unknown form name makes Parse throw and a missing form
             // makes the indexer throw.
-            PlacesTemplateManager.PartitionForms partitionEnum = (PlacesTemplateManager.PartitionForms)(int)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionForms), (string)row["partition_type_name"], true);
+            PlacesTemplateManager.PartitionForms partitionEnum = (PlacesTemplateManager.PartitionForms)System.Enum.Parse(typeof(PlacesTemplateManager.PartitionForms), (string)row["partition_type_name"], true);
             PartitionForm formType = places.PartitionFormTypeLookup[partitionEnum];
             int weight = Convert.ToInt32(row["weight"]);
             int min = Convert.ToInt32(row["min_partitions"]);

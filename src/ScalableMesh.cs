@@ -15,7 +15,7 @@ public class ScalableMesh
 	/// </summary>
 	public ScalableMesh(Mesh source, bool copy = false)
 	{
-		mesh = copy ? Object.Instantiate(source) as Mesh : source;
+		mesh = copy ? Object.Instantiate(source) : source;
 		baseVertices = mesh.vertices;
 	}
 

@@ -54,7 +54,7 @@ public class SentinelUserInterfaceObject : GameEntityUserInterfaceObject<Sentine
         if (sentinelMaterial == null)
         {
             // Both parts of every sentinel share one material, created once.
-            sentinelMaterial = Instantiate(renderers[0].sharedMaterial) as Material;
+            sentinelMaterial = Instantiate(renderers[0].sharedMaterial);
             sentinelMaterial.EnableKeyword("NO_XRAY");
         }
         // One noise effect is kept for all sentinels; it is only replaced after the previous one

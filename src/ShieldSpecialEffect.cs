@@ -109,7 +109,7 @@ public class ShieldSpecialEffect : SpecialEffect
 
         if(stackOfShieldMaterials.Count == 0)
         {
-            shieldMaterial = UnityEngine.Object.Instantiate(SpecialEffectsManager.GetMaterial(materialName)) as Material;
+            shieldMaterial = UnityEngine.Object.Instantiate(SpecialEffectsManager.GetMaterial(materialName));
         }
         else
         {
@@ -216,7 +216,7 @@ public class ShieldSpecialEffect : SpecialEffect
                 propertyBlock.AddFloat("_Alpha", shieldRange);
                 if(this.shieldTarget is EnemyAgentGameEntity)
                 {
-                    propertyBlock.AddColor("_Color", new Color(1.0f, 0.258f, 0.258f));
+                    propertyBlock.AddColor("_Color", UserInterfaceManager.Colours.Red);
                 }
                 shieldLineRenderer.SetPropertyBlock(propertyBlock);
 

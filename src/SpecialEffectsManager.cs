@@ -173,7 +173,7 @@ public sealed class SpecialEffectsManager : Singleton<SpecialEffectsManager>
 		}
 		if (createInstance)
 		{
-			return UnityEngine.Object.Instantiate(material) as Material;
+			return UnityEngine.Object.Instantiate(material);
 		}
 		return material;
 	}

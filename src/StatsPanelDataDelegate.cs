@@ -72,7 +72,7 @@ public class StatsPanelDataDelegate : DataDelegate
             // Preference gives how the crew member responds to each factor, while the partition
             // version below reads the same factors from its surroundings. Both read 0 with no
             // selection.
-            return (float)model.SituationPreference[x] / 1.0f;
+            return model.SituationPreference[x];
         };
 
         Func<AgentManager.SituationFactors, float> mPartitionStat = (x) =>
@@ -81,7 +81,7 @@ public class StatsPanelDataDelegate : DataDelegate
             if (!GetSelectedDeadnautModel(out model))
                 return 0.0f;
 
-            return (float)model.SituationEnvironment[x] / 1.0f;
+            return model.SituationEnvironment[x];
         };
 
         Func<ECGViewControl.HealthData> getHealthData = () =>

@@ -598,7 +598,7 @@ public class TagViewControl : AttachableViewControl
 	private static void GenerateNewTag()
 	{
 		// Clones get the template's fields, then take the next free four-point block of the line.
-		TagViewControl tag = UnityEngine.Object.Instantiate( TagViewControl.originViewControl ) as TagViewControl;
+		TagViewControl tag = UnityEngine.Object.Instantiate( TagViewControl.originViewControl );
 		tag.name = "TagViewControl";
 		tag.transform.parent = TagViewControl.originViewControl.transform.parent;
 		tag.AutomaticPositioning = false;

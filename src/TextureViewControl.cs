@@ -51,7 +51,7 @@ public class TextureViewControl : ViewControl
 	{
 		if (baseQuadMesh != null)
 		{
-			textureMesh = UnityEngine.Object.Instantiate(baseQuadMesh) as Mesh;
+			textureMesh = UnityEngine.Object.Instantiate(baseQuadMesh);
 		}
 		else
 		{

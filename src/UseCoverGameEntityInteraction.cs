@@ -20,7 +20,7 @@ public class UseCoverGameEntityInteraction : GameEntityInteraction<ArtifactGameE
                                                      false);
         // UniqueAndOverwrite replaces an earlier move of the same kind, so repeated cover orders
         // do not queue up.
-        agent.Activities.Add((Activity<AgentGameEntity>)moveActivity, 
+        agent.Activities.Add(moveActivity, 
                              0, 
                              ActivityList<AgentGameEntity>.AddActivityRules.UniqueAndOverwrite, 
                              0);

@@ -325,7 +325,7 @@ public abstract class UserInterfaceObject : MonoBehaviourBase
             }
 
             // Create own unique material
-            Material materialClone = Material.Instantiate(this.Renderer.sharedMaterial) as Material;
+            Material materialClone = Material.Instantiate(this.Renderer.sharedMaterial);
 
             this.Renderer.sharedMaterial = materialClone;
 

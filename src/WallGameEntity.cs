@@ -250,10 +250,9 @@ public class WallGameEntity : GameEntity
                     bool shouldPrunePosition = false;
                     foreach (var corner in endCapCorners)
                     {
-                        var cornerToTest = corner;
                         // If any diagonal of the end cell is blocked or outside the grid, only the
                         // last cell is removed.
-                        if (cornerToTest.X < 0 || cornerToTest.X > sizeX - 1 || cornerToTest.Y < 0 || cornerToTest.Y > sizeY - 1 || availableCells[cornerToTest.X, cornerToTest.Y] == false)
+                        if (corner.X < 0 || corner.X > sizeX - 1 || corner.Y < 0 || corner.Y > sizeY - 1 || availableCells[corner.X, corner.Y] == false)
                         {
                             shouldPrunePosition = true;
                             break;

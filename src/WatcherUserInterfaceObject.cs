@@ -44,7 +44,7 @@ public class WatcherUserInterfaceObject : GameEntityUserInterfaceObject<WatcherG
             
             this.meshRenderer = (SkinnedMeshRenderer) this.renderer;
             
-            this.mesh = Instantiate(this.meshRenderer.sharedMesh) as Mesh;
+            this.mesh = Instantiate(this.meshRenderer.sharedMesh);
             
             this.meshVerticies = this.mesh.vertices;
             this.currentVertPositions = this.mesh.vertices;
