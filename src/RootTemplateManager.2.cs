@@ -11,15 +11,15 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
     public void InitialiseAgents()
     {
         //Agent Situation Factors
-        DataTable baseMovements = PullDataFromView("vwSituationFactors");
-        foreach (DataRow movement in baseMovements.Rows)
+        DataTable situationFactors = PullDataFromView("vwSituationFactors");
+        foreach (DataRow factorRow in situationFactors.Rows)
         {
-            SituationFactor newMovement = new SituationFactor();
-            newMovement.id = Convert.ToInt32(movement["id"]);
-            newMovement.name = (string)movement["name"];
-            newMovement.desc = (string)movement["desc"];
-            newMovement.type = (AgentManager.SituationFactors)Enum.Parse(typeof(AgentManager.SituationFactors), (string)movement["short_name"], true);
-            this.agents.SituationFactorLookup.Add(newMovement.type, newMovement);
+            SituationFactor newFactor = new SituationFactor();
+            newFactor.id = Convert.ToInt32(factorRow["id"]);
+            newFactor.name = (string)factorRow["name"];
+            newFactor.desc = (string)factorRow["desc"];
+            newFactor.type = (AgentManager.SituationFactors)Enum.Parse(typeof(AgentManager.SituationFactors), (string)factorRow["short_name"], true);
+            this.agents.SituationFactorLookup.Add(newFactor.type, newFactor);
         }
 
         //Agent Templates
@@ -154,12 +154,12 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
         }
 
         //Agent Body Parts Preferences
-        foreach (DataRow bodyPartTemplateID in PullDataFromView("vwTemplateAgentsBodyPartPreferences", this.agents.GetRegisteredAgentIDs(),"agent_id").Rows)
+        foreach (DataRow preference in PullDataFromView("vwTemplateAgentsBodyPartPreferences", this.agents.GetRegisteredAgentIDs(),"agent_id").Rows)
         {
-            int id = Convert.ToInt32(bodyPartTemplateID["agent_id"]);
+            int id = Convert.ToInt32(preference["agent_id"]);
             AgentTemplate specificAgent = this.agents.GetAgentTemplate(id);
-            int artifact_id = Convert.ToInt32(bodyPartTemplateID["artifact_id"]);
-            int weight = Convert.ToInt32(bodyPartTemplateID["weight"]); 
+            int artifact_id = Convert.ToInt32(preference["artifact_id"]);
+            int weight = Convert.ToInt32(preference["weight"]); 
             // This looks up the artifact with a linear search and First, so an artifact id that is
             // not loaded throws, unlike the accessible-artifacts step below, which skips unknown
             // ids.
@@ -523,17 +523,17 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
             int phaseID = Convert.ToInt32(relmod["phase"]);
             // Same pattern as flaws: each row links an existing or newly created relationship mod
             // to one phase.
-            BackstoryRelMod registeredFlaw;
-            if (!this.backstory.RegisteredRelationshipModsIDLookup.TryGetValue(id, out registeredFlaw))
+            BackstoryRelMod registeredRelMod;
+            if (!this.backstory.RegisteredRelationshipModsIDLookup.TryGetValue(id, out registeredRelMod))
             {
                 string name = (string)relmod["name"];
                 string desc = (string)relmod["desc"];
                 int cost = Convert.ToInt32(relmod["cost"]);
-                registeredFlaw = new BackstoryRelMod(name, desc, id, cost);
-                this.backstory.RegisterRelmod(registeredFlaw);
+                registeredRelMod = new BackstoryRelMod(name, desc, id, cost);
+                this.backstory.RegisterRelmod(registeredRelMod);
             }
             BackstoryPhase phase = this.backstory.RegisteredPhasesIDLookup[phaseID];
-            registeredFlaw.AssociatePhase(phase);
+            registeredRelMod.AssociatePhase(phase);
         }
 
         //Attrib Adjustments

@@ -106,7 +106,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 
         /* Different critical chances are associated with different effect types so there is a record for each but they all have the same effect_id, hence we need to build a list of each effect and iterate through the records adding the differing critical modifiers to each - which are stored in a dictionary keyed to the critical label */
         int currentEffect = -1;
-        DamageEffect res_ = null;
+        DamageEffect damageEffect = null;
         // Effect rows with a null critical_name still create the effect. They just add no critical
         // chance, so an effect can end up with an empty criticalChance dictionary.
         foreach(System.Data.DataRow row in data.Rows)
@@ -119,18 +119,18 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
                 currentEffect = new_id;
 
                 // Create the new definition
-                res_ = new DamageEffect();
+                damageEffect = new DamageEffect();
 
                 // Pull in the basic attributes
-                res_.id = currentEffect;
-                res_.name = (string)row["effect_name"];
-                res_.desc = (string)row["effect_desc"];
+                damageEffect.id = currentEffect;
+                damageEffect.name = (string)row["effect_name"];
+                damageEffect.desc = (string)row["effect_desc"];
 
                 // Assign the enum - unlike criticals where we use the label and not the name, though the two coincidentally match any problems can probably be fixed relatively quickly
-                res_.label = (ArtifactTemplateManager.DamageEffects)System.Enum.Parse(typeof(ArtifactTemplateManager.DamageEffects), (string)row["effect_name"], true);
+                damageEffect.label = (ArtifactTemplateManager.DamageEffects)System.Enum.Parse(typeof(ArtifactTemplateManager.DamageEffects), (string)row["effect_name"], true);
 
                 // Add the definition to the list
-                artifacts.damageEffects.Add(res_.label, res_);
+                artifacts.damageEffects.Add(damageEffect.label, damageEffect);
             }
 
             // Assign the critical chances of activating - though note the annoying extra sql check for null values which are possible (though will cause problems when actually running the simulation)
@@ -144,19 +144,19 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
                 int chance = Convert.ToInt32(row["weight"]);
                 // One effect may list each critical only once. A second row for the same critical
                 // on the same effect throws from Add.
-                res_.criticalChance.Add(crit, chance);
+                damageEffect.criticalChance.Add(crit, chance);
             }
         }
 
         // The table variable and the block tracker are reused for methods. currentEffect must be
         // reset to -1 here. If it kept the last effect id and the first method had the same id, no
-        // DamageMethod would be created and res__ would still be null at the criticalChance.Add
-        // below.
+        // DamageMethod would be created and damageMethod would still be null at the
+        // criticalChance.Add below.
         data = PullDataFromView("vwTemplateDamageMethods");
 
         /* Different critical chances are associated with different method types so there is a record for each but they all have the same method_id, hence we need to build a list of each method and iterate through the records adding the differing critical modifiers to each - which are stored in a dictionary keyed to the critical label */
         currentEffect = -1;
-        DamageMethod res__ = null;
+        DamageMethod damageMethod = null;
         foreach(System.Data.DataRow row in data.Rows)
         {
             // Methods follow the same rule as effects. Rows for one method_id must be contiguous,
@@ -169,18 +169,18 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
                 currentEffect = new_id;
 
                 // Create the new definition
-                res__ = new DamageMethod();
+                damageMethod = new DamageMethod();
 
                 // Pull in the basic attributes
-                res__.id = currentEffect;
-                res__.name = (string)row["method_name"];
-                res__.desc = (string)row["method_desc"];
+                damageMethod.id = currentEffect;
+                damageMethod.name = (string)row["method_name"];
+                damageMethod.desc = (string)row["method_desc"];
 
                 // Assign the enum - unlike criticals where we use the label and not the name, though the two coincidentally match any problems can probably be fixed relatively quickly
-                res__.label = (ArtifactTemplateManager.DamageMethods)System.Enum.Parse(typeof(ArtifactTemplateManager.DamageMethods), (string)row["method_name"], true);
+                damageMethod.label = (ArtifactTemplateManager.DamageMethods)System.Enum.Parse(typeof(ArtifactTemplateManager.DamageMethods), (string)row["method_name"], true);
 
                 // Add the definition to the list
-                artifacts.damageMethods.Add(res__.label, res__);
+                artifacts.damageMethods.Add(damageMethod.label, damageMethod);
             }
 
             // Assign the critical chances of activating - though note the annoying extra sql check for null values which are possible (though will cause problems when actually running the simulation)
@@ -190,7 +190,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
                 DamageCritical crit = artifacts.damageCriticals[critLabel];
                 int chance = Convert.ToInt32(row["weight"]);
                 // As with effects, each critical may appear only once per method.
-                res__.criticalChance.Add(crit, chance);
+                damageMethod.criticalChance.Add(crit, chance);
             }
         }
 

@@ -610,18 +610,18 @@ public partial class RootTemplateManager: Singleton<RootTemplateManager>
             cmd.ExecuteNonQuery();
 
             // save
-            foreach (KeyValuePair<string, AgentStatTracker> stat1 in km.StatTracker.GetRawStats())
+            foreach (KeyValuePair<string, AgentStatTracker> trackedAgent in km.StatTracker.GetRawStats())
             {
-                string id = stat1.Key;
+                string id = trackedAgent.Key;
 
-                foreach (KeyValuePair<Stats, float> stat2 in stat1.Value.agentStats)
+                foreach (KeyValuePair<Stats, float> stat in trackedAgent.Value.agentStats)
                 {
                     cmd.CommandText = string.Format(@"INSERT INTO session_stats_deadnauts VALUES(@full_name, @stat_name, @value)");
                     cmd.Parameters.AddWithValue("@full_name", id);
                     // Stats are stored by enum name, so renaming a Stats member changes the key on
                     // disk.
-                    cmd.Parameters.AddWithValue("@stat_name", stat2.Key.ToString());
-                    cmd.Parameters.AddWithValue("@value", stat2.Value);
+                    cmd.Parameters.AddWithValue("@stat_name", stat.Key.ToString());
+                    cmd.Parameters.AddWithValue("@value", stat.Value);
                     cmd.ExecuteNonQuery();
                 }
             }

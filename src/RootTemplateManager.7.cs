@@ -194,7 +194,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 		}
 
 		// associate knowledge to host agent individuals
-		var firstHost = crewLookup.First().Value;
+		var currentHost = crewLookup.First().Value;
 
 		DataTable agentKnowledgeTable = PullDataFromView("vw_session_agents_knowledge");
 		// Rows are read in order and the cached host is only looked up again when the agent
@@ -203,20 +203,20 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager>
 		foreach (DataRow r in agentKnowledgeTable.Rows)
 		{
 			int agentRef = Convert.ToInt32(r["agent"]);
-			if (agentRef != firstHost.dbRef)
+			if (agentRef != currentHost.dbRef)
 			{
-				firstHost = crewLookup[agentRef];
+				currentHost = crewLookup[agentRef];
 			}
 
 			string prop = (string)r["prop"];
 
-			if (firstHost.Knowledge == null)	// create mirror if it doesn't exist
+			if (currentHost.Knowledge == null)	// create mirror if it doesn't exist
 			{
-				firstHost.Knowledge = new AlienAgentMirror(firstHost, km);
-				km.HostAgentIndividuals.Add(firstHost, firstHost.Knowledge);
+				currentHost.Knowledge = new AlienAgentMirror(currentHost, km);
+				km.HostAgentIndividuals.Add(currentHost, currentHost.Knowledge);
 			}
 
-			firstHost.Knowledge.SetKnown(null, prop);
+			currentHost.Knowledge.SetKnown(null, prop);
 		}
 
 		// create knowledge mirrors for enemy agents placed on start markers

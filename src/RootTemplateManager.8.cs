@@ -133,7 +133,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         return model;
     }
     void PlaceLoadedFurniture(Dictionary<int, ArtifactGameModel> allArtifacts, IEnumerable<LocationGameModel> locs) {
-        var partitionCache = locs.ToDictionary(l => l.dbRef, l => l);
+        var locationLookup = locs.ToDictionary(l => l.dbRef, l => l);
         // First() throws on an empty sequence, so this method needs at least one location even
         // when the view holds no rows.
         LocationGameModel currLoc = locs.First();
@@ -145,7 +145,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
             // because every switch falls back to the dictionary, but they lose the saving. A
             // location id not among locs throws KeyNotFoundException.
             if (currLoc.dbRef != location) {
-                currLoc = partitionCache[location];
+                currLoc = locationLookup[location];
             }
             int artifactid = Convert.ToInt32(r["artifact"]);
             ArtifactGameModel artifact = allArtifacts[artifactid];
@@ -194,13 +194,13 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
 
     DomainGameModel LoadDomain() {
         var dt = PullDataFromView("session_domains");
-        var denumer = dt.Rows;
+        var rows = dt.Rows;
         // Both checks together require exactly one domain row; Count == 0 would give the same
         // result as the enumerator test.
-        if (!denumer.GetEnumerator().MoveNext()) {
+        if (!rows.GetEnumerator().MoveNext()) {
             throw new Exception("Save file found, but no domains");
         }
-        if (denumer.Count > 1) {
+        if (rows.Count > 1) {
             throw new Exception("More than one domain found in save");
         }
         var dr = dt.Rows[0];
@@ -281,7 +281,7 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
         if (!locs.Any())
             throw new Exception("No locations");
         // LOAD PARTITIONS
-        var partitionCache = locs.ToDictionary(l => l.dbRef, l => l);
+        var locationLookup = locs.ToDictionary(l => l.dbRef, l => l);
         // As with furniture, this cache switch relies on rows being grouped by location to avoid
         // repeated lookups.
         LocationGameModel currLoc = locs.First();
@@ -290,8 +290,8 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
             var location = Convert.ToInt32(r["location"]);
             if (location != currLoc.dbRef) {
                 // Rows for locations of another sector are skipped.
-                if (!partitionCache.ContainsKey(location)) continue;
-                currLoc = partitionCache[location];
+                if (!locationLookup.ContainsKey(location)) continue;
+                currLoc = locationLookup[location];
             }
             var part = new PartitionGameModel();
             part.dbRef = Convert.ToInt32(r["id"]);
@@ -336,8 +336,8 @@ public partial class RootTemplateManager : Singleton<RootTemplateManager> {
     }
     KnowledgeManager LoadKnowledgeManager(DomainGameModel domain) {
         var dt = PullDataFromView("session_knowledge");
-        var denumer = dt.Rows;
-        if (denumer.Count == 0) {
+        var rows = dt.Rows;
+        if (rows.Count == 0) {
             throw new Exception("No knowledge saved");
         }
         // Only the first knowledge row is read; any further rows are ignored.

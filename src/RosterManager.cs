@@ -64,35 +64,35 @@ public class RosterManager
 
 	public bool IsActive(DeadnautAgentGameModel dn)
 	{
-		bool flag = false;
-		this.ActiveDeadnauts.TryGetValue(dn, out flag);
-		return flag;
+		bool isActive = false;
+		this.ActiveDeadnauts.TryGetValue(dn, out isActive);
+		return isActive;
 	}
 
 	public void UpdateRosteredDN(DeadnautAgentGameModel dn)
 	{
-		int num = 0;
+		int oldRosterId = 0;
 		foreach (KeyValuePair<int, DeadnautAgentGameModel> kvp in this.RosterID)
 		{
 			if (kvp.Value != dn)
 			{
 				continue;
 			}
-			num = kvp.Key;
+			oldRosterId = kvp.Key;
 		}
 		// Zero doubles as "not found", so a member stored under id 0 could never be updated.
-		if (num == 0)
+		if (oldRosterId == 0)
 		{
 			throw new Exception("Can not update dn, not on roster. ");
 		}
 		// The row is deleted and saved again, which gives a new key, so RosterID must be re-keyed
 		// to keep lookups matching storage.
-		Singleton<RootTemplateManager>.Instance.DeleteRosteredDN(num);
+		Singleton<RootTemplateManager>.Instance.DeleteRosteredDN(oldRosterId);
 		// Reading ActiveDeadnauts with the indexer throws if the member is in RosterID but not in
 		// the active map.
-		int num1 = Singleton<RootTemplateManager>.Instance.SaveRosteredDN(dn, this.ActiveDeadnauts[dn]);
-		this.RosterID.Remove(num);
-		this.RosterID.Add(num1, dn);
+		int newRosterId = Singleton<RootTemplateManager>.Instance.SaveRosteredDN(dn, this.ActiveDeadnauts[dn]);
+		this.RosterID.Remove(oldRosterId);
+		this.RosterID.Add(newRosterId, dn);
 	}
 
 	public bool IsUniqueName(DeadnautAgentGameModel dn)
@@ -205,41 +205,41 @@ public class RosterManager
 		}
 		// Relationships are set for every ordered pair, including each member with itself; what
 		// one feels about another depends only on the other's backstory.
-		foreach (DeadnautAgentGameModel deadnautAgentGameModel1 in deadnautAgentGameModels)
+		foreach (DeadnautAgentGameModel member in deadnautAgentGameModels)
 		{
-			foreach (DeadnautAgentGameModel deadnautAgentGameModel2 in deadnautAgentGameModels)
+			foreach (DeadnautAgentGameModel other in deadnautAgentGameModels)
 			{
-				IEnumerable<BackstoryOption> backstoryOptions = deadnautAgentGameModel2.BackstoryOptions.Values.SelectMany<List<BackstoryOption>, BackstoryOption>((List<BackstoryOption> bo) => bo.Where<BackstoryOption>((BackstoryOption b) => b is BackstoryRelMod));
+				IEnumerable<BackstoryOption> backstoryOptions = other.BackstoryOptions.Values.SelectMany<List<BackstoryOption>, BackstoryOption>((List<BackstoryOption> bo) => bo.Where<BackstoryOption>((BackstoryOption b) => b is BackstoryRelMod));
 				if (!backstoryOptions.Any<BackstoryOption>())
 				{
 					// Without relationship backstory options the value is 2 to 4, since Range on
 					// ints excludes the upper bound.
-					deadnautAgentGameModel1.SetRelationship(deadnautAgentGameModel2, UnityEngine.Random.Range(2, 5), true);
+					member.SetRelationship(other, UnityEngine.Random.Range(2, 5), true);
 				}
 				else
 				{
-					int num = backstoryOptions.Count<BackstoryOption>((BackstoryOption r) => r.GetCost() > 0);
-					int num1 = backstoryOptions.Count<BackstoryOption>((BackstoryOption r) => r.GetCost() < 0);
+					int likeableCount = backstoryOptions.Count<BackstoryOption>((BackstoryOption r) => r.GetCost() > 0);
+					int unlikeableCount = backstoryOptions.Count<BackstoryOption>((BackstoryOption r) => r.GetCost() < 0);
 					// With both positive and negative options a coin toss picks which side
 					// applies, weighted by that side's count.
-					if (num > 0 && num1 > 0)
+					if (likeableCount > 0 && unlikeableCount > 0)
 					{
 						if (!Coin.Toss())
 						{
-							this.SetUnLikeable(deadnautAgentGameModel1, deadnautAgentGameModel2, num1);
+							this.SetUnLikeable(member, other, unlikeableCount);
 						}
 						else
 						{
-							this.SetLikeable(deadnautAgentGameModel1, deadnautAgentGameModel2, num);
+							this.SetLikeable(member, other, likeableCount);
 						}
 					}
-					else if (num > 0)
+					else if (likeableCount > 0)
 					{
-						this.SetLikeable(deadnautAgentGameModel1, deadnautAgentGameModel2, num);
+						this.SetLikeable(member, other, likeableCount);
 					}
 					else
 					{
-						this.SetUnLikeable(deadnautAgentGameModel1, deadnautAgentGameModel2, num1);
+						this.SetUnLikeable(member, other, unlikeableCount);
 					}
 				}
 			}

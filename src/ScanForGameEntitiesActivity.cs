@@ -17,7 +17,7 @@ public class ScanForGameEntitiesActivity : Activity<AgentGameEntity>
     /// <summary>
     /// The divisor applied to the detection rate to produce the awareness score that gets added every second the agent can see an entity.
     /// </summary>
-    public const float AwarenessScoreMultiplier = 0.008f;
+    public const float AwarenessScoreDivisor = 0.008f;
 
     /// <summary>
     /// The awareness lost per second while an entity is not seen.
@@ -248,7 +248,7 @@ public class ScanForGameEntitiesActivity : Activity<AgentGameEntity>
 
                                     // The rate is divided by 0.008. For example, a rate of 0.001
                                     // over 0.2 s gives 0.125 × 0.2 = 0.025 awareness.
-                                    var awarenessIncrement = (detectionRate / AwarenessScoreMultiplier) * deltaTime;
+                                    var awarenessIncrement = (detectionRate / AwarenessScoreDivisor) * deltaTime;
 
                                     // Within 0.25 units the gain is boosted: 2.5× at distance 0,
                                     // falling to 1× at 0.25.

@@ -36,15 +36,15 @@ public class SentinelAttackEnemiesActivity : Activity<SentinelGameEntity>
     /// </summary>
     public override bool OnUpdate(ActivityList<SentinelGameEntity> list, SentinelGameEntity activityTarget, float time, float deltaTime)
     {
-        var sentinelEnemies = list.GetPerformingActivity<SentinelScanActivity>();
+        var scanActivity = list.GetPerformingActivity<SentinelScanActivity>();
 
-        if (sentinelEnemies == null)
+        if (scanActivity == null)
         {
             return false;
         }
 
         // Target selection belongs to the scan activity, so without one the sentinel never fires.
-        var target = sentinelEnemies.CurrentTarget;
+        var target = scanActivity.CurrentTarget;
 
         if (target == null)
         {

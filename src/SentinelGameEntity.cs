@@ -387,8 +387,8 @@ public class SentinelGameEntity : GameEntity, Combat.ICombatAttacker, Combat.ICo
 
     void Combat.ICombatTarget.TakeDamage(float damage)
     {
-        var user = this.GetUserInterfaceObject<SentinelUserInterfaceObject>();
-        user.DoTakeDamageFlash();
+        var sentinelUI = this.GetUserInterfaceObject<SentinelUserInterfaceObject>();
+        sentinelUI.DoTakeDamageFlash();
         // Health never drops below 0, so the exact check for 0 below is reliable.
         currentHealth = Mathf.Max(0, currentHealth - damage);
 
@@ -724,8 +724,8 @@ public class SentinelGameEntity : GameEntity, Combat.ICombatAttacker, Combat.ICo
     public override void OnFirstSightingByPlayer()
     {
         // Get sentinel user object and ask to become visible
-        var llo = this.GetUserInterfaceObject<SentinelUserInterfaceObject>();
-        llo.RevealSentinel();
+        var sentinelUI = this.GetUserInterfaceObject<SentinelUserInterfaceObject>();
+        sentinelUI.RevealSentinel();
     }
 
     /// <summary>

@@ -12,21 +12,21 @@ public class SlotProperty : ComponentProperty
 	{
 		// True only if some provided or required slot count is above zero.
 		bool result = false;
-		foreach (KeyValuePair<AttachmentType, int[]> item in template.attachmentPointsProvidedMinMax)
+		foreach (KeyValuePair<AttachmentType, int[]> provided in template.attachmentPointsProvidedMinMax)
 		{
 			// Counts of zero or less are left out of the dictionary.
-			if (item.Value[0] > 0)
+			if (provided.Value[0] > 0)
 			{
 				result = true;
-				slotsProvided[item.Key] = item.Value[0];
+				slotsProvided[provided.Key] = provided.Value[0];
 			}
 		}
-		foreach (KeyValuePair<AttachmentType, int[]> item2 in template.attachmentPointsRequiredMinMax)
+		foreach (KeyValuePair<AttachmentType, int[]> required in template.attachmentPointsRequiredMinMax)
 		{
-			if (item2.Value[0] > 0)
+			if (required.Value[0] > 0)
 			{
 				result = true;
-				slotsRequired[item2.Key] = item2.Value[0];
+				slotsRequired[required.Key] = required.Value[0];
 			}
 		}
 		return result;

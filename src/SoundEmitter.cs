@@ -167,18 +167,18 @@ public class SoundEmitter : MonoBehaviourBase
     {
         var soundModifierType = typeof(T);
 
-        SoundEffectModifier sound;
+        SoundEffectModifier modifier;
 
-        if (!cachedModifiers.TryGetValue(soundModifierType, out sound))
+        if (!cachedModifiers.TryGetValue(soundModifierType, out modifier))
         {
-            sound = new T();
+            modifier = new T();
 
-            cachedModifiers.Add(soundModifierType, sound);
+            cachedModifiers.Add(soundModifierType, modifier);
             cachedModifiersList.Clear();
             cachedModifiersList.AddRange(cachedModifiers.Values);
         }
 
-        modifierParameters.Add(sound);
+        modifierParameters.Add(modifier);
 
     }
     /// <summary>
@@ -272,18 +272,18 @@ public class SoundEmitter : MonoBehaviourBase
         // later play that uses type T.
         var soundModifierType = typeof(T);
 
-        SoundEffectModifier sound;
+        SoundEffectModifier modifier;
 
-        if (!cachedModifiers.TryGetValue(soundModifierType, out sound))
+        if (!cachedModifiers.TryGetValue(soundModifierType, out modifier))
         {
-            sound = new T();
+            modifier = new T();
 
-            cachedModifiers.Add(soundModifierType, sound);
+            cachedModifiers.Add(soundModifierType, modifier);
             cachedModifiersList.Clear();
             cachedModifiersList.AddRange(cachedModifiers.Values);
         }
 
-        return (T)sound;
+        return (T)modifier;
     }
 
     /// <summary>

@@ -90,7 +90,7 @@ public abstract class SpecialEffect
 
 		// This is true while the effect should keep rendering. It becomes false once a finite
 		// lifetime runs out.
-		bool expires = true;
+		bool keepRendering = true;
 
 		if(!float.IsInfinity(lifetime))
 		{
@@ -100,11 +100,11 @@ public abstract class SpecialEffect
 
 			if(lifetime <= 0.0f)
 			{
-				expires = false;
+				keepRendering = false;
 			}
 		}
 
-		if(expires)
+		if(keepRendering)
 		{
 			RenderEffect(deltaTime);
 		}

@@ -328,8 +328,7 @@ public class StatTracker
             if (gameWon)
             {
                 // The title is chosen at random from the list, so repeated builds can differ.
-                string s = titles.RandomUsing(DomainGameEntity.NumericsRandom);
-                String endingTitle = s;
+                String endingTitle = titles.RandomUsing(DomainGameEntity.NumericsRandom);
                 builder.AppendLine("Completed: " + endingTitle);
             }
             else
@@ -405,8 +404,8 @@ public class StatTracker
                 CorpsesFound = "Corpses investigated: " + corpseRating;
 
                 //THREAT KNOWLEDGE
-                foreach (EnemySpeciesMirror alienSpeciesMirror in kmanager.GetThreatKnowledge())
-                    alienSpeciesMirror.SetKnown(null, "SpeciesName");
+                foreach (EnemySpeciesMirror enemySpeciesMirror in kmanager.GetThreatKnowledge())
+                    enemySpeciesMirror.SetKnown(null, "SpeciesName");
 
                 // Lazy query: it is enumerated again by Any, foreach and Average, re-reading the
                 // knowledge ratios each time.

@@ -591,12 +591,12 @@ public class TransitionManager : Singleton<TransitionManager>
 
         scanAlpha = 1;
         scanAlphaTarget = 0.5f;
-        float scanDuration = Time.time + Random.Range( 5f,6.5f );
+        float scanEndTime = Time.time + Random.Range( 5f,6.5f );
         bool fadeScan = false;
 
         while ( true )
         {
-            if ( !fadeScan && Time.time >= scanDuration)
+            if ( !fadeScan && Time.time >= scanEndTime)
             {
                 fadeScan = true;
                 scanAlphaTarget = 0;
@@ -838,7 +838,7 @@ public class TransitionManager : Singleton<TransitionManager>
 
         extractionStage = 1;
 
-        float extractionDuration = Time.time + 7;
+        float extractionEndTime = Time.time + 7;
         float labelAlpha = 1;
         float labelAlphaTarget = 0.5f;
         blackTarget = 0;
@@ -863,7 +863,7 @@ public class TransitionManager : Singleton<TransitionManager>
                 }
             }
 
-            if(Time.time >= extractionDuration && labelAlpha == 1 && black == blackTarget)
+            if(Time.time >= extractionEndTime && labelAlpha == 1 && black == blackTarget)
             {
                 break;
             }

@@ -282,12 +282,12 @@ public class UniverseGameState : GameState
         // Only artifacts whose template has beam as its sole method and base as its sole effect,
         // and which fit the primary slot, are kept.
         var artifacts = MarketManager.GetArtifactWithThisAndOnlyThisTemplate(methods, effects, true).Where(t => t.EquippableTypes.Contains(ArtifactTemplateManager.EquipTypes.PRIMARY));
-        var corrosiveParts = MarketManager.GetOffensiveComponents(ArtifactTemplateManager.DamageEffects.COLD);
-        Debug.Log("Adding component: " + corrosiveParts.First().name + " to base " +artifacts.First().name);
+        var coldParts = MarketManager.GetOffensiveComponents(ArtifactTemplateManager.DamageEffects.COLD);
+        Debug.Log("Adding component: " + coldParts.First().name + " to base " +artifacts.First().name);
         var artifact = artifacts.First();
         // Changes the first matching artifact in place by adding the first cold offensive
         // component to it.
-        artifact.AddComponent(corrosiveParts.First(), false);
+        artifact.AddComponent(coldParts.First(), false);
         Debug.Log("NEW ARTIFACT: " + MarketManager.GenerateWeaponName(artifact));
 
         var randomDeadnaut = EntityManager.GetEntitiesOfType<DeadnautAgentGameEntity>().Random();
@@ -591,11 +591,11 @@ public class UniverseGameState : GameState
         // and the skill bonuses.
         sb.AppendLine($"CUSTOM DEADNAUT: {deadnaut.FullName} ({deadnaut.age}) > {deadnaut.VAWGBase.Select(kvp => $"{kvp.Key}: {kvp.Value}").JoinAsString(" |")}");
         sb.AppendLine(".. Backstory options ");
-        foreach (var list in deadnaut.BackstoryOptions)
+        foreach (var phaseOptions in deadnaut.BackstoryOptions)
         {
-            foreach (var option in list.Value)
+            foreach (var option in phaseOptions.Value)
             {
-                sb.AppendLine($"{list.Key.name}: {option.GetDescription()}");
+                sb.AppendLine($"{phaseOptions.Key.name}: {option.GetDescription()}");
             }
         }
         sb.AppendLine(".. Skill bonuses ");

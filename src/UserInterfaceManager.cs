@@ -534,21 +534,20 @@ public sealed class UserInterfaceManager : Singleton<UserInterfaceManager>
         IEnumerable<GameObject> unselectedObjects)
     {
         HashList<GameObject> currentSelection = Singleton<UserInterfaceManager>.Instance.selectedGameObjects;
-        // Naming is inverted here: "unselected" holds objects to be newly selected (requested but
-        // not yet selected), and "selected" holds currently selected objects that now appear among
-        // the unselected ones, which are therefore deselected. Removals run before additions so no
-        // object is deselected after being added in the same call.
-        var unselected = selectedObjects.Except(currentSelection).ToArray();
-        var selected = currentSelection.Intersect(unselectedObjects).ToArray();
+        // Requested objects not yet selected are selected; selected objects among
+        // unselectedObjects are deselected. Removals run before additions so no object is
+        // deselected after being added in the same call.
+        var toSelect = selectedObjects.Except(currentSelection).ToArray();
+        var toDeselect = currentSelection.Intersect(unselectedObjects).ToArray();
 
-        // Deselect selectedObjects.
-        Singleton<UserInterfaceManager>.Instance.selectedGameObjects.PerformActionsAndRemoveRange(selected,
+        // Deselect toDeselect.
+        Singleton<UserInterfaceManager>.Instance.selectedGameObjects.PerformActionsAndRemoveRange(toDeselect,
             x => x.GetComponent<UserInterfaceObject>(),
             y => y.Deselect(),
             false);
 
-        // Add selected objects to the HashSet and call selection on them.
-        Singleton<UserInterfaceManager>.Instance.selectedGameObjects.PerformActionsAndAddRange(unselected,
+        // Add toSelect to the HashSet and call selection on them.
+        Singleton<UserInterfaceManager>.Instance.selectedGameObjects.PerformActionsAndAddRange(toSelect,
             x => x.GetComponent<UserInterfaceObject>(),
             y => y.Select(),
             false);

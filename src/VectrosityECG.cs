@@ -76,10 +76,10 @@ public class VectrosityECG : MonoBehaviourBase
 	{
 		if (renderingCamera == null)
 		{
-			ViewControl component = GetComponent<ViewControl>();
-			if (component != null)
+			ViewControl viewControl = GetComponent<ViewControl>();
+			if (viewControl != null)
 			{
-				renderingCamera = component.RenderingCamera;
+				renderingCamera = viewControl.RenderingCamera;
 			}
 			else
 			{
@@ -88,43 +88,43 @@ public class VectrosityECG : MonoBehaviourBase
 		}
 		// Sections must stay in ascending Start order, because BuildECGLine drops any point whose
 		// x does not move past the last point added.
-		IntervalProfile item = default(IntervalProfile);
-		item.Name = "Start interval";
-		item.Start = 0.01f;
-		item.Length = 0.05f;
-		item.Points = new List<Vector2>
+		IntervalProfile startInterval = default(IntervalProfile);
+		startInterval.Name = "Start interval";
+		startInterval.Start = 0.01f;
+		startInterval.Length = 0.05f;
+		startInterval.Points = new List<Vector2>
 		{
 			new Vector2(0.5f, 0f)
 		};
-		Intervals.Add(item);
-		IntervalProfile item2 = default(IntervalProfile);
-		item2.Name = "PR interval";
-		item2.Start = 0.1f;
-		item2.Length = 0.1f;
-		item2.Amplitude = 0.1f;
-		item2.Points = new List<Vector2>
+		Intervals.Add(startInterval);
+		IntervalProfile prInterval = default(IntervalProfile);
+		prInterval.Name = "PR interval";
+		prInterval.Start = 0.1f;
+		prInterval.Length = 0.1f;
+		prInterval.Amplitude = 0.1f;
+		prInterval.Points = new List<Vector2>
 		{
 			new Vector2(0.55f, 1f)
 		};
-		Intervals.Add(item2);
-		IntervalProfile item3 = default(IntervalProfile);
-		item3.Name = "QRS complex";
-		item3.Start = 0.25f;
-		item3.Length = 0.2f;
-		item3.Amplitude = 1f;
-		item3.Points = new List<Vector2>
+		Intervals.Add(prInterval);
+		IntervalProfile qrsComplex = default(IntervalProfile);
+		qrsComplex.Name = "QRS complex";
+		qrsComplex.Start = 0.25f;
+		qrsComplex.Length = 0.2f;
+		qrsComplex.Amplitude = 1f;
+		qrsComplex.Points = new List<Vector2>
 		{
 			new Vector2(0.25f, -0.1f),
 			new Vector2(0.5f, 1f),
 			new Vector2(0.75f, -0.3f)
 		};
-		Intervals.Add(item3);
-		IntervalProfile item4 = default(IntervalProfile);
-		item4.Name = "QT interval";
-		item4.Start = 0.52f;
-		item4.Length = 0.48f;
-		item4.Amplitude = 0.16f;
-		item4.Points = new List<Vector2>
+		Intervals.Add(qrsComplex);
+		IntervalProfile qtInterval = default(IntervalProfile);
+		qtInterval.Name = "QT interval";
+		qtInterval.Start = 0.52f;
+		qtInterval.Length = 0.48f;
+		qtInterval.Amplitude = 0.16f;
+		qtInterval.Points = new List<Vector2>
 		{
 			new Vector2(0.15f, 1f),
 			new Vector2(0.35f, 0.1f),
@@ -134,7 +134,7 @@ public class VectrosityECG : MonoBehaviourBase
 			new Vector2(0.8f, 0f),
 			new Vector2(0.9f, 0f)
 		};
-		Intervals.Add(item4);
+		Intervals.Add(qtInterval);
 		BuildECGLine();
 	}
 
@@ -149,102 +149,102 @@ public class VectrosityECG : MonoBehaviourBase
 
 	private void BuildECGLine()
 	{
-		float num = Beats;
+		float beatCount = Beats;
 		// A beat's width in units. For example, with Width 256 and BeatWidth 0.5 it is 128, and
 		// with 3 beats that would be 384, which overflows and is cut to 256/3.
-		float num2 = Mathf.Floor(Width * BeatWidth);
-		if (num2 * num > Width)
+		float beatSpan = Mathf.Floor(Width * BeatWidth);
+		if (beatSpan * beatCount > Width)
 		{
-			num2 = Width / num;
+			beatSpan = Width / beatCount;
 		}
 		// With Width 256 and HeightModifier 1 the height is about 85.3, and the baseline sits a
 		// quarter of that below the centre.
 		height = Width / 3f * HeightModifier;
 		List<Vector2> list = new List<Vector2>();
-		Vector2 vector = new Vector2(0f, 0f);
-		Vector2 vector2 = vector + new Vector2(0f - Width * 0.5f, (0f - height) * 0.25f);
-		list.Add(vector2);
-		Vector2 zero = Vector2.zero;
+		Vector2 origin = new Vector2(0f, 0f);
+		Vector2 baselineStart = origin + new Vector2(0f - Width * 0.5f, (0f - height) * 0.25f);
+		list.Add(baselineStart);
+		Vector2 beatOffset = Vector2.zero;
 		// Offset that centres the run of beats inside Width.
-		zero.x = Width * 0.5f - num2 * num * 0.5f;
-		Vector2 zero2 = Vector2.zero;
+		beatOffset.x = Width * 0.5f - beatSpan * beatCount * 0.5f;
+		Vector2 sectionEnd = Vector2.zero;
 		if (!FlatLine)
 		{
 			for (int i = 0; i < Beats; i++)
 			{
 				foreach (IntervalProfile interval in Intervals)
 				{
-					float num3 = zero.x + vector2.x + Mathf.Floor(interval.Start * num2);
-					float num4 = num3 + Mathf.Floor(interval.Length * num2);
-					float num5 = num4 - num3;
-					list.Add(new Vector2(num3, vector2.y));
-					float num6 = interval.Amplitude;
+					float sectionStartX = beatOffset.x + baselineStart.x + Mathf.Floor(interval.Start * beatSpan);
+					float sectionEndX = sectionStartX + Mathf.Floor(interval.Length * beatSpan);
+					float sectionWidth = sectionEndX - sectionStartX;
+					list.Add(new Vector2(sectionStartX, baselineStart.y));
+					float amplitude = interval.Amplitude;
 					// The match is on the section name, so renaming "QRS complex" in Awake would
 					// disable QRSModifier.
 					if (interval.Name == "QRS complex")
 					{
-						num6 *= QRSModifier;
+						amplitude *= QRSModifier;
 					}
 					foreach (Vector2 point in interval.Points)
 					{
-						Vector2 item = new Vector2(num3 + Mathf.Floor(num5 * point.x), vector2.y + Mathf.Floor(height * (num6 * point.y)));
+						Vector2 linePoint = new Vector2(sectionStartX + Mathf.Floor(sectionWidth * point.x), baselineStart.y + Mathf.Floor(height * (amplitude * point.y)));
 						// A Deviation of 0 keeps peaks exact. A positive value shrinks a peak by
 						// up to that fraction, and a negative value makes it taller.
-						float num7 = 1f - Deviation * 1f * Random.Range(0f, 1f);
-						item.y *= num7;
+						float deviationScale = 1f - Deviation * 1f * Random.Range(0f, 1f);
+						linePoint.y *= deviationScale;
 						// Keeps x strictly increasing. Points that round onto an earlier x are
 						// dropped, so the spline never doubles back.
-						if (item.x > list[list.Count - 1].x)
+						if (linePoint.x > list[list.Count - 1].x)
 						{
-							list.Add(item);
+							list.Add(linePoint);
 						}
 					}
-					zero2 = new Vector2(num4, vector2.y);
-					if (zero2.x > list[list.Count - 1].x)
+					sectionEnd = new Vector2(sectionEndX, baselineStart.y);
+					if (sectionEnd.x > list[list.Count - 1].x)
 					{
-						list.Add(zero2);
+						list.Add(sectionEnd);
 					}
 				}
-				zero.x += num2;
+				beatOffset.x += beatSpan;
 			}
 		}
 		else
 		{
 			// A flat line still needs several control points for the spline, so it uses 64 evenly
 			// spaced points on the baseline.
-			float num8 = Width / 64f;
+			float flatStep = Width / 64f;
 			for (int j = 0; j < 64; j++)
 			{
-				list.Add(new Vector2(vector2.x + (float)j * num8, vector2.y));
+				list.Add(new Vector2(baselineStart.x + (float)j * flatStep, baselineStart.y));
 			}
 		}
 		// The point count grows with Beats, so each beat gets Segments spline segments. The line
 		// is resized, not recreated, when it is rebuilt.
-		int num9 = (int)(Segments * (float)Beats);
+		int segmentCount = (int)(Segments * (float)Beats);
 		if (ECGLine == null)
 		{
 			// The material is instantiated so that the per-line _Length, _Speed and _Color
 			// settings do not leak into the shared asset.
-			ECGLine = new VectorLine("ECG", new Vector3[num9 + 1], Object.Instantiate(ECGMaterial), 6f, LineType.Continuous);
+			ECGLine = new VectorLine("ECG", new Vector3[segmentCount + 1], Object.Instantiate(ECGMaterial), 6f, LineType.Continuous);
 			ECGLine.AttachToVectorLineHolder();
 		}
 		else
 		{
-			ECGLine.Resize(num9 + 1);
+			ECGLine.Resize(segmentCount + 1);
 		}
 		float pixelSize = 0.005f;
 		// Converts the layout units to world units at 0.005 each, so a width of 256 comes out at
 		// 1.28.
 		Vector3[] points = list.ConvertAll((Vector2 x) => new Vector3(x.x * pixelSize, x.y * pixelSize, 0f)).ToArray();
-		ECGLine.MakeSpline(points, num9, false);
+		ECGLine.MakeSpline(points, segmentCount, false);
 		ECGLine.maxWeldDistance = 0.75f;
 		ECGLine.layer = base.gameObject.layer;
 		for (int k = 0; k < ECGLine.points3.Length; k++)
 		{
 			// The red channel carries a 0-to-1 position along the line, presumably for the
 			// shader's _Length and _Speed sweep. The colour itself comes from _Color.
-			float num10 = (float)k / (float)ECGLine.points3.Length;
-			ECGLine.SetColor(new Color(num10, 0f, 0f), k);
+			float position = (float)k / (float)ECGLine.points3.Length;
+			ECGLine.SetColor(new Color(position, 0f, 0f), k);
 		}
 		if (FlatLine)
 		{
@@ -255,7 +255,7 @@ public class VectrosityECG : MonoBehaviourBase
 			ECGLine.material.SetFloat("_Length", 0.3f);
 		}
 		// Dividing by the beat count keeps the time per beat constant as more beats are drawn.
-		ECGLine.material.SetFloat("_Speed", Speed / num);
+		ECGLine.material.SetFloat("_Speed", Speed / beatCount);
 		ECGLine.material.SetColor("_Color", Color);
 	}
 

@@ -50,10 +50,10 @@ public class WH3B : EventCardTemplate
         // DOOR_LOCKS and the other raises SENTINEL_POWER.
         if (sentinels)
         {
-            int wingVolumeCount = mission.Location.SecurityFactors[PlacesTemplateManager.SecurityFactors.DOOR_LOCKS];
+            int doorLocks = mission.Location.SecurityFactors[PlacesTemplateManager.SecurityFactors.DOOR_LOCKS];
             // The target is three times the current value, with 20 and 80 passed as the range; a
             // current value of 10 targets 30.
-            mission.Location.SecurityFactors.AdjustValuesProportionally(PlacesTemplateManager.SecurityFactors.DOOR_LOCKS, wingVolumeCount * 3, 20, 80);
+            mission.Location.SecurityFactors.AdjustValuesProportionally(PlacesTemplateManager.SecurityFactors.DOOR_LOCKS, doorLocks * 3, 20, 80);
         }
         else
         {

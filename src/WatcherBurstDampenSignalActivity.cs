@@ -79,8 +79,8 @@ public class WatcherBurstDampenSignalActivity : Activity<WatcherGameEntity>
 
         Vector3 watcherPosition = activityTarget.transform.position;
 
-        var playerInvens = EntityManager.GetUncastEntitiesOfType<DeadnautAgentGameEntity>();
-        foreach(GameEntity deadnaut in playerInvens)
+        var deadnauts = EntityManager.GetUncastEntitiesOfType<DeadnautAgentGameEntity>();
+        foreach(GameEntity deadnaut in deadnauts)
         {
             float distance = Vector3.Distance(watcherPosition, deadnaut.transform.position);
 
