@@ -35,8 +35,8 @@ public class Escape1BB : EventCardTemplate
         CrewLog comms = secondCrewMember.OpenCrewLog(eventCard.Date.AddMinutes(1));
         SituationLog logEvent = comms.LoadLogEvent(eventCard.Date.AddMinutes(10), $"{eventCard.Author.SecondNameAndRank} thinks the shields will just destroy the pods on impact. If I divert power away from the security systems, I should be able to focus the beam to try and 'catch' them. ");
 
-        // Calls AdjustPower on the security factor with 0.5, a far smaller amount than the 20 used
-        // elsewhere, matching the log about diverting power away from security.
+        // The float overload of AdjustPower is a multiplier: 0.5 about halves the security share,
+        // matching the log about diverting power away from security.
         MissionBuilder.AdjustPower(mission.Location, PlacesTemplateManager.PowerFactors.SECURITY, 0.5f);
 
 
