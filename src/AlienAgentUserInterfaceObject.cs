@@ -8,7 +8,7 @@ using System.Collections;
         protected override void OnAgentUserInterfaceObjectStart()
         {
             // Uses a per-instance material copy so that alpha changes affect only this alien.
-            Renderer.material = Instantiate(Renderer.sharedMaterial) as Material;
+            Renderer.material = Instantiate(Renderer.sharedMaterial);
             pulseEffect = new PulseUISpecialEffect(0.05f);
             PlayUISpecialEffect(pulseEffect);
 

@@ -130,7 +130,7 @@ public class CharacterGenerationWorldControl : WorldControlDataDelegate<Characte
 
         // A copy of the texture is returned, so edits to the result leave the shared asset and the
         // default portrait untouched.
-        return Instantiate(portrait) as Texture2D;
+        return Instantiate(portrait);
     }
     #endregion
 

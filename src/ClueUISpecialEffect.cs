@@ -27,7 +27,7 @@ public class ClueUISpecialEffect : Activity<UserInterfaceObject>
 
         if (this.clueMaterial == null)
         {
-            this.clueMaterial = Material.Instantiate(SpecialEffectsManager.GetMaterial("ClueMaterial", false)) as Material;
+            this.clueMaterial = Material.Instantiate(SpecialEffectsManager.GetMaterial("ClueMaterial", false));
         }
 
         if (propertyBlock == null)

@@ -159,7 +159,7 @@ public class ContainerViewControl : ViewControl
     {
         // Each label is a hidden copy of the template; the child cache is marked stale so the new
         // label gets clipping properties.
-        GameObject newLabel = Instantiate(templateLabelViewControl) as GameObject;
+        GameObject newLabel = Instantiate(templateLabelViewControl);
         newLabel.transform.parent = this.transform;
         newLabel.transform.localPosition = Vector3.zero;
         newLabel.transform.localRotation = Quaternion.identity;

@@ -93,7 +93,7 @@ public class CrewBoxContainerViewControl : ViewControl
         }
         else
         {
-            GameObject newCrewBox = Instantiate(instance.crewBoxTemplateControl.gameObject) as GameObject;
+            GameObject newCrewBox = Instantiate(instance.crewBoxTemplateControl.gameObject);
             newCrewBox.SetActive(false);
             crewBox = newCrewBox.GetComponent<CrewBoxViewControl>();
         }

@@ -177,7 +177,7 @@ public class DeadnautAgentUserInterfaceObject : AgentUserInterfaceObject<Deadnau
 
 		// A per-instance copy, so changes to this agent's material do not reach others sharing the
 		// asset.
-		Renderer.material = GameObject.Instantiate(Renderer.sharedMaterial) as Material;
+		Renderer.material = GameObject.Instantiate(Renderer.sharedMaterial);
 
 		pulseEffect = new PulseUISpecialEffect(0.05f);
 		PlayUISpecialEffect(pulseEffect, false);

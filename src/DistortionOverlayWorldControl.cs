@@ -383,7 +383,7 @@ public class DistortionOverlayWorldControl : WorldControl, GlitchManager.IGlitch
             DestroyImmediate(mesh);
         }
 
-        mesh = Instantiate(baseMesh) as Mesh;
+        mesh = Instantiate(baseMesh);
         MeshUtilities.ScaleMesh(ref mesh, null, new Vector3(overlaySize.x, overlaySize.y, 1));
         filter.sharedMesh = mesh;
 

@@ -130,7 +130,7 @@ public class DropDownButtonViewControl : ViewControl
     /// </summary>
     private void GenerateOption()
     {
-        var newOption = Instantiate(optionViewControl.gameObject) as GameObject;
+        var newOption = Instantiate(optionViewControl.gameObject);
 
         newOption.SetActive(false);
         newOption.transform.parent = transform;
@@ -375,7 +375,7 @@ public class DropDownButtonViewControl : ViewControl
         dropDownFrameViewControl.ApplyPerMaterialProperty("_Color", bgColor);
         dropDownFrameViewControl.ApplyPerMaterialProperty("_Alpha", alphaIntensity);
 
-        optionMaterial = Instantiate(optionViewControl.Renderer.sharedMaterial) as Material;
+        optionMaterial = Instantiate(optionViewControl.Renderer.sharedMaterial);
         // Render order is frame, then highlight at +1, then option text at +2, so text draws over
         // the highlight.
         optionMaterial.renderQueue = dropDownFrameViewControl.Renderer.sharedMaterial.renderQueue + 2;

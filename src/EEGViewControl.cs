@@ -146,7 +146,7 @@ public class EEGViewControl : ViewControl
             // spline output.
             eegPoints = new Vector3[precision];
 
-            eegLine = new VectorLine("EEG", new Vector3[precision + 1], Instantiate(lineMaterial) as Material, 6f, LineType.Continuous, Joins.Fill);
+            eegLine = new VectorLine("EEG", new Vector3[precision + 1], Instantiate(lineMaterial), 6f, LineType.Continuous, Joins.Fill);
             eegLine.maxWeldDistance = 0.75f;
             eegLine.layer = gameObject.layer;
             eegLine.renderCamera = CameraManager.WorldCamera;

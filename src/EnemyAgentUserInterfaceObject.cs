@@ -73,7 +73,7 @@ public class EnemyAgentUserInterfaceObject : AgentUserInterfaceObject<EnemyAgent
     {
         // Instantiated so the per-enemy scale below does not change the shared material used by
         // other enemies.
-        Material instancedMaterial = (Material)Instantiate(Renderer.sharedMaterial);
+        Material instancedMaterial = Instantiate(Renderer.sharedMaterial);
 
         // set the material scale parameter
         float scale = 1.0f;

@@ -143,7 +143,7 @@ public class GameEntityInteractionsRenderer : MonoBehaviourBase
 
         // A copy scaled to 90% is drawn while a right or middle button is held, giving the cursor
         // a pressed look; the shared asset mesh itself is never scaled.
-        interactionMouseDownMesh = Instantiate(interactionMesh) as Mesh;
+        interactionMouseDownMesh = Instantiate(interactionMesh);
         MeshUtilities.ScaleMesh(ref interactionMouseDownMesh, null, 0.9f);
         interactionPropertyBlock = new MaterialPropertyBlock();
 

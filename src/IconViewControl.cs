@@ -101,7 +101,7 @@ public class IconViewControl : ViewControl
     {
         if (this.iconMesh == null)
         {
-            this.iconMesh = UnityEngine.Object.Instantiate(this.baseQuadMesh) as Mesh;
+            this.iconMesh = UnityEngine.Object.Instantiate(this.baseQuadMesh);
             this.meshVerticies = this.iconMesh.vertices;
 
             MeshFilter filter = GetComponent<MeshFilter>();

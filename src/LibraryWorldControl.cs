@@ -425,7 +425,7 @@ public class LibraryWorldControl : WorldControlDataDelegate<LibraryWorldControl,
 		{
 			for (int i = 0; i < waypointPositions.Count; ++i)
 			{
-				GameObject waypoint = Instantiate(waypointTemplate) as GameObject;
+				GameObject waypoint = Instantiate(waypointTemplate);
 				waypoint.transform.parent = starMap.transform;
 				waypoint.transform.rotation = starMap.transform.rotation;
 				waypoint.transform.position = GetStarMapPosition(waypointPositions[i]);

@@ -520,7 +520,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
             if(mesh == null) {
                 // Create clone of the mesh
-                mesh = Instantiate(fogOfWarMesh) as Mesh;
+                mesh = Instantiate(fogOfWarMesh);
 
                 // Scale it relative to the width and height of the texture
                 float xScale = fogOfWarTexture.width * LocationGameEntity.GetWorldGridIncrement();
@@ -705,7 +705,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
             if(next == pointCount)
                 next = 0;
 
-            Mesh mesh = Instantiate(baseExteriorMesh) as Mesh;
+            Mesh mesh = Instantiate(baseExteriorMesh);
 
             // Vertex order follows the four corners of the base quad, so its triangle layout
             // decides which way each wall faces.
@@ -728,7 +728,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
             if(next == pointCount)
                 next = 0;
 
-            Mesh mesh = Instantiate(baseExteriorMesh) as Mesh;
+            Mesh mesh = Instantiate(baseExteriorMesh);
 
             var newVertices = mesh.vertices;
             newVertices[0] = wallPointsUpHalf[i];
@@ -749,7 +749,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
             if(next == pointCount)
                 next = 0;
 
-            Mesh mesh = Instantiate(baseExteriorMesh) as Mesh;
+            Mesh mesh = Instantiate(baseExteriorMesh);
 
             var newVertices = mesh.vertices;
             newVertices[0] = wallPointsDown[i];
@@ -765,7 +765,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
         }
 
         // Generate top
-        Mesh topMesh = Instantiate(baseExteriorMesh) as Mesh;
+        Mesh topMesh = Instantiate(baseExteriorMesh);
 
         // Generate triangulation
         topMesh.vertices = wallPointsUp;
@@ -779,7 +779,7 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
         meshDebug.Add(topMesh);
 
         // Generate base
-        Mesh bottomMesh = Instantiate(baseExteriorMesh) as Mesh;
+        Mesh bottomMesh = Instantiate(baseExteriorMesh);
 
         // Generate triangulation
         bottomMesh.vertices = wallPointsDown;
@@ -1104,14 +1104,14 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
     /// Plays the small pulsing animation/mesh effect when brief is being shared.
     /// </summary>
     private IEnumerator AgentBriefPulseAnimation(AgentGameEntity agent) {
-        Material material = Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial) as Material;
+        Material material = Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial);
 
         EnemyAgentGameEntity enemy = agent as EnemyAgentGameEntity;
         if(enemy != null) {
             material.mainTexture = agent.GetUserInterfaceObject<EnemyAgentUserInterfaceObject>().EnemyBlipTexture;
         }
 
-        Mesh mesh = Instantiate(agent.GetComponent<MeshFilter>().sharedMesh) as Mesh;
+        Mesh mesh = Instantiate(agent.GetComponent<MeshFilter>().sharedMesh);
 
         float startAlpha = 0f;
         ongoingAgentPulses.TryGetValue(agent, out startAlpha);
@@ -1178,8 +1178,8 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
     private IEnumerator AgentTeleportAnimation(AgentGameEntity agent) {
         // Clone stuffs
-        Material material = Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial) as Material;
-        Mesh mesh = Instantiate(agent.GetComponent<MeshFilter>().sharedMesh) as Mesh;
+        Material material = Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial);
+        Mesh mesh = Instantiate(agent.GetComponent<MeshFilter>().sharedMesh);
 
         Vector3 position = agent.transform.position;
 
@@ -1235,8 +1235,8 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
     /// <param name="agent">The agent in which to retrieve its material and mesh components.</param>
     private IEnumerator AgentDeathAnimation(AgentGameEntity agent) {
         // Clone stuffs
-        Material material = Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial) as Material;
-        Mesh mesh = Instantiate(agent.GetComponent<MeshFilter>().sharedMesh) as Mesh;
+        Material material = Instantiate(agent.GetUserInterfaceObject().Renderer.sharedMaterial);
+        Mesh mesh = Instantiate(agent.GetComponent<MeshFilter>().sharedMesh);
 
         bool isEnemy = agent is EnemyAgentGameEntity;
 
@@ -1287,8 +1287,8 @@ public class LocationUserInterfaceObject : GameEntityUserInterfaceObject<Locatio
 
     private IEnumerator FadeOutAnimator(Mesh mesh, Material material, float startingAlpha, Color startingColour, Vector3 position, Quaternion rotation) {
         // Clone stuffs
-        material = Instantiate(material) as Material;
-        mesh = Instantiate(mesh) as Mesh;
+        material = Instantiate(material);
+        mesh = Instantiate(mesh);
         
         // Set up for animation
         float alpha = startingAlpha;

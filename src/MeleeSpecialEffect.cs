@@ -145,7 +145,7 @@ public class MeleeSpecialEffect : SpecialEffect
             // attacker of that type uses the first one's material.
             if (!attackerMaterials.TryGetValue(type, out attackMaterial))
             {
-                attackMaterial = UnityEngine.Object.Instantiate((this.meleeAttacker as GameEntity).GetUserInterfaceObject<UserInterfaceObject>().Renderer.sharedMaterial) as Material;
+                attackMaterial = UnityEngine.Object.Instantiate((this.meleeAttacker as GameEntity).GetUserInterfaceObject<UserInterfaceObject>().Renderer.sharedMaterial);
 
                 // Rendered one step later in the queue than the attacker's own material.
                 attackMaterial.renderQueue += 1;

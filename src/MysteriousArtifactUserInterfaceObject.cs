@@ -47,7 +47,7 @@ public class MysteriousArtifactUserInterfaceObject : GameEntityUserInterfaceObje
         mesh = GetComponent<MeshFilter>().sharedMesh;
         // A private copy of the material for the extra draw, so the shared material is not
         // changed.
-        material = Instantiate(Renderer.sharedMaterial) as Material;
+        material = Instantiate(Renderer.sharedMaterial);
         startColour = colour;
 
         StartSelfEnablingCoroutine(DoArtifactEffects());

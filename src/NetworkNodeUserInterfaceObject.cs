@@ -137,12 +137,12 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
         // recolouring does not touch the prefab's assets.
         if ( antiBodyMaterial == null || antiBodyMesh == null ) {
             var avatarPrefab = Resources.Load<GameObject>( "Prefabs/WatcherPrefab" );
-            antiBodyMaterial = Instantiate( avatarPrefab.GetComponent<SkinnedMeshRenderer>().sharedMaterial ) as Material;
-            antiBodyMesh = Instantiate( avatarPrefab.GetComponent<SkinnedMeshRenderer>().sharedMesh ) as Mesh;
+            antiBodyMaterial = Instantiate( avatarPrefab.GetComponent<SkinnedMeshRenderer>().sharedMaterial );
+            antiBodyMesh = Instantiate( avatarPrefab.GetComponent<SkinnedMeshRenderer>().sharedMesh );
             MeshUtilities.ScaleMesh( ref antiBodyMesh, null, 0.2f );
         }
         if ( scrambleMaterial == null || scrambleMesh == null ) {
-            scrambleMaterial = Instantiate(antiBodyMaterial) as Material;
+            scrambleMaterial = Instantiate(antiBodyMaterial);
             // One queue earlier than the pulse material, so the scramble cube renders before the
             // pulse mesh where they overlap.
             scrambleMaterial.renderQueue = scrambleMaterial.renderQueue - 1;
@@ -151,7 +151,7 @@ public class NetworkNodeUserInterfaceObject : GameEntityUserInterfaceObject<Netw
             MeshUtilities.ScaleMesh( ref scrambleMesh, null, 0.075f );
         }
         if ( sharedSubHackLineMaterial == null) {
-            sharedSubHackLineMaterial = Instantiate( sharedHackLineMaterial ) as Material;
+            sharedSubHackLineMaterial = Instantiate( sharedHackLineMaterial );
             Color hackColor = Color.white;
             hackColor.a = 0.65f;
             sharedSubHackLineMaterial.color = hackColor;

@@ -374,7 +374,7 @@ public class PortraitViewControl : ViewControl
 
 		if (portraitMesh == null)
 		{
-			portraitMesh = Instantiate(BaseQuadMesh) as Mesh;
+			portraitMesh = Instantiate(BaseQuadMesh);
 			portraitMesh.name = "Base quad";
 			// Unscaled vertices are kept so later resizes scale from the original shape, not from
 			// an already scaled mesh.
@@ -531,7 +531,7 @@ public class PortraitViewControl : ViewControl
 		// power-of-two texture whose side is the larger rounded-up dimension.
 		if (Mathf.IsPowerOfTwo(backingTexture.width) && backingTexture.width == backingTexture.height)
 		{
-			Texture2D newTexture = Instantiate(backingTexture) as Texture2D;
+			Texture2D newTexture = Instantiate(backingTexture);
 			
 			if (currentTexture != null)
 				DestroyImmediate(currentTexture);

@@ -71,7 +71,7 @@ public class PowerNodeUserInterfaceObject : GameEntityUserInterfaceObject<PowerN
         // node's material.
         if (sharedPowerNodeMaterial == null)
         {
-            sharedPowerNodeMaterial = Instantiate(Renderer.sharedMaterial) as Material;
+            sharedPowerNodeMaterial = Instantiate(Renderer.sharedMaterial);
             sharedPowerNodeMaterial.EnableKeyword("TWO_COLOUR");
         }
         // Colour is read before the swap so each node keeps its own base colour for the pulse.
