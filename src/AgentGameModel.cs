@@ -1052,9 +1052,9 @@ public class AgentGameModel : GameModel
 		// next call from any agent.
 		LocationGameEntity.CurrentLocation.GetDeadnautVisibilityGroups(sharedVisDict, false);
 
-		// ISOLATION is 0 when no other agent is visible and 1 when at least one is.
+		// ISOLATION is 1 when no other agent is visible and 0 when at least one is.
 		bool lonely = !sharedVisDict[entity].Any();
-		SituationEnvironment[AgentManager.SituationFactors.ISOLATION] = lonely ? 0 : 1;
+		SituationEnvironment[AgentManager.SituationFactors.ISOLATION] = lonely ? 1 : 0;
 
 		int freeNeighbours = 0;
 		using (PooledList<Point> neighbours = locModel.GetFreeNeighboursAroundPoint(locModel.Agents[this]))

@@ -318,6 +318,9 @@ public class MapOrdersTests
 		EnginePart.PressKey(KeyCode.Alpha1 + cards[1].OrderID);
 		location.TeleportSelectedDeadnautsToCursor(besideInRoom(front).First());
 		log += EnginePart.Logged(() => EnginePart.RunGameTime(() => false, 1));
+		// Side by side, the crew member is not isolated.
+		caster.GetGameModel<AgentGameModel>().UpdateSituationalFactors();
+		Assert.Equal(0, caster.GetGameModel<AgentGameModel>().SituationEnvironment[AgentManager.SituationFactors.ISOLATION]);
 		// The power controller farthest from the crew with a free cell beside it, and where there is
 		// one a free cell beyond it too: from there a crew member steps onto the controller (a walk
 		// stops short of a cell before a blocked one).
