@@ -30,8 +30,9 @@ public class Trans3 : EventCardTemplate
         }
 
         // One toss chooses both the wording and whether bodies are placed, so the text always
-        // matches the ship changes.
-        bool dorm = Coin.Toss();
+        // matches the ship changes. Detaining needs two crew members besides the author; with
+        // fewer, the dampeners are boosted.
+        bool dorm = mission.Location.CrewAvailable.Count(c => c != thisEvent.Author) > 1 && Coin.Toss();
         if (!dorm)
         {
             sb.AppendLine($"The mission is highly confidential. There's no way we can let any information leave the ship. I've boosted signal dampeners. ");
@@ -56,8 +57,8 @@ public class Trans3 : EventCardTemplate
 
         // -- others nearby
         List<AlienAgentGameModel> otherCrew = mission.Location.CrewAvailable.Where(c => c != thisEvent.Author).ToList().Shuffle().ToList();
-        AlienAgentGameModel victim1 = otherCrew.First();
-        AlienAgentGameModel victim2 = otherCrew[1];
+        AlienAgentGameModel victim1 = otherCrew.FirstOrDefault();
+        AlienAgentGameModel victim2 = otherCrew.ElementAtOrDefault(1);
 
         if (dorm && accessiblePartitions.Any())
         {

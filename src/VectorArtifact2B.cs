@@ -58,6 +58,8 @@ public class VectorArtifact2B : EventCardTemplate
         var room = NumericUtilities.Random(mission.Location.PartitionsAccessibleRoomsAndCorridors);
 
         cardBuilder.AppendLine($"But that's not the worst of it. {agent2.SecondNameAndRank} and {agent3.SecondNameAndRank} turned on each other. What started as an argument eventually led to them tearing each other apart. Both died in {room.FullName} before security could get there. ");
+        MissionBuilder.PlaceCorpse(mission.Location, room, agent2);
+        MissionBuilder.PlaceCorpse(mission.Location, room, agent3);
         cardBuilder.AppendLine($"There's no way the crew can find out about this. I've ordered the security team to keep quiet. They're already concerned about the sentinels popping up all over the ship. ");
 
         // ignoreLockDown lets all five sentinels be placed even where a lockdown would otherwise

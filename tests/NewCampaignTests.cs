@@ -88,8 +88,14 @@ public class NewCampaignTests
 		Mission few = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
 		foreach (AlienAgentGameModel member in few.Location.Crew.Where(c => c.Rank.reportsTo != c.Rank).Skip(1))
 			member.IsDead = true;
-		foreach (EventCardTemplate template in new EventCardTemplate[] { new GraveRob1AA(), new GraveRob2A(), new KillCat1AA() })
+		foreach (EventCardTemplate template in new EventCardTemplate[] { new GraveRob1AA(), new GraveRob2A(), new KillCat1AA(), new Trans3() })
 			Assert.False(string.IsNullOrEmpty(template.GenerateEvent(few, null).EventCardText), template.GetType().Name);
+
+		// The two crew members a card tells of as dead are left as bodies.
+		Mission dumped = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
+		int alive = dumped.Location.CrewAvailable.Count;
+		new VectorArtifact2B().GenerateEvent(dumped, null);
+		Assert.Equal(alive - 2, dumped.Location.CrewAvailable.Count);
 		EngineLoop.Reset();
 	}
 }
