@@ -81,7 +81,8 @@ public class CharacterBezelWorldControl : WorldControlDataDelegate< CharacterBez
                 }
             }
 
-            currentItem = currentEquippedItem;
+            // Stored through the description, so the attachment icons follow the slot's item.
+            UpdateDescriptionWithItem(currentEquippedItem);
           
             //If the item we want to select is null clear everything currently placed onto this.
             if( currentItem == null )
@@ -105,9 +106,8 @@ public class CharacterBezelWorldControl : WorldControlDataDelegate< CharacterBez
 
     public static void UpdateDescriptionWithItem( ArtifactGameModel item )
     {
-        // Returning early when the item is unchanged also skips the container refresh. Because
-        // SetCurrentEquipSlot already stores currentItem, the icon refresh in UpdateEquipmentView
-        // takes effect only when the slot is empty.
+        // Returning early when the item is unchanged also skips the container refresh; the icons
+        // already show that item, since every change of currentItem comes through here.
         if (currentItem == item)
         {
             return;

@@ -61,6 +61,13 @@ public static class EnginePart
 		Roster = new RosterScene();
 		Roster.Build();
 		CharacterBezelWorldControl bezel = SceneObject<CharacterBezelWorldControl>(new GameObject("Character Bezel"));
+		// The crew panel's four attachment icons, quads whose renderers take the icons' tints.
+		foreach (string slots in new[] { "shieldSlotsTexture", "techSlotsTexture", "sensorSlotsTexture", "weaponSlotsTexture" })
+		{
+			TextureViewControl icon = Child<TextureViewControl>(bezel.transform, slots);
+			icon.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+			SetField(bezel, slots, icon);
+		}
 		// The five crew cards on the crew panel, found by their tag and ordered by OrderID.
 		for (int order = 0; order < 5; order++)
 		{
@@ -357,8 +364,6 @@ public static class EnginePart
 		EquipmentList.transform.SetParent(((GameObject)FieldValue(bezel, "availableItemsFrame")).transform);
 		EquipmentList.gameObject.AddComponent<EquipViewAvailableItemsContainer>();
 		SetField(bezel, "availableItemsContainer", EquipmentList);
-		foreach (string slots in new[] { "shieldSlotsTexture", "techSlotsTexture", "sensorSlotsTexture", "weaponSlotsTexture" })
-			SetField(bezel, slots, Child<TextureViewControl>(bezel.transform, slots));
 		EquipmentSlotButton = Button(bezel.transform, "Primary slot button").gameObject.AddComponent<ChangeEquipmentSlotButton>();
 		SetField(EquipmentSlotButton, "slotType", ArtifactTemplateManager.EquipTypes.PRIMARY);
 

@@ -68,6 +68,11 @@ public class MapOrdersTests
 		List<CardViewControl> cards = CrewCards();
 		EnginePart.Equip(cards[1], ArtifactTemplateManager.EquipTypes.PRIMARY, knowledge.GetKnownItems().First(item => item.name == "Blaster"));
 		log += EnginePart.Logged(EnginePart.Deploy);
+		// On the map the crew panel shows the selected crew member's item in the selected slot: the
+		// weapon icon is lit only when that item takes a weapon mount.
+		ArtifactGameModel slotItem = CharacterBezelWorldControl.CurrentEquipItem;
+		TextureViewControl weaponIcon = UnityEngine.Object.FindObjectsOfType<TextureViewControl>().Single(x => x.name == "weaponSlotsTexture");
+		Assert.Equal(slotItem != null && slotItem.GetAttachPointsRequired().GetValueOrDefault(ArtifactTemplateManager.AttachmentTypes.WEAPONS) > 0 ? 1f : 0.75f, weaponIcon.MaterialBlockAlpha);
 		DeadnautAgentGameEntity pinger = CrewMember(cards[0]);
 		DeadnautAgentGameEntity blaster = CrewMember(cards[1]);
 		int sensorPower = pinger.GetActiveItemUsedForAction(ActionManager.ACTIONS.PING).GetPowerUseActive();
