@@ -187,10 +187,9 @@ public class ArtifactGameModel : GameModel
 
     public void AttachClue( CrewClue clue, AgentGameModel referenceAgent )
     {
-        // Indexes PropertiesOfType directly for every component, so each component must have an
-        // entry for the corpse property type, or the lookup throws before the null check is
-        // reached.
-        ComponentProperty corpse = this.components.SelectMany( c => c.PropertiesOfType[ typeof( CorpseProperty ) ] ).FirstOrDefault();
+        // Only components that have the corpse property type are searched; with none, the null
+        // check below throws.
+        ComponentProperty corpse = this.components.Where( c => c.PropertiesOfType.ContainsKey( typeof( CorpseProperty ) ) ).SelectMany( c => c.PropertiesOfType[ typeof( CorpseProperty ) ] ).FirstOrDefault();
         if( corpse == null )
         {
             // A crew clue needs a corpse to point at; the reference agent is set on that corpse
@@ -225,7 +224,7 @@ public class ArtifactGameModel : GameModel
         ComponentGameModel componentModel = new ComponentGameModel();
         componentModel.FromTemplate( componentTemplate );
         
-        AddComponent( componentModel );
+        AddComponent( componentModel, restrictDuplicates );
     }
 
     public void AddComponent( ComponentGameModel componentModel, bool restrictDuplicates = false )
@@ -416,7 +415,8 @@ public class ArtifactGameModel : GameModel
             IEnumerable< ComponentProperty > properties = ComponentsWithProperty[ typeof( OffensiveProperty ) ].SelectMany( c => c.PropertiesOfType[ typeof( OffensiveProperty ) ] )
                                                                .SelectMany( p => ( ( OffensiveProperty ) p ).offensiveMethodBonuses, ( ComponentProperty p, KeyValuePair< DamageMethod, int > kvp ) => new { p = p, kvp = kvp } )
                                                                .Where( a => a.kvp.Key == methodObj )
-                                                               .Select( a => a.p );
+                                                               .Select( a => a.p )
+                                                               .ToList();
             foreach( ComponentProperty p in properties )
             {
                 ( ( OffensiveProperty ) p ).offensiveMethodBonuses[ methodObj ] += strengthAdjustment;
@@ -1054,7 +1054,7 @@ public class ArtifactGameModel : GameModel
         int value = 0;
         // Strict greater-than keeps the first entry on ties, and only positive counts are chosen;
         // all zero gives null.
-        foreach( KeyValuePair< ArtifactTemplateManager.AttachmentTypes, int > kvp in this.GetAttachPointsRequired() )
+        foreach( KeyValuePair< ArtifactTemplateManager.AttachmentTypes, int > kvp in this.GetAttachPointsProvided() )
         {
             if( kvp.Value > value )
             {
@@ -1074,7 +1074,7 @@ public class ArtifactGameModel : GameModel
 
         ArtifactTemplateManager.AttachmentTypes? asType = null;
         int value = 0;
-        foreach( KeyValuePair< ArtifactTemplateManager.AttachmentTypes, int > kvp in this.GetAttachPointsProvided() )
+        foreach( KeyValuePair< ArtifactTemplateManager.AttachmentTypes, int > kvp in this.GetAttachPointsRequired() )
         {
             if( kvp.Value > value )
             {
