@@ -120,11 +120,10 @@ public class Mirror : IKnowledgeMirror
     public bool SetKnown(AgentGameEntity discoveredBy, PropertyInfo prop)
     {
         // Created is marked known without looking it up in knowables and without earning any
-        // knowledge.
+        // knowledge; it counts as new only the first time.
         if (prop == typeof(Mirror).GetProperty("Created"))
         {
-            knownProps.Add(prop);
-            return true;
+            return knownProps.Add(prop);
         }
 
         bool res = false;
