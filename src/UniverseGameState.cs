@@ -48,9 +48,6 @@ public class UniverseGameState : GameState
     /// </summary>
     public override void OnPostGameStateActivation()
     {
-        // Resets the flag as soon as the state activates, so every check of loadingDomain below
-        // reads false during this activation.
-        loadingDomain = false;
         //Do this to ensure we don't carry over from a game.
         CameraManager.ClearValidCameraControls();
        
@@ -162,8 +159,8 @@ public class UniverseGameState : GameState
             DomainGameEntity.CurrentDomain.KnowledgeManager.AssignStatTracker(new StatTracker(allDnAgents));
         }
 
-        // Cleared again so a later activation starts a fresh universe unless EnableDomainLoadMode
-        // is called first.
+        // Cleared once read, so a later activation starts a fresh universe unless
+        // EnableDomainLoadMode is called first.
         loadingDomain = false;
 
         //This needs to happen before game mode selection as mission initialisation relies on the campaign, which needs the domain which gets built when the universe finishes generation as part of Domain Creation.
