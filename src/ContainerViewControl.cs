@@ -295,13 +295,13 @@ public class ContainerViewControl : ViewControl
         }
 
         // Only a refresh resets the scroll; a normal data update keeps the current scroll
-        // position.
+        // position. The labels were just laid out unscrolled, so the kept scroll is applied again.
         if (refresh)
         {
             scrollPosition = 0;
-            oldScrollPosition = 0;
-            UpdateScrollPosition();
         }
+        oldScrollPosition = 0;
+        UpdateScrollPosition();
     }
 
     // When we update the options, we need to set the positioning of each of the prefabs
