@@ -294,6 +294,10 @@ public class TagViewControl : AttachableViewControl
 			// The collider is switched off while hidden so a hidden label cannot take clicks or
 			// hover.
 			if( this.CollisionType != ViewControl.CollisionTypes.None && this.cachedCollider.enabled ) this.cachedCollider.enabled = false;
+			// A hidden per-frame tag lives no longer than a shown one, so its slot is freed.
+			if( this.isPerFrameTag && !this.keepAlive )
+				TagViewControl.RecycleTag( this );
+			this.keepAlive = false;
 			return;
 		}
 
@@ -667,6 +671,9 @@ public class TagViewControl : AttachableViewControl
 		// Detaching can come back into RecycleTag through OnGameObjectDeattachment. isRecycling
 		// makes sure the label is pushed only once.
 		tag.DetachFromGameObject();
+		// An open option list goes back to the pool with its label.
+		if( tag.childTags != null && tag.childTags.Count > 0 )
+			TagViewControl.CleanupOptionTags( tag );
 		tag.gameObject.hideFlags = UnityEngine.HideFlags.HideInHierarchy;
 		tag.gameObject.SetActive( false );
 
@@ -790,6 +797,8 @@ public class TagViewControl : AttachableViewControl
 		if( clickHandler != null )
 			tag.CollisionType = ViewControl.CollisionTypes.InputOnly;
 
+		// A label tagged again keeps one updater: the earlier one is stopped first.
+		tag.StopAllCoroutines();
 		tag.StartCoroutine( tag.DynamicTextUpdater() );
 	}
 

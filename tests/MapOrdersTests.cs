@@ -403,6 +403,12 @@ public class MapOrdersTests
 				EnginePart.ClickTag(controller.gameObject);
 				EnginePart.ClickTag(controller.gameObject, UnityEngine.Object.FindObjectsOfType<TagViewControl>().First(x => x.AttachedGameObject == controller.gameObject && x.Text != "power").Text);
 			}, () => location.GetPowerInCore(controllerRoom) != corePower, 10));
+
+			// A tag taken away, as a blown door's or a searched artifact's is, takes its open option list with it.
+			EnginePart.ClickTag(controller.gameObject);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<TagViewControl>(), x => x.AttachedGameObject == controller.gameObject && x.Text != "power");
+			TagViewControl.UntagGameObject(controller.gameObject);
+			Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<TagViewControl>(), x => x.AttachedGameObject == controller.gameObject);
 		});
 
 		Assert.DoesNotContain("Exception: ", log);
