@@ -22,12 +22,12 @@ public class VectorPortal0 : EventCardTemplate
 
         StringBuilder eventText = new StringBuilder();
 
-        // At least three crew besides the author are needed. crew[2] is indexed, so two would
-        // throw.
+        // At least two crew besides the author are needed; the unused workingCrewMember is null
+        // without a third.
         var crew = mission.Location.CrewAvailable.Where(c => c != opsEvent.Author).Shuffle().ToList();
         var curiousCrewMember = crew.First();
         var concernedCrewMember = crew[1];
-        var workingCrewMember = crew[2];
+        var workingCrewMember = crew.ElementAtOrDefault(2);
 
         eventText.AppendLine($"I've given the order to leave the sector, but the ship's navigation system isn't responding as it should. " +
             $"{curiousCrewMember.SecondNameAndRank} says {curiousCrewMember.HeSheIt()} can't lock in a waypoint. It may take some time before we get going. ");

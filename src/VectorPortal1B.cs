@@ -21,11 +21,12 @@ public class VectorPortal1B : EventCardTemplate
     {
         var opsEvent = new EventCard(mission, this, predecessorEvent);
 
-        // At least three crew besides the author are needed, because crew[2] is read.
+        // At least two crew besides the author are needed; the unused workingCrewMember is null
+        // without a third.
         var crew = mission.Location.CrewAvailable.Where(c => c != opsEvent.Author).Shuffle().ToList();
         var concernedCrewMember = crew.First();
         var curiousCrewMember = crew[1];
-        var workingCrewMember = crew[2];
+        var workingCrewMember = crew.ElementAtOrDefault(2);
 
         StringBuilder eventText = new StringBuilder();
 

@@ -91,6 +91,13 @@ public class NewCampaignTests
 		foreach (EventCardTemplate template in new EventCardTemplate[] { new GraveRob1AA(), new GraveRob2A(), new KillCat1AA(), new Trans3() })
 			Assert.False(string.IsNullOrEmpty(template.GenerateEvent(few, null).EventCardText), template.GetType().Name);
 
+		// And with two other crew members alive.
+		Mission pair = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
+		foreach (AlienAgentGameModel member in pair.Location.Crew.Where(c => c.Rank.reportsTo != c.Rank).Skip(2))
+			member.IsDead = true;
+		foreach (EventCardTemplate template in new EventCardTemplate[] { new VectorPortal0(), new VectorPortal1B() })
+			Assert.False(string.IsNullOrEmpty(template.GenerateEvent(pair, null).EventCardText), template.GetType().Name);
+
 		// The two crew members a card tells of as dead are left as bodies.
 		Mission dumped = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
 		int alive = dumped.Location.CrewAvailable.Count;
