@@ -88,7 +88,6 @@ public class CharacterBezelWorldControl : WorldControlDataDelegate< CharacterBez
             if( currentItem == null )
             {
                 EquipmentCamera.ClearActiveEquipment();
-                UpdateDescriptionWithItem(null);
             }
         }
 

@@ -84,22 +84,27 @@ public class NewCampaignTests
 			}
 		}
 
+		// A mission on the first ship where the captain and that many other crew members are alive.
+		Mission Aboard(int othersAlive)
+		{
+			Mission mission = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
+			foreach (AlienAgentGameModel member in mission.Location.Crew.Where(c => c.Rank.reportsTo != c.Rank).Skip(othersAlive))
+				member.IsDead = true;
+			return mission;
+		}
+
 		// Cards told when only the captain, their author, and one other crew member are alive.
-		Mission few = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
-		foreach (AlienAgentGameModel member in few.Location.Crew.Where(c => c.Rank.reportsTo != c.Rank).Skip(1))
-			member.IsDead = true;
+		Mission few = Aboard(1);
 		foreach (EventCardTemplate template in new EventCardTemplate[] { new GraveRob1AA(), new GraveRob2A(), new KillCat1AA(), new Trans3() })
 			Assert.False(string.IsNullOrEmpty(template.GenerateEvent(few, null).EventCardText), template.GetType().Name);
 
 		// And with two other crew members alive.
-		Mission pair = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
-		foreach (AlienAgentGameModel member in pair.Location.Crew.Where(c => c.Rank.reportsTo != c.Rank).Skip(2))
-			member.IsDead = true;
+		Mission pair = Aboard(2);
 		foreach (EventCardTemplate template in new EventCardTemplate[] { new VectorPortal0(), new VectorPortal1B() })
 			Assert.False(string.IsNullOrEmpty(template.GenerateEvent(pair, null).EventCardText), template.GetType().Name);
 
 		// The two crew members a card tells of as dead are left as bodies.
-		Mission dumped = new Mission { Campaign = campaign, Level = 1, HistoricalStartDate = DateTime.Now, Location = new LocationGameModel(Singleton<RootTemplateManager>.Instance.places.LocationIDLookup.Values.First(), sector, 0.5f) };
+		Mission dumped = Aboard(int.MaxValue);
 		int alive = dumped.Location.CrewAvailable.Count;
 		new VectorArtifact2B().GenerateEvent(dumped, null);
 		Assert.Equal(alive - 2, dumped.Location.CrewAvailable.Count);
